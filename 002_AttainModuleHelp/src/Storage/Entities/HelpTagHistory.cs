@@ -1,0 +1,14 @@
+using Attain.Storage.Contract;
+
+namespace Attain.Module.Help.Storage.Entities;
+
+public class HelpTagHistory : SharedHistory
+{
+    public int Id { get; set; }
+    public string Title { get; set; }
+    public string Slug { get; set; }
+    public override void SetRecordId(int id)
+    {
+        Id = id;
+    }
+}

@@ -1,0 +1,20 @@
+using Attain.Module.Help.Storage.Entities;
+using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Attain.Module.Help.Storage.Mappings;
+
+[StorageExport(typeof(IHelpStorageMapping))]
+public class HelpVersionHistoryMapping : SharedHistoryMapping<HelpVersionHistory>
+{
+    public HelpVersionHistoryMapping() : base("HelpVersion_History")
+    {
+    }
+
+    protected override void OnConfigure(EntityTypeBuilder<HelpVersionHistory> builder)
+    {
+        base.OnConfigure(builder);
+        
+        builder.Property(e => e.AttainVersion).HasColumnName(nameof(HelpVersionHistory.AttainVersion)).HasMaxLength(256);
+    }
+}

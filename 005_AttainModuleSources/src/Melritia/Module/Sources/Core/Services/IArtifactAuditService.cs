@@ -1,0 +1,16 @@
+using Melritia.Core.Contract;
+
+namespace Melritia.Module.Sources.Core.Services;
+
+public interface IArtifactAuditService : IServiceWithCache, ISourcesCoreUtilityService
+{
+    Task LogAccessAsync(
+        int artifactId,
+        string accessType,
+        bool success,
+        int? accountId,
+        string? remoteIp,
+        string? userAgent,
+        string? note,
+        CancellationToken cancellationToken = default);
+}

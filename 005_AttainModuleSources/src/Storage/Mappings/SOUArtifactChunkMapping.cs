@@ -1,0 +1,34 @@
+using Attain.Module.Sources.Storage.Entities;
+using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Attain.Module.Sources.Storage.Mappings
+{
+    [StorageExport(typeof(ISourcesStorageMapping))]
+    public class SOUArtifactChunkMapping : SharedVersionableMapping<SOUArtifactChunk, int>
+    {
+        public SOUArtifactChunkMapping() : base("SOUArtifactChunk", e => e.Id) { }
+
+        protected override void OnConfigure(EntityTypeBuilder<SOUArtifactChunk> builder)
+        {
+            base.OnConfigure(builder);
+
+            builder.Property(e => e.ArtifactTextId).HasColumnName("ArtifactTextId").IsRequired();
+            builder.Property(e => e.ChunkIndex).HasColumnName("ChunkIndex").IsRequired();
+            builder.Property(e => e.Text).HasColumnName("Text").IsRequired();
+            builder.Property(e => e.StartChar).HasColumnName("StartChar").IsRequired();
+            builder.Property(e => e.EndChar).HasColumnName("EndChar").IsRequired();
+            builder.Property(e => e.Embedding).HasColumnName("Embedding");
+            builder.Property(e => e.TokenCount).HasColumnName("TokenCount");
+
+            builder.HasOne(e => e.ArtifactText)
+                   .WithMany(t => t.Chunks)
+                   .HasForeignKey(e => e.ArtifactTextId)
+                   .OnDelete(DeleteBehavior.Cascade);
+
+            builder.HasIndex(e => new { e.ArtifactTextId, e.ChunkIndex })
+                   .HasDatabaseName("IX_SOUArtifactChunk_ArtifactTextId_ChunkIndex");
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Attain.Storage.Contract;
+
+public interface IDbSetProxy
+{
+    object Add(object entity);
+}

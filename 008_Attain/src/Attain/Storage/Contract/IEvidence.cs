@@ -1,0 +1,7 @@
+namespace Attain.Storage.Contract
+{
+    public interface IEvidence<TKey>
+    {
+        TKey Id { get; set; }
+    }
+}

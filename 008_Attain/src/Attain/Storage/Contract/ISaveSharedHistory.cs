@@ -1,0 +1,9 @@
+namespace Attain.Storage.Contract;
+
+/// <summary>
+/// Public identifier save provider, used to aid in versioning.
+/// </summary>
+public interface ISaveSharedHistory<TIdentity> where TIdentity : struct
+{
+    SharedHistory<TIdentity> NewHistory();
+}

@@ -1,0 +1,6 @@
+namespace Attain.Storage.Contract;
+
+public interface ISeedDataContextProvider
+{
+    void SetContext(object db);
+}

@@ -1,0 +1,25 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Attain.Storage.Contract
+{
+    public abstract class Versionable : IVersionable
+    {
+        public abstract int Id { get; set; }
+        [DisplayFormat(DataFormatString = "{0:yyyy-MM-dd HH:mm:ss}", ApplyFormatInEditMode = true)]
+        [Display(Name = "Created At")]
+        public DateTime CreatedAt { get; set; }
+        public int CreatedBy { get; set; }
+        [DisplayFormat(DataFormatString = "{0:yyyy-MM-dd HH:mm:ss}", ApplyFormatInEditMode = true)]
+        [Display(Name = "Modified At")]
+        public DateTime ModifiedAt { get; set; }
+        public int ModifiedBy { get; set; }
+        public int? ProxyId { get; set; }
+        [Display(AutoGenerateField = false)]
+        public int Version { get; set; }
+        [ScaffoldColumn(false)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+        public byte[] RowVersion { get; set; }
+    }
+}

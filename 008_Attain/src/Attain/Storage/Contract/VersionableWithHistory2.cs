@@ -1,0 +1,31 @@
+using System;
+
+namespace Attain.Storage.Contract
+{
+    public abstract class VersionableWithHistory2 : Versionable2, ISaveHistory
+    {
+        protected abstract History CreateHistory();
+        public virtual int GetRecordId() => Id;
+        History ISaveHistory.NewHistory() => CreateHistory();
+    }
+
+    public abstract class VersionableWithHistory2<THistory> : VersionableWithHistory2
+        where THistory : History, new()
+    {
+        protected abstract void OnCreateHistory(THistory history);
+        protected override History CreateHistory() => CreateNewHistory();
+        protected THistory CreateNewHistory()
+        {
+            THistory history = new THistory();
+            history.SetRecordId(GetRecordId());
+            history.CreatedAt = (DateTime)this.CreatedAt!;
+            history.CreatedBy = this.CreatedBy;
+            history.ModifiedAt = (DateTime)this.ModifiedAt!;
+            history.ModifiedBy = this.ModifiedBy;
+            history.ProxyId = this.ProxyId;
+            history.Version = this.Version;
+            OnCreateHistory(history);
+            return history;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Attain.Core.Contract.Cache {
+  public interface IPurgeAttainCache {
+    void Purge();
+  }
+}

@@ -1,0 +1,7 @@
+using Attain.Contract.Enums;
+
+namespace Attain.Core.Contract {
+  public interface IRulesEngineExport {
+    ActionCategory ActionCategory { get; }
+  }
+}

@@ -1,0 +1,10 @@
+using Attain.Contract;
+using Attain.Storage.Contract.Stash;
+
+namespace Attain.Core.Contract.Utility
+{
+    public interface IUtilityService
+    {
+
+    }
+}

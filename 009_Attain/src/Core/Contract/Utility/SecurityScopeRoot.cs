@@ -1,0 +1,8 @@
+namespace Attain.Core.Contract.Utility
+{
+    public enum SecurityScopeRoot
+    {
+        Achievements,
+        Individuals
+    }
+}

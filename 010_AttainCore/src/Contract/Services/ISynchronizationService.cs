@@ -1,0 +1,13 @@
+using Attain.Contract.Models;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Attain.Core.Contract.Services
+{
+	public interface ISynchronizationService : ICoreService, IServiceWithCache
+	{
+		Task<ReferenceDataModel> GetReferenceDataAsync(SyncModel? sync, CancellationToken cancellationToken = default);
+
+		Task<SyncFilterModel> GetAllFilterOptionsAsync(SyncModel? sync, CancellationToken cancellationToken = default);
+	}
+}

@@ -1,0 +1,18 @@
+using Attain.Core.Contract;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Core
+{
+    public abstract class CoreService
+        : AttainModuleService, IUtilityService, IServiceWithCache
+    {
+        private ExportFactory<IUtilityServices> _utilityServices;
+        protected IUtilityServices Utility => _utilityServices.Value;
+
+        protected CoreService(CoreDependencies coreDependencies)
+            : base(coreDependencies)
+        {
+            _utilityServices = coreDependencies.UtilityServices;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Attain.Core.Contract;
+using System.Threading.Tasks;
+
+namespace Attain.Core.Services
+{
+    public interface IRuleService : ICoreService, IServiceWithCache
+    {
+        Task CheckEventAsync(int? eventId, object data = null);
+        Task HandleActionsByJobAsync(int jobId);
+        Task HandleActionsByRuleAsync(int ruleId);
+        Task HandleActionsByRuleEventAsync(int ruleEventId);
+    }
+}

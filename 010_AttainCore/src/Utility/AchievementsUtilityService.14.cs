@@ -1,0 +1,12 @@
+using Attain.Core.Contract;
+using Attain.Core.Contract.Configuration;
+using Attain.Core.Contract.Utility;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Core.Utility;
+
+[ServiceFilter]
+[ServiceExport(typeof(IAchievementsUtilityService), typeof(IUtilityService))]
+public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
+{
+}

@@ -1,0 +1,29 @@
+using Attain.Contract.Models;
+using Attain.Core.Contract;
+using Attain.Core.Contract.Aspects;
+using Attain.Core.Contract.Utility;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Core.Utility;
+
+[ServiceExport(typeof(IDepartmentsUtilityService), typeof(IUtilityService))]
+public class DepartmentsUtilityService(CoreDependencies coreDependencies) : UtilityService(coreDependencies), IDepartmentsUtilityService
+{
+    [LogBefore("get departments, including inactive: {includeInactive}")]
+    public async Task<IReadOnlyList<DepItemModel>> GetDepartmentsAsync(bool includeInactive = false, CancellationToken cancellationToken = default)
+    {
+        return await Db.Set<CORDepartment>()
+            .AsNoTracking()
+            .Where(d => includeInactive || d.Active)
+            .OrderBy(d => d.Title)
+            .Select(d => new DepItemModel()
+            {
+                Id = d.Id,
+                Title = d.Title,
+                Active = d.Active
+            })
+            .ToListAsync(cancellationToken);
+    }
+}

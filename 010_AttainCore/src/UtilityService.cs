@@ -1,0 +1,21 @@
+using Attain.Contract;
+using Attain.Core.Contract;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Core
+{
+    public abstract class UtilityService
+        : AttainModuleService, IUtilityService, IServiceWithCache
+    {
+        private ExportFactory<IUtilityServices> _utilityServices;
+        protected IUtilityServices Utility => _utilityServices.Value;
+
+        protected UtilityService(CoreDependencies coreDependencies)
+            : base(coreDependencies)
+        {
+            _utilityServices = coreDependencies.UtilityServices;
+        }
+
+        protected static readonly SettingRefs Refs = new SettingRefs();
+    }
+}

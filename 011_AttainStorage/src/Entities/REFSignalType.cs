@@ -1,0 +1,31 @@
+using Attain.Storage.Contract;
+
+namespace Attain.Storage.Entities;
+
+public class REFSignalType : VersionableWithHistory<REFSignalTypeHistory>
+{
+    public override int Id { get; set; }
+    public string InternalRef { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
+    public bool Active { get; set; }
+
+    protected override void OnCreateHistory(REFSignalTypeHistory history)
+    {
+        history.InternalRef = InternalRef;
+        history.Title = Title;
+        history.Description = Description;
+        history.Active = Active;
+    }
+}
+
+public class REFSignalTypeHistory : History
+{
+    public int Id { get; set; }
+    public string InternalRef { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string? Description { get; set; } = string.Empty;
+    public bool Active { get; set; }
+
+    public override void SetRecordId(int id) { Id = id; }
+}

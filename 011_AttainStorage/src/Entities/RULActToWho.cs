@@ -1,0 +1,25 @@
+using Attain.Storage.Contract;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Attain.Storage.Entities
+{
+    public class RULActToWho : VersionableWithHistory<RULActToWhoHistory>
+    {
+        public override int Id { get; set; }
+
+        [ForeignKey("Rule")]
+        public int RuleId { get; set; }
+        public virtual SYSRule Rule { get; set; }
+
+        [ForeignKey("Who")]
+        public int WhoId { get; set; }
+        public virtual REFWho Who { get; set; }
+
+        override protected void OnCreateHistory(RULActToWhoHistory history)
+        {
+            history.Id = Id;
+            history.RuleId = RuleId;
+            history.WhoId = WhoId;
+        }
+    }
+}

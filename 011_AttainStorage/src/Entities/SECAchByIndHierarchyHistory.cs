@@ -1,0 +1,17 @@
+using Attain.Contract.Enums;
+using Attain.Storage.Contract;
+
+namespace Attain.Storage.Entities
+{
+    public class SECAchByIndHierarchyHistory : History
+    {
+        public int Id { get; set; }
+        public Direction IndDirection { get; set; }
+        public int IndDegree { get; set; }
+
+        override public void SetRecordId(int id)
+        {
+            Id = id;
+        }
+    }
+}

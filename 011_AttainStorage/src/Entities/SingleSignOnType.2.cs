@@ -1,0 +1,7 @@
+namespace Attain.Storage.Entities;
+public enum SingleSignOnType {
+  None,
+  MobileOnly,
+  WebOnly,
+  WebAndMobile
+}   

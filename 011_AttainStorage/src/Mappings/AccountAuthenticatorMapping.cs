@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using Attain.Contract.Attributes;
+using Attain.Contract.Content;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Storage.Mappings;
+
+[Export(typeof(IAttainStorageMapping))]
+[SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
+public class AccountAuthenticatorMapping : VersionableMapping<AccountAuthenticator>
+{
+    public AccountAuthenticatorMapping() : base("AccountAuthenticator", e => e.Id) { }
+    protected override void OnConfigureVersionable(EntityTypeBuilder<AccountAuthenticator> builder)
+    {
+        Property(e => e.Title).HasColumnName(nameof(AccountAuthenticator.Title)).IsRequired(true);
+        Property(e => e.Authentication).HasColumnName(nameof(AccountAuthenticator.Authentication)).IsRequired(true);
+        Property(e => e.SingleSignOn).HasColumnName(nameof(AccountAuthenticator.SingleSignOn)).IsRequired(true);
+        Property(e => e.Active).HasColumnName(nameof(AccountAuthenticator.Active)).IsRequired(true);
+        Property(e => e.Default).HasColumnName(nameof(AccountAuthenticator.Default)).IsRequired(true);
+
+    }
+}

@@ -1,0 +1,27 @@
+using System.Linq.Expressions;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Attain.Storage.Mappings;
+
+[StorageExport(typeof(IAttainStorageMapping))]
+public class REFActionMapping() : VersionableMapping<REFAction>(
+	"REFAction",
+	e => e.Id)
+{
+	protected override void OnConfigureVersionable(EntityTypeBuilder<REFAction> builder)
+	{
+		builder.Property(e => e.InternalRef)
+			.HasColumnName("InternalRef")
+			.IsRequired()
+			.HasMaxLength(100);
+		builder.Property(e => e.Title)
+			.HasColumnName("Title")
+			.IsRequired();
+		builder.HasIndex(e => e.InternalRef)
+			.IsUnique()
+			.HasDatabaseName("IX_ActionInternalId");
+	}
+}

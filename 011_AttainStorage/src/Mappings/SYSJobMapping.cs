@@ -1,0 +1,20 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Attain.Storage.Mappings;
+
+[StorageExport(typeof(IAttainStorageMapping))]
+public class SYSJobMapping : VersionableMapping<SYSJob>, IAttainStorageMapping
+{
+    public SYSJobMapping() : base(tableName: "SYSJob", primaryKey: e => e.Id, ignoreListProperties: [])
+    {
+    }
+
+    protected override void OnConfigureVersionable(EntityTypeBuilder<SYSJob> builder)
+    {
+        builder.Property(e => e.Title).HasColumnName("Title").IsRequired();
+        builder.Property(e => e.Schedule).HasColumnName("Schedule").IsRequired();
+        builder.Property(e => e.Active).HasColumnName("Active").IsRequired();
+    }
+}

@@ -1,0 +1,20 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace Attain.Storage.Mappings;
+
+[StorageExport(typeof(IAttainStorageMapping))]
+public class SYSNewMapping : VersionableMapping<SYSNew>, IAttainStorageMapping
+{
+    public SYSNewMapping() : base(tableName: "SYSNew", primaryKey: e => e.Id, ignoreListProperties: [])
+    {
+    }
+
+    protected override void OnConfigureVersionable(EntityTypeBuilder<SYSNew> builder)
+    {
+        builder.Property(e => e.AccountId).HasColumnName("AccountId").IsRequired();
+        builder.Property(e => e.Title).HasColumnName("Title").IsRequired();
+        builder.Property(e => e.Receipt).HasColumnName("Receipt").IsRequired();
+    }
+}

@@ -1,0 +1,24 @@
+using Melritia.Storage.Contract;
+using Melritia.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Melritia.Storage.Mappings
+{
+    [Export(typeof(IMelritiaStorageMapping))]
+    public class REFFeatureHistoryMapping : HistoryMapping<REFFeatureHistory>
+    {
+        public REFFeatureHistoryMapping() : base("REFFeature_History") 
+        { 
+        }
+        protected override void OnConfigureHistory(EntityTypeBuilder<REFFeatureHistory> builder)
+        {
+            Property(e => e.Title).HasColumnName("Title");
+            Property(e => e.InternalRef).HasColumnName("InternalRef");           
+            Property(e => e.Order).HasColumnName("Order");
+        }
+    }
+}

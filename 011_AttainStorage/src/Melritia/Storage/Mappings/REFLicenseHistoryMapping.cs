@@ -1,0 +1,24 @@
+using Melritia.Storage.Contract;
+using Melritia.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.Extensions.DependencyInjection;
+using System.ComponentModel.DataAnnotations;
+
+namespace Melritia.Storage.Mappings
+{
+    [Export(typeof(IMelritiaStorageMapping))]
+    public class REFLicenseHistoryMapping : HistoryMapping<REFLicenseHistory>
+    {
+        public REFLicenseHistoryMapping() : base("REFLicense_History")
+        {
+        }
+        protected override void OnConfigureHistory(EntityTypeBuilder<REFLicenseHistory> builder)
+        {
+            Property(e => e.InternalRef).HasColumnName("InternalRef");
+            Property(e => e.Title).HasColumnName("Title");
+            Property(e => e.Active).HasColumnName("Active");
+            Property(e => e.EffectiveDate).HasColumnName("EffectiveDate");
+        }
+    }
+}

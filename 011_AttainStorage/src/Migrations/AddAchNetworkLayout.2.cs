@@ -1,0 +1,7 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Attain.Storage.Migrations;
+
+public partial class AddAchNetworkLayout : Migration
+{
+}

@@ -1,0 +1,15 @@
+using Attain.Storage;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Attain.Storage.Migrations
+{
+    [DbContext(typeof(AttainDbContext))]
+    [Migration("20260529163035_InitializeStorage")]
+    public partial class InitializeStorage : Migration
+    {
+    }
+}

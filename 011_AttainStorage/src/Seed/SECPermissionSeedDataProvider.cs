@@ -1,0 +1,27 @@
+using Attain.Contract.Enums;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Storage.Seed;
+
+[Export(typeof(ISeedDataProvider))]
+[AttainDbSeederPriority(40)]
+public class SECPermissionSeedDataProvider : SeedDataProviderBase<SECPermission>
+{
+	public SECPermissionSeedDataProvider()
+		: base(e => e.Mask)
+	{
+	}
+
+	public override IList<SeedItem<SECPermission>> GetEntities()
+	{
+		return new List<SeedItem<SECPermission>>()
+			.New(new SECPermission { Title = nameof(Permission.Read), Mask = Permission.Read })
+			.New(new SECPermission { Title = nameof(Permission.Update), Mask = Permission.Update })
+			.New(new SECPermission { Title = "Link Up", Mask = Permission.LinkUp })
+			.New(new SECPermission { Title = "Link Down", Mask = Permission.LinkDown })
+			.New(new SECPermission { Title = nameof(Permission.Approve), Mask = Permission.Approve })
+			.New(new SECPermission { Title = nameof(Permission.Contribute), Mask = Permission.Contribute });
+	}
+}

@@ -1,0 +1,87 @@
+using Attain.Contract.Enums;
+using Attain.Storage.Entities;
+using Attain.Storage.Contract;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Storage.Seed
+{
+    [Export(typeof(ISeedDataProvider))]
+    public class SYSJobSeedDataProvider : SeedDataProviderBase<SYSJob>
+    {
+        public SYSJobSeedDataProvider()
+            : base(x => x.InternalRef) { }
+
+        protected override bool RequiresIdentityInsert => true;
+
+        public override IList<SeedItem<SYSJob>> GetEntities() =>
+        new List<SeedItem<SYSJob>>()
+            .New(new SYSJob
+            {
+                Id = 1,
+                InternalRef = "job*ach-update-immediate",
+                Title = "Ach Update Immediate Job",
+                Schedule = "", // empty cron as no job
+                Active = true,
+                Type = JobType.Bck
+            })
+            .New(new SYSJob
+            {
+                Id = 2,
+                InternalRef = "job*auto-user-admin",
+                Title = "Automatic User Administration",
+                Schedule = "1 1 1 1 1",
+                Active = false,
+                Type = JobType.Cron
+            })
+            .New(new SYSJob
+            {
+                Id = 3,
+                InternalRef = "job*ach-summary-report",
+                Title = "Achievement Summary Report",
+                Schedule = "1 1 1 1 1",
+                Active = false,
+                Type = JobType.Cron
+            })
+            .New(new SYSJob
+            {
+                Id = 4,
+                InternalRef = "job*ach-overdue",
+                Title = "Count Achievements Overdue",
+                Schedule = "0 0 * * *", // At 00:00 every day
+                Active = true,
+                Type = JobType.Cron
+            })
+            .New(new SYSJob
+            {
+                Id = 5,
+                InternalRef = "job*ach-indicator-overdue",
+                Title = "Count Achievement Indicators Overdue",
+                Schedule = "0 0 * * *", // At 00:00 every day
+                Active = true,
+                Type = JobType.Cron
+            })
+            .New(new SYSJob
+            {
+                Id = 9,
+                InternalRef = "job*ach-suggestions",
+                Title = "Generate Achievement Suggestions",
+                Schedule = "0 0 * * *", // At 00:00 every day
+                Active = false,
+                Type = JobType.Cron
+            })
+            .New(new SYSJob
+            {
+                Id = 10,
+                InternalRef = "job*evaluate-missing-coverage-signals",
+                Title = "Evaluate Missing Coverage Signals",
+                Schedule = "0 1 * * *", // At 01:00 every day
+                Active = true,
+                Type = JobType.Cron
+            })
+            .Update("job*ach-suggestions", s =>
+            {
+                s.Active = false;
+            })
+            ;
+    }
+}

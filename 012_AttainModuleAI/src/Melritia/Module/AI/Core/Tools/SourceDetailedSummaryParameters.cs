@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Melritia.Module.AI.Core.Tools;
+
+public class SourceDetailedSummaryParameters
+{
+	#region Properties
+	[JsonProperty("sourceId")]
+	public int SourceId { get; set; }
+	#endregion
+	#region Constructors
+	#endregion
+}

@@ -1,0 +1,57 @@
+using Melritia.Module.AI.Contract.Services.Utility;
+using Melritia.Contract;
+using Melritia.Contract.Enums;
+using Melritia.Contract.Models;
+using Melritia.Module.AI.Contract.Models;
+using Melritia.Module.AI.Core.Chats;
+using Melritia.Module.AI.Storage;
+using Melritia.Storage;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Melritia.Core.Contract;
+using Microsoft.Extensions.DependencyInjection;
+
+
+namespace Melritia.Module.AI.Core.Utility
+{
+
+    [ServiceExport(typeof(IChatUtilityService), typeof(IAiCoreUtilityService), DependencyScope.Scoped)]
+    public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityService
+    {
+
+
+        public async Task<List<ChatSessionModel>> List(int accountId, bool includeHidden, CancellationToken cancellationToken)
+        {
+            var account = AccountContext.Current! ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
+            var indId = ChatSessionAccess.IndividualOf(account);
+
+            var sessions =
+            await
+            Db.Set<GAIChatSession>().AsNoTracking().Where(ChatSessionAccess.AccessibleTo(accountId, indId))
+            .Where(s => includeHidden || !s.Hidden)
+            .Select(s => new
+            {
+                Session = s,
+                LastMessageAt = s.Messages.Max(m => (DateTime?)m.Timestamp)
+            })
+            .OrderByDescending(x => x.LastMessageAt)
+            .ToListAsync(cancellationToken);
+
+            var sessionIds = sessions.Select(s => s.Session.Id).ToArray();
+
+
+            // Secondary UI info only
+            var roles = await Db.Set<GAIChatToInd>().AsNoTracking()
+                .Where(x => sessionIds.Contains(x.ChatId) && x.IndId == indId)
+                .Select(x => new { x.ChatId, x.Role.Mask })
+                .ToListAsync(cancellationToken);
+
+            return sessions.Select(s => new ChatSessionModel(s.Session)).ToList();
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+using Attain.Contract.Models;
+
+namespace Attain.Module.Hub.ServiceNow.Models
+{
+    public class ServiceNowProjectModel : HubObjectModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Attain.Contract.Dtos
+{
+    public class QueryResultDto
+	{
+		public string Query { get; set; }
+		public string Data { get; set; }
+		public int RowCount { get; set; }
+		public long ExecutionTimeMs { get; set; }
+	}
+}

@@ -1,0 +1,16 @@
+namespace Attain.Contract.Dtos
+{
+	public class SqlIndNestedItemDto : SqlIndItemDto
+	{
+		public int? DirectParentId { get; set; }
+
+		public int Level { get; set; }
+
+		public bool Secured { get; set; }
+
+		public bool Filtered { get; set; }
+
+		public bool HasAnyFilteredChildren { get; set; }
+
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Attain.Contract.Dtos
+{
+	public class SqlLatestAchItemDto
+	{
+		public int Id { get; set; }
+		public string Title { get; set; }
+		public int StatusId { get; set; }
+		public string StatusColor { get; set; }
+		public string StatusTitle { get; set; }
+		public bool StatusOpen { get; set; }
+		public int TypeId { get; set; }
+		public string TypeTitle { get; set; }
+		public DateTime ModifiedAt { get; set; }
+		public int? OwnerId { get; set; }
+		public string OwnerTitle { get; set; }
+		public string OwnerLastName { get; set; }
+		public bool? OwnerActive { get; set; }
+		public string OwnerStatusColor { get; set; }
+		public int OwnerCount { get; set; }
+		[NotMapped]
+		public int RowNum { get; set; }
+	}
+}

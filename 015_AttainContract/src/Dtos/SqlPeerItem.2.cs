@@ -1,0 +1,9 @@
+namespace Attain.Contract.Dtos
+{
+	public class SqlPeerItem
+	{
+		public int Peer1 { get; set; }
+		public int Peer2 { get; set; }
+		public int ManagerId { get; set; }
+	}
+}

@@ -1,0 +1,15 @@
+/*
+ * String is 0, so a setting with no type given is treated as a string.
+ */
+namespace Attain.Contract.Enums;
+
+public enum SettingDataType
+{
+    String = 0,
+    Number = 1,
+    Bool = 2,
+    SsList = 3,  // Single-Select List (id saved as string)
+    MsList = 4,  // Multi-Select List
+    Passwd = 5,  // Encrypt/decrypt
+    Custom = 6,
+}

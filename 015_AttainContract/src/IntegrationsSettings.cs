@@ -1,0 +1,46 @@
+/*
+ * Connection settings for four external services, ServiceNow, DevOps, Teams and SharePoint. Each
+ * has one plain section, all strings, and each stays null until configuration fills it.
+ */
+namespace Attain.Contract
+{
+    public class IntegrationsSettings
+    {
+        public ServiceNowIntegrationSettings ServiceNow { get; set; }
+        public DevOpsIntegrationSettings DevOps { get; set; }
+        public TeamsIntegrationSettings Teams { get; set; }
+        public SharePointIntegrationSettings SharePoint { get; set; }
+    }
+
+    public class ServiceNowIntegrationSettings
+    {
+        public string Instance { get; set; }
+        public string Token { get; set; }
+    }
+
+    public class DevOpsIntegrationSettings
+    {
+        public string Organization { get; set; }
+        public string Username { get; set; }
+        public string Pat { get; set; }
+    }
+
+    public class TeamsIntegrationSettings
+    {
+        public string ClientId { get; set; }
+        public string ClientToken { get; set; }
+        public string TenantId { get; set; }
+    }
+
+    public class SharePointIntegrationSettings
+    {
+        public string ClientId { get; set; }
+        public string ClientToken { get; set; }
+        public string TenantId { get; set; }
+        /// <summary>
+        /// Page size kept as text, so callers must convert it to a number and handle a missing or
+        /// non-numeric value.
+        /// </summary>
+        public string SitesPageSize { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Attain.Contract.Models
+{
+    public class AccountPasswordResetCreatedModel
+    {
+        public AccountPasswordResetModel Item { get; set; }
+        public string ReplyTo { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Attain.Contract.Models
+{
+    public class DeviceRegistrationModel
+    {
+        public string Token { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Attain.Contract.Models
+{
+    public class EtlAchResultModel
+    {
+        public bool Success { get; set; }
+        public string ErrorMessage { get; set; }
+        public ICollection<EtlAchItemModel> Items { get; set; } = new List<EtlAchItemModel>();
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Attain.Contract.Models;
+
+public class GridIndividualModel : CoreItemNestedModel
+{
+    public List<CoreItemModel> Achievements { get; set; }
+}

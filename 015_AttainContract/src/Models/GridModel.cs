@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Attain.Contract.Models;
+
+public class GridModel
+{
+    public List<GridIndividualModel> Items { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Attain.Contract.Models;
+
+public class HelpViewKeys
+{
+    public const string AchSetStatus = "ach-set-status";
+}

@@ -1,0 +1,3 @@
+namespace Attain.Contract.Models;
+
+public record HomeCounterTiming(string Name, long StartedAtMs, long ElapsedMs, int ThreadId, string Error);

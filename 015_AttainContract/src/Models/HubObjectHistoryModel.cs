@@ -1,0 +1,5 @@
+namespace Attain.Contract.Models;
+
+public class HubObjectHistoryModel : HistoryModel
+{
+}

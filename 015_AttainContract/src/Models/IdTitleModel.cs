@@ -1,0 +1,7 @@
+namespace Attain.Contract.Models;
+
+public class IdTitleModel
+{
+    public int Id { get; set; }
+    public string Title { get; set; }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Attain.Contract.Models;
+
+public class LicenseModel : LicenseItemModel
+{
+    public ICollection<FeatureItemModel> Features { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace Attain.Contract.Models.Messaging;
+
+public class NoteWithChatModel
+    : NoteModel
+{
+    public TeamsChatModel? Chat { get; set; }
+
+    public NoteWithChatModel()
+    { }
+}

@@ -1,0 +1,7 @@
+namespace Attain.Contract.Models.Messaging;
+
+public class TeamsChatItemModel
+{
+    public TeamsChatItemModel()
+    { }
+}

@@ -1,0 +1,10 @@
+namespace Attain.Contract.Models
+
+{
+
+    public class NoteWithAttachmentModel : NoteModel
+    {
+        public AttachmentModel? Attachment { get; set; }
+    }
+
+}

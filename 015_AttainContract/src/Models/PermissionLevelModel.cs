@@ -1,0 +1,6 @@
+namespace Attain.Contract.Models
+{
+    public class PermissionLevelModel : PermissionLevelItemModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Attain.Contract.Models
+{
+    using Attain.Contract.Enums;
+    
+    public class SuggestionNavigationActionTileModel : NotificationNavigationActionModel
+    {
+    }
+}

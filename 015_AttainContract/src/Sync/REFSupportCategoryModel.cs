@@ -1,0 +1,13 @@
+/*
+ * A support request category with an id, an InternalRef key and a title.
+ */
+namespace Attain.Contract.Sync
+{
+    public class REFSupportCategoryModel
+    {
+        public int Id { get; set; }
+
+        public string InternalRef { get; set; }
+        public string Title { get; set; }
+    }
+}

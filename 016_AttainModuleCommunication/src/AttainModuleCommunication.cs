@@ -1,0 +1,13 @@
+using Attain.Contract.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Module.Communication
+{
+    [Export(typeof(IModule))]
+    public class AttainModuleCommunication : IModule
+    {
+        public void Configure(IModuleServiceCollection services)
+        {
+        }
+    }
+}

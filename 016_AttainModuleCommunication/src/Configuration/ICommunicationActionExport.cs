@@ -1,0 +1,7 @@
+namespace Attain.Module.Communication.Configuration
+{
+    public interface ICommunicationActionExport
+    {
+        string ActionReference { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using Attain.Contract.Models;
+using Attain.Core.Contract;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Attain.Module.Communication.Core.Services
+{
+    public interface IActionService : ICoreService, IServiceWithCache
+    {
+
+        Task<IEnumerable<ScheduledEventModel>> GetScheduledEventsAsync(bool onlyPending);
+
+        Task SetScheduledEventHandledAsync(int scheduleId, int eventId, bool handled);
+        Task ExecuteCommunicationActionAsync(List<int> accountIds, List<int> externalRecipientsIds, string actionInternalRef, string eventJsonData, string eventType, int ruleId, TriggeredByModel triggeredBy);
+    }
+}

@@ -1,0 +1,24 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Attain.Module.Communication.Storage.Entities;
+using Attain.Storage;
+using Attain.Storage.Contract;
+using Attain.Storage.Utils;
+
+namespace Attain.Module.Communication.Storage.Mappings
+{
+	[StorageExport(typeof(ICommunicationStorageMapping))]
+	public class COMScheduleMapping : SharedVersionableMapping<COMSchedule, int>
+	{
+		public COMScheduleMapping() : base("COMSchedule", e => e.Id, null)
+		{
+		}
+
+		protected override void OnConfigure(EntityTypeBuilder<COMSchedule> builder)
+		{
+			base.OnConfigure(builder);
+			builder.Property(e => e.Title).HasColumnName("Title").IsRequired();
+			builder.Property(e => e.Cron).HasColumnName("Cron").IsRequired();
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Attain.Module.Communication.Storage.Entities;
+using Attain.Storage;
+using Attain.Storage.Contract;
+using Attain.Storage.Utils;
+
+namespace Attain.Module.Communication.Storage.Mappings
+{
+	[StorageExport(typeof(ICommunicationStorageMapping))]
+	public class COMScheduleToEventHistoryMapping : SharedLinkHistoryMapping<COMScheduleToEventHistory, int>
+	{
+		public COMScheduleToEventHistoryMapping() : base("COMScheduleToEvent_History")
+		{
+		}
+
+		protected override void OnConfigure(EntityTypeBuilder<COMScheduleToEventHistory> builder)
+		{
+			base.OnConfigure(builder);
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Attain.Module.Communication.Storage.Entities;
+using Attain.Storage;
+using Attain.Storage.Contract;
+using Attain.Storage.Utils;
+
+namespace Attain.Module.Communication.Storage.Mappings
+{
+	[StorageExport(typeof(ICommunicationStorageMapping))]
+	public class COMSettingAccountToRangeHistoryMapping : SharedHistoryMapping<COMSettingAccountToRangeHistory, int>
+	{
+		public COMSettingAccountToRangeHistoryMapping() : base("COMSettingAccountToRange_History")
+		{
+		}
+
+		protected override void OnConfigure(EntityTypeBuilder<COMSettingAccountToRangeHistory> builder)
+		{
+			base.OnConfigure(builder);
+			builder.Property(e => e.FavoriteId).HasColumnName("FavoriteId");
+			builder.Property(e => e.PointId).HasColumnName("PointId");
+			builder.Property(e => e.Level).HasColumnName("Level");
+			builder.Property(e => e.AccountSettingId).HasColumnName("AccountSettingId");
+		}
+	}
+}

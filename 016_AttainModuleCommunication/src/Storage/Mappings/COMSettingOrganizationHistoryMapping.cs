@@ -1,0 +1,31 @@
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Attain.Module.Communication.Storage.Entities;
+using Attain.Storage;
+using Attain.Storage.Contract;
+using Attain.Storage.Utils;
+
+namespace Attain.Module.Communication.Storage.Mappings
+{
+	[StorageExport(typeof(ICommunicationStorageMapping))]
+	public class COMSettingOrganizationHistoryMapping : SharedHistoryMapping<COMSettingOrganizationHistory, int>
+	{
+		public COMSettingOrganizationHistoryMapping() : base("COMSettingOrganization_History")
+		{
+		}
+
+		protected override void OnConfigure(EntityTypeBuilder<COMSettingOrganizationHistory> builder)
+		{
+			base.OnConfigure(builder);
+			builder.Property(e => e.RuleId).HasColumnName("RuleId");
+			builder.Property(e => e.OrgId).HasColumnName("OrgId");
+			builder.Property(e => e.Mute).HasColumnName("Mute");
+			builder.Property(e => e.TimeframeId).HasColumnName("TimeframeId");
+			builder.Property(e => e.ScheduleId).HasColumnName("ScheduleId");
+			builder.Property(e => e.ActionId).HasColumnName("ActionId");
+			builder.Property(e => e.Customizable).HasColumnName("Customizable");
+			builder.Property(e => e.Type).HasColumnName("Type");
+		}
+	}
+}

@@ -1,0 +1,3 @@
+namespace Attain.Api.Configuration.MemoryGuard
+{
+}

@@ -1,0 +1,6 @@
+namespace Attain.Module.Hub.Configuration;
+
+public interface IHubActionTargetExport
+{
+    string Target { get; }
+}

@@ -1,0 +1,35 @@
+using Attain.Storage.Contract;
+using Attain.Module.Scim.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Module.Scim.Storage.Mappings
+{
+    [Export(typeof(IScimStorageMapping))]
+    public class EXTScimUserHistoryMapping : HistoryMapping<EXTScimUserHistory>
+    {
+        public EXTScimUserHistoryMapping()
+            : base("EXTScimUser_History")
+        {
+        }
+
+    protected override void OnConfigureHistory(EntityTypeBuilder<EXTScimUserHistory> builder)
+    {
+       builder.Property(e => e.Identifier).HasColumnName("Identifier");
+       builder.Property(e => e.UserName).HasColumnName("UserName");
+       builder.Property(e => e.Active).HasColumnName("Active");
+       builder.Property(e => e.ExternalIdentifier).HasColumnName("ExternalIdentifier");
+       builder.Property(e => e.DisplayName).HasColumnName("DisplayName");
+       builder.Property(e => e.FormattedName).HasColumnName("FormattedName");
+       builder.Property(e => e.FamilyName).HasColumnName("FamilyName");
+       builder.Property(e => e.GivenName).HasColumnName("GivenName");
+       builder.Property(e => e.NamePrefix).HasColumnName("NamePrefix");
+       builder.Property(e => e.NameSuffix).HasColumnName("NameSuffix");
+       builder.Property(e => e.ElectronicMailAddresses).HasColumnName("ElectronicMailAddresses");
+       builder.Property(e => e.Department).HasColumnName("Department");
+       builder.Property(e => e.Manager).HasColumnName("Manager");
+    }
+
+    }
+}
