@@ -15,7 +15,7 @@ public static class AttainWebApplicationConfigurationExtensions
             builder.Configuration.Sources.Clear();
 
             // Add custom JSON configuration sources
-            var jsonConfigSource = new AttainKestrelJsonConfigurationSource(quiet: true)
+            var jsonConfigSource = new AttainKestrelJsonConfigurationSource(excludeKestrel: true)
             {
                 Path = "appsettings.json",
                 Optional = true,
@@ -23,7 +23,7 @@ public static class AttainWebApplicationConfigurationExtensions
             };
             builder.Configuration.Sources.Add(jsonConfigSource);
 
-            var jsonConfigSourceEnv = new AttainKestrelJsonConfigurationSource(quiet: true)
+            var jsonConfigSourceEnv = new AttainKestrelJsonConfigurationSource(excludeKestrel: true)
             {
                 Path = $"appsettings.{builder.Environment.EnvironmentName}.json",
                 Optional = true,
