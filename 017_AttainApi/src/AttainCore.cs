@@ -1,5 +1,7 @@
 using Attain.Api.Configuration;
+using Attain.Api.Configuration.MemoryGuard;
 using Attain.Contract;
+using Hangfire;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.HttpLogging;
 using Microsoft.AspNetCore.HttpOverrides;
@@ -87,7 +89,10 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         var settings = Builder.Configuration.GetSection("Attain").Get<AttainSettings>() ?? new AttainSettings();
         ConfigureServices(options, settings);
 
-        var app = Builder.Build();
+        WebApplication? app = null;
+        if (options.Apis) Builder.Services.AddAttainSwaggerGen(() => app!);
+
+        app = Builder.Build();
         ConfigurePipeline(app, options);
 
         await app.RunAsync();
@@ -133,7 +138,18 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
             services.AddHttpLogging(o => o.LoggingFields = HttpLoggingFields.RequestPropertiesAndHeaders | HttpLoggingFields.ResponsePropertiesAndHeaders | HttpLoggingFields.ResponseBody);
             services.AddSingleton<IHttpLoggingInterceptor>(new AttainHttpLoggingInterceptor(options));
         }
-        if (options.Apis) services.AddControllers();
+        if (options.Apis)
+        {
+            services.AddControllers();
+            services.AddAttainApiVersioning();
+        }
+        if (options.Hangfire)
+        {
+            services.AddHangfire(c => c.UseInMemoryStorage());
+            if (options.Workers) services.AddHangfireServer();
+        }
+        if (options.Hosted) services.AddAttainMemoryGuard(settings);
+        else services.AddSingleton<RequestActivityTracker>();
         if (options.Starters) services.AddHostedService<TMainService>();
     }
 
@@ -144,10 +160,19 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         if (options.Https) app.UseHttpsRedirection();
         if (options.Middlewares)
         {
+            app.UseMiddleware<AttainServerVariablesMiddleware>();
             app.UseMiddleware<AttainCorsMiddleware>();
         }
         if (options.RequestLocalization) app.UseRequestLocalization();
         app.UseRouting();
+        app.UseAttainRequestActivity();
+        if (options.Apis)
+        {
+            app.UseSwagger();
+            app.UseAttainSwaggerUI(() => app.Services);
+        }
+        if (options.Hangfire)
+            app.UseHangfireDashboard("/hangfire", new DashboardOptions { Authorization = new[] { new AttainDashboardAuthorizationFilter() } });
         if (options.Apis) app.MapControllers();
     }
 }
