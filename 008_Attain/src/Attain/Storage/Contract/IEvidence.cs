@@ -1,5 +1,9 @@
 namespace Attain.Storage.Contract
 {
+    public interface IEvidence : IEvidence<int>
+    {
+    }
+
     public interface IEvidence<TKey>
     {
         TKey Id { get; set; }

@@ -1,5 +1,9 @@
 namespace Attain.Storage.Contract;
 
+public interface ISaveSharedHistory : ISaveSharedHistory<Guid>
+{
+}
+
 /// <summary>
 /// Public identifier save provider, used to aid in versioning.
 /// </summary>

@@ -8,10 +8,19 @@ public class StorageExportAttribute : ExportAttribute
 {
     public StorageExportAttribute() : this(null)
     { }
-    public StorageExportAttribute(Type? contractType) : this(contractType, DependencyScope.Instance)
+    public StorageExportAttribute(Type? contractType) : this(contractType, DependencyScope.Singleton)
     { }
     public StorageExportAttribute(DependencyScope scope) : this(null, scope)
     { }
     public StorageExportAttribute(Type? contractType, DependencyScope scope) : base(contractType, scope)
+    { }
+}
+
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
+public class StorageExportAttribute<TContract> : StorageExportAttribute
+{
+    public StorageExportAttribute() : base(typeof(TContract))
+    { }
+    public StorageExportAttribute(DependencyScope scope) : base(typeof(TContract), scope)
     { }
 }

@@ -1,4 +1,3 @@
-using Attain.Contract.Rules.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System;
