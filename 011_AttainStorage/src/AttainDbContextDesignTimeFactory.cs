@@ -1,8 +1,6 @@
 #nullable enable
 
-using Attain.Accounts.Identities;
 using Attain.Contract;
-using Attain.Organizations;
 using Attain.Storage.Contract;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Design;

@@ -2,8 +2,6 @@
 using Attain.Contract;
 using Attain.Contract.Exceptions;
 using Attain.Contract.Models;
-using Attain.ObjectRelations;
-using Attain.ObjectRelations.Sort;
 using Attain.Storage.Contract;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -23,7 +21,7 @@ public static class AttainUtil
         var errors = new List<ExceptionModel>();
 
         if (ex is NotSupportedException || ex is AttainException)
-            errors.Add(ex.ToExceptionModel(sensitive: true));
+            errors.Add(ex.ToExceptionModel(noInternals: true));
 
         if (ex.InnerException is not null && ex.InnerException.InnerException is not null && ex.InnerException.InnerException.Message is not null)
         {

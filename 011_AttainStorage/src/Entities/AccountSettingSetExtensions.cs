@@ -78,7 +78,7 @@ public static class AccountSettingSetExtensions
   {
     if (internalRef == "general*show-inactive-ind")
     {
-      var hasSpec = ctx.Service.HasFeatureActually(Attain.Contract.Features.DisplayInactiveIndividuals, expAccId);
+      var hasSpec = ctx.Service.HasFeatureActually((int)Attain.Contract.Enums.FeatureType.InactiveIndividualsDefaultOn, expAccId);
       defaultValue = (hasSpec) ? "1" : "0";
     }
   }
@@ -87,8 +87,8 @@ public static class AccountSettingSetExtensions
   {
     if (internalRef == "general*show-inactive-ind")
     {
-      bool hasManageSpec = ctx.Service.HasFeatureActually(Attain.Contract.Features.ManageUser, expAccId);
-      bool hasInactiveSpec = hasManageSpec || ctx.Service.HasFeatureActually(Attain.Contract.Features.DisplayInactiveIndividuals, expAccId);
+      bool hasManageSpec = ctx.Service.HasFeatureActually((int)Attain.Contract.Enums.FeatureType.InactiveIndividualsDefaultOff, expAccId);
+      bool hasInactiveSpec = hasManageSpec || ctx.Service.HasFeatureActually((int)Attain.Contract.Enums.FeatureType.InactiveIndividualsDefaultOn, expAccId);
       // Either right keeps the account's value; with neither, the setting is forced to "0".
       if (!hasManageSpec && !hasInactiveSpec)
       {
@@ -128,7 +128,7 @@ public static class AccountSettingSetExtensions
     }
     else if (internalRef == "general*new-ui")
     {
-      var hasSpec = ctx.Service.HasFeatureActually(Attain.Contract.Features.NewUi, expAccId);
+      var hasSpec = ctx.Service.HasFeatureActually((int)Attain.Contract.Enums.FeatureType.NewLayoutSwitch, expAccId);
       if (!hasSpec)
       {
         setting = "0";

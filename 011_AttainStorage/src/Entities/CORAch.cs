@@ -1,3 +1,4 @@
+using Attain.Storage.Contract;
 using Attain.Contract.Enums;
 using System.ComponentModel.DataAnnotations.Schema;
 

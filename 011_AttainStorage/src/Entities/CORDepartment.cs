@@ -1,3 +1,5 @@
+using Attain.Storage.Contract;
+
 namespace Attain.Storage.Entities {
 	public class CORDepartment : VersionableWithHistory<CORDepartmentHistory> {
 		public override int Id { get; set; }

@@ -1,3 +1,4 @@
+using Attain.Storage.Contract;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Attain.Storage.Entities {

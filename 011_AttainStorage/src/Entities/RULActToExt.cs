@@ -1,4 +1,3 @@
-using Attain.Contract.Interfaces;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using Attain.Storage.Contract;

@@ -1,17 +1,16 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AccountAuthenticatorHistoryMapping : HistoryMapping<AccountAuthenticatorHistory>
+public class AccountAuthenticatorHistoryMapping : HistoryMapping<AccountAuthenticatorHistory>, IAttainStorageMapping
 {
     public AccountAuthenticatorHistoryMapping() : base("AccountAuthenticator_History") { }
     protected override void OnConfigureHistory(EntityTypeBuilder<AccountAuthenticatorHistory> builder)

@@ -1,16 +1,15 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AccountAuthenticatorMapping : VersionableMapping<AccountAuthenticator>
+public class AccountAuthenticatorMapping : VersionableMapping<AccountAuthenticator>, IAttainStorageMapping
 {
     public AccountAuthenticatorMapping() : base("AccountAuthenticator", e => e.Id) { }
     protected override void OnConfigureVersionable(EntityTypeBuilder<AccountAuthenticator> builder)

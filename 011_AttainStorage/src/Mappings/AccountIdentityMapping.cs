@@ -1,6 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -11,7 +9,7 @@ namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AccountIdentityMapping : VersionableMapping<AccountIdentity>
+public class AccountIdentityMapping : VersionableMapping<AccountIdentity>, IAttainStorageMapping
 {
     public AccountIdentityMapping() : base("AccountIdentity", e => e.Id) { }
     protected override void OnConfigureVersionable(EntityTypeBuilder<AccountIdentity> builder)

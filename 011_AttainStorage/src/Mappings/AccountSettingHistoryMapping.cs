@@ -1,17 +1,16 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AccountSettingHistoryMapping : HistoryMapping<AccountSettingHistory>
+public class AccountSettingHistoryMapping : HistoryMapping<AccountSettingHistory>, IAttainStorageMapping
 {
     public AccountSettingHistoryMapping() : base("AccountSetting_History") { }
     protected override void OnConfigureHistory(EntityTypeBuilder<AccountSettingHistory> builder)

@@ -1,17 +1,16 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AccountSettingMapping : VersionableMapping<AccountSetting>
+public class AccountSettingMapping : VersionableMapping<AccountSetting>, IAttainStorageMapping
 {
     public AccountSettingMapping() : base("AccountSetting", e => e.Id) { }
     protected override void OnConfigureVersionable(EntityTypeBuilder<AccountSetting> builder)

@@ -1,16 +1,15 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AchDeliverableHistoryMapping : HistoryMapping<AchDeliverableHistory>
+public class AchDeliverableHistoryMapping : HistoryMapping<AchDeliverableHistory>, IAttainStorageMapping
 {
     public AchDeliverableHistoryMapping() : base("AchDeliverable_History") { }
     protected override void OnConfigureHistory(EntityTypeBuilder<AchDeliverableHistory> builder)

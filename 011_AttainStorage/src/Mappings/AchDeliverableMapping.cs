@@ -1,16 +1,15 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AchDeliverableMapping : VersionableMapping<AchDeliverable>
+public class AchDeliverableMapping : VersionableMapping<AchDeliverable>, IAttainStorageMapping
 {
     protected override void OnConfigureVersionable(EntityTypeBuilder<AchDeliverable> builder)
     {

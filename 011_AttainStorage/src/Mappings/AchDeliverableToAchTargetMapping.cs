@@ -1,6 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Attain.Contract.Attributes;
-using Attain.Contract.Content;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
@@ -11,7 +9,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "<Pending>")]
-public class AchDeliverableToAchTargetMapping : VersionableMapping<AchDeliverableToAchTarget>
+public class AchDeliverableToAchTargetMapping : VersionableMapping<AchDeliverableToAchTarget>, IAttainStorageMapping
 {
     protected override void OnConfigureVersionable(EntityTypeBuilder<AchDeliverableToAchTarget> builder)
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchImageHistoryMapping : HistoryMapping<AchImageHistory>
+public class AchImageHistoryMapping : HistoryMapping<AchImageHistory>, IAttainStorageMapping
 {
     public AchImageHistoryMapping() : base("AchImage_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchImageMapping : VersionableMapping<AchImage>
+public class AchImageMapping : VersionableMapping<AchImage>, IAttainStorageMapping
 {
     public AchImageMapping()
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchIndicatorHistoryMapping : HistoryMapping<AchIndicatorHistory>
+public class AchIndicatorHistoryMapping : HistoryMapping<AchIndicatorHistory>, IAttainStorageMapping
 {
     public AchIndicatorHistoryMapping() : base("AchIndicator_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchIndicatorMapping : VersionableMapping<AchIndicator>
+public class AchIndicatorMapping : VersionableMapping<AchIndicator>, IAttainStorageMapping
 {
     public AchIndicatorMapping() : base("AchIndicator", x => x.Id)
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchIndicatorToNoteHistoryMapping : LinkHistoryMapping<AchIndicatorToNoteHistory>
+public class AchIndicatorToNoteHistoryMapping : LinkHistoryMapping<AchIndicatorToNoteHistory>, IAttainStorageMapping
 {
     public AchIndicatorToNoteHistoryMapping() : base("AchIndicatorToNote_History") { }
 

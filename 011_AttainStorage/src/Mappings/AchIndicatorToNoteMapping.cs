@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchIndicatorToNoteMapping : VersionableMapping<AchIndicatorToNote>
+public class AchIndicatorToNoteMapping : VersionableMapping<AchIndicatorToNote>, IAttainStorageMapping
 {
     public AchIndicatorToNoteMapping()
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchNetworkEdgeMapping : VersionableMapping<AchNetworkEdge>
+public class AchNetworkEdgeMapping : VersionableMapping<AchNetworkEdge>, IAttainStorageMapping
 {
     public AchNetworkEdgeMapping()
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchNetworkHistoryMapping : HistoryMapping<AchNetworkHistory>
+public class AchNetworkHistoryMapping : HistoryMapping<AchNetworkHistory>, IAttainStorageMapping
 {
     public AchNetworkHistoryMapping() : base("AchNetwork_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchNetworkMapping : VersionableMapping<AchNetwork>
+public class AchNetworkMapping : VersionableMapping<AchNetwork>, IAttainStorageMapping
 {
     public AchNetworkMapping()
     {

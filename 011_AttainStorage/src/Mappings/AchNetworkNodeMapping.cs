@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchNetworkNodeMapping : VersionableMapping<AchNetworkNode>
+public class AchNetworkNodeMapping : VersionableMapping<AchNetworkNode>, IAttainStorageMapping
 {
     public AchNetworkNodeMapping()
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchTargetHistoryMapping : HistoryMapping<AchTargetHistory>
+public class AchTargetHistoryMapping : HistoryMapping<AchTargetHistory>, IAttainStorageMapping
 {
     public AchTargetHistoryMapping() : base("AchTarget_History")
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class AchTargetMapping : VersionableMapping<AchTarget>
+public class AchTargetMapping : VersionableMapping<AchTarget>, IAttainStorageMapping
 {
     public AchTargetMapping()
     {

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class CORAccountHistoryMapping : HistoryMapping<CORAccountHistory>
+    public class CORAccountHistoryMapping : HistoryMapping<CORAccountHistory>, IAttainStorageMapping
     {
         public CORAccountHistoryMapping() : base("CORAccount_History") { }
 

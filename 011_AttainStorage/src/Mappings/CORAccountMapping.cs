@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class CORAccountMapping : VersionableMapping<CORAccount>
+    public class CORAccountMapping : VersionableMapping<CORAccount>, IAttainStorageMapping
     {
         public CORAccountMapping() : base(
             "CORAccount",

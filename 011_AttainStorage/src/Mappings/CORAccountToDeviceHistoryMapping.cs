@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToDeviceHistoryMapping : HistoryMapping<CORAccountToDeviceHistory>
+    public class CORAccountToDeviceHistoryMapping : HistoryMapping<CORAccountToDeviceHistory>, IAttainStorageMapping
     {
         public CORAccountToDeviceHistoryMapping() : base("CORAccountToDevice_History") { }
 

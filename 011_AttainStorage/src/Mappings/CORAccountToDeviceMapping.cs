@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToDeviceMapping : VersionableMapping<CORAccountToDevice>
+    public class CORAccountToDeviceMapping : VersionableMapping<CORAccountToDevice>, IAttainStorageMapping
     {
         public CORAccountToDeviceMapping() : base(
             "CORAccountToDevice",

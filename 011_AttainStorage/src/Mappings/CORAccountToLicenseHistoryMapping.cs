@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToLicenseHistoryMapping : HistoryMapping<CORAccountToLicenseHistory>
+    public class CORAccountToLicenseHistoryMapping : HistoryMapping<CORAccountToLicenseHistory>, IAttainStorageMapping
     {
         public CORAccountToLicenseHistoryMapping() : base("CORAccountToLicense_History") { }
 

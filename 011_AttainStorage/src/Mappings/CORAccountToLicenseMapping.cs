@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToLicenseMapping : VersionableMapping<CORAccountToLicense>
+    public class CORAccountToLicenseMapping : VersionableMapping<CORAccountToLicense>, IAttainStorageMapping
     {
         public CORAccountToLicenseMapping() : base(
             "CORAccountToLicense",

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToLicenseToFeatureHistoryMapping : HistoryMapping<CORAccountToLicenseToFeatureHistory>
+    public class CORAccountToLicenseToFeatureHistoryMapping : HistoryMapping<CORAccountToLicenseToFeatureHistory>, IAttainStorageMapping
     {
         public CORAccountToLicenseToFeatureHistoryMapping() : base("CORAccountToLicenseToFeature_History") { }
 

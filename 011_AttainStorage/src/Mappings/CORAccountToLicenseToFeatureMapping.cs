@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
-    public class CORAccountToLicenseToFeatureMapping : VersionableMapping<CORAccountToLicenseToFeature>
+    public class CORAccountToLicenseToFeatureMapping : VersionableMapping<CORAccountToLicenseToFeature>, IAttainStorageMapping
     {
         public CORAccountToLicenseToFeatureMapping() : base(
             "CORAccountToLicenseToFeature",

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class CORAccountToNotificationHistoryMapping : LinkHistoryMapping<CORAccountToNotificationHistory>
+    public class CORAccountToNotificationHistoryMapping : LinkHistoryMapping<CORAccountToNotificationHistory>, IAttainStorageMapping
     {
         public CORAccountToNotificationHistoryMapping() : base("CORAccountToNotification_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class CORAccountToNotificationMapping : VersionableMapping<CORAccountToNotification>
+    public class CORAccountToNotificationMapping : VersionableMapping<CORAccountToNotification>, IAttainStorageMapping
     {
         public CORAccountToNotificationMapping() { }
 

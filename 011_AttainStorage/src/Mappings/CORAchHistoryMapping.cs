@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchHistoryMapping : HistoryMapping<CORAchHistory>
+public class CORAchHistoryMapping : HistoryMapping<CORAchHistory>, IAttainStorageMapping
 {
    public CORAchHistoryMapping() : base("CORAch_History")
    {

@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("ReSharper", "UnusedMember.Global")]
-public class CORAchMapping : VersionableMapping<CORAch>
+public class CORAchMapping : VersionableMapping<CORAch>, IAttainStorageMapping
 {
    public CORAchMapping() : base()
    {

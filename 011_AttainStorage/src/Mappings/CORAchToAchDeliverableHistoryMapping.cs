@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToAchDeliverableHistoryMapping : LinkHistoryMapping<CORAchToAchDeliverableHistory>
+public class CORAchToAchDeliverableHistoryMapping : LinkHistoryMapping<CORAchToAchDeliverableHistory>, IAttainStorageMapping
 {
    public CORAchToAchDeliverableHistoryMapping() : base("CORAchToAchDeliverable_History")
    {

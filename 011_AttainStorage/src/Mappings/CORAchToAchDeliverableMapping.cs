@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("ReSharper", "UnusedMember.Global")]
-public class CORAchToAchDeliverableMapping : VersionableMapping<CORAchToAchDeliverable>
+public class CORAchToAchDeliverableMapping : VersionableMapping<CORAchToAchDeliverable>, IAttainStorageMapping
 {
    public CORAchToAchDeliverableMapping() : base()
    {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToAchHistoryMapping : LinkHistoryMapping<CORAchToAchHistory>
+public class CORAchToAchHistoryMapping : LinkHistoryMapping<CORAchToAchHistory>, IAttainStorageMapping
 {
    public CORAchToAchHistoryMapping() : base("CORAchToAch_History")
    {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToAchIndicatorHistoryMapping : LinkHistoryMapping<CORAchToAchIndicatorHistory>
+public class CORAchToAchIndicatorHistoryMapping : LinkHistoryMapping<CORAchToAchIndicatorHistory>, IAttainStorageMapping
 {
    public CORAchToAchIndicatorHistoryMapping() : base("CORAchToAchIndicator_History")
    {

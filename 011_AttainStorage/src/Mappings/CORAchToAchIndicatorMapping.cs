@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("ReSharper", "UnusedMember.Global")]
-public class CORAchToAchIndicatorMapping : VersionableMapping<CORAchToAchIndicator>
+public class CORAchToAchIndicatorMapping : VersionableMapping<CORAchToAchIndicator>, IAttainStorageMapping
 {
    public CORAchToAchIndicatorMapping() : base()
    {

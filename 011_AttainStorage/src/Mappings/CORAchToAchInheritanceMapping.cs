@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToAchInheritanceMapping : EntityMapping<CORAchToAchInheritance>
+public class CORAchToAchInheritanceMapping : EntityMapping<CORAchToAchInheritance>, IAttainStorageMapping
 {
    public CORAchToAchInheritanceMapping()
    : base("CORAchToAch_Inheritance", (x => x.Id)) {}   

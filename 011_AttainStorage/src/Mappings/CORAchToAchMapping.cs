@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("ReSharper", "UnusedMember.Global")]
-public class CORAchToAchMapping : VersionableMapping<CORAchToAch>
+public class CORAchToAchMapping : VersionableMapping<CORAchToAch>, IAttainStorageMapping
 {
    public CORAchToAchMapping() : base()
    {

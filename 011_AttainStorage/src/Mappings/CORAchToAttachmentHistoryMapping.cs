@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToAttachmentHistoryMapping : LinkHistoryMapping<CORAchToAttachmentHistory>
+public class CORAchToAttachmentHistoryMapping : LinkHistoryMapping<CORAchToAttachmentHistory>, IAttainStorageMapping
 {
    public CORAchToAttachmentHistoryMapping() : base("CORAchToAttachment_History")
    {

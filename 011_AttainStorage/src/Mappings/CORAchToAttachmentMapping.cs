@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 [SuppressMessage("ReSharper", "UnusedMember.Global")]
-public class CORAchToAttachmentMapping : VersionableMapping<CORAchToAttachment>
+public class CORAchToAttachmentMapping : VersionableMapping<CORAchToAttachment>, IAttainStorageMapping
 {
    public CORAchToAttachmentMapping() : base()
    {

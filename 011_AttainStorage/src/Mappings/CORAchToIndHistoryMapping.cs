@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToIndHistoryMapping : HistoryMapping<CORAchToIndHistory>
+public class CORAchToIndHistoryMapping : HistoryMapping<CORAchToIndHistory>, IAttainStorageMapping
 {
     public CORAchToIndHistoryMapping() : base("CORAchToInd_History") { }
 

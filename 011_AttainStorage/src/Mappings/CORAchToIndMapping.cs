@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToIndMapping : VersionableMapping<CORAchToInd>
+public class CORAchToIndMapping : VersionableMapping<CORAchToInd>, IAttainStorageMapping
 {
     public CORAchToIndMapping() { }
 

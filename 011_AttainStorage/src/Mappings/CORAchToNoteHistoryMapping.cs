@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToNoteHistoryMapping : LinkHistoryMapping<CORAchToNoteHistory>
+public class CORAchToNoteHistoryMapping : LinkHistoryMapping<CORAchToNoteHistory>, IAttainStorageMapping
 {
     public CORAchToNoteHistoryMapping() : base("CORAchToNote_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToNoteMapping : VersionableMapping<CORAchToNote>
+public class CORAchToNoteMapping : VersionableMapping<CORAchToNote>, IAttainStorageMapping
 {
     public CORAchToNoteMapping() { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToObjectHistoryMapping : LinkHistoryMapping<CORAchToObjectHistory>
+public class CORAchToObjectHistoryMapping : LinkHistoryMapping<CORAchToObjectHistory>, IAttainStorageMapping
 {
     public CORAchToObjectHistoryMapping() : base("CORAchToObject_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToObjectMapping : VersionableMapping<CORAchToObject>
+public class CORAchToObjectMapping : VersionableMapping<CORAchToObject>, IAttainStorageMapping
 {
     public CORAchToObjectMapping() { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToOrgHistoryMapping : HistoryMapping<CORAchToOrgHistory>
+public class CORAchToOrgHistoryMapping : HistoryMapping<CORAchToOrgHistory>, IAttainStorageMapping
 {
     public CORAchToOrgHistoryMapping() : base("CORAchToOrg_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToOrgMapping : VersionableMapping<CORAchToOrg>
+public class CORAchToOrgMapping : VersionableMapping<CORAchToOrg>, IAttainStorageMapping
 {
     public CORAchToOrgMapping() { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToSignalHistoryMapping : LinkHistoryMapping<CORAchToSignalHistory>
+public class CORAchToSignalHistoryMapping : LinkHistoryMapping<CORAchToSignalHistory>, IAttainStorageMapping
 {
     public CORAchToSignalHistoryMapping() : base("CORAchToSignal_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToSignalMapping : VersionableMapping<CORAchToSignal>
+public class CORAchToSignalMapping : VersionableMapping<CORAchToSignal>, IAttainStorageMapping
 {
     public CORAchToSignalMapping() { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToSuggestionHistoryMapping : LinkHistoryMapping<CORAchToSuggestionHistory>
+public class CORAchToSuggestionHistoryMapping : LinkHistoryMapping<CORAchToSuggestionHistory>, IAttainStorageMapping
 {
     public CORAchToSuggestionHistoryMapping() : base("CORAchToSuggestion_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAchToSuggestionMapping : VersionableMapping<CORAchToSuggestion>
+public class CORAchToSuggestionMapping : VersionableMapping<CORAchToSuggestion>, IAttainStorageMapping
 {
     public CORAchToSuggestionMapping() { }
 

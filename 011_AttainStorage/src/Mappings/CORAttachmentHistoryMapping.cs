@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAttachmentHistoryMapping : HistoryMapping<CORAttachmentHistory>
+public class CORAttachmentHistoryMapping : HistoryMapping<CORAttachmentHistory>, IAttainStorageMapping
 {
     public CORAttachmentHistoryMapping() : base("CORAttachment_History") { }
 

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class CORAttachmentMapping : VersionableMapping<CORAttachment>
+public class CORAttachmentMapping : VersionableMapping<CORAttachment>, IAttainStorageMapping
 {
     public CORAttachmentMapping() { }
 

@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 public class CORDepartmentHistoryMapping
-    : HistoryMapping<CORDepartmentHistory>
+    : HistoryMapping<CORDepartmentHistory>, IAttainStorageMapping
 {
     public CORDepartmentHistoryMapping() : base("CORDepartment_History") { }
 

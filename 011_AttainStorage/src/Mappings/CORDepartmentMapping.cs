@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 public class CORDepartmentMapping
-    : VersionableMapping<CORDepartment>
+    : VersionableMapping<CORDepartment>, IAttainStorageMapping
 {
     public CORDepartmentMapping() { }
 

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndHistoryMapping
-        : HistoryMapping<CORIndHistory>
+        : HistoryMapping<CORIndHistory>, IAttainStorageMapping
     {
         
         public CORIndHistoryMapping() : base("CORInd_History")

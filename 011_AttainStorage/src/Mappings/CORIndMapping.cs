@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndMapping
-        : VersionableMapping<CORInd>
+        : VersionableMapping<CORInd>, IAttainStorageMapping
     {
         
         public CORIndMapping() : base()

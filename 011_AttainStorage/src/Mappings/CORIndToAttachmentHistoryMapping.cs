@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToAttachmentHistoryMapping
-        : LinkHistoryMapping<CORIndToAttachmentHistory>
+        : LinkHistoryMapping<CORIndToAttachmentHistory>, IAttainStorageMapping
     {
         
         public CORIndToAttachmentHistoryMapping() : base("CORIndToAttachment_History")

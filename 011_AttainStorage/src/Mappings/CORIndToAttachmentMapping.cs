@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToAttachmentMapping
-        : VersionableMapping<CORIndToAttachment>
+        : VersionableMapping<CORIndToAttachment>, IAttainStorageMapping
     {
         
         public CORIndToAttachmentMapping() : base()

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
     public class CORIndToDepartmentHistoryMapping
-        : HistoryMapping<CORIndToDepartmentHistory>
+        : HistoryMapping<CORIndToDepartmentHistory>, IAttainStorageMapping
     {
         
         

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [Export(typeof(IAttainStorageMapping))]
     public class CORIndToDepartmentMapping
-        : VersionableMapping<CORIndToDepartment>
+        : VersionableMapping<CORIndToDepartment>, IAttainStorageMapping
     {
         
         public CORIndToDepartmentMapping() : base("CORIndToDepartment", e => e.Id)

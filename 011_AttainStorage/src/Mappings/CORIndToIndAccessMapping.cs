@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndAccessMapping
-        : VersionableMapping<CORIndToIndAccess>
+        : VersionableMapping<CORIndToIndAccess>, IAttainStorageMapping
     {
         
         public CORIndToIndAccessMapping() : base("CORIndToInd_Access", x => x.Id)

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndHistoryMapping
-        : LinkHistoryMapping<CORIndToIndHistory>
+        : LinkHistoryMapping<CORIndToIndHistory>, IAttainStorageMapping
     {
         
         public CORIndToIndHistoryMapping() : base("CORIndToInd_History")

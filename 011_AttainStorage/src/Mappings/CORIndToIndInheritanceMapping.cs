@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndInheritanceMapping
-        : EntityMapping<CORIndToIndInheritance>
+        : EntityMapping<CORIndToIndInheritance>, IAttainStorageMapping
     {
         
         public CORIndToIndInheritanceMapping() : base("CORIndToInd_Inheritance", x => x.Id)

@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndMapping
-        : VersionableMapping<CORIndToInd>
+        : VersionableMapping<CORIndToInd>, IAttainStorageMapping
     {
         
         public CORIndToIndMapping() : base()

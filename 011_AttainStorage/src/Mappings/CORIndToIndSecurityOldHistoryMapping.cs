@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndSecurityOldHistoryMapping
-        : HistoryMapping<CORIndToIndSecurityOldHistory>
+        : HistoryMapping<CORIndToIndSecurityOldHistory>, IAttainStorageMapping
     {
         
         public CORIndToIndSecurityOldHistoryMapping() : base("CORIndToInd_SecurityHistory_Old")

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToIndSecurityOldMapping
-        : VersionableMapping<CORIndToIndSecurityOld>
+        : VersionableMapping<CORIndToIndSecurityOld>, IAttainStorageMapping
     {
         
         public CORIndToIndSecurityOldMapping() : base("CORIndToInd_Security_Old")

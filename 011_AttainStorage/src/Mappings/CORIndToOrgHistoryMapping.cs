@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToOrgHistoryMapping
-        : LinkHistoryMapping<CORIndToOrgHistory>
+        : LinkHistoryMapping<CORIndToOrgHistory>, IAttainStorageMapping
     {
         public CORIndToOrgHistoryMapping() : base("CORIndToOrg_History")
         { 

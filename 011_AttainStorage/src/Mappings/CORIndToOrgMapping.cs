@@ -8,7 +8,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORIndToOrgMapping
-        : VersionableMapping<CORIndToOrg>
+        : VersionableMapping<CORIndToOrg>, IAttainStorageMapping
     {
         
         public CORIndToOrgMapping() : base("CORIndToOrg", e => e.Id)

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORNoteHistoryMapping
-        : HistoryMapping<CORNoteHistory>
+        : HistoryMapping<CORNoteHistory>, IAttainStorageMapping
     {
         
         public CORNoteHistoryMapping() : base("CORNote_History")

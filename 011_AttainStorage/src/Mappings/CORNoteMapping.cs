@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORNoteMapping
-        : VersionableMapping<CORNote>
+        : VersionableMapping<CORNote>, IAttainStorageMapping
     {
         
         public CORNoteMapping() : base()

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORNoteToAttachmentHistoryMapping
-        : LinkHistoryMapping<CORNoteToAttachmentHistory>
+        : LinkHistoryMapping<CORNoteToAttachmentHistory>, IAttainStorageMapping
     {
         
         public CORNoteToAttachmentHistoryMapping() : base("CORNoteToAttachment_History")

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
     public class CORNoteToAttachmentMapping
-        : VersionableMapping<CORNoteToAttachment>
+        : VersionableMapping<CORNoteToAttachment>, IAttainStorageMapping
     {
         
         public CORNoteToAttachmentMapping() : base()

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class EXTFieldNameMapping() : EntityMapping<EXTFieldName>(
 	"EXTFieldName",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
     protected override void OnConfigure(EntityTypeBuilder<EXTFieldName> builder)
     {

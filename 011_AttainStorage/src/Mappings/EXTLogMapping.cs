@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class EXTLogMapping() : EntityMapping<EXTLog>(
 	"EXTLog",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
     protected override void OnConfigure(EntityTypeBuilder<EXTLog> builder)
     {

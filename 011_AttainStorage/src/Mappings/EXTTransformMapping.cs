@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class EXTTransformMapping() : EntityMapping<EXTTransform>(
 	"EXTTransform",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
     protected override void OnConfigure(EntityTypeBuilder<EXTTransform> builder)
     {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class EXTUserToAccountHistoryMapping() : HistoryMapping<EXTUserToAccountHistory>("EXTUserToAccount_History")
+public class EXTUserToAccountHistoryMapping() : HistoryMapping<EXTUserToAccountHistory>("EXTUserToAccount_History"), IAttainStorageMapping
 {
 	protected override void OnConfigureHistory(EntityTypeBuilder<EXTUserToAccountHistory> builder)
 	{

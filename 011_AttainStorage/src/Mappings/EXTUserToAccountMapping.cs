@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class EXTUserToAccountMapping() : VersionableMapping<EXTUserToAccount>(
 	"EXTUserToAccount",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
 	protected override void OnConfigureVersionable(EntityTypeBuilder<EXTUserToAccount> builder)
 	{

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class ITGActionHistoryMapping() : HistoryMapping<ITGActionHistory>("ITGAction_History")
+public class ITGActionHistoryMapping() : HistoryMapping<ITGActionHistory>("ITGAction_History"), IAttainStorageMapping
 {
 	protected override void OnConfigureHistory(EntityTypeBuilder<ITGActionHistory> builder)
 	{

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class IndProxyHistoryMapping() : HistoryMapping<IndProxyHistory>("IndProxy_History")
+public class IndProxyHistoryMapping() : HistoryMapping<IndProxyHistory>("IndProxy_History"), IAttainStorageMapping
 {
     protected override void OnConfigureHistory(EntityTypeBuilder<IndProxyHistory> builder)
     {

@@ -10,7 +10,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class IndProxyMapping() : VersionableMapping<IndProxy>(
 	"IndProxy",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
 	protected override void OnConfigureVersionable(EntityTypeBuilder<IndProxy> builder)
 	{

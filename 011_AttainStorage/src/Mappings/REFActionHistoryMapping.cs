@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFActionHistoryMapping() : HistoryMapping<REFActionHistory>("REFAction_History")
+public class REFActionHistoryMapping() : HistoryMapping<REFActionHistory>("REFAction_History"), IAttainStorageMapping
 {
 	protected override void OnConfigureHistory(EntityTypeBuilder<REFActionHistory> builder)
 	{

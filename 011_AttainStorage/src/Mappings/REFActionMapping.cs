@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class REFActionMapping() : VersionableMapping<REFAction>(
 	"REFAction",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
 	protected override void OnConfigureVersionable(EntityTypeBuilder<REFAction> builder)
 	{

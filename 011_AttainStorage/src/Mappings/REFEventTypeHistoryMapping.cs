@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFEventTypeHistoryMapping() : HistoryMapping<REFEventTypeHistory>("REFEventType_History")
+public class REFEventTypeHistoryMapping() : HistoryMapping<REFEventTypeHistory>("REFEventType_History"), IAttainStorageMapping
 {
 	protected override void OnConfigureHistory(EntityTypeBuilder<REFEventTypeHistory> builder)
 	{

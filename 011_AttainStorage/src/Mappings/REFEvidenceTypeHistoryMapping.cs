@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFEvidenceTypeHistoryMapping() : HistoryMapping<REFEvidenceTypeHistory>("REFEvidenceType_History")
+public class REFEvidenceTypeHistoryMapping() : HistoryMapping<REFEvidenceTypeHistory>("REFEvidenceType_History"), IAttainStorageMapping
 {
 	protected override void OnConfigureHistory(EntityTypeBuilder<REFEvidenceTypeHistory> builder)
 	{

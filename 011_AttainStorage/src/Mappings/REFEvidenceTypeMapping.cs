@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 [StorageExport(typeof(IAttainStorageMapping))]
 public class REFEvidenceTypeMapping() : VersionableMapping<REFEvidenceType>(
 	"REFEvidenceType",
-	e => e.Id)
+	e => e.Id), IAttainStorageMapping
 {
 	protected override void OnConfigureVersionable(EntityTypeBuilder<REFEvidenceType> builder)
 	{

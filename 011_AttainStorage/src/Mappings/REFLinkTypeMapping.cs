@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFLinkTypeMapping : VersionableMapping<REFLinkType>
+public class REFLinkTypeMapping : VersionableMapping<REFLinkType>, IAttainStorageMapping
 {
     public REFLinkTypeMapping()
         : base(DbItems.REFLinkType, (e => e.Id))

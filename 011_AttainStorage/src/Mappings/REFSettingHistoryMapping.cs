@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSettingHistoryMapping : HistoryMapping<REFSettingHistory>
+public class REFSettingHistoryMapping : HistoryMapping<REFSettingHistory>, IAttainStorageMapping
 {
     public REFSettingHistoryMapping() : base(DbItems.REFSetting_History) { }
 

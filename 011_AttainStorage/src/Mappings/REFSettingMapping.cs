@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSettingMapping : VersionableMapping<REFSetting>
+public class REFSettingMapping : VersionableMapping<REFSetting>, IAttainStorageMapping
 {
     public REFSettingMapping()
         : base(DbItems.REFSetting, (e => e.Id))

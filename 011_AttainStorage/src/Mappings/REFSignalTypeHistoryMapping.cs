@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSignalTypeHistoryMapping : HistoryMapping<REFSignalTypeHistory>
+public class REFSignalTypeHistoryMapping : HistoryMapping<REFSignalTypeHistory>, IAttainStorageMapping
 {
     public REFSignalTypeHistoryMapping()
         : base(DbItems.REFSignalType_History) { }

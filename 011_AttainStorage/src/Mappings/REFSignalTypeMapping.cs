@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSignalTypeMapping : VersionableMapping<REFSignalType>
+public class REFSignalTypeMapping : VersionableMapping<REFSignalType>, IAttainStorageMapping
 {
     public REFSignalTypeMapping()
         : base(DbItems.REFSignalType, (e => e.Id))

@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSortHistoryMapping : HistoryMapping<REFSortHistory>
+public class REFSortHistoryMapping : HistoryMapping<REFSortHistory>, IAttainStorageMapping
 {
     public REFSortHistoryMapping() : base(DbItems.REFSort_History) { }
 

@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSortMapping : VersionableMapping<REFSort>
+public class REFSortMapping : VersionableMapping<REFSort>, IAttainStorageMapping
 {
     protected override void OnConfigureVersionable(EntityTypeBuilder<REFSort> builder)
     {

@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFStatusHistoryMapping : HistoryMapping<REFStatusHistory>
+public class REFStatusHistoryMapping : HistoryMapping<REFStatusHistory>, IAttainStorageMapping
 {
     public REFStatusHistoryMapping()
         : base(DbItems.REFStatus_History) { }

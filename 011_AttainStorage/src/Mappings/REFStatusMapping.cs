@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFStatusMapping : VersionableMapping<REFStatus>
+public class REFStatusMapping : VersionableMapping<REFStatus>, IAttainStorageMapping
 {
     public REFStatusMapping()
         : base(DbItems.REFStatus, (e => e.Id))

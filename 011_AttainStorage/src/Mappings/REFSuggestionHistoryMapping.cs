@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSuggestionHistoryMapping : HistoryMapping<REFSuggestionHistory>
+public class REFSuggestionHistoryMapping : HistoryMapping<REFSuggestionHistory>, IAttainStorageMapping
 {
     public REFSuggestionHistoryMapping() : base(DbItems.REFSuggestion_History) { }
 

@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSuggestionMapping : VersionableMapping<REFSuggestion>
+public class REFSuggestionMapping : VersionableMapping<REFSuggestion>, IAttainStorageMapping
 {
     protected override void OnConfigureVersionable(EntityTypeBuilder<REFSuggestion> builder)
     {

@@ -1,3 +1,8 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 public class REFSupportCategoryHistory : History
@@ -13,7 +18,7 @@ public class REFSupportCategoryHistory : History
 }
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSupportCategoryHistoryMapping: HistoryMapping<REFSupportCategoryHistory>
+public class REFSupportCategoryHistoryMapping: HistoryMapping<REFSupportCategoryHistory>, IAttainStorageMapping
 {
     public REFSupportCategoryHistoryMapping() : base(DbItems.REFSupportCategory_History) { }
 

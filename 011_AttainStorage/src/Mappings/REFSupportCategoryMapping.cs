@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFSupportCategoryMapping : VersionableMapping<REFSupportCategory>
+public class REFSupportCategoryMapping : VersionableMapping<REFSupportCategory>, IAttainStorageMapping
 {
     public REFSupportCategoryMapping() : base(DbItems.REFSupportCategory, (e => e.Id)) { }
 

@@ -1,7 +1,12 @@
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class REFTemplateHistoryMapping : HistoryMapping<REFTemplateHistory>
+public class REFTemplateHistoryMapping : HistoryMapping<REFTemplateHistory>, IAttainStorageMapping
 {
     public REFTemplateHistoryMapping() : base(DbItems.REFTemplate_History) { }
 

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToAccHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToAccHistoryMapping : HistoryMapping<RULActToAccHistory>
+public class RULActToAccHistoryMapping : HistoryMapping<RULActToAccHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToAccHistoryMapping"/> instance.

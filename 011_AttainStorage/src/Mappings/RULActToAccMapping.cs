@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToAcc"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToAccMapping : VersionableMapping<RULActToAcc>
+public class RULActToAccMapping : VersionableMapping<RULActToAcc>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToAccMapping"/> instance.

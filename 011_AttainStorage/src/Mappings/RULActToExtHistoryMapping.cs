@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToExtHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToExtHistoryMapping : HistoryMapping<RULActToExtHistory>
+public class RULActToExtHistoryMapping : HistoryMapping<RULActToExtHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToExtHistoryMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToExt"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToExtMapping : VersionableMapping<RULActToExt>
+public class RULActToExtMapping : VersionableMapping<RULActToExt>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToExtMapping"/> instance.

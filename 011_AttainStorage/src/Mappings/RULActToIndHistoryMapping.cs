@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToIndHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToIndHistoryMapping : HistoryMapping<RULActToIndHistory>
+public class RULActToIndHistoryMapping : HistoryMapping<RULActToIndHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToIndHistoryMapping"/> instance.

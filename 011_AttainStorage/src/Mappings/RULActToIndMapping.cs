@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToInd"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToIndMapping : VersionableMapping<RULActToInd>
+public class RULActToIndMapping : VersionableMapping<RULActToInd>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToIndMapping"/> instance.

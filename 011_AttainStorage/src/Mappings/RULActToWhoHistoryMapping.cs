@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToWhoHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToWhoHistoryMapping : HistoryMapping<RULActToWhoHistory>
+public class RULActToWhoHistoryMapping : HistoryMapping<RULActToWhoHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToWhoHistoryMapping"/> instance.

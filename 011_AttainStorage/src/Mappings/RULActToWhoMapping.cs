@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULActToWho"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULActToWhoMapping : VersionableMapping<RULActToWho>
+public class RULActToWhoMapping : VersionableMapping<RULActToWho>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULActToWhoMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULEvtToIndHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULEvtToIndHistoryMapping : HistoryMapping<RULEvtToIndHistory>
+public class RULEvtToIndHistoryMapping : HistoryMapping<RULEvtToIndHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULEvtToIndHistoryMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULEvtToInd"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULEvtToIndMapping : VersionableMapping<RULEvtToInd>
+public class RULEvtToIndMapping : VersionableMapping<RULEvtToInd>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULEvtToIndMapping"/> instance.

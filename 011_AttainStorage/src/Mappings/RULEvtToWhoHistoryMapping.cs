@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULEvtToWhoHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULEvtToWhoHistoryMapping : HistoryMapping<RULEvtToWhoHistory>
+public class RULEvtToWhoHistoryMapping : HistoryMapping<RULEvtToWhoHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULEvtToWhoHistoryMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="RULEvtToWho"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class RULEvtToWhoMapping : VersionableMapping<RULEvtToWho>
+public class RULEvtToWhoMapping : VersionableMapping<RULEvtToWho>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="RULEvtToWhoMapping"/> instance.

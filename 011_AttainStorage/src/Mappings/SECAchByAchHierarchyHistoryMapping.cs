@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByAchHierarchyHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByAchHierarchyHistoryMapping : HistoryMapping<SECAchByAchHierarchyHistory>
+public class SECAchByAchHierarchyHistoryMapping : HistoryMapping<SECAchByAchHierarchyHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByAchHierarchyHistoryMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByAchHierarchy"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByAchHierarchyMapping : VersionableMapping<SECAchByAchHierarchy>
+public class SECAchByAchHierarchyMapping : VersionableMapping<SECAchByAchHierarchy>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByAchHierarchyMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByIndHierarchyHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByIndHierarchyHistoryMapping : HistoryMapping<SECAchByIndHierarchyHistory>
+public class SECAchByIndHierarchyHistoryMapping : HistoryMapping<SECAchByIndHierarchyHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByIndHierarchyHistoryMapping"/> instance.

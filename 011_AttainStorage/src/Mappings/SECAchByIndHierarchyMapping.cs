@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByIndHierarchy"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByIndHierarchyMapping : VersionableMapping<SECAchByIndHierarchy>
+public class SECAchByIndHierarchyMapping : VersionableMapping<SECAchByIndHierarchy>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByIndHierarchyMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByTypeHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByTypeHistoryMapping : HistoryMapping<SECAchByTypeHistory>
+public class SECAchByTypeHistoryMapping : HistoryMapping<SECAchByTypeHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByTypeHistoryMapping"/> instance.

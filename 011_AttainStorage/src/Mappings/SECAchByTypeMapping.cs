@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECAchByType"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECAchByTypeMapping : VersionableMapping<SECAchByType>
+public class SECAchByTypeMapping : VersionableMapping<SECAchByType>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECAchByTypeMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECPermissionLevel"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECPermissionLevelMapping : VersionableMapping<SECPermissionLevel>
+public class SECPermissionLevelMapping : VersionableMapping<SECPermissionLevel>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECPermissionLevelMapping"/> instance.

@@ -10,7 +10,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECPermissionLevelToPermission"/> mapping configuration.
 /// </summary>
 [Export(typeof(IAttainStorageMapping))]
-public class SECPermissionLevelToPermissionMapping : VersionableMapping<SECPermissionLevelToPermission>
+public class SECPermissionLevelToPermissionMapping : VersionableMapping<SECPermissionLevelToPermission>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECPermissionLevelToPermissionMapping"/> instance.

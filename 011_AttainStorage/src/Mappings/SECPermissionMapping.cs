@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECPermission"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECPermissionMapping : VersionableMapping<SECPermission>
+public class SECPermissionMapping : VersionableMapping<SECPermission>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECPermissionMapping"/> instance.

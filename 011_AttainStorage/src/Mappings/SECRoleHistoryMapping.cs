@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECRoleHistory"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECRoleHistoryMapping : HistoryMapping<SECRoleHistory>
+public class SECRoleHistoryMapping : HistoryMapping<SECRoleHistory>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECRoleHistoryMapping"/> instance.

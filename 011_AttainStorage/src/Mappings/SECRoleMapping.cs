@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECRole"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECRoleMapping : VersionableMapping<SECRole>
+public class SECRoleMapping : VersionableMapping<SECRole>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECRoleMapping"/> instance.

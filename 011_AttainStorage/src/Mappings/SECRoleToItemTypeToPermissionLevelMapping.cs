@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECRoleToItemTypeToPermissionLevel"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECRoleToItemTypeToPermissionLevelMapping : VersionableMapping<SECRoleToItemTypeToPermissionLevel>
+public class SECRoleToItemTypeToPermissionLevelMapping : VersionableMapping<SECRoleToItemTypeToPermissionLevel>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECRoleToItemTypeToPermissionLevelMapping"/> instance.

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings;
 /// <see cref="SECSubject"/> mapping configuration.
 /// </summary>
 [StorageExport<IAttainStorageMapping>]
-public class SECSubjectMapping : VersionableMapping<SECSubject>
+public class SECSubjectMapping : VersionableMapping<SECSubject>, IAttainStorageMapping
 {
     /// <summary>
     /// Constructs a new <see cref="SECSubjectMapping"/> instance.

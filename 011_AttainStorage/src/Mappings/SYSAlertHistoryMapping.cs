@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// History version: SYSAlert - Entity mapping configuration for alert occurrences (deduplication key + count)
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSAlertHistoryMapping() : HistoryMapping<SYSAlertHistory>("SYSAlert_History")
+    public class SYSAlertHistoryMapping() : HistoryMapping<SYSAlertHistory>("SYSAlert_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSAlertHistory> builder)
         {

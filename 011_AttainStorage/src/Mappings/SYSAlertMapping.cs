@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for alert occurrences (deduplication key + count)
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSAlertMapping : VersionableMapping<SYSAlert>
+    public class SYSAlertMapping : VersionableMapping<SYSAlert>, IAttainStorageMapping
     {
         public SYSAlertMapping() : base("SYSAlert", e => e.Id) { }
 

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for actions to be performed when an event occurs
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSCompletedActionMapping : EntityMapping<SYSCompletedAction>
+    public class SYSCompletedActionMapping : EntityMapping<SYSCompletedAction>, IAttainStorageMapping
     {
         public SYSCompletedActionMapping() : base("SYSCompletedAction", e => e.Id) { }
 

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// History version: SYSDevice - Entity mapping configuration for trusted devices
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSDeviceHistoryMapping() : HistoryMapping<SYSDeviceHistory>("SYSDevice_History")
+    public class SYSDeviceHistoryMapping() : HistoryMapping<SYSDeviceHistory>("SYSDevice_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSDeviceHistory> builder)
         {

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for trusted devices
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSDeviceMapping : VersionableMapping<SYSDevice>
+    public class SYSDeviceMapping : VersionableMapping<SYSDevice>, IAttainStorageMapping
     {
         protected override void OnConfigureVersionable(EntityTypeBuilder<SYSDevice> builder)
         {

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for system events that occurred (IDs are linked)
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSEventMapping : EntityMapping<SYSEvent>
+    public class SYSEventMapping : EntityMapping<SYSEvent>, IAttainStorageMapping
     {
         public SYSEventMapping() : base("SYSEvent", e => e.Id) { }
 

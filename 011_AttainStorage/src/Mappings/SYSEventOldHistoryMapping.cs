@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// History version: SYSEventOld - Entity mapping configuration for SYSEventOld records
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSEventOldHistoryMapping() : HistoryMapping<SYSEventOldHistory>("SYSEventOld_History")
+    public class SYSEventOldHistoryMapping() : HistoryMapping<SYSEventOldHistory>("SYSEventOld_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSEventOldHistory> builder)
         {

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for SYSEventOld records
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSEventOldMapping : VersionableMapping<SYSEventOld>
+    public class SYSEventOldMapping : VersionableMapping<SYSEventOld>, IAttainStorageMapping
     {
         protected override void OnConfigureVersionable(EntityTypeBuilder<SYSEventOld> builder)
         {

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// History version: SYSEventToRule - Entity mapping configuration for mapping events to assigned rules to run on
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSEventToRuleHistoryMapping() : HistoryMapping<SYSEventToRuleHistory>("SYSEventToRule_History")
+    public class SYSEventToRuleHistoryMapping() : HistoryMapping<SYSEventToRuleHistory>("SYSEventToRule_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSEventToRuleHistory> builder)
         {

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for mapping events to assigned rules to run on (log data here when reviewing results of events / handling of rule)
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSEventToRuleMapping : VersionableMapping<SYSEventToRule>
+    public class SYSEventToRuleMapping : VersionableMapping<SYSEventToRule>, IAttainStorageMapping
     {
         public SYSEventToRuleMapping() : base("SYSEventToRule", e => e.Id) { }
 

@@ -10,7 +10,7 @@ namespace Attain.Storage.Mappings
     /// History version: SYSHelp - Entity mapping configuration for documentation records to help users
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSHelpHistoryMapping() : HistoryMapping<SYSHelpHistory>("SYSHelp_History")
+    public class SYSHelpHistoryMapping() : HistoryMapping<SYSHelpHistory>("SYSHelp_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSHelpHistory> builder)
         {

@@ -10,7 +10,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for documentation records to help users
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSHelpMapping : VersionableMapping<SYSHelp>
+    public class SYSHelpMapping : VersionableMapping<SYSHelp>, IAttainStorageMapping
     {
         protected override void OnConfigureVersionable(EntityTypeBuilder<SYSHelp> builder)
         {

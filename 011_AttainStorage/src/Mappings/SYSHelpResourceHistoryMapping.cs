@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSHelpResourceHistoryMapping() : HistoryMapping<SYSHelpResourceHistory>("SYSHelpResource_History")
+    public class SYSHelpResourceHistoryMapping() : HistoryMapping<SYSHelpResourceHistory>("SYSHelpResource_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SYSHelpResourceHistory> builder)
         {

@@ -1,6 +1,7 @@
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 

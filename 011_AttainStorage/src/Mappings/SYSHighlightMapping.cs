@@ -1,13 +1,14 @@
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 public class SYSHighlightMapping : VersionableMapping<SYSHighlight>, IAttainStorageMapping
 {
-    public SYSHighlightMapping() : base(tableName: "SYSHighlight", primaryKey: e => e.Id, ignoreListProperties: [])
+    public SYSHighlightMapping() : base(tableName: "SYSHighlight", keyExpression: e => e.Id)
     {
     }
 

@@ -1,13 +1,14 @@
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 public class SYSJobMapping : VersionableMapping<SYSJob>, IAttainStorageMapping
 {
-    public SYSJobMapping() : base(tableName: "SYSJob", primaryKey: e => e.Id, ignoreListProperties: [])
+    public SYSJobMapping() : base(tableName: "SYSJob", keyExpression: e => e.Id)
     {
     }
 

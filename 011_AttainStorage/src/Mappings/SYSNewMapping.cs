@@ -1,13 +1,14 @@
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 public class SYSNewMapping : VersionableMapping<SYSNew>, IAttainStorageMapping
 {
-    public SYSNewMapping() : base(tableName: "SYSNew", primaryKey: e => e.Id, ignoreListProperties: [])
+    public SYSNewMapping() : base(tableName: "SYSNew", keyExpression: e => e.Id)
     {
     }
 

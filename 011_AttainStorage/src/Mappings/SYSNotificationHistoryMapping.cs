@@ -2,6 +2,7 @@ using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 

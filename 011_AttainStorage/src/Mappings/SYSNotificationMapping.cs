@@ -2,13 +2,14 @@ using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [Export(typeof(IAttainStorageMapping))]
 public class SYSNotificationMapping : VersionableMapping<SYSNotification>, IAttainStorageMapping
 {
-    public SYSNotificationMapping() : base(tableName: "SYSNotification", primaryKey: e => e.Id, ignoreListProperties: [])
+    public SYSNotificationMapping() : base(tableName: "SYSNotification", keyExpression: e => e.Id)
     {
     }
 

@@ -1,13 +1,14 @@
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
 public class SYSPasswordResetMapping : VersionableMapping<SYSPasswordReset>, IAttainStorageMapping
 {
-    public SYSPasswordResetMapping() : base(tableName: "SYSPasswordReset", primaryKey: e => e.Id, ignoreListProperties: [])
+    public SYSPasswordResetMapping() : base(tableName: "SYSPasswordReset", keyExpression: e => e.Id)
     {
     }
 

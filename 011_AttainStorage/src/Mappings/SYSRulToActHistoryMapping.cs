@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 namespace Attain.Storage.Mappings
 {
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SYSRulToActHistoryMapping : HistoryMapping<SYSRulToActHistory>
+    public class SYSRulToActHistoryMapping : HistoryMapping<SYSRulToActHistory>, IAttainStorageMapping
     {
         public SYSRulToActHistoryMapping() : base("SYSRulToAct_History")
         {

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class SYSRulToActMapping : VersionableMapping<SYSRulToAct>
+public class SYSRulToActMapping : VersionableMapping<SYSRulToAct>, IAttainStorageMapping
 {
     public SYSRulToActMapping()
         : base("SYSRulToAct", e => e.Id)

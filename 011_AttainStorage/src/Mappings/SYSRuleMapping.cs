@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 namespace Attain.Storage.Mappings;
 
 [StorageExport(typeof(IAttainStorageMapping))]
-public class SYSRuleMapping : VersionableMapping<SYSRule>
+public class SYSRuleMapping : VersionableMapping<SYSRule>, IAttainStorageMapping
 {
     public SYSRuleMapping()
         : base("SYSRule", e => e.Id)

@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// History version: SignalEvidence - Entity mapping configuration for Evidence records supporting Signals
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SignalEvidenceHistoryMapping() : HistoryMapping<SignalEvidenceHistory>("SignalEvidence_History")
+    public class SignalEvidenceHistoryMapping() : HistoryMapping<SignalEvidenceHistory>("SignalEvidence_History"), IAttainStorageMapping
     {
         protected override void OnConfigureHistory(EntityTypeBuilder<SignalEvidenceHistory> builder)
         {

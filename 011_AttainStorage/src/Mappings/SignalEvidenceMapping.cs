@@ -9,7 +9,7 @@ namespace Attain.Storage.Mappings
     /// Entity mapping configuration for Evidence records supporting Signals
     /// </summary>
     [StorageExport(typeof(IAttainStorageMapping))]
-    public class SignalEvidenceMapping : VersionableMapping<SignalEvidence>
+    public class SignalEvidenceMapping : VersionableMapping<SignalEvidence>, IAttainStorageMapping
     {
         protected override void OnConfigureVersionable(EntityTypeBuilder<SignalEvidence> builder)
         {

@@ -1,9 +1,6 @@
 #nullable enable
 
 using Attain.Contract;
-using Attain.Organizations;
-using Attain.References;
-using Attain.Statuses;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,7 +1,6 @@
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Storage.Seed.Query;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.Linq;

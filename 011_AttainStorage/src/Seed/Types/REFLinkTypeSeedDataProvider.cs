@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Attain.Contract.BaseModels.LayoutModels;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;

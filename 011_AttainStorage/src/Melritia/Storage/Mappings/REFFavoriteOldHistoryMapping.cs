@@ -1,15 +1,15 @@
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace Melritia.Storage.Mappings
+namespace Attain.Storage.Mappings
 {
-    [Export(typeof(IMelritiaStorageMapping))]
-    public class REFFavoriteOldHistoryMapping : HistoryMapping<REFFavoriteOldHistory>
+    [Export(typeof(IAttainStorageMapping))]
+    public class REFFavoriteOldHistoryMapping : HistoryMapping<REFFavoriteOldHistory>, IAttainStorageMapping
     {
         public REFFavoriteOldHistoryMapping() : base("REFFavorite_History_Old") 
         { 

@@ -1,15 +1,15 @@
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace Melritia.Storage.Mappings
+namespace Attain.Storage.Mappings
 {
-    [Export(typeof(IMelritiaStorageMapping))]
-    public class REFFeatureMapping : VersionableMapping<REFFeature>
+    [Export(typeof(IAttainStorageMapping))]
+    public class REFFeatureMapping : VersionableMapping<REFFeature>, IAttainStorageMapping
     {
         public REFFeatureMapping() : base("REFFeature", e => e.Id)
         { 

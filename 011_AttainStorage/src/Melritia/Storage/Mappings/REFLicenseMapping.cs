@@ -1,14 +1,14 @@
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
 using System.ComponentModel.DataAnnotations;
 
-namespace Melritia.Storage.Mappings
+namespace Attain.Storage.Mappings
 {
-    [Microsoft.Extensions.DependencyInjection.Export(typeof(IMelritiaStorageMapping))]
-    public class REFLicenseMapping : VersionableMapping<REFLicense>
+    [Microsoft.Extensions.DependencyInjection.Export(typeof(IAttainStorageMapping))]
+    public class REFLicenseMapping : VersionableMapping<REFLicense>, IAttainStorageMapping
     {
         public REFLicenseMapping() : base("REFLicense", e => e.Id)
         {

@@ -1,14 +1,14 @@
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
 using System.ComponentModel.DataAnnotations;
 
-namespace Melritia.Storage.Mappings
+namespace Attain.Storage.Mappings
 {
-    [Export(typeof(IMelritiaStorageMapping))]
-    public class REFLicenseToFeatureMapping : VersionableMapping<REFLicenseToFeature>
+    [Export(typeof(IAttainStorageMapping))]
+    public class REFLicenseToFeatureMapping : VersionableMapping<REFLicenseToFeature>, IAttainStorageMapping
     {
         public REFLicenseToFeatureMapping() : base("REFLicenseToFeature", e => e.Id)
         { 

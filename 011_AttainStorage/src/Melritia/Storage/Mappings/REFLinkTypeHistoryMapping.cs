@@ -1,13 +1,13 @@
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations;
 
-namespace Melritia.Storage.Mappings
+namespace Attain.Storage.Mappings
 {
-    [StorageExport(typeof(IMelritiaStorageMapping))]
-    public class REFLinkTypeHistoryMapping : HistoryMapping<REFLinkTypeHistory>
+    [StorageExport(typeof(IAttainStorageMapping))]
+    public class REFLinkTypeHistoryMapping : HistoryMapping<REFLinkTypeHistory>, IAttainStorageMapping
     {
         public REFLinkTypeHistoryMapping() : base("REFLinkType_History") 
         { 
