@@ -21,8 +21,8 @@ public class CORWorkspaceSeedDataProvider : SeedDataProviderBase<CORWorkspace>
     {
         var result = new List<SeedItem<CORWorkspace>>();
 
-        result.New(new CORWorkspace { Title = "Production", Active = true, Production = true, Type = WorkspaceType.Primary });
-        result.New(new CORWorkspace { Title = "Draft", Active = true, Production = false, Type = WorkspaceType.Backup });
+        result.New(new CORWorkspace { Title = "Production", Active = true, Production = true, Type = WorkspaceType.Production });
+        result.New(new CORWorkspace { Title = "Draft", Active = true, Production = false, Type = WorkspaceType.Draft });
 
         return result;
     }

@@ -22,7 +22,7 @@ namespace Attain.Storage.Seed
             {
                 InternalRef = "send-email",
                 Title = "Send Email Achievement Updated",
-                Category = ActionCategory.Notification,
+                Category = ActionCategory.Communication,
                 Active = true,
             })
             .Update("send-email",
@@ -32,7 +32,7 @@ namespace Attain.Storage.Seed
             {
                 InternalRef = "push-notification",
                 Title = "Push Notification Achievement Updated",
-                Category = ActionCategory.Notification,
+                Category = ActionCategory.Communication,
                 Active = true,
             })
             .Update("push-notification",
@@ -42,7 +42,7 @@ namespace Attain.Storage.Seed
             {
                 InternalRef = "generate-alert",
                 Title = "Generate Alert Achievement Updated",
-                Category = ActionCategory.Notification,
+                Category = ActionCategory.Communication,
                 Active = true,
             })
             .Update("generate-alert",
@@ -52,14 +52,14 @@ namespace Attain.Storage.Seed
             {
                 InternalRef = "show-banner",
                 Title = "Show Banner",
-                Category = ActionCategory.Notification,
+                Category = ActionCategory.Communication,
                 Active = true,
             })
             .New(new REFAction
             {
                 InternalRef = "show-popup",
                 Title = "Show Popup",
-                Category = ActionCategory.Notification,
+                Category = ActionCategory.Communication,
                 Active = true,
             })
             ;

@@ -27,7 +27,7 @@ namespace Attain.Storage.Seed
                 PreviewActive = true,
                 PreviewDefault = true
             });
-            var iie = iid.New(iid.Update("achMyAch", x => { x.Order = 100; x.Label = "My Achievements"; }), new REFFavoriteOld
+            var iie = iid.Update("achMyAch", x => { x.Order = 100; x.Label = "My Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 17,
                 Section = "Achievements",
@@ -37,7 +37,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iif = iie.New(iie.Update("achMyActive", x => { x.Order = 200; x.Label = "My Open Achievements"; }), new REFFavoriteOld
+            var iif = iie.Update("achMyActive", x => { x.Order = 200; x.Label = "My Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 15,
                 Section = "Achievements",
@@ -47,7 +47,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iig = iif.New(iif.Update("achMyCritical", x => { x.Order = 300; x.Label = "My Critical Achievements"; }), new REFFavoriteOld
+            var iig = iif.Update("achMyCritical", x => { x.Order = 300; x.Label = "My Critical Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 16,
                 Section = "Achievements",
@@ -57,7 +57,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iih = iig.New(iig.Update("achMyWarning", x => { x.Order = 400; x.Label = "My Warning Achievements"; }), new REFFavoriteOld
+            var iih = iig.Update("achMyWarning", x => { x.Order = 400; x.Label = "My Warning Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 20,
                 Section = "Achievements",
@@ -67,7 +67,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iii = iih.New(iih.Update("achMyAchThisFY", x => { x.Order = 500; x.Label = "My Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iii = iih.Update("achMyAchThisFY", x => { x.Order = 500; x.Label = "My Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 30,
                 Section = "Achievements",
@@ -77,7 +77,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iij = iii.New(iii.Update("achMyAchLastFY", x => { x.Order = 600; x.Label = "My Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iij = iii.Update("achMyAchLastFY", x => { x.Order = 600; x.Label = "My Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 40,
                 Section = "Achievements",
@@ -87,7 +87,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iik = iij.New(iij.Update("achMyAchNextFY", x => { x.Order = 700; x.Label = "My Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iik = iij.Update("achMyAchNextFY", x => { x.Order = 700; x.Label = "My Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 750,
                 Section = "Achievements",
@@ -97,7 +97,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iil = iik.New(iik.Update("achMyOverdue", x => { x.Order = 800; x.Label = "My Achievements: Overdue"; }), new REFFavoriteOld
+            var iil = iik.Update("achMyOverdue", x => { x.Order = 800; x.Label = "My Achievements: Overdue"; }).New(new REFFavoriteOld
             {
                 Order = 760,
                 Section = "Achievements",
@@ -107,7 +107,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iim = iil.New(iil.Update("achMyActiveOverdue", x => { x.Label = "My Achievements: Overdue Indicators"; }), new REFFavoriteOld
+            var iim = iil.Update("achMyActiveOverdue", x => { x.Label = "My Achievements: Overdue Indicators"; }).New(new REFFavoriteOld
             {
                 Order = 780,
                 Section = "Achievements",
@@ -128,7 +128,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iio = iin.New(iin.Update("achMyManagers", x => { x.Order = 900; x.Label = "My Manager's Achievements"; }), new REFFavoriteOld
+            var iio = iin.Update("achMyManagers", x => { x.Order = 900; x.Label = "My Manager's Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 950,
                 Section = "Achievements",
@@ -139,7 +139,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iip = iio.New(iio.Update("achMyManagersAct", x => { x.Title = "My Manager's Active Achievements"; x.Label = "My Manager's Open Achievements"; }), new REFFavoriteOld
+            var iip = iio.Update("achMyManagersAct", x => { x.Title = "My Manager's Active Achievements"; x.Label = "My Manager's Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 970,
                 Section = "Achievements",
@@ -169,7 +169,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iis = iir.New(iir.Update("achMyManagersThisFY", x => { x.Order = 1000; x.Label = "My Manager's Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iis = iir.Update("achMyManagersThisFY", x => { x.Order = 1000; x.Label = "My Manager's Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 70,
                 Section = "Achievements",
@@ -179,7 +179,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iit = iis.New(iis.Update("achMyManagersLastFY", x => { x.Order = 1100; x.Label = "My Manager's Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iit = iis.Update("achMyManagersLastFY", x => { x.Order = 1100; x.Label = "My Manager's Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 80,
                 Section = "Achievements",
@@ -189,7 +189,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iiu = iit.New(iit.Update("achMyManagersNextFY", x => { x.Order = 1200; x.Label = "My Manager's Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iiu = iit.Update("achMyManagersNextFY", x => { x.Order = 1200; x.Label = "My Manager's Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 1250,
                 Section = "Achievements",
@@ -220,7 +220,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iix = iiw.New(iiw.Update("achMyDirRep", x => { x.Order = 1300; x.Label = "My Direct Report's Achievements"; }), new REFFavoriteOld
+            var iix = iiw.Update("achMyDirRep", x => { x.Order = 1300; x.Label = "My Direct Report's Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 1325,
                 Section = "Achievements",
@@ -231,7 +231,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iiy = iix.New(iix.Update("achMyDirRepActive", x => { x.Title = "My Direct Report's Active Achievements"; x.Label = "My Direct Report's Open Achievements"; }), new REFFavoriteOld
+            var iiy = iix.Update("achMyDirRepActive", x => { x.Title = "My Direct Report's Active Achievements"; x.Label = "My Direct Report's Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 95,
                 Section = "Achievements",
@@ -241,7 +241,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iiz = iiy.New(iiy.Update("achPendingApprovals", x => { x.Order = 1400; x.Label = "My Direct Report's Achievements: Pending Approval"; }), new REFFavoriteOld
+            var iiz = iiy.Update("achPendingApprovals", x => { x.Order = 1400; x.Label = "My Direct Report's Achievements: Pending Approval"; }).New(new REFFavoriteOld
             {
                 Order = 96,
                 Section = "Achievements",
@@ -251,7 +251,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iija = iiz.New(iiz.Update("achMyDirRepCritical", x => { x.Order = 1500; x.Label = "My Direct Report's Critical Achievements"; }), new REFFavoriteOld
+            var iija = iiz.Update("achMyDirRepCritical", x => { x.Order = 1500; x.Label = "My Direct Report's Critical Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 97,
                 Section = "Achievements",
@@ -261,7 +261,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijb = iija.New(iija.Update("achMyDirRepWarning", x => { x.Order = 1600; x.Label = "My Direct Report's Warning Achievements"; }), new REFFavoriteOld
+            var iijb = iija.Update("achMyDirRepWarning", x => { x.Order = 1600; x.Label = "My Direct Report's Warning Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 100,
                 Section = "Achievements",
@@ -271,7 +271,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijc = iijb.New(iijb.Update("achMyDirRepThisFY", x => { x.Order = 1700; x.Label = "My Direct Report's Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iijc = iijb.Update("achMyDirRepThisFY", x => { x.Order = 1700; x.Label = "My Direct Report's Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 95,
                 Section = "Achievements",
@@ -281,7 +281,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijd = iijc.New(iijc.Update("achPendingApprovalsThisFY", x => { x.Order = 1800; x.Label = "My Direct Report's Achievements This Fiscal Year: Pending Approval"; }), new REFFavoriteOld
+            var iijd = iijc.Update("achPendingApprovalsThisFY", x => { x.Order = 1800; x.Label = "My Direct Report's Achievements This Fiscal Year: Pending Approval"; }).New(new REFFavoriteOld
             {
                 Order = 110,
                 Section = "Achievements",
@@ -291,7 +291,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iije = iijd.New(iijd.Update("achMyDirRepLastFY", x => { x.Order = 1900; x.Label = "My Direct Report's Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iije = iijd.Update("achMyDirRepLastFY", x => { x.Order = 1900; x.Label = "My Direct Report's Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 120,
                 Section = "Achievements",
@@ -301,7 +301,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijf = iije.New(iije.Update("achMyDirRepNextFY", x => { x.Order = 2000; x.Label = "My Direct Report's Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iijf = iije.Update("achMyDirRepNextFY", x => { x.Order = 2000; x.Label = "My Direct Report's Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 2020,
                 Section = "Achievements",
@@ -331,7 +331,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iiji = iijh.New(iijh.Update("achMyDirRepClosed", x => { x.Order = 2050; }), new REFFavoriteOld
+            var iiji = iijh.Update("achMyDirRepClosed", x => { x.Order = 2050; }).New(new REFFavoriteOld
             {
                 Order = 2055,
                 Section = "Achievements",
@@ -341,7 +341,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijj = iiji.New(iiji.Update("achMyDirRepClosedThisFY", x => { x.Order = 2055; }), new REFFavoriteOld
+            var iijj = iiji.Update("achMyDirRepClosedThisFY", x => { x.Order = 2055; }).New(new REFFavoriteOld
             {
                 Order = 130,
                 Section = "Achievements",
@@ -351,7 +351,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijk = iijj.New(iijj.Update("achMyAllRep", x => { x.Order = 2100; x.Label = "My Report's Achievements"; }), new REFFavoriteOld
+            var iijk = iijj.Update("achMyAllRep", x => { x.Order = 2100; x.Label = "My Report's Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 85,
                 Section = "Achievements",
@@ -361,7 +361,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijl = iijk.New(iijk.Update("achMyAllRepAct", x => { x.Order = 2200; x.Label = "My Report's Open Achievements"; }), new REFFavoriteOld
+            var iijl = iijk.Update("achMyAllRepAct", x => { x.Order = 2200; x.Label = "My Report's Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 166,
                 Section = "Achievements",
@@ -371,7 +371,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijm = iijl.New(iijl.Update("achMyAllRepCritical", x => { x.Order = 2300; x.Label = "My Report's Critical Achievements"; }), new REFFavoriteOld
+            var iijm = iijl.Update("achMyAllRepCritical", x => { x.Order = 2300; x.Label = "My Report's Critical Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 165,
                 Section = "Achievements",
@@ -381,7 +381,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijn = iijm.New(iijm.Update("achMyAllRepWarning", x => { x.Order = 2400; x.Label = "My Report's Warning Achievements"; }), new REFFavoriteOld
+            var iijn = iijm.Update("achMyAllRepWarning", x => { x.Order = 2400; x.Label = "My Report's Warning Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 140,
                 Section = "Achievements",
@@ -391,7 +391,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijo = iijn.New(iijn.Update("achMyAllRepThisFY", x => { x.Order = 2500; x.Label = "My Report's Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iijo = iijn.Update("achMyAllRepThisFY", x => { x.Order = 2500; x.Label = "My Report's Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 150,
                 Section = "Achievements",
@@ -401,7 +401,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijp = iijo.New(iijo.Update("achMyAllRepLastFY", x => { x.Order = 2600; x.Label = "My Report's Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iijp = iijo.Update("achMyAllRepLastFY", x => { x.Order = 2600; x.Label = "My Report's Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 160,
                 Section = "Achievements",
@@ -411,7 +411,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijq = iijp.New(iijp.Update("achMyAllRepNextFY", x => { x.Order = 2700; x.Label = "My Report's Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iijq = iijp.Update("achMyAllRepNextFY", x => { x.Order = 2700; x.Label = "My Report's Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 2750,
                 Section = "Achievements",
@@ -436,7 +436,7 @@ namespace Attain.Storage.Seed
                 MatrixL2Active = true,
                 MatrixL2Default = true,
             });
-            var iijs = iijr.New(iijr.Update("achAll", x => { x.Order = 2800; x.Label = "All Achievements"; }), new REFFavoriteOld
+            var iijs = iijr.Update("achAll", x => { x.Order = 2800; x.Label = "All Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 180,
                 Section = "Achievements",
@@ -446,7 +446,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iijt = iijs.New(iijs.Update("achAllThisFY", x => { x.Order = 2900; x.Label = "All Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iijt = iijs.Update("achAllThisFY", x => { x.Order = 2900; x.Label = "All Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 270,
                 Section = "Achievements",
@@ -456,7 +456,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iiju = iijt.New(iijt.Update("achAllHoshinThisFY", x => { x.Order = 3000; x.Label = "All Achievements This Fiscal Year: Hoshin Outcome"; }), new REFFavoriteOld
+            var iiju = iijt.Update("achAllHoshinThisFY", x => { x.Order = 3000; x.Label = "All Achievements This Fiscal Year: Hoshin Outcome"; }).New(new REFFavoriteOld
             {
                 Order = 190,
                 Section = "Achievements",
@@ -466,7 +466,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijv = iiju.New(iiju.Update("achAllLastFY", x => { x.Order = 3100; x.Label = "All Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iijv = iiju.Update("achAllLastFY", x => { x.Order = 3100; x.Label = "All Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 200,
                 Section = "Achievements",
@@ -476,7 +476,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijw = iijv.New(iijv.Update("achAllNextFY", x => { x.Order = 3200; x.Label = "All Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iijw = iijv.Update("achAllNextFY", x => { x.Order = 3200; x.Label = "All Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 210,
                 Section = "Achievements",
@@ -486,7 +486,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iijx = iijw.New(iijw.Update("achAllAct", x => { x.Order = 3300; x.Label = "All Open Achievements"; }), new REFFavoriteOld
+            var iijx = iijw.Update("achAllAct", x => { x.Order = 3300; x.Label = "All Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 220,
                 Section = "Achievements",
@@ -502,7 +502,7 @@ namespace Attain.Storage.Seed
                 RgraphActive = true,
                 RgraphDefault = true,
             });
-            var iijy = iijx.New(iijx.Update("achAllActThisFY", x => { x.Order = 3400; x.Label = "All Open Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iijy = iijx.Update("achAllActThisFY", x => { x.Order = 3400; x.Label = "All Open Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 230,
                 Section = "Achievements",
@@ -512,7 +512,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iijz = iijy.New(iijy.Update("achAllActLastFY", x => { x.Order = 3500; x.Label = "All Open Achievements Last Fiscal Year"; }), new REFFavoriteOld
+            var iijz = iijy.Update("achAllActLastFY", x => { x.Order = 3500; x.Label = "All Open Achievements Last Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 240,
                 Section = "Achievements",
@@ -522,7 +522,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iika = iijz.New(iijz.Update("achAllActNextFY", x => { x.Order = 3600; x.Label = "All Open Achievements Next Fiscal Year"; }), new REFFavoriteOld
+            var iika = iijz.Update("achAllActNextFY", x => { x.Order = 3600; x.Label = "All Open Achievements Next Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 260,
                 Section = "Achievements",
@@ -532,7 +532,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikb = iika.New(iika.Update("achAllCrit", x => { x.Order = 3700; x.Label = "All Critical Achievements"; }), new REFFavoriteOld
+            var iikb = iika.Update("achAllCrit", x => { x.Order = 3700; x.Label = "All Critical Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 250,
                 Section = "Achievements",
@@ -546,7 +546,7 @@ namespace Attain.Storage.Seed
                 MatrixLXActive = true,
                 MatrixLXDefault = true,
             });
-            var iikc = iikb.New(iikb.Update("achAllWarnAndCrit", x => { x.Order = 3800; x.Label = "All Critical & Warning Achievements"; }), new REFFavoriteOld
+            var iikc = iikb.Update("achAllWarnAndCrit", x => { x.Order = 3800; x.Label = "All Critical & Warning Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 280,
                 Section = "Achievements",
@@ -558,7 +558,7 @@ namespace Attain.Storage.Seed
                 MatrixL1Active = true,
                 MatrixL1Default = true,
             });
-            var iikd = iikc.New(iikc.Update("achAllLevel1", x => { x.Order = 3900; x.Label = "All Achievements: Level 1"; }), new REFFavoriteOld
+            var iikd = iikc.Update("achAllLevel1", x => { x.Order = 3900; x.Label = "All Achievements: Level 1"; }).New(new REFFavoriteOld
             {
                 Order = 290,
                 Section = "Achievements",
@@ -568,7 +568,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iike = iikd.New(iikd.Update("achAllLevel2", x => { x.Order = 4000; x.Label = "All Achievements: Level 2"; }), new REFFavoriteOld
+            var iike = iikd.Update("achAllLevel2", x => { x.Order = 4000; x.Label = "All Achievements: Level 2"; }).New(new REFFavoriteOld
             {
                 Order = 300,
                 Section = "Achievements",
@@ -578,7 +578,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikf = iike.New(iike.Update("achAllLevel3", x => { x.Order = 4100; x.Label = "All Achievements: Level 3"; }), new REFFavoriteOld
+            var iikf = iike.Update("achAllLevel3", x => { x.Order = 4100; x.Label = "All Achievements: Level 3"; }).New(new REFFavoriteOld
             {
                 Order = 400,
                 Section = "Achievements",
@@ -588,7 +588,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikg = iikf.New(iikf.Update("achAllNotLinkedUp", x => { x.Order = 4200; x.Label = "All Achievements: Not Linked Up"; }), new REFFavoriteOld
+            var iikg = iikf.Update("achAllNotLinkedUp", x => { x.Order = 4200; x.Label = "All Achievements: Not Linked Up"; }).New(new REFFavoriteOld
             {
                 Order = 500,
                 Section = "Individuals",
@@ -601,7 +601,7 @@ namespace Attain.Storage.Seed
                 PreviewActive = true,
                 PreviewDefault = true
             });
-            var iikh = iikg.New(iikg.Update("indMe", x => { x.Order = 4500; x.Label = "Me"; }), new REFFavoriteOld
+            var iikh = iikg.Update("indMe", x => { x.Order = 4500; x.Label = "Me"; }).New(new REFFavoriteOld
             {
                 Order = 510,
                 Section = "Individuals",
@@ -611,7 +611,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iiki = iikh.New(iikh.Update("indMyDirRep", x => { x.Order = 4600; x.Label = "My Direct Reports"; }), new REFFavoriteOld
+            var iiki = iikh.Update("indMyDirRep", x => { x.Order = 4600; x.Label = "My Direct Reports"; }).New(new REFFavoriteOld
             {
                 Order = 520,
                 Section = "Individuals",
@@ -621,7 +621,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikj = iiki.New(iiki.Update("indMyAllRep", x => { x.Order = 4700; x.Label = "My Reports"; }), new REFFavoriteOld
+            var iikj = iiki.Update("indMyAllRep", x => { x.Order = 4700; x.Label = "My Reports"; }).New(new REFFavoriteOld
             {
                 Order = 530,
                 Section = "Individuals",
@@ -633,7 +633,7 @@ namespace Attain.Storage.Seed
                 LinkActive = true,
                 LinkDefault = true,
             });
-            var iikk = iikj.New(iikj.Update("indAll", x => { x.Order = 4800; x.Label = "All Individuals"; x.LinkActive = false; x.LinkDefault = false; }), new REFFavoriteOld
+            var iikk = iikj.Update("indAll", x => { x.Order = 4800; x.Label = "All Individuals"; x.LinkActive = false; x.LinkDefault = false; }).New(new REFFavoriteOld
             {
                 Order = 310,
                 Section = "Achievements",
@@ -643,7 +643,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikl = iikk.New(iikk.Update("achAllDegree1", x => { x.Order = 4300; x.Label = "1 Degree Achievements"; }), new REFFavoriteOld
+            var iikl = iikk.Update("achAllDegree1", x => { x.Order = 4300; x.Label = "1 Degree Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 4310,
                 Section = "Achievements",
@@ -693,7 +693,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikq = iikp.New(iikp.Update("achCloDegree1ThisFY", x => { x.Title = "1 Degree Closed Achievements This Fiscal Year"; }), new REFFavoriteOld
+            var iikq = iikp.Update("achCloDegree1ThisFY", x => { x.Title = "1 Degree Closed Achievements This Fiscal Year"; }).New(new REFFavoriteOld
             {
                 Order = 320,
                 Section = "Achievements",
@@ -703,7 +703,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false,
             });
-            var iikr = iikq.New(iikq.Update("achAllDegree2", x => { x.Order = 4400; x.Label = "2 Degrees Achievements"; }), new REFFavoriteOld
+            var iikr = iikq.Update("achAllDegree2", x => { x.Order = 4400; x.Label = "2 Degrees Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 4410,
                 Section = "Achievements",
@@ -828,7 +828,7 @@ namespace Attain.Storage.Seed
                 BuiltIn = true,
                 Active = false
             });
-            var iika4 = iika3.New(iika3.Update("indMyDirRepNoActiveAch", x => { x.Label = "My Direct Reports: No Open Achievements"; }), new REFFavoriteOld
+            var iika4 = iika3.Update("indMyDirRepNoActiveAch", x => { x.Label = "My Direct Reports: No Open Achievements"; }).New(new REFFavoriteOld
             {
                 Order = 4750,
                 Section = "Individuals",

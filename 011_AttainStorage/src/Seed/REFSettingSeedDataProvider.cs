@@ -32,49 +32,49 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-clear-date",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Achievement Clear Date",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-status-create-default",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Achievement Status Create Default",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-to-ind-autolink-signedinuser",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "Achievement To Individual Auto Link Signed In User",
                 Value = "8"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-create-requires-managers-ach",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Create Requires Manager's Achievement",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-show-sett-descr-under-title",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Setting for Description under Title in Detail",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*layout-x-matrix-ach-types",
-                DataType = SettingDataType.List,
+                DataType = SettingDataType.MsList,
                 Title = "Layout X-Matrix Achievement Types",
                 Value = "hos"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-email-notifications",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Site Administration Email Notifications",
                 Value = "0"
             })
@@ -88,7 +88,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-email-server-port",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Site Administration Email Server Port",
                 Value = "587"
             }).Update("ref*sa-email-server-port", s => { s.Value = "587"; })
@@ -102,42 +102,42 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-email-server-password",
-                DataType = SettingDataType.Encrypted,
+                DataType = SettingDataType.Passwd,
                 Title = "Site Administration Email Server Password",
                 Value = "ENCRYPTED_PASSWORD_PLACEHOLDER"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-email-server-ssl",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Site Administration Email Server SSL",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-email-server-tls",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Site Administration Email Server TLS",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*show-linked-items",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Linked Items in Linking List",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*percent-complete-step",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Percent Complete slider step",
                 Value = "10"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*percent-complete-label-in-list",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Percent Complete Label in List and Nested",
                 Value = "1"
             })
@@ -151,7 +151,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "app*required-update",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Application Requires Forced Update",
                 Value = "0"
             })
@@ -165,7 +165,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*performance-alert-threshold",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Performance Alert Threshold (milliseconds)",
                 Value = "3000"
             })
@@ -179,7 +179,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*send-summary-email-as-manager",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Send Summary Email As Manager",
                 Value = "0"
             })
@@ -228,7 +228,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*show-ach-detail-footer",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Footer of Achievement Detail",
                 Value = "0"
             })
@@ -242,7 +242,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*sa-cloud-notifications",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Site Administraton Cloud Notifications",
                 Value = "0"
             })
@@ -270,14 +270,14 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "apns*ios-prod",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "APNs iOS Production",
                 Value = ""
             })
             .New(new REFSetting
             {
                 InternalRef = "apns*ios-pass",
-                DataType = SettingDataType.Encrypted,
+                DataType = SettingDataType.Passwd,
                 Title = "APNs iOS Password",
                 Value = ""
             })
@@ -291,14 +291,14 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "apns*macos-prod",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "APNs MacOS Production",
                 Value = ""
             })
             .New(new REFSetting
             {
                 InternalRef = "apns*macos-pass",
-                DataType = SettingDataType.Encrypted,
+                DataType = SettingDataType.Passwd,
                 Title = "APNs MacOS Password",
                 Value = ""
             })
@@ -312,7 +312,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*use-precalculated-ind-hierarchy",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Use Precalculated Ind Hierarchy",
                 Value = "0"
             })
@@ -326,7 +326,7 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "rgraph*line-width",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "RGraph Line Width",
                 Value = "0.6"
             })
@@ -340,70 +340,70 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "rgraph*selected-line-width",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "RGraph Selected Line Width",
                 Value = "3"
             })
             .New(new REFSetting
             {
                 InternalRef = "ui*moveable-popups",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Moveable Popups",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*del-ach-need-reapproval",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Deleted Achievements need reapproval",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*show-priority-field",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Priority Field",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*show-priority-field-max-value",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Priority Field Max Value",
                 Value = "5"
             })
             .New(new REFSetting
             {
                 InternalRef = "sync*customer-data-sync",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Force Customer Data Sync Options",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "sync*customer-data-sync-mode",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "Customer Data Synchronization Mode",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "sync*customer-data-sync-range",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "Customer Data Synchronization Range",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*enable-deliverable-label",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable Deliverable Label",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*allow-all-ind-linking",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Allow All Individuals in Linking View",
                 Value = "0"
             })
@@ -417,154 +417,154 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ui*ach-deliverable-new-layout",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Achievement Deliverable New Layout",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*approve-popup",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Approve Popup",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*approve-advanced-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Advanced Approve Enabled",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*min-password-length",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Minimum Password Length",
                 Value = "8"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*enforce-password-complexity",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enforce Password Complexity",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*enforce-password-reuse-policy",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Prohibit Password Reuse Number of Generations",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*enforce-password-change-days",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Enforce Password Change Number of Days",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*enforce-signin-expiration",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "Enforce Sign-In Expiration",
                 Value = "1440"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*enforce-failed-signin-limit",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enforce Failed Sign-In Attempts Limit",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*failed-signin-attempts-limit",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Failed SignIn Attempts Limit",
                 Value = "3"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*failed-signin-attempts-window",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Failed SignIn Attempts Window",
                 Value = "15"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*failed-signin-permanent-lockout",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Failed SignIn Permanent Lockout",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "acc*failed-signin-lockout-duration",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Failed SignIn Lockout Duration",
                 Value = "15"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable MFA",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-admin-only",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Only for Administrators",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-algorithm",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "One-Time Password Generation Algoritm",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-app-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable use of Authenticator apps",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-app-code-timeout",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Authenticator One-Time Password Timeout (secs)",
                 Value = "30"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-email-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable use of emails",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-email-code-timeout",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Email One-Time Password Timeout (secs)",
                 Value = "300"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-defer-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Defer MFA after successful sign-in",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "auth*mfa-defer-days",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Defer MFA Period (days)",
                 Value = "30"
             })
@@ -585,29 +585,29 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "etl*active-ach-deactivating",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "ETL Active Achievements Deactivating",
                 Value = "1"
             })
-            .Update("etl*active-ach-deactivating", x => x.DataType = SettingDataType.Letter)
+            .Update("etl*active-ach-deactivating", x => x.DataType = SettingDataType.SsList)
             .New(new REFSetting
             {
                 InternalRef = "etl*activate-accounts",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Activate Accounts in ETL",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "etl*enable",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable ETL",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "etl*enable-manual-manager-override",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable Manual Manager Override",
                 Value = "0"
             })
@@ -628,196 +628,196 @@ namespace Attain.Storage.Seed
             .New(new REFSetting
             {
                 InternalRef = "ref*new-security",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "New Security",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref@new-ui-forced",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Force New User Interface (overrides New Layout Switch feature)",
                 Value = "1"
             })            
             .New(new REFSetting
             {
                 InternalRef = "ref*static-secondary-filters",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Static Secondary Filters",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*security-validation-mode",
-                DataType = SettingDataType.Letter,
+                DataType = SettingDataType.SsList,
                 Title = "Security Validation Mode",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*security-validation-recalc-when-error",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Security Validation Recalc When Error",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*security-v7-in-v6",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Use V7 security in V6",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-show-owners-effort",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Min/Max Effort for Owners",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-show-owners-incentive",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Show Incentive for Owners",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "itgs*msproj-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable Microsoft Project",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-alerts-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Enable Achievements Alerts",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-alerts-details",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Include Detail in Achievement Notifcations",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*no-proxy-access-to-ind-attachments",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "No Proxy Access to Ind Attachments",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*support",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Support",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*getting-started",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Getting Started",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*glossary",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Glossary",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*user-guide",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "User Guide",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*whats-new",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Whats New",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*highlights",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Highlights",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*privacy-policy",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Privacy Policy",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "help*about",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "About",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*set-acc-live-date-auto",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Set Account Live Date Automatically",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*security-75",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "Security 7.5",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ach-summary-users-scope",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Achievement Summary Users Scope",
                 Value = "1"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ignore-account-live-dates",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "Ignore Account Live Dates",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "ref*ai-module-enabled",
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "AI Module Enabled",
                 Value = "0"
             })
             .New(new REFSetting
             {
                 InternalRef = "signal*age-threshold-days",
-                DataType = SettingDataType.Integer,               // int
+                DataType = SettingDataType.Number,               // int
                 Title    = "Signal Age Threshold Days",
                 Value    = "30"
             })
             .New(new REFSetting
             {
                 InternalRef = "signal*semantic-similarity-threshold",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title    = "Signal Semantic Similarity Threshold",
                 Value    = "0.7"
             })
             .New(new REFSetting
             {
                 InternalRef = "signal*missing-coverage-token-budget",
-                DataType = SettingDataType.Integer,                             // int
+                DataType = SettingDataType.Number,                             // int
                 Title    = "Missing Coverage Token Budget",
                 Value    = "50000"
             });

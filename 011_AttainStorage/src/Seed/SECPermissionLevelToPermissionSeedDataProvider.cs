@@ -36,12 +36,12 @@ namespace Attain.Storage.Seed
             SECPermissionLevel view      = db.Set<SECPermissionLevel>().FirstOrDefault(x => x.Mask == PermissionLevel.View);
             SECPermissionLevel contribute = db.Set<SECPermissionLevel>().FirstOrDefault(x => x.Mask == PermissionLevel.Contribute);
 
-            SECPermission achievementView       = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementView);
-            SECPermission achievementAdd        = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementAdd);
-            SECPermission achievementAutoNumber = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementAutoNumber);
-            SECPermission achievementAssign     = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementAssign);
-            SECPermission achievementPublish    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementPublish);
-            SECPermission achievementConfidential    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == AuthorizationPolicies.Permissions.AchievementConfidential);
+            SECPermission achievementView       = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Read);
+            SECPermission achievementAdd        = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Update);
+            SECPermission achievementAutoNumber = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkUp);
+            SECPermission achievementAssign     = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkDown);
+            SECPermission achievementPublish    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Approve);
+            SECPermission achievementConfidential    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Contribute);
 
             return new List<SeedItem<SECPermissionLevelToPermission>>().New(new SECPermissionLevelToPermission()
                 {PermissionLevelId = full.Id,    PermissionId = achievementView.Id      })

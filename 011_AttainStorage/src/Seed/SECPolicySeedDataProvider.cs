@@ -53,51 +53,51 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleOwner.Id,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlFull.Id,
 				PermissionMask = perLvlFullMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			})
 			.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlApprove.Id,
 				PermissionMask = perLvlApproveMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			})
 			.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleReport.Id,
 				InheritanceLevel = 1,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			})
 			.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = rolePeer.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			})
 			.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleViewer.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.IncludeUpstreamAsPrimary,
+				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Down,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
@@ -108,7 +108,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleViewer.Id,
 				InheritanceLevel = 1,
-				InheritanceType = InheritanceType.IncludeUpstreamAsPrimary,
+				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Up,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
@@ -122,22 +122,22 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 		{
 			RoleId = roleOwner.Id,
 			InheritanceRoleId = roleOwner.Id,
-			InheritanceType = InheritanceType.SelfAsPrimary,
+			InheritanceType = InheritanceType.Individual,
 			TypeId = policy.Id,
 			PermissionLevelId = perLvlFull.Id,
 			PermissionMask = perLvlFullMask,
-			Direction = LinkDirection.Both
+			Direction = LinkDirection.UpAndDown
 		})
 		.New(new SECRoleToItemTypeToPermissionLevel
 		{
 			RoleId = roleOwner.Id,
 			InheritanceRoleId = roleManager.Id,
 			InheritanceLevel = int.MaxValue,
-			InheritanceType = InheritanceType.SelfAsPrimary,
+			InheritanceType = InheritanceType.Individual,
 			TypeId = policy.Id,
 			PermissionLevelId = perLvlApprove.Id,
 			PermissionMask = perLvlApproveMask,
-			Direction = LinkDirection.Both
+			Direction = LinkDirection.UpAndDown
 		});
 
 		// The follow entries are for all linked datatypes except for policy.
@@ -147,12 +147,12 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 			{
 				RoleId = roleContributor.Id,
 				InheritanceRoleId = roleContributor.Id,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
-				Direction = LinkDirection.Both
-			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleContributor.Id, InheritanceType = InheritanceType.SelfAsPrimary, TypeId = subject.Id, InheritanceLevel = (int?)null, Direction = LinkDirection.Both }, p =>
+				Direction = LinkDirection.UpAndDown
+			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleContributor.Id, InheritanceType = InheritanceType.Individual, TypeId = subject.Id, InheritanceLevel = (int?)null, Direction = LinkDirection.UpAndDown }, p =>
 			{
 				p.PermissionLevelId = perLvlContrib.Id;
 				p.PermissionMask = perLvlContribMask;
@@ -162,12 +162,12 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				RoleId = roleContributor.Id,
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
-				Direction = LinkDirection.Both
-			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleManager.Id, InheritanceType = InheritanceType.SelfAsPrimary, TypeId = subject.Id, InheritanceLevel = int.MaxValue, Direction = LinkDirection.Both }, p =>
+				Direction = LinkDirection.UpAndDown
+			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleManager.Id, InheritanceType = InheritanceType.Individual, TypeId = subject.Id, InheritanceLevel = int.MaxValue, Direction = LinkDirection.UpAndDown }, p =>
 			{
 				p.PermissionLevelId = perLvlContrib.Id;
 				p.PermissionMask = perLvlContribMask;
@@ -177,7 +177,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				RoleId = roleContributor.Id,
 				InheritanceRoleId = roleViewer.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.IncludeUpstreamAsPrimary,
+				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Down,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
@@ -188,7 +188,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				RoleId = roleContributor.Id,
 				InheritanceRoleId = roleViewer.Id,
 				InheritanceLevel = 1,
-				InheritanceType = InheritanceType.IncludeUpstreamAsPrimary,
+				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Up,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
@@ -203,22 +203,22 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 			{
 				RoleId = roleViewer.Id,
 				InheritanceRoleId = roleViewer.Id,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			})
 			.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleViewer.Id,
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
-				InheritanceType = InheritanceType.SelfAsPrimary,
+				InheritanceType = InheritanceType.Individual,
 				TypeId = subject.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
-				Direction = LinkDirection.Both
+				Direction = LinkDirection.UpAndDown
 			});
 		}
 

@@ -22,7 +22,7 @@ namespace Attain.Storage.Seed
                 Title = "Ach Update Immediate Job",
                 Schedule = "", // empty cron as no job
                 Active = true,
-                Type = JobType.Bck
+                Type = JobType.Rule
             })
             .New(new SYSJob
             {
@@ -31,7 +31,7 @@ namespace Attain.Storage.Seed
                 Title = "Automatic User Administration",
                 Schedule = "1 1 1 1 1",
                 Active = false,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .New(new SYSJob
             {
@@ -40,7 +40,7 @@ namespace Attain.Storage.Seed
                 Title = "Achievement Summary Report",
                 Schedule = "1 1 1 1 1",
                 Active = false,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .New(new SYSJob
             {
@@ -49,7 +49,7 @@ namespace Attain.Storage.Seed
                 Title = "Count Achievements Overdue",
                 Schedule = "0 0 * * *", // At 00:00 every day
                 Active = true,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .New(new SYSJob
             {
@@ -58,7 +58,7 @@ namespace Attain.Storage.Seed
                 Title = "Count Achievement Indicators Overdue",
                 Schedule = "0 0 * * *", // At 00:00 every day
                 Active = true,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .New(new SYSJob
             {
@@ -67,7 +67,7 @@ namespace Attain.Storage.Seed
                 Title = "Generate Achievement Suggestions",
                 Schedule = "0 0 * * *", // At 00:00 every day
                 Active = false,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .New(new SYSJob
             {
@@ -76,7 +76,7 @@ namespace Attain.Storage.Seed
                 Title = "Evaluate Missing Coverage Signals",
                 Schedule = "0 1 * * *", // At 01:00 every day
                 Active = true,
-                Type = JobType.Cron
+                Type = JobType.System
             })
             .Update("job*ach-suggestions", s =>
             {

@@ -40,11 +40,11 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = achUpdatedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.FilterRule,
+                    Type = RuleType.System,
                     EventCondition = @"[{""Key"":""Status"",""Value"":""3""}]"
                 }
             )
-            .Update(1, r => { r.Type = RuleType.FilterRule; })
+            .Update(1, r => { r.Type = RuleType.System; })
             .New(
                 new SYSRule()
                 {
@@ -52,11 +52,11 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = achUpdatedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.FilterRule,
+                    Type = RuleType.System,
                     EventCondition = @"[{""Key"":""Status"",""Value"":""2""}]"
                 }
             )
-            .Update(2, r => { r.Type = RuleType.FilterRule; })
+            .Update(2, r => { r.Type = RuleType.System; })
             .New(
                 new SYSRule()
                 {
@@ -64,10 +64,10 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = noteAddedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.FilterRule,
+                    Type = RuleType.System,
                 }
             )
-            .Update(3, r => { r.Type = RuleType.FilterRule; })
+            .Update(3, r => { r.Type = RuleType.System; })
             .New(
                 new SYSRule()
                 {
@@ -75,7 +75,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = achSummaryGenerated.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -85,10 +85,10 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = noteUpdatedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.FilterRule,
+                    Type = RuleType.System,
                 }
             )
-            .Update(5, r => { r.Type = RuleType.FilterRule; })
+            .Update(5, r => { r.Type = RuleType.System; })
             .New(
                 new SYSRule()
                 {
@@ -96,7 +96,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = usersCreatedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -106,7 +106,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = supportTicketCreatedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -116,7 +116,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = userPasswordResetRequestedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -126,7 +126,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = userPasswordResetConfirmationEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -136,7 +136,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = userPasswordResetRequestedEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             )
             .New(
@@ -146,7 +146,7 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     EventTypeId = achSummaryReportEvent.Id,
                     Immediate = true,
                     Active = true,
-                    Type = RuleType.ImmediateRule
+                    Type = RuleType.System
                 }
             );
     }

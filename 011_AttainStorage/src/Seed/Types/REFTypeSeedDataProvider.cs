@@ -47,7 +47,7 @@ namespace Attain.Storage.Seed.Types
             {
                 InternalRef = "out",
                 Title = "Outcome",
-                Mask = TypeMask.Achievement,
+                Mask = TypeMask.Outcome,
                 BuiltIn = true,
                 Active = true,
                 SubjectId = RC.GetSubject("Achievement").Id,
@@ -82,7 +82,7 @@ namespace Attain.Storage.Seed.Types
             {
                 InternalRef = "hos",
                 Title = "Hoshin Outcome",
-                Mask = TypeMask.Hoshin,
+                Mask = TypeMask.HoshinOutcome,
                 BuiltIn = true,
                 Active = false,
                 SubjectId = RC.GetSubject("Achievement").Id,
@@ -94,7 +94,7 @@ namespace Attain.Storage.Seed.Types
             {
                 InternalRef = "stg",
                 Title = "Strategic",
-                Mask = TypeMask.Goal,
+                Mask = TypeMask.Strategic,
                 BuiltIn = true,
                 Active = false,
                 SubjectId = RC.GetSubject("Achievement").Id,
@@ -105,7 +105,7 @@ namespace Attain.Storage.Seed.Types
             {
                 InternalRef = "rpe",
                 Title = "Role Performance",
-                Mask = TypeMask.Other,
+                Mask = TypeMask.RolePerformance,
                 BuiltIn = true,
                 Active = false,
                 SubjectId = RC.GetSubject("Achievement").Id,
@@ -117,7 +117,7 @@ namespace Attain.Storage.Seed.Types
             {
                 InternalRef = "pdv",
                 Title = "Professional Development",
-                Mask = TypeMask.ProfDevelopment,
+                Mask = TypeMask.ProfessionalDevelopment,
                 BuiltIn = true,
                 Active = false,
                 SubjectId = RC.GetSubject("Achievement").Id,
