@@ -9,7 +9,7 @@ using Attain.Contract.Misc;
 namespace Attain.Storage.Seed
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(SeederPriority.P20ReferenceData)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Settings)]
     public class REFSettingSeedDataProvider : SeedDataProviderBase<REFSetting>
     {
         public REFSettingSeedDataProvider() : base(e => e.InternalRef) { }
