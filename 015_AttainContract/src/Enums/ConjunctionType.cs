@@ -8,4 +8,7 @@ public enum ConjunctionType
     None = 0,
     And = 1,
     Or = 2,
+
+    // Another name of None: no conjunction given.
+    Unspecified = None,
 }

@@ -12,4 +12,7 @@ public enum SettingDataType
     MsList = 4,  // Multi-Select List
     Passwd = 5,  // Encrypt/decrypt
     Custom = 6,
+
+    // Another name of Passwd: settings that hold a secret.
+    Secret = Passwd,
 }

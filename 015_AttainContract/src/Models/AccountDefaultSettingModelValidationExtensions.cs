@@ -10,7 +10,7 @@ namespace Attain.Contract.Models
         {
             if (defaultValue.InternalRef == "general*show-inactive-ind" && acc != null)
             {
-                var isOn = acc.HasFeatureActually([(int)Enums.ProductFeature.IndividualsToggleShowInactiveIndividuals], expAccId);
+                var isOn = acc.HasFeatureActually((int)Enums.FeatureType.InactiveIndividualsDefaultOn, expAccId);
                 defaultValue.Value = isOn ? "1" : "0";
             }
         }
