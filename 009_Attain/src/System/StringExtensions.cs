@@ -1,7 +1,8 @@
 /*
  * String helpers that look up a text setting by property name on the resolved AttainSettings and
  * fall back to a given literal, join and trim name parts, title-case text, and turn blank text
- * into null.
+ * into null. (Named apart from the SQL helpers System.StringExtensions of Attain.Storage.Contract,
+ * which callers name as StringExtensions.)
  */
 using Attain.Contract;
 using System;
@@ -10,7 +11,7 @@ using System.Reflection;
 
 namespace System
 {
-    public static class StringExtensions
+    public static class SettingStringExtensions
     {
         /// <summary>
         /// This method checks the literal string for a default value and attempts to retrieve the associated value from application settings
