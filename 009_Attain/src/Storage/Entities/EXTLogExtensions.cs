@@ -28,7 +28,7 @@ namespace Attain.Storage.Entities
                 }
                 catch
                 {
-                    model.ErrorType = EtlErrorType.Other;
+                    model.ErrorType = EtlErrorType.Unknown;
                 }
             }
 

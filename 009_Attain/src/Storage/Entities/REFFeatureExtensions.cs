@@ -9,7 +9,7 @@ namespace Attain.Storage.Entities
   {
     public static FeatureItemModel ToItemModel(this REFFeature entity)
     {
-      FeatureType fType = FeatureType.NONE;
+      FeatureType fType = FeatureType.Unknown;
       if (Enum.IsDefined(typeof(FeatureType), entity.InternalRef))
       {
         fType = (FeatureType)entity.InternalRef;

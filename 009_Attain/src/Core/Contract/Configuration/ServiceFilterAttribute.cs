@@ -60,7 +60,7 @@ public class ServiceFilterAttribute : Attribute
         var after = targetAttributes?.OfType<LogAfterAttribute>().FirstOrDefault();
         if (after is not null)
         {
-            var message = targetMethod.ReplaceTokens(after.Message, result);
+            var message = targetMethod.ReplaceTokens(after.Message, new[] { result });
             log.Info("Completed " + message + ".");
         }
         else

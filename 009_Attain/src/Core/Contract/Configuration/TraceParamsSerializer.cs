@@ -105,7 +105,7 @@ namespace Attain.Core.Contract.Configuration {
       using var stream = new MemoryStream(512);
       using var writer = new Utf8JsonWriter(stream);
       try {
-        WriteNestedValue(writer, value, depth: 1, visited: new HashSet<object>(ReferenceEqualityComparer.Instance));
+        WriteNestedValue(writer, value, depth: 1, visited: new HashSet<object>(System.Collections.Generic.ReferenceEqualityComparer.Instance));
         writer.Flush();
       }
       catch (ItemsExceededException) { return (null, $"items:>{MaxCollectionItems}"); }
