@@ -7,10 +7,6 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.AccountContext;
-using Attain.Core.Contract.Utility.Licensing;
-using Attain.Core.Contract.Utility.Notifications;
-using Attain.Core.Utility.AccountContext;
 using Attain.Storage;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -23,7 +19,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Attain.Core.Contract.Aspects;
-using Attain.Storage.Entities.Extensions;
 using Newtonsoft.Json.Linq;
 
 namespace Attain.Core.Utility

@@ -1,8 +1,5 @@
 using Attain.Contract;
-using Attain.Contract.Models.Module;
-using Attain.Contract.Type;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Service;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

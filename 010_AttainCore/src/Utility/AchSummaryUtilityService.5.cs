@@ -1,19 +1,9 @@
 using Attain.Contract;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Sources;
-using Attain.Contract.Models.Sources.Requests;
-using Attain.Contract.Models.Utility;
-using Attain.Contract.Utility.Requests;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Services;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.Feed;
-using Attain.Core.Models.Mail;
-using Attain.Core.Models.Mail.MicrosoftTeams;
-using Attain.Core.Models.Options;
-using Attain.Core.Utility.Feed;
 using Attain.Storage.Entities;
-using Attain.Storage.Search.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -24,7 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Mail;
-using Attain.Contract.Models.AchRatings;
 using Attain.Contract.Enums;
 
 namespace Attain.Core.Utility

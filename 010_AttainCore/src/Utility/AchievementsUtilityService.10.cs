@@ -1,10 +1,8 @@
 using System.Diagnostics;
 using Attain.Contract.Dtos;
 using Attain.Contract.Models;
-using Attain.Contract.Security;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
-using Attain.Core.Contract.Security;
 using Attain.Core.Contract.Utility;
 using Attain.Storage;
 using Attain.Storage.Entities;

@@ -1,7 +1,6 @@
 using Attain.Contract.Exceptions;
 using Attain.Contract.Misc;
 using Attain.Contract.Models;
-using Attain.Contract.Requests;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Misc;

@@ -3,8 +3,6 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Core;
-using Attain.Core.Utility.Audit;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -1,9 +1,7 @@
 using Attain.Contract.Models;
-using Attain.Contract.Utility;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Contract.Processors;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;

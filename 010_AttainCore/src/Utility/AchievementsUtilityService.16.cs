@@ -5,7 +5,6 @@ using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Misc;
-using Attain.Core.Contract.Solution;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,5 @@
 #pragma warning disable
 
-using Attain.Contract.Filter;
 using Attain.Contract.Models; 
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility; 
@@ -9,7 +8,6 @@ using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using NCrontab.Signed;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

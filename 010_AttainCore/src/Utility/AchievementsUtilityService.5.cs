@@ -1,31 +1,24 @@
 using Attain.Contract;
 using Attain.Contract.Enums;
-using Attain.Contract.Models.AchievementHistory;
-using Attain.Contract.Models.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Hangfire;
-using Attain.Core.Job.Queue;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
-using Attain.Core.Hangfire.Jobs;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
 using Attain.Contract.Models;
 using System.Linq;
 using System.Threading.Tasks;
-using Attain.Contract.Models.Support;
 using Attain.Core.Contract.Configuration;
 using System.Text.Json;
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using System.Reflection;
 using Attain.Contract.Logging;
-using Attain.Core.Models;
 
 
 namespace Attain.Core.Utility

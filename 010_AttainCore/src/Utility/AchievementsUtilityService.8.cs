@@ -1,4 +1,3 @@
-using Attain.AI.Contracts;
 using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Utility;

@@ -1,12 +1,10 @@
 using System.Linq.Expressions;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
-using Attain.Contract.Models.Core;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Misc;
-using Attain.Core.Contract.Models.Core;
 using Attain.Core.Contract.Utility;
 using Attain.Storage;
 using Attain.Storage.Entities;

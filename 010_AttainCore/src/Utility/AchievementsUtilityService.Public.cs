@@ -3,7 +3,6 @@ using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Managers;
 using Attain.Storage;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -1,19 +1,10 @@
 using Attain.Contract;
-using Attain.Contract.Collections;
-using Attain.Contract.Contract.Assets;
-using Attain.Contract.Contract.Collections;
-using Attain.Contract.Contract.Search;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Contract.TaskScheduler;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Model;
 using Attain.Storage.Logging;
-using Attain.Storage.Query;
-using Attain.Storage.Query.Search;
-using Attain.Storage.Query.SQL;
 using Attain.Storage.RaptorDb;
 using Microsoft.Extensions.DependencyInjection;
 using MsgReader.Exceptions;
@@ -24,7 +15,6 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Threading.Tasks;
 using System.Xml.XPath;
-using static Attain.Storage.Query.Beta.BeQo.BeQuery;
 
 namespace Attain.Core.Utility {
     /// <summary>

@@ -5,7 +5,6 @@ using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Utility;
-using Attain.Storage.Entities.Extension;
 using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Configuration;

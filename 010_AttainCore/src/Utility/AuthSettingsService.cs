@@ -8,8 +8,6 @@ namespace Attain.Core.Utility
     using System.Net.Mail;
     using System.Net.NetworkInformation;
     using Attain.Contract;
-    using Attain.Contract.Jobs;
-    using Attain.Contract.Events;
     using Attain.Contract.Models;
     using Microsoft.EntityFrameworkCore;
     using Microsoft.Extensions.DependencyInjection;

@@ -1,14 +1,9 @@
 using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Core.Billing;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Cross;
-using Attain.Core.Manager;
-using Attain.Core.Shared;
-using Attain.Core.User;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Attain.Storage.Logging;

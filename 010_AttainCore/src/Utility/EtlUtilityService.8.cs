@@ -8,7 +8,6 @@ using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
-using NCrontab.Signed;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -6,15 +6,10 @@ using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Storage.Entities;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.EntityFrameworkCore;
 
 using Hangfire;
-using Attain.Util.Validation;
-using Attain.Util;
-using Attain.Core.Util;
-using Attain.Contract.Models.Event;
 using System.Linq.Expressions;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
@@ -22,17 +17,13 @@ using Attain.Contract.Models;
 using String = System.String;
 
 using System.Transactions;
-using Util;
 
 using CsvHelper;
 using System.Composition;
 using Newtonsoft.Json;
-using Attain.Core.Service;
 using Attain.Storage.Entities;
 using System.Security.Cryptography;
-using Attain.Util.Encoders;
 using System.Security.Claims;
-using Attain.Util.Extensions;
 using CsvHelper.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using static Attain.Contract.SettingRefs;

@@ -1,10 +1,7 @@
 using Attain.Contract.Models;
-using Attain.Contract.Models.Request;
-using Attain.Contract.Service.Request;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Model;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

@@ -6,7 +6,6 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Filters;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Utility.Misc;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

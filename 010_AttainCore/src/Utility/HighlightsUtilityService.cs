@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Account;
 using Attain.Core.Utility;
 using Attain.Storage.Entities;
 

@@ -3,9 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Attain.Contract.Enums;
 using Attain.Contract.Exceptions;
 using Attain.Contract.Models;
-using Attain.Core.Contract.Communicate;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Model;
 using Attain.Storage.Entities;
 
 using System;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Attain.AccessControl;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Cache;
@@ -17,7 +16,6 @@ using Attain.Storage.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Attain.Contract.Exceptions;
 using Attain.Contract.Misc;
-using Attain.Contract.Mvc.ModelBinding;
 
 namespace Attain.Core.Utility;
 

@@ -13,11 +13,7 @@ using Attain.Contract.Dtos;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
-using Attain.Core.Contract.Models;
-using Attain.Core.Contract.Repository;
-using Attain.Core.Contract.Service;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Service.Repositories.Other;
 using Attain.Module.Sources.Contract;
 using Attain.Module.Sources.Contract.Models;
 using System;
@@ -28,7 +24,6 @@ using System.Transactions;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Attain.Core.Utility.Emails;
 using Attain.Storage.Entities;
 
 namespace Attain.Core.Utility

@@ -8,15 +8,11 @@
  * called once for each collected person link. Any exception clears the change tracker before it is
  * rethrown.
  */
-using Attain.AI.Contract;
-using Attain.AI.Contract.Models;
 using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Core.Contract.Exchange.ETL;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.Models;
 using Attain.Storage;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;

@@ -9,7 +9,6 @@ using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
 using Microsoft.EntityFrameworkCore;
 using Attain.Storage.Entities;
-using Attain.Storage.Extensions;
 using Attain.Core.Contract.Utility;
 using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract;

@@ -1,15 +1,7 @@
 using System.Linq.Expressions;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Detail;
-using Attain.Contract.Models.Lookup;
-using Attain.Contract.Models.Print;
-using Attain.Contract.Models.Selection;
-using Attain.Contract.Models.Summary;
-using Attain.Contract.Reports.Contexts;
 using Attain.Core.Contract;
-using Attain.Core.Contract.ImportExport;
 using Attain.Core.Contract.Utility;
-using Attain.Core.ImportExport;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

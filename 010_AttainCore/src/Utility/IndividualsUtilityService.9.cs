@@ -8,15 +8,11 @@
  */
 using Attain.Contract;
 using Attain.Contract.Enums;
-using Attain.Contract.Filters;
-using Attain.Contract.Indicators;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Storage.RaptorDb.Views.TriColor;
-using Attain.Storage.RaptorDb.Views.TriColor.Filters;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -6,7 +6,6 @@
  * the login's active flag, then updates a cache entry keyed by account id. The two listing methods
  * return people whose status is open, sorted by last name and then first name.
  */
-using Attain.AI;
 using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Cache;
@@ -14,16 +13,11 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Cache;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Contract.HealthCheck;
 using Attain.Core.Contract.Utility;
-using Attain.Storage.Core;
 using Attain.Storage.Entities;
 using Attain.Storage.Logging;
 using Attain.Storage.RaptorDb;
 using Attain.Storage.RaptorDb.Views;
-using Attain.Types;
-using Attain.Utility;
-using Attain.Utility.Files;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MsgReader.Exceptions;

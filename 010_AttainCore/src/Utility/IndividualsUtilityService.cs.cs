@@ -9,7 +9,6 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Contract;
-using Attain.Storage.DbFactories;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,4 +1,3 @@
-using Attain.Contract.Extensions.Mapping.Models;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Providers;

@@ -8,7 +8,6 @@
  */
 using System.Collections.Concurrent;
 using Attain.Contract;
-using Attain.Contract.Constants;
 using Attain.Contract.Dtos;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;

@@ -3,7 +3,6 @@ namespace Attain.Core.Utility;
 
 using Attain.Contract;
 using Attain.Contract.Dtos;
-using Attain.Contract.Entities;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Utility;

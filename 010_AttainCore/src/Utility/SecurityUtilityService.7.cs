@@ -1,6 +1,5 @@
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Utility.Extensions;
 using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Storage.Contract;

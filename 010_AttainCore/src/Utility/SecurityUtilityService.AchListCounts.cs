@@ -1,7 +1,5 @@
 using Attain.Contract;
-using Attain.Contract.Entities.Sql;
 using Attain.Contract.Enums;
-using Attain.Contract.Helpers;
 using Attain.Contract.Misc;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
@@ -13,10 +11,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Attain.Contract.Entities.Raptor.Views;
 
 using Attain.Contract.Dtos;
-using Attain.Contract.Misc.Filters;
 using Attain.Core.Contract.Utility;
 
 

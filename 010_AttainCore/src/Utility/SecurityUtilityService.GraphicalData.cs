@@ -7,7 +7,6 @@ using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Models;
 using Attain.Core.Security;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;

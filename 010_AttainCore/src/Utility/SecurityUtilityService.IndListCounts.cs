@@ -1,11 +1,7 @@
-using Attain.Contract.Entities.Sql;
-using Attain.Contract.Entities.Raptor.Views;
 
 using Attain.Contract;
 using Attain.Contract.Enums;
-using Attain.Contract.Helpers;
 using Attain.Contract.Misc;
-using Attain.Contract.Misc.Filters;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;

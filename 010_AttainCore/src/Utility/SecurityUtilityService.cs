@@ -1,12 +1,9 @@
 using Attain.Contract.Dtos;
 using Attain.Contract.Models;
-using Attain.Contract.Services;
 using Attain.Core.Contract;
-using Attain.Core.Contract.Attributes;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
 using Attain.Core.Security;
-using Attain.Utility;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System.Diagnostics;

@@ -1,7 +1,5 @@
 using Attain.Contract.Models;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Sys;
-using Attain.Core.Contract.Storage;
 using Attain.Module.Sources.Contract.Services;
 using Attain.Storage;
 using Attain.Storage.Entities;

@@ -1,18 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Utility.Types;
 using Attain.Module.AI.Contract.Services;
 using Attain.Storage;
 using Attain.Storage.Entities;
-using Attain.Storage.Contract.Filters;
-using Attain.Storage.Query;
-using Attain.Storage.Query.Filters.Standard;
-using Attain.Storage.Query.Filters.Time;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
-using static Attain.Storage.PredicateFactory;
 
 namespace Attain.Core.Utility
 {
@@ -21,10 +15,12 @@ namespace Attain.Core.Utility
 	/// </summary>
 	public partial class SignalsUtilityService: UtilityService, ISignalsUtilityService
 	{
+#if false // repeats AIExtractionResponse of U.SignalsUtilityService.cs
 		/// <summary>
 		/// AI extraction response model for deserialization
 		/// </summary>
 		private record AIExtractionResponse(List<ExtractedCommitment>? Commitments, string? Explanation);
+#endif
 
 		/// <summary>
 		/// Parses AI model JSON response into ExtractedCommitment list.

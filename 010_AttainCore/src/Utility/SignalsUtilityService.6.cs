@@ -2,11 +2,7 @@ using Microsoft.EntityFrameworkCore;
 
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Views;
-using Attain.Core.Model;
-using Attain.Core.Model.Signal;
 using Attain.Storage;
-using Attain.Storage.Contract.Analytics;
 using Attain.Storage.Entities;
 
 namespace Attain.Core.Utility

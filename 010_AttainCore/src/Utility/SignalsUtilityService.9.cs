@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.Model;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 

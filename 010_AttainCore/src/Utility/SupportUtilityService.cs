@@ -3,7 +3,6 @@ using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
 using Attain.Contract.Models;
-using Attain.Module.Contract;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

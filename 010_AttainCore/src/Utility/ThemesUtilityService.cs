@@ -1,7 +1,6 @@
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Unit;
 using Attain.Core.Contract.Utility;
 using Attain.Storage;
 using Attain.Storage.Entities;

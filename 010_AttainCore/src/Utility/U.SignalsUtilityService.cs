@@ -1,7 +1,5 @@
 using System.Text.Json;
-using Attain.Contract.Data.Filtering.Collection;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Mail;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Module.AI.Contract.Services;
