@@ -17,7 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService {
-	public async Task<AchModel> CreateAchievement(AchModel item, bool generateNotifications = true, bool recalcInheritance = true, bool generateSuggestions = true) {
+	public async Task<AchModel> CreateAsync(AchModel item, bool generateNotifications = true, bool generateSuggestions = true, bool recalcInheritance = true) {
 		Log.Info($"Requested to create achievement Title={item?.Title}.");
 		var perfTimer = new System.Diagnostics.Stopwatch();
 		perfTimer.Start();

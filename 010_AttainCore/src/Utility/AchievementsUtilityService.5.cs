@@ -351,6 +351,32 @@ namespace Attain.Core.Utility
             await ValidateApprovalDataForGivenAchAsync(olderThanLastFyAchIds, "olderThanLastFyAchs");
         }
 
+        /// <summary>
+        /// Recalculates and saves the approval data (Agree, Approve, PendingAgreeCount) of the given
+        /// achievements, one at a time; <paramref name="label"/> names the batch in the log.
+        /// </summary>
+        public async Task ValidateApprovalDataForGivenAchAsync(List<int> achIds, string label = "")
+        {
+            var sw = new Stopwatch();
+            sw.Start();
+
+            var changed = 0;
+            foreach (var achId in achIds.Distinct())
+            {
+                var corAch = await Db.Set<CORAch>().SingleOrDefaultAsync(x => x.Id == achId);
+                if (corAch == null)
+                    continue;
+
+                var agreedBefore = corAch.Agree;
+                SetAndSaveApprovalData(Db, corAch);
+                if (corAch.Agree != agreedBefore)
+                    changed++;
+            }
+
+            sw.Stop();
+            Log.Info($"ValidateApprovalDataForGivenAch[{label}]: {achIds.Count} achievement(s) validated, {changed} changed agreement, in {sw.Elapsed.TotalSeconds:F1}s.");
+        }
+
     }// end of class
 
 } // end of namespace

@@ -11,8 +11,7 @@ using Attain.Storage.Entities;
 using Attain.Storage.RaptorDb.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using System.Drawing;
-using System.Drawing.Imaging;
+using ImageMagick;
 
 namespace Attain.Core.Utility
 {
@@ -215,9 +214,10 @@ namespace Attain.Core.Utility
             if (achievement is not null)
             {
                 using var ms = new MemoryStream(Convert.FromBase64String(dataPieces[1].Remove(0, 7)));
-                using var image = new Bitmap(ms).BestFit(800, 232);
+                using var image = new MagickImage(ms);
+                image.Resize(new MagickGeometry(800, 232)); // System.Drawing's Bitmap does not run on Linux: fit inside 800x232, keeping the aspect ratio
                 using var m = new MemoryStream();
-                image.Save(m, ImageFormat.Jpeg);
+                image.Write(m, MagickFormat.Jpeg);
                 var img = m.ToArray();
 
                 if (achievement.ImageId is not null)

@@ -27,7 +27,7 @@ namespace Attain.Core.Utility
 	[ServiceExport(typeof(Contract.Utility.IIndividualsUtilityService), typeof(Contract.IUtilityService))]
 	public partial class IndividualsUtilityService : UtilityService, Contract.Utility.IIndividualsUtilityService
 	{
-		public async Task<IndItemModel> AddIndAsync(IndItemModel ind, bool indActive = true, bool recalcSecurity = false)
+		public async Task<IndItemModel> CreateAsync(IndModel ind, bool indActive = true, bool recalcSecurity = false)
 		{
 			// Password rules come from the auth settings, and they are checked before any database
 			// work, so a bad password fails with nothing staged.

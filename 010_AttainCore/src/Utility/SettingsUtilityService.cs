@@ -14,7 +14,7 @@ using Microsoft.EntityFrameworkCore;
 using NCrontab;
 using System.Diagnostics;
 using System.Linq.Expressions;
-using QRCoder.PayloadGenerator.OneTimePassword;
+using static QRCoder.PayloadGenerator.OneTimePassword;
 using Attain.Contract.Misc;
 using Newtonsoft.Json;
 
