@@ -1,31 +1,24 @@
 using Attain.Contract;
 using Attain.Contract.Enums;
-using Attain.Contract.Models.AchievementHistory;
-using Attain.Contract.Models.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Hangfire;
-using Attain.Core.Job.Queue;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
-using Attain.Core.Hangfire.Jobs;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
 using Attain.Contract.Models;
 using System.Linq;
 using System.Threading.Tasks;
-using Attain.Contract.Models.Support;
 using Attain.Core.Contract.Configuration;
 using System.Text.Json;
 using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using System.Reflection;
 using Attain.Contract.Logging;
-using Attain.Core.Models;
 
 
 namespace Attain.Core.Utility
@@ -356,6 +349,32 @@ namespace Attain.Core.Utility
                 ? await Db.Set<CORAch>().Where(x => x.EndDate < lastFyStart && x.Agree == false).Select(x => x.Id).ToListAsync()
                 : await Db.Set<CORAch>().Where(x => x.EndDate < lastFyStart).Select(x => x.Id).ToListAsync();
             await ValidateApprovalDataForGivenAchAsync(olderThanLastFyAchIds, "olderThanLastFyAchs");
+        }
+
+        /// <summary>
+        /// Recalculates and saves the approval data (Agree, Approve, PendingAgreeCount) of the given
+        /// achievements, one at a time; <paramref name="label"/> names the batch in the log.
+        /// </summary>
+        public async Task ValidateApprovalDataForGivenAchAsync(List<int> achIds, string label = "")
+        {
+            var sw = new Stopwatch();
+            sw.Start();
+
+            var changed = 0;
+            foreach (var achId in achIds.Distinct())
+            {
+                var corAch = await Db.Set<CORAch>().SingleOrDefaultAsync(x => x.Id == achId);
+                if (corAch == null)
+                    continue;
+
+                var agreedBefore = corAch.Agree;
+                SetAndSaveApprovalData(Db, corAch);
+                if (corAch.Agree != agreedBefore)
+                    changed++;
+            }
+
+            sw.Stop();
+            Log.Info($"ValidateApprovalDataForGivenAch[{label}]: {achIds.Count} achievement(s) validated, {changed} changed agreement, in {sw.Elapsed.TotalSeconds:F1}s.");
         }
 
     }// end of class
