@@ -4,7 +4,6 @@ using Attain.Contract.Enums;
 using Microsoft.EntityFrameworkCore;
 using Attain.Contract.Models;
 using System;
-using Attain.Contract.Models.Core;
 
 namespace Attain.Storage.Entities;
 

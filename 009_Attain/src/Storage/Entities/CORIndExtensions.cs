@@ -6,7 +6,6 @@
  * call.
  */
 using Attain.Contract.Models;
-using Attain.Contract.Models.Reports;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Attain.Contract.Models;
-using Attain.Contract.Services;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Storage.RaptorDb.Reports;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

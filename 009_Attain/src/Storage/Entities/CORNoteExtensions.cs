@@ -1,7 +1,6 @@
 using Attain.Contract.Models;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Storage.RaptorDb.Reports;
 using Attain.Storage;
 using System;
 

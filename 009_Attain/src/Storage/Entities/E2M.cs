@@ -1,8 +1,4 @@
 using Attain.Storage;
-using static Attain.ApiConst.ViewTypeIds;
-using static Attain.ConstRef;
-using static Attain.Storage.RaptorDb.ViewService;
-using static Attain.Storage.UnitOfWork<Attain.Storage.AttainDbContext>;
 using static Newtonsoft.Json.JsonConvert;
 using System;
 using System.Collections;
@@ -14,8 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using Attain.Storage.Entities;
 using Attain.Contract.Models;
 using Attain.Contract;
-using static Attain.ReferenceTables;
-using Attain.Response;
+using Attain.Contract.Enums;
 
 
 namespace Attain.Storage.Entities
@@ -315,6 +310,19 @@ namespace Attain.Storage.Entities
 			return ComposeNoteAuthorName(
 				saverName, nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId, proxyId, proxiedName
 			);
+		}
+
+		// The name of the individual a note was saved on behalf of (proxyId is the individual's
+		// id), formatted like the saver's name; null when there is no such individual.
+		private static string? GetNoteProxiedName(AttainDbContext db, int proxyId)
+		{
+			var ind = db.Set<CORInd>()
+				.AsNoTracking()
+				.Where(x => x.Id == proxyId)
+				.Select(x => new { x.PreferredName, x.FirstName, x.LastName })
+				.FirstOrDefault();
+
+			return ind == null ? null : FormatNotePersonName(ind.PreferredName, ind.FirstName, ind.LastName, null);
 		}
 
 		// Equip a notification history item with approval information. 

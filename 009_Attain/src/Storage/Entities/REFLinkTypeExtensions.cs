@@ -1,5 +1,4 @@
 using Attain.Contract.Models;
-using Attain.Storage.RaptorDb.Reports;
 using Attain.Storage.Entities;
 
 namespace Attain.Storage.Entities

@@ -1,5 +1,4 @@
 using Attain.Contract;
-using Attain.Storage.Contract.Stash;
 
 namespace Attain.Core.Contract.Utility
 {
