@@ -30,7 +30,7 @@ public class ServiceInterceptor : DispatchProxy
         // should we keep the trace ?
         if (IsTraceExcluded(targetMethod))
         {
-            return targetMethod.Invoke(_decorated, args);
+            return targetMethod.Invoke(_decorated, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
 
 
@@ -40,7 +40,7 @@ public class ServiceInterceptor : DispatchProxy
         object result = null;
         try
         {
-            result = targetMethod.Invoke(_decorated, args);
+            result = targetMethod.Invoke(_decorated, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
         finally
         {
