@@ -63,7 +63,7 @@ namespace Attain.Core.Logging.Alerts
 		}
 
 		/// <summary>Resolved-context overload: reads the identifying fields off the logged row.</summary>
-		public static string ForError(Exception error, Attain.Contract.Logging.LogPayload context, int suppressed, TimeSpan window) =>
+		public static string ForError(Exception error, LogPayload context, int suppressed, TimeSpan window) =>
 			ForError(error,
 				level: "Error",
 				frontend: context.Frontend,
