@@ -7,8 +7,6 @@ using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using PushSharp.Apple;
-using PushSharp.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
