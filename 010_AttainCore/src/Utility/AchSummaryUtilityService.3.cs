@@ -8,7 +8,6 @@ using System.Net;
 
 namespace Attain.Core.Utility;
 
-[ServiceExport(typeof(IAchSummaryUtilityService), typeof(IUtilityService))]
 public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtilityService
 {
     private string? AchSummaryActiveItems(int indId, ICollection<string> sections)

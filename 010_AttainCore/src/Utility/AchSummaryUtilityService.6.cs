@@ -6,7 +6,6 @@ using System.Composition;
 
 namespace Attain.Core.Utility
 {
-    [ServiceExport(typeof(IAchSummaryUtilityService), typeof(IUtilityService))]
     public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtilityService
     {
     }

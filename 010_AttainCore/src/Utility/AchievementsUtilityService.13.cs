@@ -20,7 +20,6 @@ namespace Attain.Core.Utility;
 /// Utility service for achievements-related operations.
 /// </summary>
 [ServiceFilter]
-[ServiceExport(typeof(IAchievementsUtilityService), typeof(IUtilityService))]
 public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
 {
     /// <summary>

@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Core.Utility;
 
 [ServiceFilter]
-[ServiceExport(typeof(IAchievementsUtilityService), typeof(IUtilityService))]
 public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
 {
 }

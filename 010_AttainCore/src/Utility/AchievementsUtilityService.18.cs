@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 namespace Attain.Core.Utility;
 public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
 {
-    public async Task<ICollection<CoreItemHistoryModel>?> GetHistory(int achId, ICollection<string>? fields)
+    public async Task<ICollection<CoreItemHistoryModel>?> GetAchHistoryAsync(int achId, ICollection<string>? fields = null)
     {
         if (fields == null)
         {

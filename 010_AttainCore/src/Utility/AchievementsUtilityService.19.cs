@@ -1,4 +1,3 @@
-using Attain.Contract.Broker;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
@@ -7,7 +6,6 @@ using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
 using Attain.Storage;
 using Attain.Storage.Entities;
-using GarlaDor.Core;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,15 +17,13 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using Attain.Contract.Models.Node;
 
 namespace Attain.Core.Utility;
 
-[ServiceExport(typeof(IAchievementsUtilityService), typeof(IUtilityService))]
-[ServiceFilter]
 public partial class AchievementsUtilityService :
     UtilityService, IAchievementsUtilityService
 {
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
     public async Task<ICollection<CoreItemHistoryModel>> GetAchHistory(int achId)
     {
         var history = await this.AttainService<IHistoryService>()
@@ -35,7 +31,9 @@ public partial class AchievementsUtilityService :
 
         return history;
     }
+#endif
 
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
     public async Task<IEnumerable<NodesModel>> GetNodes(int achId, bool active = true)
     {
         var items = await Db.Set<CORAchToNode>().Where(x => x.AchievementId == achId)
@@ -48,7 +46,9 @@ public partial class AchievementsUtilityService :
             .ToListAsync();
         return items;
     }
+#endif
 
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
     public async Task<IList<NoteItemModel>> GetNotes(int achId)
     {
         if (!AccountContext.Service.HasFeature(FeatureType.Notes))
@@ -78,7 +78,8 @@ public partial class AchievementsUtilityService :
 
         return l;
     }
-    public async Task<IReadOnlyDictionary<int, int>> GetDeliverableCounts(int[] achIds)
+#endif
+    public async Task<IReadOnlyDictionary<int, int>> GetAchievementDeliverableCountsBatchAsync(int[] achIds)
     {
         var results = new Dictionary<int, int>();
 
@@ -98,6 +99,7 @@ public partial class AchievementsUtilityService :
         return results;
     }
 
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
     public async Task<IReadOnlyDictionary<int, IList<AchDeliverableItemModel>>> GetAchDeliverables(
         int[] achIds,
         int skipPerAchievement,
@@ -269,4 +271,5 @@ public partial class AchievementsUtilityService :
 
         return map;
     }
+#endif
 }

@@ -16,15 +16,13 @@ namespace Attain.Core.Utility
     using System.Linq;
     using System.Threading.Tasks;
 
-    [ServiceFilter]
-    [ServiceExport(typeof(IAchievementsUtilityService), typeof(IUtilityService))]
     public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
     {
-        public async Task<IReadOnlyDictionary<int, IList<AchDeliverableItemModel>>> GetAchievementsDeliverableCatalogBatchAsync(
+        public async Task<IReadOnlyDictionary<int, IList<AchDeliverableItemModel>>> GetAchievementDeliverablesBatchAsync(
             int[] achIds,
-            int skipPerAchievement,
-            int takePerAchievement,
-            int takeTargetsPerDeliverable
+            int takePerAchievement = 10,
+            int takeTargetsPerDeliverable = 5,
+            int skipPerAchievement = 0
         )
         {
             var result = new Dictionary<int, IList<AchDeliverableItemModel>>();
@@ -108,7 +106,7 @@ namespace Attain.Core.Utility
 
                         if (targetsByDeliverable.TryGetValue(r.DeliverableId, out var tupl))
                         {
-                            model.Targets = tupl.Page;
+                            model.Targets = tupl.Targets;
                         }
 
                         return model;

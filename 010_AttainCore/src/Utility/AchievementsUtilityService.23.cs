@@ -1,34 +1,21 @@
 using Attain.Core.Contract;
-using Attain.Core.Contract.Promotions;
 using Attain.Core.Contract.Utility;
-using Attain.Contract.Models.WrappedModels;
-using Attain.Contract.Models.Achievement;
 using Attain.Storage.Entities;
-using Attain.Storage.Entities.Enums;
 using Attain.Storage;
 
 using Microsoft.EntityFrameworkCore;
 
 using Microsoft.Extensions.Configuration;
 
-using static Attain.Core.Utility.SaveAchievementExtensionUtility;
-using static Attain.Core.Utility.SaveRewardsExtensionUtility;
 using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract.Configuration;
 using System.Text.Json;
-using Attain.Contract.Utility.Extensions;
 using Attain.Core.Configuration;
-using Attain.Storage.Entities.Overrides;
 using System.Linq.Expressions;
-using Attain.Core.Utility.Extensions;
-using Attain.Core.Contract.Utility.Extensions;
 using Attain.Contract.Models;
-using Attain.Contract.Models.WrappedModels.Achievement;
 using Attain.Core.Contract.Services;
 using System.Runtime.InteropServices.JavaScript;
-using Attain.Core.Data.Queries;
 using Attain.Contract.Models.Ai;
-using Attain.Core.Configuration.Jobs;
 using Attain.Storage.RaptorDb.Views;
 
 namespace Attain.Core.Utility

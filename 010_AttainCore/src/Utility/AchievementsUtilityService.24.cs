@@ -1,7 +1,6 @@
 using Attain.Contract.Models.Ai;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Utility.Enums;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +10,7 @@ namespace Attain.Core.Utility
     public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
     {
         public async Task<IReadOnlyDictionary<int, IList<AchNoteItemModel>>> GetAchievementNotesBatchAsync(
-            int[] achIds, int skipPerAchievement, int takePerAchievement, DateTime? since)
+            int[] achIds, DateTime? since = null, int takePerAchievement = 20, int skipPerAchievement = 0)
         {
             var result = new Dictionary<int, IList<AchNoteItemModel>>();
             if (achIds == null || achIds.Length == 0 || takePerAchievement <= 0)

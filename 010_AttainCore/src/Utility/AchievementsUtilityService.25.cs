@@ -1,12 +1,9 @@
 using Attain.Contract.Enums;
 using Attain.Contract.Models.Ai;
-using Attain.Contract.Models.Filters;
-using Attain.Contract.Utility;
 
 using Attain.Core.Contract;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Utility.Achievement;
 
 using Attain.Storage;
 using Attain.Storage.Entities;
@@ -22,7 +19,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 {
 	#region DeliverableTargets
 
-	public async Task<Dictionary<int, (IList<AchTargetItemModel> Targets, int Total)>> GetAchievementDeliverablesBatchAsync(int[] deliverableIds, int takePerDeliverable)
+	private async Task<Dictionary<int, (IList<AchTargetItemModel> Targets, int Total)>> GetDeliverableTargetsBatchAsync(AttainDbContext db, int[] deliverableIds, int takePerDeliverable)
 	{
 		Dictionary<int, (IList<AchTargetItemModel> Targets, int Total)> result = [];
 		if (deliverableIds.Length == 0 || takePerDeliverable <= 0)
@@ -32,7 +29,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
 		if (!AccountContext.Service.HasFeature(FeatureType.Target))
 		{
-			Log.Warning("Account does not have access to the Deliverable Targets feature in AchievementsUtilityService.GetAchievementDeliverablesBatchAsync.");
+			Log.Warning("Account does not have access to the Deliverable Targets feature in AchievementsUtilityService.GetDeliverableTargetsBatchAsync.");
 			return result;
 		}
 

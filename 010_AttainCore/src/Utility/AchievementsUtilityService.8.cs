@@ -11,7 +11,6 @@ using System.Linq;
 namespace Attain.Core.Utility
 {
 	[Contract.Configuration.ServiceFilter]
-	[Microsoft.Extensions.DependencyInjection.ServiceExport(typeof(IAchievementsUtilityService), typeof(Attain.Core.Contract.IUtilityService))]
 	public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
 	{
 		/// <summary>

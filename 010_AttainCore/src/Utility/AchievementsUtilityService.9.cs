@@ -134,6 +134,7 @@ namespace Attain.Core.Utility
             return count;
         }
 
+#if false // another version (AuditLog, SECUser exist nowhere): GetAchHistoryAsync is built from AchievementsUtilityService.18.cs
         public async Task<ICollection<CoreItemHistoryModel>> GetAchHistoryAsync(int achId, ICollection<string>? fields = null)
         {
             var list = await Db.Set<AuditLog>()
@@ -204,6 +205,7 @@ namespace Attain.Core.Utility
 
             return history;
         }
+#endif
 
         public string Assert(Func<bool> assertion)
         {
@@ -222,6 +224,7 @@ namespace Attain.Core.Utility
             return E2M.GetIndNameByAccId(Db, id);
         }
 
+#if false // another version (AIT* tables exist nowhere): the batch members are built from AchievementsUtilityService.19.cs (deliverable counts), .20.cs, .21.cs to .25.cs
         [LogBefore("get achievement notes batch")]
         public async Task<IReadOnlyDictionary<int, IList<AchNoteItemModel>>> GetAchievementNotesBatchAsync(
             int[] achIds,
@@ -639,5 +642,6 @@ namespace Attain.Core.Utility
 
             return result;
         }
+#endif
     }
 }

@@ -17,7 +17,6 @@ namespace Attain.Core.Utility
     /// <summary>
     ///  CoreService for Etl business logic
     /// </summary>
-    [ServiceExport(typeof(IEtlUtilityService), typeof(IUtilityService))]
     public partial class EtlUtilityService : UtilityService, IEtlUtilityService
     {
         #region Aspect Layer

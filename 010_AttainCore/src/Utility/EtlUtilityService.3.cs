@@ -6,6 +6,7 @@ using Attain.Core.Contract.Utility;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Attain.Core.Contract.Aspects;
 
 namespace Attain.Core.Utility
 {

@@ -10,6 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Attain.Core.Contract.Utility;
 
 namespace Attain.Core.Utility
 {

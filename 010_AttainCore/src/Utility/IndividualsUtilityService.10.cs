@@ -13,7 +13,6 @@ using OtpNet;
 
 namespace Attain.Core.Utility;
 
-[ServiceExport(typeof(IIndividualsUtilityService), typeof(IUtilityService))]
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
     public async Task<UpdateModel<IndModel>> UpdateAsync(IndModel ind)

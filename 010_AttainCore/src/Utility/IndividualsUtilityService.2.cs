@@ -74,6 +74,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         return allFromDb.Select(x => x.ToItemWithColor()).ToList();
     }
 
+#if false // another version (Affiliations, SysDefaults, OwnerTypeEnumeration exist nowhere): GetPrintDataAsync is built from IndividualsUtilityService.cs.cs
     public async Task<IndPrintModel> GetPrintDataAsync(int indId)
     {
         // Accounts is included twice so that both their Status and their Intends are loaded.
@@ -99,6 +100,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         }
         return new IndPrintModel(ind, org, Utility.Affiliations.Get(indId), Utility.Affiliations.Get(indId, 1));
     }
+#endif
 
     [LogBefore("get individual title for account id #{accountId}")]
     public string GetIndTitleByAccId(int? accountId)

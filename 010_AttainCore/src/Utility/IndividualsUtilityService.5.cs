@@ -24,7 +24,6 @@ using System.Transactions;
 namespace Attain.Core.Utility
 {
 
-	[ServiceExport(typeof(Contract.Utility.IIndividualsUtilityService), typeof(Contract.IUtilityService))]
 	public partial class IndividualsUtilityService : UtilityService, Contract.Utility.IIndividualsUtilityService
 	{
 		public async Task<IndItemModel> CreateAsync(IndModel ind, bool indActive = true, bool recalcSecurity = false)

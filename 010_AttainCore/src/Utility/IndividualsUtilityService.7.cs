@@ -16,7 +16,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Core.Utility;
 
-[ServiceExport(typeof(IIndividualsUtilityService), typeof(IUtilityService))]
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
     /// <summary>

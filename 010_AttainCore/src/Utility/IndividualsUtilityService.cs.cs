@@ -16,10 +16,9 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Core.Utility;
 
 
-[ServiceExport(typeof(IIndividualsUtilityService), typeof(IUtilityService))]
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
-	public async Task<IndPrintModel> GetForPrintAsync(int indId)
+	public async Task<IndPrintModel> GetPrintDataAsync(int indId)
 	{
 		// Throws AttainException when no individual has this id, before any other query runs.
 		var ind = Db.Set<CORInd>().FirstOrDefault(x => x.Id == indId)

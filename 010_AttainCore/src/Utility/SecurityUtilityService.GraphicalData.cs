@@ -18,7 +18,6 @@ namespace Attain.Core.Utility;
 /// <summary>
 /// Prepare Achievement Lists related to Security Utility Service
 /// </summary>
-[ServiceExport(typeof(ISecurityUtilityService), typeof(IUtilityService))]
 public partial class SecurityUtilityService : UtilityService, ISecurityUtilityService, IUtilityService, IServiceWithCache
 {
     private const string SelectAchListCountQuery = "SELECT COUNT(*) FROM FilteredList WHERE IndRank = 1";

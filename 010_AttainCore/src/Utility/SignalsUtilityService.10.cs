@@ -1,5 +1,6 @@
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Logging;
+using Attain.Storage.Entities;
 
 namespace Attain.Core.Utility;
 

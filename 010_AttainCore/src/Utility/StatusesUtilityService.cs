@@ -1,4 +1,8 @@
 using Attain.Core.Contract.Utility;
+using Attain.Contract.Enums;
+using Attain.Core.Contract.Aspects;
+using Attain.Storage.Entities;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Core.Utility;
 
