@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using Attain.Module.Help.Contract;
 using Attain.Storage.Contract;
-using Attain.Storage.Contract.Models;
 
 namespace Attain.Module.Help.Storage.Entities;
 

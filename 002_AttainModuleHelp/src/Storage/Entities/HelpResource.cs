@@ -2,25 +2,8 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Attain.Contract;
 using Attain.Module.Help.Contract;
 using Attain.Storage.Contract;
-using Attain.Storage.Contract.Models;
 
 namespace Attain.Module.Help.Storage.Entities;
-
-public class HelpResource : SharedVersionable
-{
-    public int Id { get; set; }
-    public string Title { get; set; }
-    public HelpResourceType Type { get; set; }
-    public long Size { get; set; }
-    public string MimeType { get; set; }
-    public string Link { get; set; }
-    public Guid DataId { get; set; }
-    public HelpResourceData ResourceData { get; set; }
-    
-    [ForeignKey("Category")]
-    public int? CategoryId { get; set; }
-    public HelpCategory Category { get; set; }
-}
 
 public static class HelpResourceExtensions
 {

@@ -1,11 +1,12 @@
 using Attain.Module.Help.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.Help.Storage.Mappings;
 
 [StorageExport(typeof(IHelpStorageMapping))]
-public class CORHelpHistoryMapping : SharedHistoryMapping<CORHelpHistory>
+public class CORHelpHistoryMapping : SharedHistoryMapping<CORHelpHistory>, IHelpStorageMapping
 {
     public CORHelpHistoryMapping() : base("CORHelp_History")
     {

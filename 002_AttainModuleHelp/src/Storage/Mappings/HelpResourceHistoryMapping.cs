@@ -1,11 +1,12 @@
 using Attain.Module.Help.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.Help.Storage.Mappings;
 
 [StorageExport(typeof(IHelpStorageMapping))]
-public class HelpResourceHistoryMapping : SharedHistoryMapping<HelpResourceHistory>
+public class HelpResourceHistoryMapping : SharedHistoryMapping<HelpResourceHistory>, IHelpStorageMapping
 {
     public HelpResourceHistoryMapping() : base("HelpResource_History")
     {

@@ -1,11 +1,12 @@
 using Attain.Module.Help.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.Help.Storage.Mappings;
 
 [StorageExport(typeof(IHelpStorageMapping))]
-public class HelpTagHistoryMapping : SharedHistoryMapping<HelpTagHistory>
+public class HelpTagHistoryMapping : SharedHistoryMapping<HelpTagHistory>, IHelpStorageMapping
 {
     public HelpTagHistoryMapping() : base("HelpTag_History")
     {

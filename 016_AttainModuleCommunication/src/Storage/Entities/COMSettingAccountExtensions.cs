@@ -6,9 +6,9 @@ public static class COMSettingAccountExtensions
 {
     public static CommunicationSettingModel ToModel(this COMSettingAccount entity) => new()
     {
-        Scope = CommunicationSettingScope.Organization,
+        Scope = CommunicationSettingScope.Account,
         Id = entity.Id,
-        OrgId = entity.AccountId,
+        AccId = entity.AccountId,
         Type = entity.Type,
         ActionId = entity.ActionId,
         Mute = entity.Mute,

@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMScheduleHistoryMapping : SharedHistoryMapping<COMScheduleHistory, int>
+	public class COMScheduleHistoryMapping : SharedHistoryMapping<COMScheduleHistory, int>, ICommunicationStorageMapping
 	{
 		public COMScheduleHistoryMapping() : base("COMSchedule_History")
 		{

@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMScheduleMapping : SharedVersionableMapping<COMSchedule, int>
+	public class COMScheduleMapping : SharedVersionableMapping<COMSchedule, int>, ICommunicationStorageMapping
 	{
 		public COMScheduleMapping() : base("COMSchedule", e => e.Id, null)
 		{

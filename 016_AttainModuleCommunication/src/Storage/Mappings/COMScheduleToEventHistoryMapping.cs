@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMScheduleToEventHistoryMapping : SharedLinkHistoryMapping<COMScheduleToEventHistory, int>
+	public class COMScheduleToEventHistoryMapping : SharedLinkHistoryMapping<COMScheduleToEventHistory, int>, ICommunicationStorageMapping
 	{
 		public COMScheduleToEventHistoryMapping() : base("COMScheduleToEvent_History")
 		{

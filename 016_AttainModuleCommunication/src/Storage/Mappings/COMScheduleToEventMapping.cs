@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMScheduleToEventMapping : SharedVersionableMapping<COMScheduleToEvent, int>
+	public class COMScheduleToEventMapping : SharedVersionableMapping<COMScheduleToEvent, int>, ICommunicationStorageMapping
 	{
 		public COMScheduleToEventMapping() : base("COMScheduleToEvent", e => e.Id, null)
 		{

@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingAccountHistoryMapping : SharedHistoryMapping<COMSettingAccountHistory, int>
+	public class COMSettingAccountHistoryMapping : SharedHistoryMapping<COMSettingAccountHistory, int>, ICommunicationStorageMapping
 	{
 		public COMSettingAccountHistoryMapping() : base("COMSettingAccount_History")
 		{

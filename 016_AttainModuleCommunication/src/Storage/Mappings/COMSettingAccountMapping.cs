@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingAccountMapping: SharedVersionableMapping<COMSettingAccount, int>
+	public class COMSettingAccountMapping: SharedVersionableMapping<COMSettingAccount, int>, ICommunicationStorageMapping
 	{
 		public COMSettingAccountMapping() : base("COMSettingAccount", e => e.Id, null)
 		{

@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingAccountToRangeHistoryMapping : SharedHistoryMapping<COMSettingAccountToRangeHistory, int>
+	public class COMSettingAccountToRangeHistoryMapping : SharedHistoryMapping<COMSettingAccountToRangeHistory, int>, ICommunicationStorageMapping
 	{
 		public COMSettingAccountToRangeHistoryMapping() : base("COMSettingAccountToRange_History")
 		{

@@ -8,7 +8,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingAccountToRangeMapping : SharedVersionableMapping<COMSettingAccountToRange, int>
+	public class COMSettingAccountToRangeMapping : SharedVersionableMapping<COMSettingAccountToRange, int>, ICommunicationStorageMapping
 	{
 		public COMSettingAccountToRangeMapping() : base("COMSettingAccountToRange", e => e.Id, null)
 		{

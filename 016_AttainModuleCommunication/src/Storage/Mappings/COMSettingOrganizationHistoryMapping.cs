@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingOrganizationHistoryMapping : SharedHistoryMapping<COMSettingOrganizationHistory, int>
+	public class COMSettingOrganizationHistoryMapping : SharedHistoryMapping<COMSettingOrganizationHistory, int>, ICommunicationStorageMapping
 	{
 		public COMSettingOrganizationHistoryMapping() : base("COMSettingOrganization_History")
 		{

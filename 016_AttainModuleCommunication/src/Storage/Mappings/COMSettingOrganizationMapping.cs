@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingOrganizationMapping : SharedVersionableMapping<COMSettingOrganization, int>
+	public class COMSettingOrganizationMapping : SharedVersionableMapping<COMSettingOrganization, int>, ICommunicationStorageMapping
 	{
 		public COMSettingOrganizationMapping() : base("COMSettingOrganization", e => e.Id, null)
 		{

@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingSiteHistoryMapping : SharedHistoryMapping<COMSettingSiteHistory, int>
+	public class COMSettingSiteHistoryMapping : SharedHistoryMapping<COMSettingSiteHistory, int>, ICommunicationStorageMapping
 	{
 		public COMSettingSiteHistoryMapping() : base("COMSettingSite_History")
 		{

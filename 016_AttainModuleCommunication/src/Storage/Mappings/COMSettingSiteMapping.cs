@@ -9,7 +9,7 @@ using Attain.Storage.Utils;
 namespace Attain.Module.Communication.Storage.Mappings
 {
 	[StorageExport(typeof(ICommunicationStorageMapping))]
-	public class COMSettingSiteMapping : SharedVersionableMapping<COMSettingSite, int>
+	public class COMSettingSiteMapping : SharedVersionableMapping<COMSettingSite, int>, ICommunicationStorageMapping
 	{
 		public COMSettingSiteMapping() : base("COMSettingSite", e => e.Id, null)
 		{

@@ -6,6 +6,7 @@
 using Attain.Module.Help.Storage;
 using Attain.Module.Help.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Storage.Mappings;

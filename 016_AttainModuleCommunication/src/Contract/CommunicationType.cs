@@ -1,0 +1,9 @@
+namespace Attain.Module.Communication.Contract;
+
+/// <summary>
+/// How a communication setting sends its communications.
+/// </summary>
+public enum CommunicationType
+{
+    Immediate = 0,
+}
