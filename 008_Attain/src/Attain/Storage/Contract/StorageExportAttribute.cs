@@ -8,7 +8,7 @@ public class StorageExportAttribute : ExportAttribute
 {
     public StorageExportAttribute() : this(null)
     { }
-    public StorageExportAttribute(Type? contractType) : this(contractType, DependencyScope.Singleton)
+    public StorageExportAttribute(Type? contractType) : this(contractType, DependencyScope.Instance)
     { }
     public StorageExportAttribute(DependencyScope scope) : this(null, scope)
     { }
