@@ -11,9 +11,9 @@ namespace Attain.Core.Contract.Services
 
         FilterOptionsModel GetFilterOptions(string category, string layoutRef);
 
-        Task<ICollection<FilterFavoriteModel>> GetFavoritesAsync(string subject, FavoriteScope scope = FavoriteScope.All, bool includeInactive = false);
+        Task<ICollection<FilterFavoriteModel>> GetFavoritesAsync(string subject, FavoriteScope scope = FavoriteScope.Undefined, bool includeInactive = false);
 
-        ICollection<FilterFavoriteModel> GetFavorites(string subject, FavoriteScope scope = FavoriteScope.All, bool includeInactive = false);
+        ICollection<FilterFavoriteModel> GetFavorites(string subject, FavoriteScope scope = FavoriteScope.Undefined, bool includeInactive = false);
 
         ICollection<FilterRangePointModel> GetRangePoints();
 

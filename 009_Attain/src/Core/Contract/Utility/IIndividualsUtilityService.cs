@@ -3,6 +3,7 @@ namespace Attain.Core.Contract.Utility;
 using Attain.Contract.Dtos;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
+using Attain.Storage.Entities;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
