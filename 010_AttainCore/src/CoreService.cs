@@ -1,4 +1,5 @@
 using Attain.Core.Contract;
+using Attain.Core.Contract.Utility;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Core

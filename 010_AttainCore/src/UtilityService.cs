@@ -1,5 +1,6 @@
 using Attain.Contract;
 using Attain.Core.Contract;
+using Attain.Core.Contract.Utility;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Core
