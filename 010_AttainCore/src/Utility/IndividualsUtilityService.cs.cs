@@ -9,7 +9,6 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Contract;
-using Attain.Storage.DbFactories;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,10 +16,9 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Core.Utility;
 
 
-[ServiceExport(typeof(IIndividualsUtilityService), typeof(IUtilityService))]
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
-	public async Task<IndPrintModel> GetForPrintAsync(int indId)
+	public async Task<IndPrintModel> GetPrintDataAsync(int indId)
 	{
 		// Throws AttainException when no individual has this id, before any other query runs.
 		var ind = Db.Set<CORInd>().FirstOrDefault(x => x.Id == indId)

@@ -7,7 +7,6 @@ using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Models;
 using Attain.Core.Security;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
@@ -19,7 +18,6 @@ namespace Attain.Core.Utility;
 /// <summary>
 /// Prepare Achievement Lists related to Security Utility Service
 /// </summary>
-[ServiceExport(typeof(ISecurityUtilityService), typeof(IUtilityService))]
 public partial class SecurityUtilityService : UtilityService, ISecurityUtilityService, IUtilityService, IServiceWithCache
 {
     private const string SelectAchListCountQuery = "SELECT COUNT(*) FROM FilteredList WHERE IndRank = 1";

@@ -1,7 +1,7 @@
 /*
- * Marks a recurring job and names it by the job id of its SYSJob row (InternalRef). As an export
- * with the contract IRecurringJob, discovery registers the marked class, so the start finds it among
- * the IRecurringJob registrations and schedules it under that id.
+ * Marks a recurring job and names it: JobId is the Hangfire id, matched against the SYSJob rows
+ * (InternalRef) when the jobs are scheduled. It is an export of IRecurringJob, so discovery
+ * registers every marked job under that contract (a new instance per resolve).
  */
 using Microsoft.Extensions.DependencyInjection;
 
@@ -12,7 +12,8 @@ public class RecurringJobAttribute : ExportAttribute
 {
     public string JobId { get; }
 
-    public RecurringJobAttribute(string jobId) : base(typeof(IRecurringJob))
+    public RecurringJobAttribute(string jobId)
+        : base(typeof(IRecurringJob), DependencyScope.Transient)
     {
         JobId = jobId;
     }

@@ -1,5 +1,4 @@
-// Stands in for PushSharp.Apple's ApnsConfiguration (the APNs environment and the client certificate).
-using System;
+// Stands in for PushSharp's ApnsConfiguration (the APNs server and client certificate of a broker).
 using System.Security.Cryptography.X509Certificates;
 
 namespace PushSharp.Apple
@@ -12,25 +11,23 @@ namespace PushSharp.Apple
             Production
         }
 
-        const string APNS_SANDBOX_HOST = "gateway.sandbox.push.apple.com";
-        const string APNS_PRODUCTION_HOST = "gateway.push.apple.com";
-        const int APNS_PORT = 2195;
-
         public ApnsConfiguration(ApnsServerEnvironment serverEnvironment, byte[] certificateData, string certificateFilePwd, bool validateIsApnsCertificate)
         {
             ServerEnvironment = serverEnvironment;
-            Host = serverEnvironment == ApnsServerEnvironment.Production ? APNS_PRODUCTION_HOST : APNS_SANDBOX_HOST;
-            Port = APNS_PORT;
-            // the certificate is read as PushSharp reads it: a bad file or password throws here
+            Host = serverEnvironment == ApnsServerEnvironment.Production ? "gateway.push.apple.com" : "gateway.sandbox.push.apple.com";
+            Port = 2195;
+            // As in PushSharp, a certificate that can't be opened with its password fails here.
             Certificate = X509CertificateLoader.LoadPkcs12(certificateData, certificateFilePwd);
+            if (validateIsApnsCertificate && !Certificate.Subject.Contains("Apple Push Services") && !Certificate.Subject.Contains("Apple Development IOS Push Services") && !Certificate.Subject.Contains("Apple Production IOS Push Services"))
+                throw new ArgumentOutOfRangeException(nameof(certificateData), "Your Certificate does not appear to be an APNS certificate");
         }
 
-        public ApnsServerEnvironment ServerEnvironment { get; private set; }
+        public ApnsServerEnvironment ServerEnvironment { get; }
 
-        public string Host { get; private set; }
+        public string Host { get; }
 
-        public int Port { get; private set; }
+        public int Port { get; }
 
-        public X509Certificate2 Certificate { get; private set; }
+        public X509Certificate2 Certificate { get; }
     }
 }

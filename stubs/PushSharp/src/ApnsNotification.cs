@@ -1,20 +1,18 @@
-// Stands in for PushSharp.Apple's ApnsNotification (one notification to an Apple device token).
-using System;
-using System.Threading;
+// Stands in for PushSharp's ApnsNotification (one notification to one Apple device).
 using Newtonsoft.Json.Linq;
 
 namespace PushSharp.Apple
 {
     public class ApnsNotification
     {
-        static int nextIdentifier = 0;
+        private static int _nextIdentifier;
 
         public ApnsNotification()
         {
-            Identifier = Interlocked.Increment(ref nextIdentifier);
+            Identifier = Interlocked.Increment(ref _nextIdentifier);
         }
 
-        public int Identifier { get; private set; }
+        public int Identifier { get; }
 
         public string DeviceToken { get; set; }
 
@@ -22,9 +20,10 @@ namespace PushSharp.Apple
 
         public DateTime? Expiration { get; set; }
 
-        public override string ToString()
-        {
-            return Payload?.ToString(Newtonsoft.Json.Formatting.None) ?? "{}";
-        }
+        /// <summary>As in PushSharp: a device token is 64 hexadecimal characters.</summary>
+        public bool IsDeviceRegistrationIdValid()
+            => !string.IsNullOrEmpty(DeviceToken) && DeviceToken.Length == 64 && DeviceToken.All(Uri.IsHexDigit);
+
+        public override string ToString() => Payload?.ToString(Newtonsoft.Json.Formatting.None) ?? "{}";
     }
 }

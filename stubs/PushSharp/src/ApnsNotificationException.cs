@@ -1,6 +1,4 @@
-// Stands in for PushSharp.Apple's ApnsNotificationException (a notification the broker could not deliver).
-using System;
-
+// Stands in for PushSharp's ApnsNotificationException (APNs refused one notification).
 namespace PushSharp.Apple
 {
     public enum ApnsNotificationErrorStatusCode
@@ -8,23 +6,27 @@ namespace PushSharp.Apple
         NoErrors = 0,
         ProcessingError = 1,
         MissingDeviceToken = 2,
+        MissingTopic = 3,
+        MissingPayload = 4,
+        InvalidTokenSize = 5,
+        InvalidTopicSize = 6,
+        InvalidPayloadSize = 7,
         InvalidToken = 8,
         Shutdown = 10,
-        ConnectionError = 254,
         Unknown = 255
     }
 
     public class ApnsNotificationException : Exception
     {
         public ApnsNotificationException(ApnsNotificationErrorStatusCode errorStatusCode, ApnsNotification notification)
-            : base("Apns notification error: '" + errorStatusCode + "'")
+            : base($"Apns notification error: '{errorStatusCode}'")
         {
             ErrorStatusCode = errorStatusCode;
             Notification = notification;
         }
 
-        public ApnsNotificationErrorStatusCode ErrorStatusCode { get; private set; }
+        public ApnsNotificationErrorStatusCode ErrorStatusCode { get; }
 
-        public ApnsNotification Notification { get; set; }
+        public ApnsNotification Notification { get; }
     }
 }

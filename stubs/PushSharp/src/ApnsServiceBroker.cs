@@ -1,70 +1,69 @@
-// Stands in for PushSharp.Apple's ApnsServiceBroker (queues notifications and sends them to APNs).
-// Apple is not reached from here: each notification queued while the broker runs is appended as a
-// JSON line to the outbox file (ATTAIN_PUSH_OUTBOX, else apns-outbox.jsonl in the temp folder), and
-// OnNotificationSucceeded is raised; one without a device token fails as APNs would refuse it.
-using System;
-using System.IO;
-using Newtonsoft.Json;
-using PushSharp.Core;
+// Stands in for PushSharp's ApnsServiceBroker (queues notifications and sends them to APNs).
+// No APNs server is reachable here: a queued notification is checked as APNs would check it,
+// kept in Sent when valid, and reported through OnNotificationSucceeded or OnNotificationFailed.
+using System.Collections.Concurrent;
+using System.Text;
 
 namespace PushSharp.Apple
 {
+    public delegate void NotificationSuccessDelegate(ApnsNotification notification);
+
+    public delegate void NotificationFailureDelegate(ApnsNotification notification, AggregateException exception);
+
     public class ApnsServiceBroker
     {
-        static readonly object outboxLock = new object();
+        // APNs' limit on the payload of a notification (the binary interface).
+        private const int MaxPayloadBytes = 2048;
+
+        private readonly ConcurrentQueue<ApnsNotification> _sent = new();
+        private bool _running;
 
         public ApnsServiceBroker(ApnsConfiguration configuration)
         {
-            Configuration = configuration;
+            Configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
         }
 
-        public ApnsConfiguration Configuration { get; private set; }
+        public ApnsConfiguration Configuration { get; }
 
-        public bool IsStarted { get; private set; }
+        public event NotificationSuccessDelegate OnNotificationSucceeded;
 
-        public event NotificationSuccessDelegate<ApnsNotification> OnNotificationSucceeded;
+        public event NotificationFailureDelegate OnNotificationFailed;
 
-        public event NotificationFailureDelegate<ApnsNotification> OnNotificationFailed;
+        /// <summary>The notifications that this broker accepted, in order.</summary>
+        public IReadOnlyCollection<ApnsNotification> Sent => _sent.ToArray();
 
-        public static string OutboxPath =>
-            Environment.GetEnvironmentVariable("ATTAIN_PUSH_OUTBOX") ?? Path.Combine(Path.GetTempPath(), "apns-outbox.jsonl");
+        public void Start() => _running = true;
 
-        public void Start()
-        {
-            IsStarted = true;
-        }
-
-        public void Stop()
-        {
-            IsStarted = false;
-        }
+        public void Stop() => _running = false;
 
         public void QueueNotification(ApnsNotification notification)
         {
-            if (!IsStarted)
+            if (!_running)
                 throw new InvalidOperationException("The broker is not started.");
 
-            if (string.IsNullOrEmpty(notification.DeviceToken))
+            var status = Check(notification);
+            if (status == ApnsNotificationErrorStatusCode.NoErrors)
             {
-                var error = new ApnsNotificationException(ApnsNotificationErrorStatusCode.MissingDeviceToken, notification);
-                OnNotificationFailed?.Invoke(notification, new AggregateException(error));
-                return;
+                _sent.Enqueue(notification);
+                OnNotificationSucceeded?.Invoke(notification);
             }
-
-            var line = JsonConvert.SerializeObject(new
+            else
             {
-                host = Configuration.Host,
-                port = Configuration.Port,
-                identifier = notification.Identifier,
-                deviceToken = notification.DeviceToken,
-                expiration = notification.Expiration,
-                payload = notification.Payload,
-                queuedUtc = DateTime.UtcNow
-            });
-            lock (outboxLock)
-                File.AppendAllText(OutboxPath, line + Environment.NewLine);
+                OnNotificationFailed?.Invoke(notification, new AggregateException(new ApnsNotificationException(status, notification)));
+            }
+        }
 
-            OnNotificationSucceeded?.Invoke(notification);
+        private static ApnsNotificationErrorStatusCode Check(ApnsNotification notification)
+        {
+            if (string.IsNullOrEmpty(notification.DeviceToken))
+                return ApnsNotificationErrorStatusCode.MissingDeviceToken;
+            if (!notification.IsDeviceRegistrationIdValid())
+                return ApnsNotificationErrorStatusCode.InvalidTokenSize;
+            if (notification.Payload == null)
+                return ApnsNotificationErrorStatusCode.MissingPayload;
+            if (Encoding.UTF8.GetByteCount(notification.ToString()) > MaxPayloadBytes)
+                return ApnsNotificationErrorStatusCode.InvalidPayloadSize;
+            return ApnsNotificationErrorStatusCode.NoErrors;
         }
     }
 }

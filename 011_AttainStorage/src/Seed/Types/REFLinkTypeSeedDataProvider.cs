@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Attain.Contract.BaseModels.LayoutModels;
 using Attain.Contract.Enums;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
@@ -36,7 +35,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Contributes To",
                     Title2 = "Supported By",
                     LinkedTitle2 = "Supported By",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Achievement").Id,
@@ -56,7 +55,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Strong Relationship",
                     Title2 = "Strong Relationship",
                     LinkedTitle2 = "Strong Relationship",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Achievement").Id,
@@ -71,7 +70,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Moderate Relationship",
                     Title2 = "Moderate Relationship",
                     LinkedTitle2 = "Moderate Relationship",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Achievement").Id,
@@ -86,7 +85,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Weak Relationship",
                     Title2 = "Weak Relationship",
                     LinkedTitle2 = "Weak Relationship",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Achievement").Id,
@@ -101,7 +100,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Linked",
                     Title2 = "Link",
                     LinkedTitle2 = "Linked",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Achievement").Id,
@@ -116,7 +115,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Accounted by",
                     Title2 = "Accountable",
                     LinkedTitle2 = "Accountable",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = false,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -131,7 +130,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Contributed by",
                     Title2 = "Contributor",
                     LinkedTitle2 = "Contributor",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = false,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -146,7 +145,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Owned by",
                     Title2 = "Owner",
                     LinkedTitle2 = "Owner",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id,
@@ -166,7 +165,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Championed / Owned by",
                     Title2 = "Champion / Owner",
                     LinkedTitle2 = "Champion / Owner",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -181,7 +180,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Critical Stakeholder",
                     Title2 = "Critical Stakeholder",
                     LinkedTitle2 = "Critical Stakeholder",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -196,7 +195,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Primary Responsibility",
                     Title2 = "Primary Responsibility",
                     LinkedTitle2 = "Primary Responsibility",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -211,7 +210,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Secondary Responsibility",
                     Title2 = "Secondary Responsibility",
                     LinkedTitle2 = "Secondary Responsibility",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id
@@ -226,7 +225,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Direct Report",
                     Title2 = "Manage",
                     LinkedTitle2 = "Manager",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Individual").Id,
                     Subject2Id = RC.GetSubject("Individual").Id,
@@ -246,7 +245,7 @@ namespace Attain.Storage.Seed.Types
                     LinkedTitle1 = "Viewed by",
                     Title2 = "Viewer",
                     LinkedTitle2 = "Viewer",
-                    Direction = StrategyActivityLinkDirection.Bidirectional,
+                    Direction = (int)LinkDirection.UpAndDown,
                     Active = true,
                     Subject1Id = RC.GetSubject("Achievement").Id,
                     Subject2Id = RC.GetSubject("Individual").Id,
