@@ -13,30 +13,30 @@ namespace Attain.Core.Utility
     {
         private string AchSummaryNewTemplate(int indId, ICollection<string> sections)
         {
-            var accountId = this.Utility.Db.Set<CORAccount>().Where(x => x.IndId.HasValue && x.IndId == indId).FirstOrDefault()?.Id ?? 0;
+            var accountId = Db.Set<CORAccount>().Where(x => x.IndId.HasValue && x.IndId == indId).FirstOrDefault()?.Id ?? 0;
             var showInactive = this.Utility.Individuals.GetSetting<bool>("general*show-inactive-ind", accountId);
 
-            var recipient = this.Utility.Db.Set<CORInd>().Include(x => x.Status).FirstOrDefault(x => x.Id == indId);
-            var org = this.Utility.Db.Set<CORIndToOrg>().Include(x => x.Org).FirstOrDefault(x => x.IndId == indId)?.Org ?? this.Utility.Db.Set<COROrg>().FirstOrDefault();
-            var recipDirRepIds = this.Utility.Db.Set<CORIndToInd>().Where(x => x.ParentId == recipient.Id).Select(x => x.ChildId).ToList();
-            var recipManager = this.Utility.Db.Set<CORIndToInd>().Count(x => x.ChildId == indId) > 0;
+            var recipient = Db.Set<CORInd>().Include(x => x.Status).FirstOrDefault(x => x.Id == indId);
+            var org = Db.Set<CORIndToOrg>().Include(x => x.Org).FirstOrDefault(x => x.IndId == indId)?.Org ?? Db.Set<COROrg>().FirstOrDefault();
+            var recipDirRepIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == recipient.Id).Select(x => x.ChildId).ToList();
+            var recipManager = Db.Set<CORIndToInd>().Count(x => x.ChildId == indId) > 0;
 
-            var openIndStatuses = this.Utility.Db.Set<REFStatus>().Where(x => x.Subject.InternalRef == "ind" && x.Open).Select(x => x.Id).ToList();
-            var closedIndStatusColor = this.Utility.Db.Set<REFStatus>().FirstOrDefault(x => x.InternalRef == "13")?.Color ?? "#999";
+            var openIndStatuses = Db.Set<REFStatus>().Where(x => x.Subject.InternalRef == "ind" && x.Open).Select(x => x.Id).ToList();
+            var closedIndStatusColor = Db.Set<REFStatus>().FirstOrDefault(x => x.InternalRef == "13")?.Color ?? "#999";
 
             // Open achievements that user supports
-            var yourAchIds = this.Utility.Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => x.IndId == indId && x.Role.Primary == true).Select(x => x.AchId).ToList();
+            var yourAchIds = Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => x.IndId == indId && x.Role.Primary == true).Select(x => x.AchId).ToList();
             var yourAch = new List<AchItemLinkedModel>();
             List<CORAchToAchIndicator> yourChildIndicators = null;
             if (sections.Contains("ach-your-open"))
             {
-                var yourOpenAchIds = this.Utility.Db.Set<CORAch>().Include(x => x.Status).Where(x => yourAchIds.Contains(x.Id) && x.Status.Open == true).Select(x => x.Id).ToList();
-                yourAch = this.Utility.Db.Set<CORAch>().Include(x => x.Status).Where(x => yourOpenAchIds.Contains(x.Id)).ToList()
-                    .Select(x => new AchItemLinkedModel(x.ToItemModel(Utility.Db, false))).OrderBy(x => x.Status.Order).ToList();
-                var yourChildAch = this.Utility.Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ind).ThenInclude(x => x.Status).ThenInclude(x => x.Subject).Where(x => yourOpenAchIds.Contains(x.AchId) && x.Role.Primary == true).ToList();
+                var yourOpenAchIds = Db.Set<CORAch>().Include(x => x.Status).Where(x => yourAchIds.Contains(x.Id) && x.Status.Open == true).Select(x => x.Id).ToList();
+                yourAch = Db.Set<CORAch>().Include(x => x.Status).Where(x => yourOpenAchIds.Contains(x.Id)).ToList()
+                    .Select(x => new AchItemLinkedModel(x.ToItemModel(Db, false))).OrderBy(x => x.Status.Order).ToList();
+                var yourChildAch = Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ind).ThenInclude(x => x.Status).ThenInclude(x => x.Subject).Where(x => yourOpenAchIds.Contains(x.AchId) && x.Role.Primary == true).ToList();
                 foreach (var item in yourAch) item.PrimaryInds = yourChildAch.Where(x => x.AchId == item.Id).Select(x => x.Ind.ToItemWithColor()).ToList();
-                yourChildIndicators = this.Utility.Db.Set<CORAchToAchIndicator>().Include(x => x.Indicator).Include(x => x.Indicator.Status).Where(x => yourOpenAchIds.Contains(x.AchId)).ToList();
-                var yourChildAchRelations = this.Utility.Db.Set<CORAchToAch>().Where(x => yourOpenAchIds.Contains(x.ChildId)).ToList();
+                yourChildIndicators = Db.Set<CORAchToAchIndicator>().Include(x => x.Indicator).Include(x => x.Indicator.Status).Where(x => yourOpenAchIds.Contains(x.AchId)).ToList();
+                var yourChildAchRelations = Db.Set<CORAchToAch>().Where(x => yourOpenAchIds.Contains(x.ChildId)).ToList();
                 foreach (var ach in yourAch)
                 {
                     var parents = yourChildAchRelations.Where(x => x.ChildId == ach.Id).Select(x => x.ParentId).ToList();
@@ -50,15 +50,15 @@ namespace Attain.Core.Utility
             if (sections.Contains("ach-1degree-warning-critical"))
             {
                 var sectionStatuses = new List<string>() { "2", "3" };
-                var fromTheseAchToMyAch = this.Utility.Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ParentId) && sectionStatuses.Contains(x.Child.Status.InternalRef)).Select(x => x.ChildId);
-                var fromMyAchToTheseAch = this.Utility.Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId) && sectionStatuses.Contains(x.Parent.Status.InternalRef)).Select(x => x.ParentId);
+                var fromTheseAchToMyAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ParentId) && sectionStatuses.Contains(x.Child.Status.InternalRef)).Select(x => x.ChildId);
+                var fromMyAchToTheseAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId) && sectionStatuses.Contains(x.Parent.Status.InternalRef)).Select(x => x.ParentId);
                 var linkedAchIds = fromTheseAchToMyAch.Union(fromMyAchToTheseAch).ToList();
 
-                var dr = this.Utility.Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
-                var dt = this.Utility.Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
+                var dr = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
+                var dt = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
                 var oneDegreePeopleIds = dr.Concat(dt);
 
-                var fromOneDegreeToDirectToOpenAch = this.Utility.Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && sectionStatuses.Contains(x.Ach.Status.InternalRef) && x.Role.Primary == true).Select(x => x.AchId).ToList();
+                var fromOneDegreeToDirectToOpenAch = Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && sectionStatuses.Contains(x.Ach.Status.InternalRef) && x.Role.Primary == true).Select(x => x.AchId).ToList();
                 var combinedIdList = linkedAchIds.Concat(fromOneDegreeToDirectToOpenAch).Distinct().ToList();
                 ProcessOneDegreeAchievements(recipient.Id, yourAchIds, recipDirRepIds, combinedIdList, out oneDegreeWarnAndCritAch, out oneDegreeWarnAndCritAchIndicators);
             }
@@ -70,29 +70,29 @@ namespace Attain.Core.Utility
             {
                 var dateInPast = DateTime.UtcNow.Date.AddDays(-14);
                 // (a) Get achievements linked to your primary open achs
-                var fromTheseAchToMyAch = this.Utility.Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ParentId)).Select(x => x.ChildId);
-                var fromMyAchToTheseAch = this.Utility.Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId)).Select(x => x.ParentId);
+                var fromTheseAchToMyAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ParentId)).Select(x => x.ChildId);
+                var fromMyAchToTheseAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId)).Select(x => x.ParentId);
                 var linkedAchIds = fromTheseAchToMyAch.Union(fromMyAchToTheseAch).ToList();
                 // (b) Get additional achievements from 1 degree indivs
-                var dr = this.Utility.Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
-                var dt = this.Utility.Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
+                var dr = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
+                var dt = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
                 var oneDegreePeopleIds = dr.Concat(dt);
-                var fromOneDegreeToDirect = this.Utility.Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && x.Role.Primary == true).Select(x => x.AchId).ToList();
+                var fromOneDegreeToDirect = Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && x.Role.Primary == true).Select(x => x.AchId).ToList();
                 // (c) Combine with your direct ach and some direct ind ach links
                 var securedAchIds = linkedAchIds.Concat(fromOneDegreeToDirect).Distinct().ToList();
 
                 // (2) Now find out who closed in the last 14 days and isn't nobody
-                var closedAchIds = this.Utility.Db.Set<CORAch>().Include(x => x.Status).Where(x => securedAchIds.Contains(x.Id) && x.Status.Open == false && x.Status.InternalRef != "11").Select(x => x.Id).ToList();
+                var closedAchIds = Db.Set<CORAch>().Include(x => x.Status).Where(x => securedAchIds.Contains(x.Id) && x.Status.Open == false && x.Status.InternalRef != "11").Select(x => x.Id).ToList();
 
                 // We're going to use achievement history for "closing in last 14 days" instead of "updated in last 14 days"
-                var changedInLast14DaysIds = this.Utility.Db.Set<CORAchHistory>().Where(x => closedAchIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date).Select(x => x.Id).Distinct().ToList();
-                var changedInLast14Days = this.Utility.Db.Set<CORAch>().Include(x => x.Status).Where(x => changedInLast14DaysIds.Contains(x.Id)).ToList();
+                var changedInLast14DaysIds = Db.Set<CORAchHistory>().Where(x => closedAchIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date).Select(x => x.Id).Distinct().ToList();
+                var changedInLast14Days = Db.Set<CORAch>().Include(x => x.Status).Where(x => changedInLast14DaysIds.Contains(x.Id)).ToList();
                 var potentiallyClosedInLast14DaysIds = new List<int>();  // Those who COULD have closed in last 14 days - the process below removes those that actually closed prior
 
                 // Check for status change exactly on last 14 days - if matched, they closed in last 14 day
                 foreach (var ach in changedInLast14Days)
                 {
-                    var lastStatusDate = this.Utility.Db.Set<CORAchHistory>().Where(x => x.Id == ach.Id && x.StatusId != ach.StatusId).OrderByDescending(o => o.HistoryId).FirstOrDefault();
+                    var lastStatusDate = Db.Set<CORAchHistory>().Where(x => x.Id == ach.Id && x.StatusId != ach.StatusId).OrderByDescending(o => o.HistoryId).FirstOrDefault();
                     if (lastStatusDate != null && lastStatusDate.ModifiedAt >= dateInPast)
                     {
                         potentiallyClosedInLast14DaysIds.Add(ach.Id);
@@ -100,7 +100,7 @@ namespace Attain.Core.Utility
                     }
 
                     // Otherwise, find the last status OUTSIDE of last 14 days and check if item was closed then
-                    var beforeLast14Days = this.Utility.Db.Set<CORAchHistory>().Where(x => x.Id == ach.Id && x.ModifiedAt.Date < dateInPast.Date).OrderByDescending(o => o.HistoryId).FirstOrDefault();
+                    var beforeLast14Days = Db.Set<CORAchHistory>().Where(x => x.Id == ach.Id && x.ModifiedAt.Date < dateInPast.Date).OrderByDescending(o => o.HistoryId).FirstOrDefault();
                     if (beforeLast14Days != null && beforeLast14Days.StatusId != ach.StatusId)
                     {
                         potentiallyClosedInLast14DaysIds.Add(ach.Id);
@@ -120,7 +120,7 @@ namespace Attain.Core.Utility
             // Overall counter object
             var overdueIndicators = 0;
             var relevantCounters = new Dictionary<string, int>();
-            var openAchStatuses = this.Utility.Db.Set<REFStatus>().Where(x => x.Subject.InternalRef == "ach" && x.Active && x.Open).OrderBy(x => x.Order).ToList().Select(x => new KeyValuePair<int, string>(x.Id, x.Title)).ToList();
+            var openAchStatuses = Db.Set<REFStatus>().Where(x => x.Subject.InternalRef == "ach" && x.Active && x.Open).OrderBy(x => x.Order).ToList().Select(x => new KeyValuePair<int, string>(x.Id, x.Title)).ToList();
             openAchStatuses.ForEach(x => relevantCounters.Add(x.Value, 0));
 
 
@@ -131,7 +131,7 @@ namespace Attain.Core.Utility
             if (sections.Contains("ach-your-open"))
             {
                 var yourOpenAchievementsIds = yourAch.Select(x => x.Id).ToList();
-                var yourOpenAchievementsChildRelations = this.Utility.Db.Set<CORAchToAch>().Where(x => yourOpenAchievementsIds.Contains(x.ChildId)).ToList();
+                var yourOpenAchievementsChildRelations = Db.Set<CORAchToAch>().Where(x => yourOpenAchievementsIds.Contains(x.ChildId)).ToList();
                 foreach (var item in yourAch)
                 {
                     var alerts = new List<string>();
@@ -156,7 +156,7 @@ namespace Attain.Core.Utility
             {
                 var linked = oneDegreeWarnAndCritAch.GroupBy(p => new { p.Id, p.Title, p.Owners, p.OwnersHtml, p.OwnerIndIds, EndDate = p.EndDate?.ToString("MMM dd, yyyy", System.Globalization.CultureInfo.GetCultureInfo("en-US")) ?? "", Overdue = p.EndDate < DateTime.UtcNow.Date, StatusId = p.Status.Id, StatusColor = p.Status.Color, StatusTitle = p.Status.Title, StatusOrder = p.Status.Order, Complete = p.Complete.Value, PendingAgreement = p.Agreement.Pending, p.ForcedLevel }, p => p.LinkType, (key, g) => new { Ach = key, LinkTypes = g.Where(x => !String.IsNullOrWhiteSpace(x)).ToList() }).OrderBy(x => x.Ach.StatusOrder).ToList();
                 var oneDegreeWarnAndCritAchIds = oneDegreeWarnAndCritAch.Select(x => x.Id).Distinct().ToList();
-                var oneDegreeWarnAndCritChildRelations = this.Utility.Db.Set<CORAchToAch>().Where(x => oneDegreeWarnAndCritAchIds.Contains(x.ChildId)).ToList();
+                var oneDegreeWarnAndCritChildRelations = Db.Set<CORAchToAch>().Where(x => oneDegreeWarnAndCritAchIds.Contains(x.ChildId)).ToList();
                 foreach (var ach in linked)
                 {
                     var linkTypes = ach.LinkTypes.Count > 0 ? string.Join(", ", ach.LinkTypes.Distinct()) : "";
@@ -193,21 +193,21 @@ namespace Attain.Core.Utility
             var directReportDirects = new List<Tuple<string, string, DateTime?>>();
             if (sections.Contains("ach-dir-rep-no-open"))
             {
-                foreach (var dirRepId in this.Utility.Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && x.Child.Status.Open == true).Select(x => x.ChildId).ToList())
+                foreach (var dirRepId in Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && x.Child.Status.Open == true).Select(x => x.ChildId).ToList())
                 {
-                    if (this.Utility.Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ach).ThenInclude(x => x.Status).Count(x => x.IndId == dirRepId && x.Role.Primary == true && x.Ach.Status.Open == true) == 0)
+                    if (Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ach).ThenInclude(x => x.Status).Count(x => x.IndId == dirRepId && x.Role.Primary == true && x.Ach.Status.Open == true) == 0)
                     {
-                        var dirRepInd = this.Utility.Db.Set<CORInd>().Include(x => x.Status).ThenInclude(x => x.Subject).Include(x => x.Accounts).FirstOrDefault(x => x.Id == dirRepId);
+                        var dirRepInd = Db.Set<CORInd>().Include(x => x.Status).ThenInclude(x => x.Subject).Include(x => x.Accounts).FirstOrDefault(x => x.Id == dirRepId);
                         if (dirRepInd != null) directReportDirects.Add(new Tuple<string, string, DateTime?>(dirRepInd.ToItemWithColor().Title, dirRepInd.ToItemWithColor().Color, null));
                     }
                 }
 
                 var dateInPast = DateTime.UtcNow.Date.AddDays(-14);
-                var closedDirRepIds = this.Utility.Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && x.Child.Status.Open == false).Select(x => x.ChildId).ToList();
-                var closedDirReps = this.Utility.Db.Set<CORIndHistory>().Where(x => closedDirRepIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date).GroupBy(x => x.Id).Select(g => g.OrderByDescending(x => x.ModifiedAt).First()).ToList().Select(x => new { x.Id, IndTitle = x.PreferredName ?? x.FirstName + " " + x.LastName, x.ModifiedAt }).ToList();
+                var closedDirRepIds = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && x.Child.Status.Open == false).Select(x => x.ChildId).ToList();
+                var closedDirReps = Db.Set<CORIndHistory>().Where(x => closedDirRepIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date).GroupBy(x => x.Id).Select(g => g.OrderByDescending(x => x.ModifiedAt).First()).ToList().Select(x => new { x.Id, IndTitle = x.PreferredName ?? x.FirstName + " " + x.LastName, x.ModifiedAt }).ToList();
                 var potentiallyClosedInLast14DaysIds = closedDirReps.Select(x => x.Id).ToList();
-                var closedInLast14DaysIds = this.Utility.Db.Set<CORIndHistory>().Where(x => potentiallyClosedInLast14DaysIds.Contains(x.Id) && x.ModifiedAt.Date < dateInPast.Date).GroupBy(x => x.Id).Select(g => g.OrderByDescending(x => x.ModifiedAt).First()).ToList().Where(x => openIndStatuses.Contains(x.StatusId)).Select(x => x.Id).ToList()
-                       .Concat(this.Utility.Db.Set<CORIndHistory>().Where(x => potentiallyClosedInLast14DaysIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date && openIndStatuses.Contains(x.StatusId)).Select(x => x.Id).Distinct().ToList())
+                var closedInLast14DaysIds = Db.Set<CORIndHistory>().Where(x => potentiallyClosedInLast14DaysIds.Contains(x.Id) && x.ModifiedAt.Date < dateInPast.Date).GroupBy(x => x.Id).Select(g => g.OrderByDescending(x => x.ModifiedAt).First()).ToList().Where(x => openIndStatuses.Contains(x.StatusId)).Select(x => x.Id).ToList()
+                       .Concat(Db.Set<CORIndHistory>().Where(x => potentiallyClosedInLast14DaysIds.Contains(x.Id) && x.ModifiedAt.Date >= dateInPast.Date && openIndStatuses.Contains(x.StatusId)).Select(x => x.Id).Distinct().ToList())
                        .Distinct().ToList();
                 var closedDirectReports = closedDirReps.Where(x => closedInLast14DaysIds.Contains(x.Id)).ToList();
                 directReportDirects.AddRange(closedDirectReports.Select(x => new Tuple<string, string, DateTime?>(x.IndTitle ?? "", closedIndStatusColor, x.ModifiedAt)).ToList());

@@ -88,7 +88,7 @@ namespace Attain.Core.Utility
             var isAdmin = acc.IsAdmin;
 
             var isTopManager = !await db.Set<CORIndToInd>().AsNoTracking().AnyAsync(x => x.ChildId == acc.IndividualId);
-            var rangesByAchId = await LoadRangePointsBatchAsync(db, acc.IndividualId, achievements);
+            var rangesByAchId = await GetAvailableAchRangePointsAsync(achievements, acc.IndividualId, db);
 
             foreach (var dto in achievements)
             {

@@ -16,10 +16,9 @@ namespace Attain.Core.Utility;
 
 public partial class EtlUtilityService : UtilityService, IEtlUtilityService
 {
-    private async Task<bool> LoadUpdates(ICollection<EtlIndividualModel> updates, int extractId)
+    private async Task<bool> LoadUpdatesAsync(ICollection<EtlIndividualModel> updates, int extractId, bool process)
     {
 
-        var process = false;
         var activateAccounts = Db.Set<REFSetting>().GetSetting<bool>(x => x.EtlActivateAccounts);
 
         foreach (var item in updates.Where(x => x.Status != EtlStatus.Failed && x.Status != EtlStatus.Success))

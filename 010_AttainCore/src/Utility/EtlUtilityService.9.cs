@@ -32,7 +32,7 @@ namespace Attain.Core.Utility
 {
     public partial class EtlUtilityService : UtilityService, IEtlUtilityService
     {
-        public async Task<DateTime> RunEtlFetch(int extractId) {
+        public async Task<DateTime> LoadAsync(int extractId) {
             var p = DateTime.UtcNow;
             
             var ignoredAccounts = Db.Set<REFSetting>().GetSetting<string>(x => x.EtlIgnoredAccounts)?
@@ -80,7 +80,7 @@ namespace Attain.Core.Utility
             return p;
         }
 
-        private async Task<bool> CreateUsers(ICollection<EtlIndividualModel> creates, bool process, int extractId) {
+        private async Task<bool> LoadCreatesAsync(ICollection<EtlIndividualModel> creates, int extractId, bool process) {
 
             var activateOnLoad = Db.Set<REFSetting>().GetSetting<bool>(x => x.EtlActivateAccounts);
             var setAccLiveDateAuto = Db.Set<REFSetting>().GetSetting<bool>(x => x.SetAccLiveDateAuto);

@@ -1,12 +1,13 @@
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Logging;
 using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Core.Utility;
 
 public partial class SignalsUtilityService: UtilityService, ISignalsUtilityService
 {
-    public async Task<bool> UpdateSignalEvidenceAsync(CORSignal? signal, IList<(string type, string reason)> violations, CancellationToken cancellationToken, int? achievementAgeDays = null, int achId = 0)
+    public async Task<bool> UpsertEvidenceAsync(CORSignal? signal, IList<(string type, string reason)> violations, int achId, int? achievementAgeDays, CancellationToken cancellationToken)
     {
         if (signal == null) return false;
         var anyChange = false;

@@ -13,7 +13,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
     #region methods
 
     /// <inheritdoc/>
-    public async Task<bool> ResolveSignalAsync(int               achId,
+    public async Task<bool> ResolveSignalIfAnyAsync(int               achId,
                                                string            signalTypeRef,
                                                CancellationToken cancellationToken = default)
     {
