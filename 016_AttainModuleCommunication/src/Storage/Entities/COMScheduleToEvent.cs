@@ -15,6 +15,8 @@ public class COMScheduleToEvent : SharedLinkWithHistory<COMScheduleToEventHistor
 
     public bool Handled { get; set; }
 
+    public virtual COMSchedule Schedule { get; set; }
+
     public virtual SYSEvent Event { get; set; }
 
     protected override void OnCreateLinkHistory(COMScheduleToEventHistory history)
