@@ -1,4 +1,3 @@
-using Attain.AI.Contracts;
 using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Utility;
@@ -12,7 +11,6 @@ using System.Linq;
 namespace Attain.Core.Utility
 {
 	[Contract.Configuration.ServiceFilter]
-	[Microsoft.Extensions.DependencyInjection.ServiceExport(typeof(IAchievementsUtilityService), typeof(Attain.Core.Contract.IUtilityService))]
 	public partial class AchievementsUtilityService : UtilityService, IAchievementsUtilityService
 	{
 		/// <summary>

@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Communication;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Helper.Helpers;
-using Attain.Core.Utility.Helpers;
 using Attain.Storage;
-using Attain.Storage.DataConnection;
 using Attain.Storage.Entities;
-using Attain.Utility;
-using Attain.Utility.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Attain.Contract;
@@ -23,7 +17,6 @@ namespace Attain.Core.Utility
     /// <summary>
     ///  CoreService for Etl business logic
     /// </summary>
-    [ServiceExport(typeof(IEtlUtilityService), typeof(IUtilityService))]
     public partial class EtlUtilityService : UtilityService, IEtlUtilityService
     {
         #region Aspect Layer

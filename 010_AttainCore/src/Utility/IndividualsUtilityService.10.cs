@@ -2,10 +2,8 @@ using Attain.Contract.Models;
 using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.Authentication;
 using Attain.Core.Utility;
 using Attain.Contract.Misc;
-using Attain.Contract.ModuleSupport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System.Linq.Expressions;
@@ -15,7 +13,6 @@ using OtpNet;
 
 namespace Attain.Core.Utility;
 
-[ServiceExport(typeof(IIndividualsUtilityService), typeof(IUtilityService))]
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
     public async Task<UpdateModel<IndModel>> UpdateAsync(IndModel ind)

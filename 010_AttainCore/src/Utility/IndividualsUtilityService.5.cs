@@ -8,15 +8,11 @@
  * called once for each collected person link. Any exception clears the change tracker before it is
  * rethrown.
  */
-using Attain.AI.Contract;
-using Attain.AI.Contract.Models;
 using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Core.Contract.Exchange.ETL;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Core.Contract.Utility.Models;
 using Attain.Storage;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
@@ -28,10 +24,9 @@ using System.Transactions;
 namespace Attain.Core.Utility
 {
 
-	[ServiceExport(typeof(Contract.Utility.IIndividualsUtilityService), typeof(Contract.IUtilityService))]
 	public partial class IndividualsUtilityService : UtilityService, Contract.Utility.IIndividualsUtilityService
 	{
-		public async Task<IndItemModel> AddIndAsync(IndItemModel ind, bool indActive = true, bool recalcSecurity = false)
+		public async Task<IndItemModel> CreateAsync(IndModel ind, bool indActive = true, bool recalcSecurity = false)
 		{
 			// Password rules come from the auth settings, and they are checked before any database
 			// work, so a bad password fails with nothing staged.
