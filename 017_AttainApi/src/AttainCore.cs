@@ -123,6 +123,9 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         services.AddMemoryCache();
         services.AddHttpContextAccessor();
         services.AddHttpClient();
+        Builder.AutoDiscoverDependencies();
+        services.AddSingleton<IJwtKeyProvider, JwtKeyProvider>();
+        services.AddAttainAuth(settings);
 
         if (options.Http2 || options.Http3)
         {
@@ -146,6 +149,7 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         if (options.Hangfire)
         {
             services.AddHangfire(c => c.UseInMemoryStorage());
+            services.AddAttainFastQueues();
             if (options.Workers) services.AddHangfireServer();
         }
         if (options.Hosted) services.AddAttainMemoryGuard(settings);
@@ -165,6 +169,8 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         }
         if (options.RequestLocalization) app.UseRequestLocalization();
         app.UseRouting();
+        app.UseAuthentication();
+        app.UseAuthorization();
         app.UseAttainRequestActivity();
         if (options.Apis)
         {

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 [assembly: WebApplicationFactoryContentRoot("Attain.Api, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "../../017_AttainApi", "appsettings.json", "1")]
@@ -18,4 +19,6 @@ public class AttainApiFactory : WebApplicationFactory<Program>
         Environment.SetEnvironmentVariable("Attain__Authentication__JwtKey", Convert.ToHexString(RandomNumberGenerator.GetBytes(32)));
         Environment.SetEnvironmentVariable("ATTAIN_SQLITE_DIR", DataFolder);
     }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseEnvironment("Production");
 }

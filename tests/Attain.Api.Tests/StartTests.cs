@@ -7,12 +7,13 @@ public class StartTests : IClassFixture<AttainApiFactory>
     public StartTests(AttainApiFactory factory) => _factory = factory;
 
     [Fact]
-    public async Task The_program_starts_and_answers_an_http_request()
+    public async Task An_authorized_route_answers_401_with_the_programs_json_when_no_token_is_given()
     {
         using var client = _factory.CreateClient();
 
-        var response = await client.GetAsync("/api/v7/WeatherForecast");
+        var response = await client.GetAsync("/api/v7/WeatherForecast/admin");
 
-        Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}");
+        Assert.Equal(401, (int)response.StatusCode);
+        Assert.Contains("\"strategy\":\"sql\"", await response.Content.ReadAsStringAsync());
     }
 }

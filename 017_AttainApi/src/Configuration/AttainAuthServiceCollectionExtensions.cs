@@ -172,7 +172,6 @@ public static class AttainAuthServiceCollectionExtensions
                     options.SignInScheme = "adfs-temp";
                     options.CallbackPath = "/";
                     options.SkipUnrecognizedRequests = true;
-                    options.UseSecurityTokenHandlers = true;
                     options.TokenValidationParameters = new Microsoft.IdentityModel.Tokens.TokenValidationParameters
                     {
                         ValidateIssuer = false,

@@ -1,5 +1,3 @@
-using Attain.Api.Services;
-using Attain.Api.Services.Tasks;
 using Attain.Contract;
 using Attain.Core.Contract.Extensions;
 using Microsoft.AspNetCore.DataProtection;

@@ -1,5 +1,6 @@
 using Attain.Api.Configuration.Jobs;
 using Attain.Contract.Configuration;
+using Attain.Contract.Enums;
 using Attain.Core;
 using Attain.Storage;
 using Attain.Storage.Entities;
@@ -21,7 +22,7 @@ public static class AttainJobsSchedulingExtensions
 		using (var scope = app.Services.CreateScope())
 		{
 			var db = scope.ServiceProvider.GetRequiredService<AttainDbContext>();
-			var systemJobs = db.Set<SYSJob>().Where(x => x.Type == SYSJobType.Hangfire && x.Active && x.Schedule != null).ToList();
+			var systemJobs = db.Set<SYSJob>().Where(x => x.Type == JobType.System && x.Active && x.Schedule != null).ToList();
 
 			var recurringJobManager = scope.ServiceProvider.GetRequiredService<IRecurringJobManager>();
 
@@ -48,7 +49,7 @@ public static class AttainJobsSchedulingExtensions
 						var (schedule, timeZone) = JobsService.GetScheduleWithTimeZone(dbJob);
 						recurringJobManager.AddOrUpdate(
 							jobId,
-							new Hangfire.Common.Job(type, type.GetMethod("ExecuteAsync", BindingFlags.Instance | BindingFlags.Public)),
+							new global::Hangfire.Common.Job(type, type.GetMethod("ExecuteAsync", BindingFlags.Instance | BindingFlags.Public)),
 							schedule,
 							new RecurringJobOptions { TimeZone = timeZone ?? TimeZoneInfo.Utc });
 					}

@@ -38,7 +38,7 @@ public static class AttainJwtGenerator
 	private static DateTime ResolveExpiration()
 	{
 		var db = Sfx.Resolve<AttainDbContext>();
-		var settings = (SignInExpirationModel)db.Set<REFSetting>().GetSetting(x => x.AccEnforceSignInExpiration);
+		var settings = (SignInExpirationModel)db.Set<REFSetting>().GetSetting<string>(x => x.AccEnforceSignInExpiration);
 
 		if (!settings.Disabled)
 			return DateTime.UtcNow.AddMinutes(settings.Minutes);

@@ -1,7 +1,4 @@
-using Attain.Api.Services;
 using Attain.Core.Contract.Extensions;
-using Attain.Storage.Context;
-using Attain.Storage.ContractModels;
 using System.Globalization;
 using System.Text;
 

@@ -54,7 +54,7 @@ public static class AttainBootContextExtensions
             RemoteHostUserAgent = $"{BootUserAgentPrefix}/{version}",
             RequestHostUrl = "/".IsDefaultOrGetAppSettingString("SiteLink"),
             CorrelationId = Guid.NewGuid()
-        }, accountContextModel: null);
+        }, accountContext: null);
 
         return builder;
     }

@@ -65,6 +65,7 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
         string[] files = Directory.GetFiles(path, "Attain.*.dll");
         WriteConsole.Info("the path for automatic discovery is '" + path + "'.");
         Type? type = typeof(IAttainStorageMapping);
+        foreach (string file in files) Assembly.LoadFrom(file);
         var all = AppDomain.CurrentDomain.GetAssemblies();
         List<int> counts = [];
         List<string> names = [];
@@ -75,7 +76,7 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
             int count = 0;
             WriteConsole.Info($"Dependency discovery for assembly '{ass.FullName}'...");
             Type[] types = ass.GetExportedTypes();
-            Type? conf = types.FirstOrDefault(t => typeof(IModule).IsAssignableFrom(t));
+            Type? conf = types.FirstOrDefault(t => t.IsClass && !t.IsAbstract && typeof(IModule).IsAssignableFrom(t));
             // Only the first IModule type is tried; if its TryConfigure succeeds the module's
             // count is used and attribute scanning is skipped for the whole assembly, otherwise
             // every exported type is scanned.
