@@ -112,7 +112,7 @@ namespace Attain.Contract.Dtos
                 return new CacheAchModel
                 {
                     Id = dtoAch.Id,
-                    ChangeType = OfflineChangeType.NoChange,
+                    ChangeType = OfflineChangeType.None,
                     IsStorable = true
                 };
             }
@@ -307,7 +307,7 @@ namespace Attain.Contract.Dtos
             {
                 switch (direction.Value)
                 {
-                    case (int)Direction.Center:
+                    case (int)Direction.Self:
                         list.Add(new FilterRangePointModel { Id = 1 });
                         break;
                     case (int)Direction.Above:

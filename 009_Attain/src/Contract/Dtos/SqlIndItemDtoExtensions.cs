@@ -76,7 +76,7 @@ namespace Attain.Contract.Dtos
                 return new CacheIndModel
                 {
                     Id = dtoInd.Id,
-                    ChangeType = Contract.Sync.OfflineChangeType.NoChange,
+                    ChangeType = Contract.Sync.OfflineChangeType.None,
                     IsStorable = true
                 };
             }

@@ -74,8 +74,8 @@ public static class CORAchExtensions
         {
             var ownersIds = owners.Select(x => x.Id).ToList();
             canAgree = db.Set<CORIndToInd>().Where(x => x.ChildId == acc.IndividualId).Count() == 0;
-            hasPermissionSee = db.Set<CORAchToInd>().Where(x => x.IndId == acc.IndividualId && x.AchId == corAch.Id && x.Role.Mask == (int)Mask.Owner).Count() > 0;
-            hasPermissionData = db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && ownersIds.Contains(x.Ind2Id) && x.Direction == DataInheritanceDirection.Subordinate).Count() > 0;
+            hasPermissionSee = db.Set<CORAchToInd>().Where(x => x.IndId == acc.IndividualId && x.AchId == corAch.Id && x.Role.Mask == Role.Owner).Count() > 0;
+            hasPermissionData = db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && ownersIds.Contains(x.Ind2Id) && x.Direction == Direction.Below).Count() > 0;
             hasPermissionDataMulti = acc.IsAdmin;
         }
 
@@ -203,7 +203,7 @@ public static class CORAchExtensions
             HideApproval = corAch.HideApproval,
             FirstTime = !corAch.Agree && corAch.AgreeCount == 0,
             Pending = !corAch.Agree,
-            CanAgree = permissions.HasFlag(Permission.AccountSystem),
+            CanAgree = permissions.HasFlag(Permission.Approve),
             ChangesCount = corAch.PendingAgreeCount,
             Approve = corAch.Approve,
         };
@@ -228,8 +228,8 @@ public static class CORAchExtensions
     {
         return new()
         {
-            CanLinkOtherAchUpToThisAch = permissions.HasFlag(Permission.AccountSecurity),
-            CanLinkThisAchUpToOtherAch = permissions.HasFlag(Permission.Administration),
+            CanLinkOtherAchUpToThisAch = permissions.HasFlag(Permission.LinkDown),
+            CanLinkThisAchUpToOtherAch = permissions.HasFlag(Permission.LinkUp),
         };
     }
 }

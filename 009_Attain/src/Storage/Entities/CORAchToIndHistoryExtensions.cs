@@ -35,9 +35,9 @@ namespace Attain.Storage.Entities
                     FieldTitle = fieldName,
                     NewValue = entry ?? "",
                     NewValueId = a2i.IndId.ToString(),
-                    Created = prevA2i == null || a2i.ChangeType == ChangeType.Created,
-                    Deleted = prevA2i != null && a2i.ChangeType == ChangeType.Deleted,
-                    Transferred = prevA2i != null && a2i.ChangeType == ChangeType.Transferred,
+                    Created = prevA2i == null || a2i.ChangeType == ChangeType.I,
+                    Deleted = prevA2i != null && a2i.ChangeType == ChangeType.D,
+                    Transferred = prevA2i != null && a2i.ChangeType == ChangeType.U,
                     Category = "Linked Individuals",
                     Hidden = a2i.Hidden
                 };

@@ -94,7 +94,7 @@ namespace Attain.Storage.Entities
                 Created = corAtt.CreatedAt == corAtt.ModifiedAt,
                 CreatedAt = corAtt.ModifiedAt,
                 CreatedBy = getName(corAtt.ModifiedBy),
-                Type = Attain.Contract.Enums.AttachmentType.Hyperlink
+                Type = Attain.Contract.Enums.AttachmentType.Uri
             };
         }
 
@@ -111,7 +111,7 @@ namespace Attain.Storage.Entities
                 Created = corAtt.CreatedAt == corAtt.ModifiedAt,
                 CreatedAt = corAtt.ModifiedAt,
                 CreatedBy = getName(corAtt.ModifiedBy),
-                Type = Attain.Contract.Enums.AttachmentType.Hyperlink
+                Type = Attain.Contract.Enums.AttachmentType.Uri
             };
         }
     }

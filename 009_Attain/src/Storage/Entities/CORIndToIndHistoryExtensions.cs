@@ -28,9 +28,9 @@ namespace Attain.Storage.Entities
           FieldTitle = title,
           NewValue = inds[linkIndId] ?? "",
           NewValueId = linkIndId.ToString(),
-          Created = i2i.ChangeType == ChangeType.Create,
-          Deleted = i2i.ChangeType == ChangeType.Delete,
-          Transferred = i2i.ChangeType == ChangeType.Update,
+          Created = i2i.ChangeType == ChangeType.I,
+          Deleted = i2i.ChangeType == ChangeType.D,
+          Transferred = i2i.ChangeType == ChangeType.U,
           Category = "Linked Individuals",
           Hidden = i2i.Hidden
         };

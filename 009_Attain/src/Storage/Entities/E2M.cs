@@ -11,6 +11,7 @@ using Attain.Storage.Entities;
 using Attain.Contract.Models;
 using Attain.Contract;
 using Attain.Contract.Enums;
+using Attain.Storage.Contract;
 
 
 namespace Attain.Storage.Entities
@@ -459,9 +460,9 @@ namespace Attain.Storage.Entities
 					FieldTitle = "Owner",
 					NewValue = inds[a2i.IndId] ?? "",
 					NewValueId = a2i.IndId.ToString(),
-					Created = a2i.ChangeType == ChangeType.Created,
-					Deleted = a2i.ChangeType == ChangeType.Deleted,
-					Transferred = a2i.ChangeType == ChangeType.Transferred,
+					Created = a2i.ChangeType == ChangeType.I,
+					Deleted = a2i.ChangeType == ChangeType.D,
+					Transferred = a2i.ChangeType == ChangeType.U,
 					Category = "Linked Individuals",
 					Hidden = a2i.Hidden
 				};
