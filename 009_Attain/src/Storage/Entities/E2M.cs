@@ -392,21 +392,21 @@ namespace Attain.Storage.Entities
 				.FirstOrDefault(x =>
 					x.AchHistoryVersion == ciModel.Version - 1 &&
 					ciModel.FieldName.ToLower() == x.FieldName.ToLower() &&
-					x.ApproveStatus == ApproveStatus.Withdraw
+					x.ApproveStatus == ApproveStatus.Reverted
 				);
 
 			var nextApproveWithNewValue = approvals
 				.Where(x =>
 					ciModel.FieldName.ToLower() == x.FieldName.ToLower() &&
 					x.AchHistoryVersion >= ciModel.Version &&
-					x.ApproveStatus == ApproveStatus.New
+					x.ApproveStatus == ApproveStatus.Undetermined
 				)
 				.OrderBy(x => x.Version).FirstOrDefault();
 
 
 			if (oldVersionWithdraw != null)
 			{
-				ciModel.Approve = ApproveStatus.Accept;
+				ciModel.Approve = ApproveStatus.Approved;
 				ciModel.ApprovedAt = ciModelChangedAt;
 				ciModel.ApprovedBy = ciModel.ChangedBy;
 				ciModel.NameApprovedBy = getName(ciModel.ChangedBy);
@@ -421,7 +421,7 @@ namespace Attain.Storage.Entities
 			else if (nextApproveAcceptWithVersion != null)
 			{
 				ciModel.Approve = nextApproveAcceptWithVersion.ApproveStatus;
-				if (nextApproveAcceptWithVersion.ApproveStatus != ApproveStatus.Pending)
+				if (nextApproveAcceptWithVersion.ApproveStatus != ApproveStatus.PendingApproval)
 				{
 					ciModel.ApprovedAt = nextApproveAcceptWithVersion.ModifiedAt;
 					ciModel.ApprovedBy = nextApproveAcceptWithVersion.ModifiedBy;
@@ -638,7 +638,7 @@ namespace Attain.Storage.Entities
 			{
 				var feature = FeatureNameToType(layoutName);
 
-				if (acc == null || feature == FeatureType.None || acc.HasFeatureActually((int)feature))
+				if (acc == null || feature == FeatureType.Unknown || acc.HasFeatureActually((int)feature))
 				{
 					return true;
 				}
@@ -651,15 +651,15 @@ namespace Attain.Storage.Entities
 		{
 			switch (layoutName)
 			{
-				case "Home": return FeatureType.Home;
-				case "List": return FeatureType.List;
-				case "Preview": return FeatureType.Preview;
-				case "Network": return FeatureType.Network;
-				case "Nested": return FeatureType.Nested;
-				case "Rgraph": return FeatureType.Rgraph;
-				case "Matrix": return FeatureType.Matrix;
-				case "Search": return FeatureType.Search;
-				default: return FeatureType.None;
+				case "Home": return FeatureType.LayoutHome;
+				case "List": return FeatureType.LayoutList;
+				case "Preview": return FeatureType.LayoutItem;
+				case "Network": return FeatureType.LayoutNetwork;
+				case "Nested": return FeatureType.LayoutNested;
+				case "Rgraph": return FeatureType.LayoutGraphical;
+				case "Matrix": return FeatureType.LayoutXMatrix;
+				case "Search": return FeatureType.SearchEngineEnabled;
+				default: return FeatureType.Unknown;
 			}
 		}
 	}
