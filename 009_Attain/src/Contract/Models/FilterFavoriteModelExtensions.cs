@@ -25,7 +25,7 @@ namespace Attain.Contract.Models
             source.Category = fav.Category;
             source.Active = fav.Active;
             // The top-level Active and Default are the grid flags; they appear again below as the
-            // Grid scope entry.
+            // Grid scope entry (FavoriteScope.Undefined, the scope of no particular view).
             source.Default = fav.Default;
 
             // When withScopes is false, Scopes is not touched and keeps whatever it held before.
@@ -36,15 +36,15 @@ namespace Attain.Contract.Models
                 // true and Default false.
                 source.Scopes = new System.Collections.Generic.List<FilterFavoriteScopeModel>()
                 {
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid, Active = fav.Active, Default = fav.Default },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Undefined, Active = fav.Active, Default = fav.Default },
                     new FilterFavoriteScopeModel() { Scope = FavoriteScope.Preview, Active = fav.PreviewActive, Default = fav.PreviewDefault },
                     new FilterFavoriteScopeModel() { Scope = FavoriteScope.Nested, Active = fav.NestedActive, Default = fav.NestedDefault },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_RGraph, Active = fav.RgraphActive, Default = fav.RgraphDefault },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_Matrix, Active = fav.MatrixActive, Default = fav.MatrixDefault },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_Matrix1, Active = fav.MatrixL1Active, Default = fav.MatrixL1Default },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_Matrix2, Active = fav.MatrixL2Active, Default = fav.MatrixL2Default },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_Matrix3, Active = fav.MatrixL3Active, Default = fav.MatrixL3Default },
-                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Grid_MatrixX, Active = fav.MatrixLXActive, Default = fav.MatrixLXDefault },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Rgraph, Active = fav.RgraphActive, Default = fav.RgraphDefault },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.Matrix, Active = fav.MatrixActive, Default = fav.MatrixDefault },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.MatrixL1, Active = fav.MatrixL1Active, Default = fav.MatrixL1Default },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.MatrixL2, Active = fav.MatrixL2Active, Default = fav.MatrixL2Default },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.MatrixL3, Active = fav.MatrixL3Active, Default = fav.MatrixL3Default },
+                    new FilterFavoriteScopeModel() { Scope = FavoriteScope.MatrixLX, Active = fav.MatrixLXActive, Default = fav.MatrixLXDefault },
                     new FilterFavoriteScopeModel() { Scope = FavoriteScope.Link, Active = fav.LinkActive, Default = fav.LinkDefault },
                 };
             }
