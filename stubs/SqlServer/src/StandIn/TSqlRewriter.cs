@@ -10,6 +10,8 @@
 //   SET IDENTITY_INSERT ... -> nothing (SQLite takes explicit keys as they are)
 //   EXECUTE AS USER = ... -> PRAGMA query_only = 1 (the reader identity can only read)
 //   EXEC [dbo].[P] a, @b = c -> the SQLite body of P (TSqlProcedures), with the arguments put in
+//   CROSS/OUTER APPLY (SELECT ...) x -> the values of x's columns in place (TSqlApply)
+//   SELECT ... FOR JSON PATH -> json_group_array of the rows (TSqlForJson)
 using System.Text;
 
 namespace SqlServer.StandIn;
@@ -54,6 +56,8 @@ public static class TSqlRewriter
 
         List<TSqlToken> tokens = Tokenize(sql);
         RewriteStatements(tokens);
+        TSqlApply.Rewrite(tokens);
+        TSqlForJson.Rewrite(tokens);
         for (int i = 0; i < tokens.Count; i++)
         {
             RewriteAt(tokens, i);
