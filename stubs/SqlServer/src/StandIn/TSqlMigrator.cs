@@ -2,7 +2,7 @@
 // written in T-SQL for SQL Server and are not run here. Instead the tables of the context's model
 // that the database file lacks are created from the model (several contexts share one catalog, so
 // tables that exist are left alone), text columns compare case-insensitively as under SQL Server's
-// default collation, and the context's migrations are recorded as applied in __EFMigrationsHistory.
+// default collation, index names are made unique in the file, and the context's migrations are recorded as applied in __EFMigrationsHistory.
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -68,7 +68,7 @@ public class TSqlMigrator : IMigrator
         }
 
         IModel model = _currentContext.Context.GetService<IDesignTimeModel>().Model;
-        HashSet<string> existing = ExistingTables();
+        (HashSet<string> existing, HashSet<string> indexNames) = ExistingTablesAndIndexes();
         List<MigrationOperation> operations = _modelDiffer.GetDifferences(null, model.GetRelationalModel())
             .Where(operation => operation switch
             {
@@ -82,6 +82,15 @@ public class TSqlMigrator : IMigrator
             if (column.ClrType == typeof(string) && column.Collation is null)
             {
                 column.Collation = "NOCASE";
+            }
+        }
+        // An index name is unique per table on SQL Server but per database on SQLite.
+        foreach (CreateIndexOperation index in operations.OfType<CreateIndexOperation>())
+        {
+            if (!indexNames.Add(index.Name))
+            {
+                index.Name = index.Table + "_" + index.Name;
+                indexNames.Add(index.Name);
             }
         }
         commands.AddRange(_sqlGenerator.Generate(operations, model));
@@ -129,24 +138,25 @@ public class TSqlMigrator : IMigrator
     MigrationCommand Command(string sql)
         => new(_rawSqlCommandBuilder.Build(sql), _currentContext.Context, _commandLogger);
 
-    HashSet<string> ExistingTables()
+    (HashSet<string> Tables, HashSet<string> Indexes) ExistingTablesAndIndexes()
     {
         var tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var indexes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         _connection.Open();
         try
         {
             using var command = _connection.DbConnection.CreateCommand();
-            command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
+            command.CommandText = "SELECT type, name FROM sqlite_master WHERE type IN ('table', 'index')";
             using var reader = command.ExecuteReader();
             while (reader.Read())
             {
-                tables.Add(reader.GetString(0));
+                (reader.GetString(0) == "table" ? tables : indexes).Add(reader.GetString(1));
             }
         }
         finally
         {
             _connection.Close();
         }
-        return tables;
+        return (tables, indexes);
     }
 }
