@@ -1,5 +1,6 @@
 using Attain.Contract;
 using Attain.Contract.Enums;
+using Attain.Contract.Exceptions;
 using Attain.Contract.Logging;
 using Attain.Storage.Logging;
 using Attain.Storage.Logging.Entities;
@@ -62,7 +63,7 @@ namespace Attain.Core
             Log(LogLevel.Error, exception, fmt, vars);
         }
 
-        public void Error(Contract.Exceptions.ExceptionModel exception, string fmt, params object[] vars)
+        public void Error(ExceptionModel exception, string fmt, params object[] vars)
         {
             System.WriteConsole.Error($"{string.Format(fmt, vars)} Exception: {exception}");
             Log(LogLevel.Error, exception, fmt, vars);
@@ -221,7 +222,7 @@ namespace Attain.Core
                     var e = new SYSApiLog()
                     {
                         Level = level.ToString(),
-                        Message = FormatExceptionMessage((Contract.Exceptions.ExceptionModel)exception, fmt, vars),
+                        Message = FormatExceptionMessage((ExceptionModel)exception, fmt, vars),
                         Frontend = Environment.MachineName,
                         RemoteAddress = reqCtx?.RemoteHostAddress,
                         UserAgent = reqCtx?.RemoteHostUserAgent,
@@ -248,7 +249,7 @@ namespace Attain.Core
             }
         }
 
-        public void Log(LogLevel level, Contract.Exceptions.ExceptionModel exception, string fmt, params object[] vars)
+        public void Log(LogLevel level, ExceptionModel exception, string fmt, params object[] vars)
         {
             try
             {
@@ -286,7 +287,7 @@ namespace Attain.Core
             }
         }
 
-        public static string FormatExceptionMessage(Contract.Exceptions.ExceptionModel exception, string fmt, object[] vars)
+        public static string FormatExceptionMessage(ExceptionModel exception, string fmt, object[] vars)
         {
             var message = new StringBuilder();
             message.Append(string.Format(fmt, vars));

@@ -15,7 +15,7 @@ namespace Attain.Core
 {
     [Export(typeof(IJobsService))]
     public class JobsService
-       : AttainService, IJobsService
+       : AttainModuleService, IJobsService
     {
 
         private readonly IJobScheduler _jobs;

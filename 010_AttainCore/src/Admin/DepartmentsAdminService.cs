@@ -219,6 +219,23 @@ public class DepartmentsAdminService : AdminService, IDepartmentsAdminService
                ?? throw new AttainException($"Department #{id} not found.");
     }
 
+    private IQueryable<DepartmentModel> Departments()
+    {
+        return _db.Set<CORDepartment>()
+            .AsNoTracking()
+            .Select(d => new DepartmentModel
+            {
+                Id          = d.Id,
+                Title       = d.Title,
+                Active      = d.Active,
+                MemberCount = _db.Set<CORIndToDepartment>()
+                    .Where(l => l.DepartmentId == d.Id)
+                    .Select(l => l.IndId)
+                    .Distinct()
+                    .Count()
+            });
+    }
+
     private void Guard()
     {
         AccountContext.Service.ValidateFeature((long)OrganisationFeature.TeamsManagement);

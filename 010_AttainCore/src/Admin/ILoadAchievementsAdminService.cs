@@ -1,6 +1,5 @@
 using Attain.Contract;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Features;
 using Attain.Core.Contract;
 using System.Threading.Tasks;
 

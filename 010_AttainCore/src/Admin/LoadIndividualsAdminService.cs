@@ -1,3 +1,4 @@
+using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
