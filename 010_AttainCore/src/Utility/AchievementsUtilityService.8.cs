@@ -187,7 +187,7 @@ namespace Attain.Core.Utility
 			//Update link types
 			if (typeChanged)
 			{
-				var linkTypes = Utility.Links.GetLinkTypes(ach.ItemType.Id);
+				var linkTypes = Utility.Links.GetLinkTypes(ach.ItemType.Id, 0, false);
 
 				var indLinkTypes = linkTypes.Where(x => x.Subject2 == "ind").ToList();
 				var indLinkTypeIds = indLinkTypes.Select(x => x.Id);

@@ -50,7 +50,7 @@ namespace Attain.Core.Utility
         {
             // security check
             AccountContext.Service.ValidateFeature(Feature.Attachments);
-            if (parentAchId.HasValue && parentAchId.Value != 0 && !Utility.Security.GetSecuritySettings(parentAchId.Value).CanEditAchievement)
+            if (parentAchId.HasValue && parentAchId.Value != 0 && !Utility.Security.GetSecuritySettings(parentAchId.Value, "ach").CanEditAchievement)
             {
                 throw new AttainException("Missing permission to update this achievement.");
             }
@@ -758,7 +758,7 @@ namespace Attain.Core.Utility
             var filter = new FilterModel
             {
                 Statuses = Utility.Filters.GetCachedStatuses(),
-                RangePoints = Utility.Filters.GetRangePoints(allPoints: true),
+                RangePoints = Utility.Filters.GetRangePoints(true),
                 Deleted = false,
                 StartDate = DateTime.MinValue,
                 EndDate = DateTime.MaxValue,

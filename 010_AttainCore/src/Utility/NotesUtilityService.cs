@@ -156,6 +156,36 @@ namespace Attain.Core.Utility
             return await Task.FromResult(UpdateNoteItem(note));
         }
 
+        [LogBefore("update the note #{note.Id}")]
+        public UpdateModel<NoteItemModel> UpdateNoteItem(NoteItemModel note)
+        {
+            AccountContext.Service.ValidateFeature(Feature.Notes);
+
+            note.Validate();
+
+            var corNot = Db.Set<CORNote>().Include(x => x.AchToNote).SingleOrDefault(x => x.Id == note.Id)
+                ?? throw new AttainException($"Note #{note.Id} not found.");
+
+            var achId = corNot.AchToNote?.FirstOrDefault()?.AchId;
+            if (achId != null && achId != 0)
+                if (!Utility.Security.GetSecuritySettings(achId.Value, "ach").CanAddNotes)
+                    throw new AttainException("Missing permission to update notes for this achievement.");
+
+            // As on create, a note without a title keeps the one it has.
+            var title = !string.IsNullOrWhiteSpace(note.Title) ? note.Title : corNot.Title;
+            var changes = corNot.DetectChanges(title, note.Text);
+            if (changes.Count > 0)
+            {
+                corNot.Title = title;
+                corNot.Description = note.Text;
+                Db.SaveChanges();
+            }
+
+            var model = corNot.ToItemModel(Db);
+            if (achId != null) model.AchId = achId.Value;
+            return new UpdateModel<NoteItemModel> { Item = model, Changes = changes, AchId = achId };
+        }
+
         public async Task<bool> RemoveAsync(int id, int achId, int? indicatorId, string checksum)
         {
             Remove(id, achId, indicatorId, checksum);

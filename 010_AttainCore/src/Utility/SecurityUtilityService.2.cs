@@ -249,7 +249,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         await RunTaskAsync("P_IndToInd_InheritanceRebuild", correlationId, async () =>
         {
             await Db.Database.ExecuteSqlRawAsync("exec [dbo].[P_IndToInd_InheritanceRebuild];");
-            await Utility.Security.RecalcPeerViewAccessIfNeededAsync();
+            await Utility.Security.RecalcPeerViewAccessIfNeededAsync(null);
         });
     }
 
@@ -474,7 +474,7 @@ WHERE n.Id IN
 
         string baseSql = root switch
         {
-            SecurityScopeRoot.Achievements => PrepareAchListBaseQuery(filter, skipDatesConstraints: false),
+            SecurityScopeRoot.Achievements => PrepareAchListBaseQuery(filter, withSecondary: false),
             SecurityScopeRoot.Individuals => PrepareIndListBaseQuery(filter, withSecondary: false),
             _ => throw new ArgumentOutOfRangeException(nameof(root))
         };

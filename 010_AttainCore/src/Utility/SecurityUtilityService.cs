@@ -466,7 +466,7 @@ WHERE IndRank = 1";
         #region Home
         public SqlAchSumDto AchHomeCounts(FilterModel filter)
         {
-            var listQuery = PrepareAchListBaseQuery(filter);
+            var listQuery = PrepareAchListBaseQuery(filter, false);
             var hql = ReadSqlScript(SecurityScripts.Home.Ach).StripSqlComments();
             var query = $"{listQuery} {hql}";
             return Db.Database.SqlQueryRaw<SqlAchSumDto>(query).AsEnumerable().First();
@@ -474,7 +474,7 @@ WHERE IndRank = 1";
 
         public SqlAchSumBasicDto AchHomeBasicCounts(FilterModel filter)
         {
-            var listQuery = PrepareAchListBaseQuery(filter);
+            var listQuery = PrepareAchListBaseQuery(filter, false);
             var hql = ReadSqlScript(SecurityScripts.Home.AchBasic).StripSqlComments();
             var query = $"{listQuery} {hql}";
             return Db.Database.SqlQueryRaw<SqlAchSumBasicDto>(query).AsEnumerable().First();
@@ -482,7 +482,7 @@ WHERE IndRank = 1";
 
         public IQueryable<SqlLatestAchItemDto> HomeLatestAch2DegreesQuery(FilterModel filter)
         {
-            var query = $"{PrepareAchListBaseQuery(filter, false, sourceName: "Home2Degrees")} {ReadSqlScript(SecurityScripts.Home.SelectLatestAch).StripSqlComments()}";
+            var query = $"{PrepareAchListBaseQuery(filter, false, queryType: "Home2Degrees")} {ReadSqlScript(SecurityScripts.Home.SelectLatestAch).StripSqlComments()}";
             return Db.Database.SqlQueryRaw<SqlLatestAchItemDto>(query).ToList().AsQueryable();
         }
         #endregion

@@ -873,7 +873,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     {
         if (AccountContext.Service.HasFeature(FeatureType.SecTraffic))
         {
-            Utility.Individuals.RecreateEntireProxy();
+            Utility.Individuals.RecreateEntireProxy(DateTime.MinValue);
         }
     }
 

@@ -172,7 +172,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
 
 	public async Task<IList<SignalItemModel>> GetAllSignalsAsync(CancellationToken cancellationToken = default)
 	{
-		var accessibleAchSignalIds = Utility.Security.AchUniqueSignals();
+		var accessibleAchSignalIds = Utility.Security.AchUniqueSignals(null, false);
 
 		var allSignals = await Db.Set<CORSignal>()
 			.AsNoTracking()
@@ -232,7 +232,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
 			try
 			{
 				accessibleEvidenceAchIds = new HashSet<int>(
-					Utility.Security.AchUniqueProperties(nameof(CORAch.Id))
+					Utility.Security.AchUniqueProperties(nameof(CORAch.Id), null, false)
 						.Where(id => id.HasValue).Select(id => id!.Value)
 						.Where(id => allEvidenceAchIds.Contains(id)));
 			}
