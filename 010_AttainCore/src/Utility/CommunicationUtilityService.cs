@@ -203,7 +203,7 @@ namespace Attain.Core.Utility
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(ex);
+                    Log.Error(ex, "{0}", ex.Message);
                 }
             }
 

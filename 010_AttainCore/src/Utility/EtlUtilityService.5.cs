@@ -35,7 +35,7 @@ namespace Attain.Core.Utility
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(ex);
+                    Log.Error(ex, "{0}", ex.Message);
                 }
             }
 
@@ -66,7 +66,7 @@ namespace Attain.Core.Utility
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(ex);
+                    Log.Error(ex, "{0}", ex.Message);
                 }
             }
 
@@ -82,7 +82,7 @@ namespace Attain.Core.Utility
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(ex);
+                    Log.Error(ex, "{0}", ex.Message);
                 }
             }
 
@@ -159,7 +159,7 @@ namespace Attain.Core.Utility
                     try
                     {
                         LogInternalValidationError(ex, item, extractId, "deactivate-error");
-                        Log.Error(ex);
+                        Log.Error(ex, "{0}", ex.Message);
                     }
                     catch { }
                     item.Status = EtlStatus.Error;
@@ -169,7 +169,7 @@ namespace Attain.Core.Utility
                     try
                     {
                         LogInternalError(ex, item, extractId, "deactivate-error");
-                        Log.Error(ex);
+                        Log.Error(ex, "{0}", ex.Message);
                     }
                     catch { }
                     item.Status = EtlStatus.Error;

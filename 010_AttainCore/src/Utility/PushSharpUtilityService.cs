@@ -35,7 +35,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
 
   protected virtual void RegisterNotificationsService(DeviceType deviceType) {
     var certSetting = deviceType switch {
-      DeviceType.macOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSMacOSCert),
+      DeviceType.MacOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSMacOSCert),
       DeviceType.iOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSiOSCert),
       _ => ""
     };
@@ -44,7 +44,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
     var certificatePath = GetCertificatePath(finalCertFileName);
 
     var isProdEnvironment = deviceType switch {
-      DeviceType.macOS => Db.Set<REFSetting>().GetSetting<bool>(x => x.APNSMacOSProd),
+      DeviceType.MacOS => Db.Set<REFSetting>().GetSetting<bool>(x => x.APNSMacOSProd),
       DeviceType.iOS => Db.Set<REFSetting>().GetSetting<bool>(x => x.APNSiOSProd),
       _ => false
     };
@@ -56,7 +56,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
         var data = File.ReadAllBytes(certificatePath);
 
         var certificatePassword = deviceType switch {
-          DeviceType.macOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSMacOSPass),
+          DeviceType.MacOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSMacOSPass),
           DeviceType.iOS => Db.Set<REFSetting>().GetSetting<string>(x => x.APNSiOSPass),
           _ => ""
         };
@@ -147,7 +147,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
 
       Broker!.QueueNotification(notification);
     } catch (Exception ex) {
-      Log.Error(ex);
+      Log.Error(ex, "{0}", ex.Message);
     }
   }
 
@@ -171,7 +171,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
 
       Broker!.QueueNotification(notification);
     } catch (Exception ex) {
-      Log.Error(ex);
+      Log.Error(ex, "{0}", ex.Message);
     }
   }
 
