@@ -21,7 +21,7 @@ using Attain.Storage.Entities;
 namespace Attain.Core.Utility
 {
     [ServiceExport(typeof(IFirebaseAdminUtilityService), typeof(IUtilityService))]
-    public class FirebaseAdminService : AttainService, IFirebaseAdminUtilityService
+    public class FirebaseAdminService : AttainModuleService, IFirebaseAdminUtilityService
     {
         private readonly Lazy<FirebaseMessaging> _lazyMessaging;
 
