@@ -115,7 +115,7 @@ public class EventUtilityService : UtilityService, IEventUtilityService
     [LogBefore("register achievement summary generated event for account id '#{accId}'.")]
     public int? AchSummaryGenerated(int accId, string content, string? sendTo = null)
     {
-        AccountBasicModel? recipient = Db.Set<CORAccount>().SingleByAccId(accId, noTracking: false)?.ToModelBasic();
+        AccountBasicModel? recipient = Db.Set<CORAccount>().SingleByAccId(accId)?.ToModelBasic();
         return AchSummaryGenerated(recipient, content, sendTo);
     }
 
