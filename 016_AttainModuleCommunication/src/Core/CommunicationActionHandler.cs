@@ -2,7 +2,6 @@ using Attain.Module.Communication.Configuration;
 using Attain.Module.Communication.Models;
 using Attain.Module.Communication.Storage;
 using Attain.Module.Communication.Storage.Entities;
-using Attain.Storage.Core;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,7 +11,6 @@ using Attain.Contract.Logging;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Communication;
 using Attain.Core.Contract;
-using Attain.Module.Communication.Models.Communication.Models;
 using NCrontab;
 using Newtonsoft.Json;
 using Attain.Contract.Enums;
@@ -116,7 +114,7 @@ namespace Attain.Module.Communication.Core
 
                 if (achId.HasValue)
                 {
-                    List<int> ownerIds = Db.Set<CORAchToInd>().Where(x => x.AchId == achId && x.Ind.Status.Open && x.Role.Mask == RoleMask.Primary).Select(x => x.IndId).ToList();
+                    List<int> ownerIds = Db.Set<CORAchToInd>().Where(x => x.AchId == achId && x.Ind.Status.Open && x.Role.Primary).Select(x => x.IndId).ToList();
                     if (Db.Set<CORAccount>().Where(x => x.Active && x.IndId != null && ownerIds.Contains(x.IndId.Value) && x.LiveDate.HasValue && x.LiveDate < DateTime.UtcNow).Count() == 0)
                     {
                         Log.Warning($"Communication for event '{eventType}' terminated because owner of achievement (Id={achId}) is not live.");

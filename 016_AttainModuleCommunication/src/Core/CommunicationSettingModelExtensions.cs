@@ -1,9 +1,7 @@
 using Attain.Contract.Models;
-using Attain.Contract.SharedModels;
 using Attain.Module.Communication.Contract;
 using Attain.Module.Communication.Storage.Entities;
 using Attain.Storage.Entities;
-using Attain.Storage.Extensions.Utility;
 using Newtonsoft.Json;
 using System;
 

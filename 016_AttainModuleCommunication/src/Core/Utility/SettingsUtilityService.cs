@@ -3,11 +3,10 @@ using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
 using Attain.Module.Communication.Contract;
-using Attain.Module.Communication.Contract.Utility;
 using Attain.Module.Communication.Storage.Entities;
 using Attain.Contract.Cron;
 using Attain.Contract.Models;
-using Attain.Storage.Contract.Enums;
+using Attain.Contract.Enums;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -357,7 +356,7 @@ namespace Attain.Module.Communication.Core.Utility
                 }
                 var isInd = account.IndId.HasValue;
                 // Add System Rules (or overrides)...
-                var systemRules = Db.Set<SYSRule>().Include(x => x.RuleToAction).Include(x => x.RuleToWho).Where(x => x.Active && x.Type == EventRuleType.System && x.RuleToAction.Any(r => r.Action.Category == ActionCategoryType.Communication) && (x.RuleToWho.Any(r => r.Who.InternalRef == "anybody") || (isInd && x.RuleToInd.Any(r => r.IndId == account.IndId)))).Include(x => x.RuleToAction).ToList();
+                var systemRules = Db.Set<SYSRule>().Include(x => x.RuleToAction).Include(x => x.RuleToWho).Where(x => x.Active && x.Type == RuleType.System && x.RuleToAction.Any(r => r.Action.Category == ActionCategory.Communication) && (x.RuleToWho.Any(r => r.Who.InternalRef == "anybody") || (isInd && x.RuleToInd.Any(r => r.IndId == account.IndId)))).Include(x => x.RuleToAction).ToList();
                 if (systemRules?.Count > 0)
                 {
                     scope = "System Rule";
@@ -524,7 +523,7 @@ namespace Attain.Module.Communication.Core.Utility
             var timeframeSetting = CreateTimeframeSetting(timeframes, tf);
             result.Add(timeframeSetting);
 
-            var actions = Db.Set<REFAction>().Where(x => x.Active && x.Category == ActionCategoryType.Communication).ToList();
+            var actions = Db.Set<REFAction>().Where(x => x.Active && x.Category == ActionCategory.Communication).ToList();
             int actId = accRule?.ActionId ?? actionId;
             var act = actions.FirstOrDefault(a => a.Id == actId);
             var actionSetting = CreateMethodSetting(actions, act);

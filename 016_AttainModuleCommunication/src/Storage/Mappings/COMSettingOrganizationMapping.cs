@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Attain.Module.Communication.Storage.Entities;
 using Attain.Storage;
 using Attain.Storage.Contract;
-using Attain.Storage.Utils;
 
 namespace Attain.Module.Communication.Storage.Mappings
 {
