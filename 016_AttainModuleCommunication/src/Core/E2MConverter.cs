@@ -3,7 +3,6 @@ using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Module.Communication.Storage.Entities;
 using Attain.Storage.Contract;
-using Attain.Storage.Contract.Cache;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
