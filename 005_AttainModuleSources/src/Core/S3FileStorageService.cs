@@ -202,7 +202,7 @@ public class S3FileStorageService : IS3FileStorageService
         {
             Size = response.ContentLength,
             ContentType = response.Headers.ContentType ?? string.Empty,
-            LastModified = response.LastModified,
+            LastModified = response.LastModified.GetValueOrDefault(),
             ETag = response.ETag ?? string.Empty
         };
     }

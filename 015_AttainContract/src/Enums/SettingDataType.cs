@@ -15,4 +15,10 @@ public enum SettingDataType
 
     // Another name of Passwd: settings that hold a secret.
     Secret = Passwd,
+
+    // Upper-case names used by the module seeders.
+    STRING = String,
+    INTEGER = Number,
+    BOOLEAN = Bool,
+    ENCRYPTED = Passwd,
 }

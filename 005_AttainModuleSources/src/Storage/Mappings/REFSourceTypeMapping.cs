@@ -1,5 +1,6 @@
 using Attain.Module.Sources.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.Sources.Storage.Mappings

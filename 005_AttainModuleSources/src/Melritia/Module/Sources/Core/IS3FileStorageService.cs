@@ -1,4 +1,4 @@
-namespace Melritia.Module.Sources.Core;
+namespace Attain.Module.Sources.Core;
 
 public interface IS3FileStorageService
 {

@@ -1,7 +1,7 @@
-using Melritia.Module.Sources.Contract.Models;
-using Melritia.Module.Sources.Storage.Entities;
+using Attain.Module.Sources.Contract.Models;
+using Attain.Module.Sources.Storage.Entities;
 
-namespace Melritia.Module.Sources.Converters.M2E;
+namespace Attain.Module.Sources.Converters.M2E;
 
 public static class SourceModelExtensions
 {

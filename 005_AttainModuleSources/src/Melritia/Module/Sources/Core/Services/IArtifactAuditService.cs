@@ -1,6 +1,6 @@
-using Melritia.Core.Contract;
+using Attain.Core.Contract;
 
-namespace Melritia.Module.Sources.Core.Services;
+namespace Attain.Module.Sources.Core.Services;
 
 public interface IArtifactAuditService : IServiceWithCache, ISourcesCoreUtilityService
 {

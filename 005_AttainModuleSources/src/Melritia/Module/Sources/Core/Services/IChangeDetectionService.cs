@@ -1,7 +1,7 @@
-using Melritia.Core.Contract;
-using Melritia.Module.Sources.Contract.Models;
+using Attain.Core.Contract;
+using Attain.Module.Sources.Contract.Models;
 
-namespace Melritia.Module.Sources.Core.Services;
+namespace Attain.Module.Sources.Core.Services;
 
 public interface IChangeDetectionService : IServiceWithCache, ISourcesCoreUtilityService
 {

@@ -1,8 +1,8 @@
-using Melritia.Contract;
-using Melritia.Core.Contract;
-using Melritia.Module.Sources.Contract.Models;
+using Attain.Contract;
+using Attain.Core.Contract;
+using Attain.Module.Sources.Contract.Models;
 
-namespace Melritia.Module.Sources.Core.Services;
+namespace Attain.Module.Sources.Core.Services;
 
 public interface ISourceLifecycleService : IServiceWithCache, ISourcesCoreUtilityService
 {
