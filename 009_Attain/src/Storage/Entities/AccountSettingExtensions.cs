@@ -31,8 +31,8 @@ namespace Attain.Storage.Entities
             {
                 ShowDeletedAchievements = Convert.ToInt32(settingsDefaults.FirstOrDefault(x => x.InternalRef == "general*show-deleted-ach")?.Value) == 1,
                 WeeklyEmailTemplate = settingsDefaults.FirstOrDefault(x => x.InternalRef == "weekly-email*template")?.Value,
-                SyncDataRange = (SynchronizationDataRange)tryParse(settingsDefaults.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-range")?.Value, (int)SynchronizationDataRange.Last_6_months),
-                SyncMode = (SynchronizationMode)tryParse(settingsDefaults.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-mode")?.Value, (int)SynchronizationMode.Load_everything_together),
+                SyncDataRange = (SynchronizationDataRange)tryParse(settingsDefaults.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-range")?.Value, (int)SynchronizationDataRange.Simple),
+                SyncMode = (SynchronizationMode)tryParse(settingsDefaults.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-mode")?.Value, (int)SynchronizationMode.Manual),
                 UseApprovePopup = Convert.ToInt32(settingsDefaults.FirstOrDefault(x => x.InternalRef == "general*approve-popup")?.Value) == 1,
                 ShowInactiveIndividuals = Convert.ToInt32(settingsDefaults.FirstOrDefault(x => x.InternalRef == "general*show-inactive-ind")?.Value) == 1,
                 ShowDescriptionUnderTitleInDetail = Convert.ToInt32(settingsDefaults.FirstOrDefault(x => x.InternalRef == "achdetail*description-under-title")?.Value) == 1,
@@ -163,7 +163,7 @@ namespace Attain.Storage.Entities
                 else if (s.InternalRef == "general*release-mode")
                 {
                     var releaseMode = settings.ReleaseMode;
-                    if (acc != null && (acc.HasFeatureActually((int)FeatureTypeEnum.ReleaseEarly) || acc.HasFeatureActually((int)FeatureTypeEnum.ReleaseLate)) && !string.IsNullOrWhiteSpace(s.Value))
+                    if (acc != null && (acc.HasFeatureActually((int)FeatureType.AlphaReleaseMode) || acc.HasFeatureActually((int)FeatureType.BetaReleaseMode)) && !string.IsNullOrWhiteSpace(s.Value))
                     {
                         try
                         {
