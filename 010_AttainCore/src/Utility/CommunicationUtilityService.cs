@@ -362,7 +362,7 @@ namespace Attain.Core.Utility
             }
             else if (et == EventType.PushIOS)
             {
-                return DeviceType.IOS;
+                return DeviceType.iOS;
             }
 
             return DeviceType.Unknown;
@@ -467,7 +467,7 @@ namespace Attain.Core.Utility
                 {
                     Utility.PushSharpNotifications.PushNotification(to, deviceType, subject, message, unreadAlertsCount);
                 }
-                else if (deviceType == DeviceType.Android || deviceType == DeviceType.IOS || deviceType == DeviceType.Web)
+                else if (deviceType == DeviceType.Android || deviceType == DeviceType.iOS || deviceType == DeviceType.Web)
                 {
                     var fcmServerKey = Db.Set<D.REFSetting>().GetSetting<string>(x => x.FcmServerKey);
                     F.INotification notification;
@@ -479,7 +479,7 @@ namespace Attain.Core.Utility
                             Title = subject,
                         };
                     }
-                    else if (deviceType == DeviceType.IOS)
+                    else if (deviceType == DeviceType.iOS)
                     {
                         notification = new F.IOSNotification()
                         {
@@ -608,7 +608,7 @@ namespace Attain.Core.Utility
                     return NotificationSendingStatus.Suppressed;
                 }
 
-                if (deviceType == DeviceType.IOS || deviceType == DeviceType.Android || deviceType == DeviceType.Web)
+                if (deviceType == DeviceType.iOS || deviceType == DeviceType.Android || deviceType == DeviceType.Web)
                 {
                     var task = new Task(async () => await Utility.FirebaseNotifications.PushSilentData(deviceToken, title, content, newsId, count, accountUniqueId, deviceType, data));
                     task.Start();
@@ -1000,7 +1000,7 @@ namespace Attain.Core.Utility
                         Title = subject,
                     };
                 }
-                else if (deviceType == DeviceType.IOS)
+                else if (deviceType == DeviceType.iOS)
                 {
                     notification = new F.IOSNotification()
                     {

@@ -265,7 +265,7 @@ namespace Attain.Core.Utility
                         && x.ItemType.Id == ach.TypeId);
 
                     int achToIndPermissionsType = achToIndPermissions?.PermissionLevelId ?? 4;
-                    PermissionLevel permissionLevelMask = achToIndPermissions?.PermissionLevel?.Mask ?? PermissionLevel.FULL;
+                    PermissionLevel permissionLevelMask = achToIndPermissions?.PermissionLevel?.Mask ?? PermissionLevel.Full;
                     Permission permissionMask = achToIndPermissions == null ? Permission.VIEW : achToIndPermissions.PermissionMask;
 
                     var insertedAchToInd = Db.Set<CORAchToInd>().Add(new CORAchToInd
@@ -481,7 +481,7 @@ namespace Attain.Core.Utility
         public async Task<CoreItemLinkModel> DeleteAsync(CoreItemLinkModel coreItemLink)
         {
             var acc = AccountContext.Current;
-            var isAdmin = acc.RoleId == (int)Role.ADMINISTRATOR;
+            var isAdmin = acc.RoleId == (int)Role.Administrator;
             var correlationId = Utils.GenerateCidWithSpace();
 
             if (!IsSupportedPair(coreItemLink))
@@ -577,7 +577,7 @@ namespace Attain.Core.Utility
 
                 Utility.Achievements.ProcessPendingAgreementFull(coreItemLink.Parent, pendingAccAgreementIndividualParentIds, acc.IndividualId, accHasParent, isAdmin);
 
-                if (roleMask == Role.OWNER)
+                if (roleMask == Role.Owner)
                 {
                     Utility.Achievements.SetAndSaveApprovalData(achId);
                 }
@@ -712,7 +712,7 @@ namespace Attain.Core.Utility
                 await Db.SaveChangesAsync();
 
                 // Set approval data if changes were made.
-                if (updatedAchToInd.Entity.Role.Mask == Role.OWNER)
+                if (updatedAchToInd.Entity.Role.Mask == Role.Owner)
                 {
                     Utility.Achievements.SetAndSaveApprovalData(achId);
                 }

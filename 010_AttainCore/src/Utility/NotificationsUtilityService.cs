@@ -961,7 +961,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 		if (accountIds?.Count() > 0)
 		{
 			var devTokens = Db.Set<CORAccountToDevice>().Include(x => x.Device)
-				.Where(x => accountIds.Contains(x.AccountId) && (x.Device.Type == DeviceType.Android || x.Device.Type == DeviceType.IOS))
+				.Where(x => accountIds.Contains(x.AccountId) && (x.Device.Type == DeviceType.Android || x.Device.Type == DeviceType.iOS))
 				.Select(x => new
 				{
 					Token = x.Device.Token,
@@ -992,7 +992,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 
 				foreach (var acc2device in devices)
 				{
-					bool isIOS = acc2device.Device?.Type == DeviceType.IOS;
+					bool isIOS = acc2device.Device?.Type == DeviceType.iOS;
 
 					Utility.Communication.SendMobileRefreshNotifications(acc2device is null ? null : acc2device.Device?.Token, accUniqueId, categories, isIOS ? null : notification, acc2device.Device.Type);
 				}
