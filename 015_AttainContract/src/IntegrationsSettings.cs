@@ -30,6 +30,12 @@ namespace Attain.Contract
         public string ClientId { get; set; }
         public string ClientToken { get; set; }
         public string TenantId { get; set; }
+        /// <summary>Microsoft Graph base address; empty: https://graph.microsoft.com/v1.0/.</summary>
+        public string GraphBaseUrl { get; set; }
+        /// <summary>Token authority base address; empty: https://login.microsoftonline.com/.</summary>
+        public string LoginBaseUrl { get; set; }
+        /// <summary>Public address of the Teams ChatEvents endpoint that Graph posts change notifications to.</summary>
+        public string NotificationUrl { get; set; }
     }
 
     public class SharePointIntegrationSettings

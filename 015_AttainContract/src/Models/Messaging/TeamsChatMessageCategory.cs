@@ -11,5 +11,11 @@ public enum TeamsChatMessageCategory
     Other,
     Chats,
     Participants,
-    Messages
+    Messages,
+
+    // Names the message processor of the Messaging module classifies with.
+    Message = Messages,
+    Participant = Participants,
+    TopicChange = Chats,
+    Unknown = Other,
 }

@@ -1,10 +1,8 @@
-using Attain.Core.Contract.Models;
 using Attain.Contract.Models.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using System;
 
-using Attain.Module.Messaging.Models;
 using System.Linq;
 using Attain.Module.Messaging.Storage;
 

@@ -1,13 +1,13 @@
-using Melritia.Contract.Logging;
-using Melritia.Contract.Models.Messaging;
-using Melritia.Module.Messaging.Storage;
-using Melritia.Module.Messaging.Storage.Entities;
+using Attain.Contract.Logging;
+using Attain.Contract.Models.Messaging;
+using Attain.Module.Messaging.Storage;
+using Attain.Module.Messaging.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace Melritia.Module.Messaging.Core;
+namespace Attain.Module.Messaging.Core;
 
 [Export(DependencyScope.Scoped)]
 public class TeamsChatMessageProcessor

@@ -22,7 +22,7 @@ namespace Attain.Module.Messaging.Converters.E2M
                 },
                 Created = corNote.CreatedAt == corNote.ModifiedAt,
                 CreatedAt = corNote.ModifiedAt,
-                CreatedBy = E2M.GetNoteAuthorName(db, corNote.ModifiedBy, corNote.ProxyId)
+                CreatedBy = Attain.Storage.Entities.E2M.GetNoteAuthorName(db, corNote.ModifiedBy, corNote.ProxyId)
             };
 
             result.Chat = chat;

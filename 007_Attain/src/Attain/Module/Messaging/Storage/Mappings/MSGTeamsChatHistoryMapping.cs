@@ -1,5 +1,6 @@
 using Attain.Module.Messaging.Storage.Entities;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.Messaging.Storage.Mappings;

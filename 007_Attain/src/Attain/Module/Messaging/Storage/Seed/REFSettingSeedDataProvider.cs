@@ -22,7 +22,7 @@ public class REFSettingSeedDataProvider() : SeedDataProviderBase<REFSetting>(e =
             new REFSetting
             {
                 InternalRef = "ref*msg-teams-chat-webhook-expire",
-                DataType = SettingDataType.Integer,
+                DataType = SettingDataType.Number,
                 Title = "New Teams Chat Subscription Expire After (hours)",
                 Value = "24"
             }

@@ -3,15 +3,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Melritia.Contract;
-using Melritia.Contract.Models.Messaging;
-using Melritia.Core.Contract;
-using Melritia.Core.Contract.Configuration;
-using Melritia.Module.Messaging.Contract;
-using Melritia.Module.Messaging.Storage.Entities;
-using Melritia.Storage.Repository;
+using Attain.Contract;
+using Attain.Contract.Models.Messaging;
+using Attain.Core.Contract;
+using Attain.Core.Contract.Configuration;
+using Attain.Module.Messaging.Contract;
+using Attain.Module.Messaging.Storage.Entities;
+using Attain.Storage.Repository;
 
-namespace Melritia.Module.Messaging.Core.Utility
+namespace Attain.Module.Messaging.Core.Utility
 {
     public partial class TeamsChatUtilityService
     {

@@ -6,16 +6,16 @@
  * a role description. All lookups share `Db`, and `AccountContext.Current` supplies the current
  * user.
  */
-using Melritia.Contract.Models.Messaging;
-using Melritia.Core.Contract.Configuration;
-using Melritia.Messaging.Core;
-using Melritia.Storage.Entities;
-using Melritia.Storage.Helper;
+using Attain.Contract.Models.Messaging;
+using Attain.Core.Contract.Configuration;
+using Attain.Messaging.Core;
+using Attain.Storage.Entities;
+using Attain.Storage.Helper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 
-namespace Melritia.Module.Messaging.Core.Utility;
+namespace Attain.Module.Messaging.Core.Utility;
 
 [ServiceExport(typeof(ITeamsChatUtilityService), typeof(IMessagingCoreUtilityService)), ServiceFilter]
 public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITeamsChatUtilityService

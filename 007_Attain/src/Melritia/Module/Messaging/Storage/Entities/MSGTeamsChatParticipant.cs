@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using Melritia.Module.Messaging.Storage.Entities;
-using Melritia.Storage.Contract;
-using Melritia.Storage.Entities;
+using Attain.Module.Messaging.Storage.Entities;
+using Attain.Storage.Contract;
+using Attain.Storage.Entities;
 
 
-namespace Melritia.Module.Messaging.Storage.Entities
+namespace Attain.Module.Messaging.Storage.Entities
 {
     public class MSGTeamsChatParticipant : SharedVersionableWithHistory<MSGTeamsChatParticipantHistory, int>
     {

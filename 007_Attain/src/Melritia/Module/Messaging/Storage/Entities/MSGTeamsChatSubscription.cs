@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
-using Melritia.Storage.Contract;
+using Attain.Storage.Contract;
 
 
-namespace Melritia.Module.Messaging.Storage.Entities
+namespace Attain.Module.Messaging.Storage.Entities
 {
     public class MSGTeamsChatSubscription : SharedVersionableWithHistory<MSGTeamsChatSubscriptionHistory, int>
     {

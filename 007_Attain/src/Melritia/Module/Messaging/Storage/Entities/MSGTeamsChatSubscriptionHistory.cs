@@ -1,8 +1,8 @@
 using System;
-using Melritia.Storage.Contract;
+using Attain.Storage.Contract;
 
 
-namespace Melritia.Module.Messaging.Storage.Entities
+namespace Attain.Module.Messaging.Storage.Entities
 {
     public class MSGTeamsChatSubscriptionHistory : SharedHistory<int>
     {

@@ -1,0 +1,8 @@
+namespace Attain.Module.Messaging.Core;
+
+/// <summary>
+/// Contract shared by the services of the Messaging module.
+/// </summary>
+public interface IMessagingCoreUtilityService
+{
+}
