@@ -1,7 +1,6 @@
 using Attain.Contract.Models.Logging;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Service.Admin;
 using Attain.Storage;
 using Attain.Storage.Entities;
 using Attain.Storage.Logging;

@@ -10,7 +10,6 @@ using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using Hangfire;
-using Attain.Contract.Models.Configuration;
 using Attain.Contract.Enums;
 using System.Collections.Generic;
 

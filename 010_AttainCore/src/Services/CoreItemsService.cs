@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Attain.Storage.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
-using Attain.Contract.Utilities;
 
 namespace Attain.Core.Services
 {

@@ -4,8 +4,6 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Services;
-using Attain.Core.EventMessages.Models;
-using Attain.Storage.Contract.Repository;
 using Attain.Storage.Entities;
 using Hangfire;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,7 +1,7 @@
 using System.Diagnostics;
+using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Core.Common.Aspects;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
@@ -23,7 +23,7 @@ namespace Attain.Core.Services
     /// </summary>
     /// <seealso cref="IFiltersService" />
     [ServiceFilter]
-    [ServiceExport(typeof(IFiltersService), typeof(ICoreService), Scope = DependencyScope.Singleton)]
+    [ServiceExport(typeof(IFiltersService), typeof(ICoreService), DependencyScope.Singleton)]
     public class FiltersService : CoreService, IFiltersService
     {
         // ----------------------------------------------------------------------------------------------------------------
@@ -296,7 +296,7 @@ namespace Attain.Core.Services
         /// <param name="showInactive">If true include inactive ones else active ones.</param>
         /// <param name="statuses">Limit to given statuses or all statuses if null</param>
         /// <returns><see cref="StatusFavoriteItemModel" /> collection</returns>
-        public ICollection<StatusFavoriteItemModel> GetStatusFavorites(string type = Subjects.Ach, bool showInactive = true, ICollection<StaItemModel> statuses = null)
+        public ICollection<StatusFavoriteItemModel> GetStatusFavorites(string type = Const.Ach, bool showInactive = true, ICollection<StaItemModel> statuses = null)
         {
             Log.Info("Requested to get filter status favorites.");
             var sw = new Stopwatch();
@@ -321,7 +321,7 @@ namespace Attain.Core.Services
         /// <param name="includeInactive">If true include inactive favorites</param>
         /// <returns><see cref="FilterFavoriteModel" /> collection</returns>
         [LogBefore("get filter favorites for '{subject}' in '{scope}' scope, including inactive: {includeInactive}")]
-        public async Task<ICollection<FilterFavoriteModel>> GetFavoritesAsync(string subject, FavoriteScope scope = FavoriteScope.All,bool includeInactive=false) 
+        public async Task<ICollection<FilterFavoriteModel>> GetFavoritesAsync(string subject, FavoriteScope scope = FavoriteScope.Undefined,bool includeInactive=false) 
             => await Task.FromResult(GetFavorites(subject, scope, includeInactive));
 
         /// <summary>
@@ -332,13 +332,13 @@ namespace Attain.Core.Services
         /// <param name="includeInactive">If true include inactive favorites</param>
         /// <returns><see cref="FilterFavoriteModel" /> collection</returns>
         [LogBefore("get filter favorited for '{subject}' in '{scope}' scope, including inactive: {includeInactive}")]
-        public ICollection<FilterFavoriteModel> GetFavorites(string subject, FavoriteScope scope = FavoriteScope.All, bool includeInactive = false)
+        public ICollection<FilterFavoriteModel> GetFavorites(string subject, FavoriteScope scope = FavoriteScope.Undefined, bool includeInactive = false)
         {
-            if (subject == Subjects.Ach)
+            if (subject == Const.Ach)
             {
                 return [.. Utility.Filters.GetFavoritesAch(scope).Where(x => (includeInactive || x.Active))];
             }
-            else if (subject == Subjects.Ind)
+            else if (subject == Const.Ind)
             {
                 return [.. Utility.Filters.GetFavoritesInd(scope).Where(x => (includeInactive || x.Active))];
             }
@@ -389,7 +389,7 @@ namespace Attain.Core.Services
             if (subject == "ind")
                 return Utility.Filters.GetSecondaryFiltersActiveOptionsInd(filter);
             else if (bStaticSecondaryFilters)
-                return Utility.Filters.GetSecondaryFiltersStaticOptions(Subjects.Ach);
+                return Utility.Filters.GetSecondaryFiltersStaticOptions(Const.Ach);
             else
                 return Utility.Security.DynamicSecondaryFilters(filter);
         }

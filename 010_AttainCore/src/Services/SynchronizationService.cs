@@ -1,7 +1,5 @@
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Base;
-using Attain.Contract.Models.Filters;
 using Attain.Contract.Sync;
 using Attain.Core.Configuration;
 using Attain.Core.Contract;
@@ -10,7 +8,6 @@ using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Services;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Storage.Entities.Dim;
 using Attain.Storage.Mappings;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

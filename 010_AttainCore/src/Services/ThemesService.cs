@@ -2,7 +2,6 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Contract.Models;
 using Attain.Core.Contract.Services;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
