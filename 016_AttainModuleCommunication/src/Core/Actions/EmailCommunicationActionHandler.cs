@@ -335,7 +335,7 @@ public partial class EmailCommunicationActionHandler : CommunicationActionHandle
             }
             else
             {
-                var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => (int)x.Authentication == (int) Authenticator.Options.ActiveDirectory);
+                var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => (int)x.Authentication == (int) AuthType.ADFS);
                 var items = new List<KeyValuePair<int?, string>>();
                 foreach (var item in issues)
                 {

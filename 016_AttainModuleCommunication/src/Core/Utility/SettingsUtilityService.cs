@@ -602,7 +602,7 @@ namespace Attain.Module.Communication.Core.Utility
             {
                 Id = 2,
                 InternalRef = "com-acc*timeframe",
-                DataType = Attain.Contract.Enums.SettingDataType.Selection,
+                DataType = Attain.Contract.Enums.SettingDataType.SsList,
                 Category = "When",
                 Title = "Ocurred",
                 Order = 2,
@@ -622,7 +622,7 @@ namespace Attain.Module.Communication.Core.Utility
             {
                 Id = 3,
                 InternalRef = "com-acc*method",
-                DataType = Attain.Contract.Enums.SettingDataType.Selection,
+                DataType = Attain.Contract.Enums.SettingDataType.SsList,
                 Category = "Send Communication",
                 Title = "Method",
                 Order = 3,
@@ -642,7 +642,7 @@ namespace Attain.Module.Communication.Core.Utility
             {
                 Id = 4,
                 InternalRef = "com-acc*schedule",
-                DataType = Attain.Contract.Enums.SettingDataType.Selection,
+                DataType = Attain.Contract.Enums.SettingDataType.SsList,
                 Category = "Send Communication",
                 Title = "Schedule",
                 Order = 4,
@@ -662,7 +662,7 @@ namespace Attain.Module.Communication.Core.Utility
             {
                 Id = 5,
                 InternalRef = "com-acc*mute",
-                DataType = Attain.Contract.Enums.SettingDataType.Boolean,
+                DataType = Attain.Contract.Enums.SettingDataType.Bool,
                 Category = "Send Communication",
                 Title = "Mute",
                 Order = 5,

@@ -19,7 +19,7 @@ namespace Attain.Module.Communication.Storage.Seed
             .New(new()
             {
                 InternalRef = "job*communication-actions-scheduled-execute",
-                DataType = SettingDataType.CronExpression,
+                DataType = SettingDataType.String,
                 Title = "Scheduled Communication Actions Execution Schedule",
                 Value = "30 * * * *"
             })
@@ -27,14 +27,14 @@ namespace Attain.Module.Communication.Storage.Seed
             .New(new()
             {
                 InternalRef = "job*auto-device-token-cleanup",
-                DataType = SettingDataType.CronExpression,
+                DataType = SettingDataType.String,
                 Title = "Auto Device Token Cleanup Schedule",
                 Value = "0 1 * * 0"
             })
             .New(new()
             {
                 InternalRef = "ref*sa-device-token-timespan-days",
-                DataType = SettingDataType.Int,
+                DataType = SettingDataType.Number,
                 Title = "Delete device tokens after N days",
                 Value = "90"
             });

@@ -26,7 +26,7 @@ namespace Attain.Module.Communication.Storage.Seed
                 Title = "Scheduled Communication Actions Execution",
                 Schedule = "30 * * * *",
                 Active = false,
-                Type = JobType.Core
+                Type = JobType.System
             })
             .Update("job*communication-actions-scheduled-execute", a => a.Schedule = "0,30 * * * *")
             .New(new()
@@ -36,7 +36,7 @@ namespace Attain.Module.Communication.Storage.Seed
                 Title = "Scheduled Device Token Cleanup",
                 Schedule = "0 1 * * 0",
                 Active = false,
-                Type = JobType.Core
+                Type = JobType.System
             });
     }
 }
