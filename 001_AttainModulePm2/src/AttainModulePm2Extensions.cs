@@ -1,4 +1,5 @@
 using IServiceCollection = Microsoft.Extensions.DependencyInjection.IServiceCollection;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Module.Pm2;
 

@@ -1,6 +1,7 @@
 /*
  * Connection settings for four external services, ServiceNow, DevOps, Teams and SharePoint. Each
- * has one plain section, all strings, and each stays null until configuration fills it.
+ * has one plain section, all strings, and each stays null until configuration fills it, except the
+ * base addresses of ServiceNow and DevOps, which default to the public hosts.
  */
 namespace Attain.Contract
 {
@@ -16,6 +17,11 @@ namespace Attain.Contract
     {
         public string Instance { get; set; }
         public string Token { get; set; }
+        /// <summary>
+        /// Base address of the ServiceNow API; "[i]" in it stands for <see cref="Instance"/>. Defaults to
+        /// the public ServiceNow host of the instance; a local stand-in is reached by setting it.
+        /// </summary>
+        public string BaseUrl { get; set; } = "https://[i].service-now.com/";
     }
 
     public class DevOpsIntegrationSettings
@@ -23,6 +29,11 @@ namespace Attain.Contract
         public string Organization { get; set; }
         public string Username { get; set; }
         public string Pat { get; set; }
+        /// <summary>
+        /// Base address of the Azure DevOps API, followed by <see cref="Organization"/> in each request.
+        /// Defaults to the public Azure DevOps host; a local stand-in is reached by setting it.
+        /// </summary>
+        public string BaseUrl { get; set; } = "https://dev.azure.com/";
     }
 
     public class TeamsIntegrationSettings

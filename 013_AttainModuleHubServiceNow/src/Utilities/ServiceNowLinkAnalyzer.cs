@@ -12,7 +12,7 @@ namespace Attain.Module.Hub.ServiceNow.Utilities
 {
     public class ServiceNowLinkAnalyzer
     {
-        internal const string ServiceNowOrganizationUrl = "https://[i].service-now.com/";
+        internal static string ServiceNowOrganizationUrl => SvcSettings.BaseUrl ?? "https://[i].service-now.com/";
 
         static RegexOptions _projectRegexOptions = RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant;
         static Regex _projectRegex = new Regex(@"(sys_id=|sysparm_projid=|pm_project/)([0-9A-F]{8}[-]?(?:[0-9A-F]{4}[-]?){3}[0-9A-F]{12})", _projectRegexOptions);

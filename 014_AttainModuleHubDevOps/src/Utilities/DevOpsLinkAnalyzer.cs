@@ -12,7 +12,7 @@ namespace Attain.Module.Hub.DevOps.Utilities;
 
 public partial class DevOpsLinkAnalyzer
 {
-    private const string AzureDevOpsOrganizationUrl = "https://dev.azure.com/";
+    private static string AzureDevOpsOrganizationUrl => DevOpsSettings.BaseUrl ?? "https://dev.azure.com/";
 
     private const RegexOptions WorkItemRegexOptions = RegexOptions.IgnoreCase
         | RegexOptions.Compiled

@@ -34,5 +34,6 @@ public enum EtlErrorType
     ManagerDifferent = 54,
     ManagerOverriddenManually = 55,
 
-    Internal = 100
+    Internal = 100,
+    ScimRequestError = 101
 }

@@ -7,5 +7,7 @@ public enum ExtractSource
 {
     FTP = 0,
     API = 1,
-    UI = 2
+    UI = 2,
+    ScimApi = 3,
+    DataProvider = 4
 }

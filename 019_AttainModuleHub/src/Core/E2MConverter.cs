@@ -1,9 +1,7 @@
 using Attain.Contract.Models;
 using Attain.Module.Hub.Storage;
-using Attain.Module.Hub.View.Models;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
-using Attain.Utils;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Composition;
+using ImportingConstructorAttribute = System.Composition.ImportingConstructorAttribute;
 using System.Linq;
 using Attain.Core;
 using Attain.Core.Contract;
@@ -13,7 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Module.Hub.Core
 {
-    [RulesEngineActionExport(Contract.Enums.ActionCategory.ImportedData)]
+    [RulesEngineActionExport(Contract.Enums.ActionCategory.Integration)]
     public class HubActionHandler : IRulesEngineActionHandler
     {
         protected Attain.Contract.Logging.ILog Log { get { return _logService.Value; } }
@@ -48,7 +48,7 @@ namespace Attain.Module.Hub.Core
 
                     if (itgActions?.Count > 0)
                     {
-                        var status = EventStatus.NEW;
+                        var status = EventStatus.Created;
                         var output = string.Empty;
                         foreach (var itgAction in itgActions)
                         {
@@ -67,9 +67,9 @@ namespace Attain.Module.Hub.Core
                                     {
                                         var outputSingle = string.Empty;
                                         var result = actionTargetHandler.HandleAction(itgAction.Action, achId, targetValues, itgAction.Field, itgAction.Value, out outputSingle);
-                                        if (status != EventStatus.FAILED)
+                                        if (status != EventStatus.Error)
                                         {
-                                            status = result ? EventStatus.PROCESSED : EventStatus.FAILED;
+                                            status = result ? EventStatus.Sent : EventStatus.Error;
                                         }
                                         if (!string.IsNullOrEmpty(outputSingle))
                                         {
@@ -80,12 +80,12 @@ namespace Attain.Module.Hub.Core
                             }
                         }
 
-                        if (status == EventStatus.PROCESSED)
+                        if (status == EventStatus.Sent)
                         {
                             Db.Set<SYSCompletedAction>().Add(new SYSCompletedAction { ActionId = action.Id, ActData = actData, RuleId = ruleId, CompletedAt = DateTime.UtcNow, Output = output });
                             Db.SaveChanges();
                         }
-                        else if (status == EventStatus.FAILED)
+                        else if (status == EventStatus.Error)
                         {
                             Log.Warning($"RuleService: action {actionRef} (Id {action.Id}) finished with status {status}. ActionData: {actData}.");
                         }
@@ -101,7 +101,7 @@ namespace Attain.Module.Hub.Core
         private string GetActionDataForIntegratedSystemsUpdate(string eventJsonData, string eventType)
         {
             var eventData = Newtonsoft.Json.JsonConvert.DeserializeObject<Contract.Models.UpdateModel<Attain.Contract.Models.IdModel>>(eventJsonData);
-            var url = Db.Set<Attain.Storage.Entities.CORAttachment>().FirstOrDefault(x => x.Id == eventData.Item.Id && x.TypeRef == Contract.Enums.AttachmentType.URL).MimeType;
+            var url = Db.Set<Attain.Storage.Entities.CORAttachment>().FirstOrDefault(x => x.Id == eventData.Item.Id && x.TypeRef == Contract.Enums.AttachmentType.Uri).MimeType;
             return url;
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Aspects;
-using Attain.Extensions;
 using Attain.Module.Hub.Storage.Entities;
 using Attain.Storage.Entities;
 using Newtonsoft.Json;

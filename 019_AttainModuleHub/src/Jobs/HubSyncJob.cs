@@ -28,7 +28,7 @@ namespace Attain.Module.Hub.Jobs
 
         protected override async Task OnExecuteAsync(IRecurringJobProgressHandler progress)
         {
-            progress.Update("info", "Starting integrated systems synchronization...");
+            progress.Update("info", "Starting integrated systems synchronization...", null);
 
             var synchronized = await _hubObjectService.SynchronizeAsync();
             var results = synchronized?.ToList() ?? new System.Collections.Generic.List<UpdateModel<HubObjectItemModel>>();

@@ -1,12 +1,9 @@
 using Attain.Core.Contract;
 using Attain.Core.Contract.Csv;
 using Attain.Core.Logging;
-using Attain.Core.Logging.ETLLogging;
 using Attain.Contract.Enums;
 using Attain.Contract.Logging;
 using Attain.Contract.Providers.Provisioning;
-using Attain.Contract.ViewModels;
-using Attain.Contract.ViewModels.Requests;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

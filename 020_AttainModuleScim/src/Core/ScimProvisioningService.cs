@@ -75,7 +75,7 @@ public class ScimProvisioningService : IScimProvisioningService
   /// <returns>The list of users and their total count.</returns>
   /// <exception cref="ScimException">Thrown with details if a validation error or errors occur.</exception>
   /// <exception cref="InvalidOperationException">Thrown if an unrecoverable error is detected.</exception>
-  public async Task<(IReadOnlyList<EXTScimUser> Users, int TotalCount)> QueryAsync(string? filter, int startIndex, int count, string correlationIdentifier)
+  public async Task<(IReadOnlyList<EXTScimUser> scimUsers, int totalResults)> QueryAsync(string? filter, int startIndex, int count, string correlationIdentifier)
   {
     Inform(correlationIdentifier, NotificationIdentifierQueryFilterCount, $"Filter parameters: {filter ?? "(none)"}, startIndex: {startIndex}, count: {count}");
 
@@ -346,11 +346,11 @@ public class ScimProvisioningService : IScimProvisioningService
   /// </remarks>
   public void SendScimAlertEmail(string alertDescription)
   {
-    using AlertScope alertScope = AlertScope.Enter();
+    using IDisposable alertScope = AlertScope.Enter();
 
     _log.Info("Requested sending SCIM Provisioning alert email.");
 
-    string alertEmail = Db.Set<REFSetting>().GetScimSetting(x => x.ScimModuleReportEmail);
+    string alertEmail = Db.Set<REFSetting>().GetScimSetting<string>(x => x.ScimModuleReportEmail);
 
     // retrieve the email template from the database
     REFTemplate? template = Db.Set<REFTemplate>().AsNoTracking().FirstOrDefault(x => x.InternalRef == "Scim-Provisioning-Alert");

@@ -32,7 +32,7 @@ namespace Attain.Module.Scim.Core
         /// <summary>
         /// Applies the attributes of a SCIM `User` resource to the entity.
         /// </summary>
-        public static EXTScimUser ApplyResource(EXTScimUser scimUser, JObject resource, string identifier)
+        public static EXTScimUser ApplyResource(EXTScimUser scimUser, JObject resource, string identifier = null)
         {
             ArgumentNullException.ThrowIfNull(scimUser);
             ArgumentNullException.ThrowIfNull(resource);

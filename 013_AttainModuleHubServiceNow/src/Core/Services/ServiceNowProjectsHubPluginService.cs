@@ -45,7 +45,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
     {
         var all = achId == 0;
         return Db.Set<CORAchToAttachment>()
-                .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.WebLink && x.Attachment.Link.Contains("service-now.com"))
+                .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.Uri && x.Attachment.Link.Contains("service-now.com"))
                 .Include(x => x.Attachment);
     }
 
@@ -70,7 +70,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
                             return new HubObjectActionModel()
                             {
                                 Id = itgAct.Id,
-                                Name = parts[0].Replace("{Field}", itgAct.Field.ToTitleCase()).Replace("{Value}", itgAct.Value?.ToTitleCase() ?? "(any)"),
+                                Name = parts[0].Replace("{Field}", itgAct.Field.ToTitleCase2()).Replace("{Value}", itgAct.Value?.ToTitleCase2() ?? "(any)"),
                                 Value = parts[1]
                             };
                         })
@@ -92,7 +92,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
             Title = model.Title,
             Size = content.Length,
             MimeType = content,
-            TypeRef = AttachmentType.WebLink
+            TypeRef = AttachmentType.Uri
         };
         Db.Set<CORAttachment>().Add(itm);
         Db.SaveChanges();
@@ -103,7 +103,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
             {
                 AchId = achId,
                 AttachmentId = itm.Id,
-                LinkTypeId = (int)AchievementRelationship.Source
+                LinkTypeId = 1 // the default relationship (REFLinkType 1), as the DevOps plugins link their objects
             });
             Db.SaveChanges();
         }

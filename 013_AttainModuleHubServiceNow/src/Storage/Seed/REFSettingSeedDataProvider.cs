@@ -13,7 +13,7 @@ public class REFSettingSeedDataProvider : SeedDataProviderBase<REFSetting>
 	public override IList<SeedItem<REFSetting>> GetEntities() => new List<SeedItem<REFSetting>>().New(new()
 	{
 		InternalRef = "itgs*servicenow-enabled",
-		DataType = Contract.Enums.SettingDataType.Boolean,
+		DataType = Contract.Enums.SettingDataType.Bool,
 		Title = "Enable ServiceNow",
 		Value = "0",
 	});

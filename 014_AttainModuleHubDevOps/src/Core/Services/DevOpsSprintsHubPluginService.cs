@@ -84,7 +84,7 @@ public class DevOpsSprintsHubPluginService : HubPluginBaseService, IHubPluginSer
     {
         var all = achId == 0;
         return Db.Set<CORAchToAttachment>()
-            .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.Link
+            .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.Uri
             && (x.Attachment.Link.Contains("dev.azure.com") || x.Attachment.Link.Contains(@".visualstudio.com/"))
             && !x.Attachment.Link.Contains("workitem"))
             .Include(x => x.Attachment);
@@ -159,7 +159,7 @@ public class DevOpsSprintsHubPluginService : HubPluginBaseService, IHubPluginSer
             Title = model.Title,
             Size = responseBody.Length,
             MimeType = responseBody,
-            TypeRef = AttachmentType.Link
+            TypeRef = AttachmentType.Uri
         };
 
         Db.Set<CORAttachment>().Add(att);

@@ -56,7 +56,7 @@ namespace Attain.Module.Hub.DevOps.Core.Services
             bool all = achId == 0;
 
             return Db.Set<CORAchToAttachment>()
-                .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.OTHER
+                .Where(x => (all || x.AchId == achId) && x.Attachment.TypeRef == AttachmentType.Uri
                     && (x.Attachment.Link.Contains("dev.azure.com") || x.Attachment.Link.Contains(".visualstudio.com/"))
                     && x.Attachment.Link.Contains("workitem"))
                 .Include(x => x.Attachment);
@@ -83,7 +83,7 @@ namespace Attain.Module.Hub.DevOps.Core.Services
                 Title = model.Title,
                 Size = jsonContent.Length,
                 MimeType = jsonContent,
-                TypeRef = AttachmentType.OTHER
+                TypeRef = AttachmentType.Uri
             };
 
             Db.Set<CORAttachment>().Add(corAtt);

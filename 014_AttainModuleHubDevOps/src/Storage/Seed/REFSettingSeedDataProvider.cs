@@ -16,7 +16,7 @@ public class REFSettingSeedDataProvider : SeedDataProviderBase<REFSetting> {
 		return new List<SeedItem<REFSetting>>().New(
 			new REFSetting {
 				InternalRef = "itgs*devops-enabled",
-				DataType = SettingDataType.Boolean,
+				DataType = SettingDataType.Bool,
 				Title = "Enable Azure DevOps",
 				Value = "0"
 			}

@@ -1,7 +1,6 @@
 using Asp.Versioning;
 using Attain.Api.Configuration;
 using Attain.Core.Contract;
-using Attain.Module.Hub.DevOps.Model.TaskData;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -1,10 +1,8 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Database;
-using Attain.EntityFramework.Extensions;
-using Attain.EntityFramework.Extensions.Extensions;
 using Attain.Module.Hub.Configuration;
 using Attain.Module.Hub.Core;
 using Attain.Module.Hub.Core.Utility;
@@ -47,8 +45,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"create a Hub object of type '{{model?.SourceRef ?? \"(unknown)\"}}' for achievement id #'{{model?.AchId ?? 0}}'")]
         public async Task<HubObjectItemModel> CreateAsync(HubObjectItemModel model)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var servicePlugin = _pluginServices.First().Value.Value;
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == model.SourceRef)
@@ -60,8 +58,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"update the Hub object ID #'{{model?.Id ?? 0}}' of type '{{model?.SourceRef ?? \"(unknown)\"}}' for achievement ID #'{{model?.AchId ?? 0}}'")]
         public async Task<HubObjectItemModel> UpdateAsync(HubObjectItemModel model)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var servicePlugin = _pluginServices.First().Value.Value;
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == model.SourceRef)
@@ -73,8 +71,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"synchronize Hub object ID #'{{id}}' of type '{{sourceRef}}' with Integrated System")]
         public async Task<UpdateModel<HubObjectItemModel>> SynchronizeAsync(int id, string sourceRef)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var servicePlugin = _pluginServices.First().Value.Value;
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == sourceRef)
@@ -114,12 +112,12 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"get Hub section with data for achievement ID #'{{achId}}'")]
         public IList<HubSourceSectionModel> GetSectionsWithData(int achId)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
             return [.. GetSectionWithData(achId)];
         }
         private IEnumerable<HubSourceSectionModel> GetSectionWithData(int achId)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
             foreach (var plugin in _pluginServices)
             {
                 yield return plugin.Value.Value.GetSourceSectionWithObjectItems(achId);
@@ -138,8 +136,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"create a Hub object of type '{{model?.SourceRef ?? \"(unknown)\"}}' for achievement id #'{{model?.AchId ?? 0}}'")]
         public HubObjectItemModel Create(HubObjectItemModel model)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var servicePlugin = _pluginServices.First().Value.Value;
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == model.SourceRef)
@@ -152,8 +150,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"update the Hub object ID #'{{model?.Id ?? 0}}' of type '{{model?.SourceRef ?? \"(unknown)\"}}' for achievement ID #'{{model?.AchId ?? 0}}'")]
         public HubObjectItemModel Update(HubObjectItemModel model)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var servicePlugin = _pluginServices.First().Value.Value;
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == model.SourceRef)
@@ -166,8 +164,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"synchronize Hub object ID #'{{id}}' of type '{{sourceRef}}' with Integrated System")]
         public UpdateModel<HubObjectItemModel> Synchronize(int id, string sourceRef)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == sourceRef);
             var servicePlugin = _pluginServices.First().Value.Value;
@@ -185,8 +183,8 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"get history for Hub object ID #'{{id}}' of type '{{sourceRef}}'")]
         public ICollection<HubObjectHistoryModel> GetHistory(int id, string sourceRef)
         {
-            AccountContext.Service.ValidateFeature(FeatureEnum.IconImproved);
-            AccountContext.Service.ValidateFeature(FeatureEnum.PACT);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSources);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AchievementSourcesEdit);
 
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.SourceRef == sourceRef);
             var servicePlugin = _pluginServices.First().Value.Value;
@@ -208,7 +206,7 @@ namespace Attain.Module.Hub.Core.Utility
                     {
                         var splits = itgAct.Title.Split(", ");
                         var act = new HubObjectActionModel() { Id = itgAct.Id };
-                        act.Name = splits[0].Replace("{Field}", itgAct.Field.ToTitleCase()).Replace("{Value}", itgAct.Value?.ToTitleCase() ?? "(any)");
+                        act.Name = splits[0].Replace("{Field}", itgAct.Field.ToTitleCase2()).Replace("{Value}", itgAct.Value?.ToTitleCase2() ?? "(any)");
                         act.Value = splits[1];
                         return JsonConvert.SerializeObject(act);
                     });
@@ -237,7 +235,7 @@ namespace Attain.Module.Hub.Core.Utility
             var itgAct = linked.Action;
             var splits = itgAct.Title.Split(", ");
             var ret = new HubObjectActionModel() { Id = itgAct.Id };
-            ret.Name = splits[0].Replace("{Field}", itgAct.Field.ToTitleCase()).Replace("{Value}", itgAct.Value?.ToTitleCase() ?? "(any)");
+            ret.Name = splits[0].Replace("{Field}", itgAct.Field.ToTitleCase2()).Replace("{Value}", itgAct.Value?.ToTitleCase2() ?? "(any)");
             ret.Value = splits[1];
             return ret;
         }

@@ -47,13 +47,14 @@ public class ObjectController : AttainModuleController
     /// </summary>
     /// <param name="id">The identifier.</param>
     /// <param name="sourceRef">The source HubSection Type Ref.</param>
+    /// <param name="achId">The achievement whose hub sections hold the object.</param>
     /// <returns>HubObjectModel.</returns>
     [HttpGet("Get")]
     [LogException("get hub object #'{id}' with sourceRef '{sourceRef}'")]
-    public async Task<HubObjectItemModel?> Get(int id, string sourceRef)
+    public async Task<HubObjectItemModel?> Get(int id, string sourceRef, int achId)
     {
         HubObjectItemModel? result = null;
-        var hub = await _hubObjectService.GetSectionsWithDataAsync();
+        var hub = await _hubObjectService.GetSectionsWithDataAsync(achId);
 
         if (hub != null && hub.Count > 0)
         {

@@ -6,6 +6,7 @@ namespace Attain.Module.Scim.Storage.Entities
     public class EXTScimUser: VersionableWithHistory<EXTScimUserHistory>
     {
         public override int Id { get; set; }
+        public const string Schema = Attain.Module.Scim.Core.ScimConstants.UserSchema;
         public string Identifier { get; set; }
         public string UserName { get; set; }
         public bool Active { get; set; }

@@ -5,9 +5,7 @@ using System.Security.Cryptography;
 using Attain.Contract.Enums;
 using Attain.Module.Scim;
 using Attain.Storage.Contract;
-using Attain.Storage.Contract.Extensions;
 using Attain.Storage.Entities;
-using Attain.Storage.Seeds.Data;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Module.Scim.Storage.Seed;
@@ -25,7 +23,7 @@ public class REFSettingSeedDataProvider : SeedDataProviderBase<REFSetting>
         return new List<SeedItem<REFSetting>>()
             .New(new REFSetting() {
                 InternalRef = refs.ScimModuleEnabled,
-                DataType = SettingDataType.Boolean,
+                DataType = SettingDataType.Bool,
                 Title = "SCIM Module for RALDEDEX Enabled",
                 Value = "0"
             })

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Attain.Contract.Misc;
 using Attain.Storage.Contract;
-using Attain.Storage.Contract.Extensions;
 using Attain.Storage.Entities;
-using Attain.Storage.Seeds.Data;
 using Attain.Module.Scim.Storage;
 using Microsoft.Extensions.DependencyInjection;
 

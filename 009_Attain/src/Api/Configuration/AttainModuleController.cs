@@ -1,0 +1,33 @@
+using Attain.Contract;
+using Attain.Contract.Logging;
+using Attain.Core.Contract;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Api.Configuration
+{
+    /// <summary>
+    /// Base of the controllers of the modules (hub, messaging, communication, AI...): the module's
+    /// counterpart of the program's AttainController, built with <see cref="CoreModuleDependencies"/>.
+    /// </summary>
+    public abstract class AttainModuleController : ControllerBase
+    {
+        protected ICoreServices Core => _coreServices.Value;
+        protected IUtilityServices Utility => _utilityServices.Value;
+        protected ILog Log => _logService.Value;
+
+        protected AttainSettings AttainSettings { get; private set; }
+
+        private readonly ExportFactory<ICoreServices> _coreServices;
+        private readonly ExportFactory<IUtilityServices> _utilityServices;
+        private readonly ExportFactory<ILog> _logService;
+
+        protected AttainModuleController(CoreModuleDependencies coreDependencies)
+        {
+            _coreServices = coreDependencies.CoreServices;
+            _utilityServices = coreDependencies.UtilityServices;
+            _logService = coreDependencies.AsyncLogFactory;
+            AttainSettings = coreDependencies.AttainSettings;
+        }
+    }
+}
