@@ -126,6 +126,21 @@ public class TeamsChatApiHelper
         return await SendJsonAsync(HttpMethod.Post, "chats", body);
     }
 
+    /// <summary>
+    /// Adds a directory user back to a chat as a member that sees the whole chat history.
+    /// </summary>
+    public async Task<dynamic> AddChatMemberAsync(string chatId, string userId)
+    {
+        var body = new Dictionary<string, object>
+        {
+            { "@odata.type", "#microsoft.graph.aadUserConversationMember" },
+            { "roles", new[] { "owner" } },
+            { "user@odata.bind", GraphUri($"users('{userId}')").ToString() },
+            { "visibleHistoryStartDateTime", "0001-01-01T00:00:00Z" },
+        };
+        return await SendJsonAsync(HttpMethod.Post, $"chats/{Uri.EscapeDataString(chatId ?? string.Empty)}/members", body);
+    }
+
     public async Task<dynamic> GetTeamsChatAsync(string chatId, bool expandMembers)
     {
         var relative = $"chats/{Uri.EscapeDataString(chatId ?? string.Empty)}" + (expandMembers ? "?$expand=members" : string.Empty);

@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 
 namespace Attain.Module.Messaging.Core.Utility;
 
-[ServiceExport(typeof(ITeamsChatUtilityService), typeof(IMessagingCoreUtilityService))]
 [ServiceFilter]
 public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITeamsChatUtilityService
 {

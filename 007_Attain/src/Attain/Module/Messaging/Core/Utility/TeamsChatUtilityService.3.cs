@@ -19,7 +19,6 @@ using Attain.Storage.Entities;
 
 namespace Attain.Module.Messaging.Core.Utility
 {
-    [ServiceExport(typeof(ITeamsChatUtilityService), typeof(IMessagingCoreUtilityService))]
     [ServiceFilter]
     public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITeamsChatUtilityService
     {

@@ -14,7 +14,7 @@ namespace Attain.Module.Messaging.Core.Utility
 {
     public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITeamsChatUtilityService
     {
-        public async Task<List<TeamsChatParticipantModel>> GetParticipantsAsync(int achId)
+        public async Task<List<TeamsChatParticipantModel>> BuildDefaultParticipantsAsync(int achId)
         {
             /**
              * logic contains 3 things

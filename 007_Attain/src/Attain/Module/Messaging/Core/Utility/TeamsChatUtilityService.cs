@@ -7,14 +7,12 @@
  * synchronizes messages before mapping the entity to a model.
  */
 using Attain.Contract.Models;
-using Attain.Contract.Models.Exceptions;
 using Attain.Contract.Models.Messaging;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
 using Attain.Core.Utility;
-using Attain.Module.Messaging.Contract.Core.Repository;
 using Attain.Module.Messaging.Converters.E2M;
 using Attain.Module.Messaging.Converters.M2E;
 using Attain.Module.Messaging.Storage.Entities;
