@@ -146,8 +146,8 @@ namespace Attain.Core.Utility
             // Assemble working set with full object model
             var workingSet = await _workingSetAssemblyService.AssembleWorkingSetAsync(
                 tokenBudget: MissingCoverageTokenBudget,
-                includeCluster: true,
-                modificationTimeFrom: null,
+                includeRecords: true,
+                changedSince: null,
                 cancellationToken: cancellationToken);
 
             if (workingSet.Sources == null || workingSet.Sources.Count == 0)

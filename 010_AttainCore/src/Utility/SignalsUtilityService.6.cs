@@ -329,7 +329,7 @@ namespace Attain.Core.Utility
             if (violations.Count > 0)
             {
                 var explanation = BuildOwnershipAccountabilityExplanation(violations, achievementAgeDays);
-                var detectedTypes = violations.Select(v => v.Type).Distinct().ToList();
+                var detectedTypes = violations.Select(v => v.RuleCode).Distinct().ToList();
 
                 if (existingSignal == null)
                 {

@@ -29,7 +29,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
 	private readonly IWorkingSetAssemblyService? _workingSetAssemblyService;
 	private readonly AttainDbContext _db;
 	protected AttainDbContext Db => _db;
-	protected int AgeThresholdDays => _ageThresholdDaysCache ??= Db.Set<REFSetting>().GetSetting(x => x.SignalAgeThresholdDays) ?? 0;
+	protected int AgeThresholdDays => _ageThresholdDaysCache ??= Db.Set<REFSetting>().GetSetting<int?>(x => x.SignalAgeThresholdDays) ?? 0;
 	#endregion fields
 
 	public SignalsUtilityService(
