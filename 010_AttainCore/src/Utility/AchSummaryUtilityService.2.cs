@@ -16,8 +16,8 @@ namespace Attain.Core.Utility
     {
         private (DateTime sDate, DateTime eDate) GetFiscalYearRange()
         {
-            var defaultStartDate = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            var defaultEndDate = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            var defaultStartDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            var defaultEndDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
             var range = Utils.GetFiscalYearRange($"{defaultStartDate}-{defaultEndDate}");
             return (sDate: range[0], eDate: range[1]);
         }

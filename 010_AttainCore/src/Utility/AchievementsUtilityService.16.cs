@@ -47,7 +47,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 		var individual = usr.IndividualId;
 
 		//fetch REFSetting (named "ApproveTriggers")
-		var secSetting = db.Set<REFSetting>().GetSetting(x => x.ApproveTriggers);
+		var secSetting = db.Set<REFSetting>().GetSetting<string>(x => x.ApproveTriggers);
 
 		//find workspace
 		CORWorkspace? createWs = null;

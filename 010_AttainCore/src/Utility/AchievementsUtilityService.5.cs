@@ -326,8 +326,8 @@ namespace Attain.Core.Utility
         private async Task ValidateApprovalDataAsync(bool validateUnagreedOnly)
         {
             // Fiscal Year Range.
-            var startString = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            var endString = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            var startString = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            var endString = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
 
             // Build current fiscal year range.
             var thisFy = Utils.GetFiscalYearRange($"{startString}-{endString}");

@@ -36,12 +36,12 @@ namespace Attain.Core.Utility {
             if (AccountContext.Current.IndividualId < 1)
                 return true;
             var m = ManagerAchievementsCount();
-            return !Db.Set<REFSetting>().GetSetting(x => x.CreateRequiresManagerAchievement) || m != 0;
+            return !Db.Set<REFSetting>().GetSetting<bool>(x => x.CreateRequiresManagerAchievement) || m != 0;
         }
 
         public int ManagerAchievementsCount() {
-            var startDate = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            var endDate = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            var startDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            var endDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
             var fyRange = Core.Contract.Misc.Utils.GetFiscalYearRange($"{startDate}-{endDate}");
             int achievementCount = 0;
             var accContext = AccountContext.Current;
@@ -73,8 +73,8 @@ namespace Attain.Core.Utility {
         }
         public AchModel GetDefault(bool skipDefaultLinkedInd = false) {
             var accountContext = AccountContext.Current;
-            var startDate = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            var endDate = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            var startDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            var endDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
             var fyRange = Core.Contract.Misc.Utils.GetFiscalYearRange($"{startDate}-{endDate}");
             var status = Db.Set<REFStatus>()
                 .Include(s => s.ItemType)
@@ -119,7 +119,7 @@ namespace Attain.Core.Utility {
         }
         public int GetDefaultIndLinkType(int itemTypeId) {
             var linkTypeId = Db.Set<REFType>().Include(x => x.Subject).FirstOrDefault(x => x.Id == itemTypeId)?.AutoLinkTypeId;
-            var userRoleToAchTypeId = Db.Set<REFSetting>().GetSetting(x => x.AchToIndAutoLinkSignedInUser);
+            var userRoleToAchTypeId = Db.Set<REFSetting>().GetSetting<int?>(x => x.AchToIndAutoLinkSignedInUser);
             if(!linkTypeId.HasValue || linkTypeId.Value <= 0) {
                 if(userRoleToAchTypeId.HasValue && userRoleToAchTypeId.Value > 0)
                     return userRoleToAchTypeId.Value;
@@ -158,7 +158,7 @@ namespace Attain.Core.Utility {
             string internalLogs = "";
             var acc = AccountContext.Current;
             var isAdmin = acc.RoleId == 1;
-            var newSecurity = Db.Set<REFSetting>().GetSetting(x => x.NewSecurity);
+            var newSecurity = Db.Set<REFSetting>().GetSetting<bool>(x => x.NewSecurity);
             internalLogs += $"GetAch[Account]: {swInternal.ElapsedMilliseconds} ms; ";
             swInternal.Restart();
             if(!Utility.Security.HasAccessToAchievement(id)) 

@@ -99,8 +99,8 @@ namespace Attain.Core.Utility
         [LogBefore("get count of manager achievements")]
         public async Task<int> GetManagerAchievementsCountAsync()
         {
-            string? fyStart = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            string? fyEnd = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            string? fyStart = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            string? fyEnd = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
             DateTime[] fy = Utils.GetFiscalYearRange($"{fyStart}-{fyEnd}");
 
             int count = 0;

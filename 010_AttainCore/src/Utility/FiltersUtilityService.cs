@@ -139,8 +139,8 @@ namespace Attain.Core.Utility
         {
             var account = this.AccountContext.Current;
 
-            var custom = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault); // ex 07-01
-            var custom2 = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault); // ex 06-30
+            var custom = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault); // ex 07-01
+            var custom2 = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault); // ex 06-30
 
             var achRange = Utils.GetFiscalYearRange(custom + "-" + custom2);
 
@@ -206,8 +206,8 @@ namespace Attain.Core.Utility
 
         public FiscalYearSettingsModel GetFiscalYearSettings()
         {
-            var custom = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault); // ex 07-01
-            var custom2 = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault); // ex 06-30
+            var custom = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault); // ex 07-01
+            var custom2 = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault); // ex 06-30
 
             var refCustFiscalYearRanges = Utils.GetFiscalYearRange(custom + "-" + custom2);
 
@@ -222,7 +222,7 @@ namespace Attain.Core.Utility
         {
             var sortOptions = Db.Set<REFSort>().AsNoTracking().Include(s => s.Subject).Where(s => s.Subject.InternalRef.ToLower() == types.ToLower()).ToList().Select(s => s.ToItemModel());
 
-            var showPriorityField = Db.Set<REFSetting>().GetSetting(x => x.ShowPriorityField);
+            var showPriorityField = Db.Set<REFSetting>().GetSetting<bool>(x => x.ShowPriorityField);
             var hasReviewFeature = this.AccountContext.Service.HasFeature(AppFeatureService.Review);
 
             return ApplySortAvailability(sortOptions, includeDisabled, showPriorityField, hasReviewFeature);
