@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Hub.Storage.Mappings
 {
     [StorageExport(typeof(IHubStorageMapping))]
-    public class ITGActToAttHistoryMapping : LinkHistoryMapping<ITGActToAttHistory>
+    public class ITGActToAttHistoryMapping : LinkHistoryMapping<ITGActToAttHistory>, IHubStorageMapping
     {
         public ITGActToAttHistoryMapping() : base("ITGActToAtt_History") { }
 

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Hub.Storage.Mappings
 {
     [StorageExport(typeof(IHubStorageMapping))]
-    public class ITGActToAttMapping : StorageEntityMapping<ITGActToAtt>
+    public class ITGActToAttMapping : StorageEntityMapping<ITGActToAtt>, IHubStorageMapping
     {
         public ITGActToAttMapping()
             : base("ITGActToAtt", e => e.Id)

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Module.Scim.Storage.Mappings
 {
     [Export(typeof(IScimStorageMapping))]
-    public class EXTScimUserHistoryMapping : HistoryMapping<EXTScimUserHistory>
+    public class EXTScimUserHistoryMapping : HistoryMapping<EXTScimUserHistory>, IScimStorageMapping
     {
         public EXTScimUserHistoryMapping()
             : base("EXTScimUser_History")

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Module.Scim.Storage.Mappings
 {
     [Export(typeof(IScimStorageMapping))]
-    public class EXTScimUserMapping : VersionableMapping<EXTScimUser>
+    public class EXTScimUserMapping : VersionableMapping<EXTScimUser>, IScimStorageMapping
     {
         protected override void OnConfigureVersionable(EntityTypeBuilder<EXTScimUser> builder)
         {
