@@ -393,7 +393,7 @@ namespace Attain.Module.Communication.Core
                     }
                     else if (person == "any-manager")
                     {
-                        indList.AddRange(Db.Set<CORIndToIndSecurityOld>().Where(x => ownerIndIds.Contains(x.Ind2Id) && x.Role1Id == (int)CORRole.Supervisor).Select(x => x.Ind1Id).Distinct().ToList());
+                        indList.AddRange(Db.Set<CORIndToIndSecurityOld>().Where(x => ownerIndIds.Contains(x.Ind2Id) && x.Role1.Mask == Role.Manager).Select(x => x.Ind1Id).Distinct().ToList());
                     }
                     else if (person == "owner")
                     {
@@ -431,7 +431,7 @@ namespace Attain.Module.Communication.Core
                     }
                     else if (person == "any-manager")
                     {
-                        indList.AddRange(Db.Set<CORIndToIndSecurityOld>().Where(x => x.Ind2Id == indId && x.Role1Id == (int)CORRole.Supervisor).Select(x => x.Ind1Id).Distinct().ToList());
+                        indList.AddRange(Db.Set<CORIndToIndSecurityOld>().Where(x => x.Ind2Id == indId && x.Role1.Mask == Role.Manager).Select(x => x.Ind1Id).Distinct().ToList());
                     }
                     else if (person == "individual")
                     {

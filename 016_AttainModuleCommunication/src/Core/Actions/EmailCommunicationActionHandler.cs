@@ -46,7 +46,7 @@ public partial class EmailCommunicationActionHandler : CommunicationActionHandle
             foreach (var recipient in recipients)
             {
                 var status = Utility.Communication.SendEmailNotification(action.InternalRef, recipient.Value, sender, emailOutput.Key, emailOutput.Value, replyTo);
-                if (status == EventStatus.Completed)
+                if (status == Attain.Core.EventStatus.Sent)
                 {
                     Db.Set<SYSCompletedAction>().Add(new()
                     {
