@@ -1,14 +1,12 @@
+using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Models;
-using Attain.Core.Runnable;
 using Attain.Module.Sources.Contract.Models;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Attain.Storage;
-using Attain.Storage.Contract.Params;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System.Text;
