@@ -161,6 +161,7 @@ public class S3FileStorageService : IS3FileStorageService
             Key = objectKey,
             Verb = HttpVerb.PUT,
             Expires = expiresAt,
+            Protocol = config.UseHttps ? Protocol.HTTPS : Protocol.HTTP,
             ContentType = contentType
         };
 
@@ -182,7 +183,8 @@ public class S3FileStorageService : IS3FileStorageService
             BucketName = bucketName,
             Key = storagePath,
             Verb = HttpVerb.GET,
-            Expires = expiresAt
+            Expires = expiresAt,
+            Protocol = config.UseHttps ? Protocol.HTTPS : Protocol.HTTP
         };
 
         return client.GetPreSignedURL(request);
