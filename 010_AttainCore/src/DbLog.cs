@@ -72,19 +72,19 @@ namespace Attain.Core
         public void Info(string message)
         {
             System.WriteConsole.Info(message);
-            Log(LogLevel.Information, message);
+            Log(LogLevel.Info, message);
         }
 
         public void Info(string fmt, params object[] vars)
         {
             System.WriteConsole.Info(string.Format(fmt, vars));
-            Log(LogLevel.Information, fmt, vars);
+            Log(LogLevel.Info, fmt, vars);
         }
 
         public void Info(Exception exception, string fmt, params object[] vars)
         {
             System.WriteConsole.Info($"{string.Format(fmt, vars)} Exception: {exception}");
-            Log(LogLevel.Information, exception, fmt, vars);
+            Log(LogLevel.Info, exception, fmt, vars);
         }
 
         public void TraceApi(string componentName, string method, TimeSpan timespan)

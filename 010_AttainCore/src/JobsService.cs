@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Misc;
@@ -45,7 +46,7 @@ namespace Attain.Core
         [LogBefore("(re)schedule rule actions")]
         public async Task ScheduleRuleActionsAsync()
         {
-            var jobs = await Db.Set<SYSJob>().Where(x => x.Type == SYSJob.TypeEnum.Rule && x.Active && x.Schedule != null && x.Schedule != "").ToListAsync();
+            var jobs = await Db.Set<SYSJob>().Where(x => x.Type == JobType.Rule && x.Active && x.Schedule != null && x.Schedule != "").ToListAsync();
             foreach (var j in jobs)
             {
                 var jobName = GetSysJobName(j.Id);
@@ -59,7 +60,7 @@ namespace Attain.Core
             }
 
             //remove the jobs that are not active
-            var ruleJobsInActive = Db.Set<SYSJob>().Where(x => x.Type == SYSJob.TypeEnum.Rule && !x.Active).ToList();
+            var ruleJobsInActive = Db.Set<SYSJob>().Where(x => x.Type == JobType.Rule && !x.Active).ToList();
             foreach (var s in ruleJobsInActive)
             {
                 _jobs.RemoveRecurringJob(GetSysJobName(s.Id));
@@ -70,7 +71,7 @@ namespace Attain.Core
         public async Task ScheduleSystemJobsAsync()
         {
             //Handle Scheduled (CRON jobs)
-            var jobs = await Db.Set<SYSJob>().Where(x => x.Type == SYSJob.TypeEnum.Schedule && x.Active && x.Schedule != null && x.Schedule != "").ToListAsync();
+            var jobs = await Db.Set<SYSJob>().Where(x => x.Type == JobType.System && x.Active && x.Schedule != null && x.Schedule != "").ToListAsync();
             foreach (var j in jobs)
             {
                 var sched = GetScheduleWithTimeZone(j);
@@ -78,7 +79,7 @@ namespace Attain.Core
             }
 
             //remove the jobs that are not active
-            var sysJobsInActive = Db.Set<SYSJob>().Where(x => x.Type == SYSJob.TypeEnum.Schedule && !x.Active).ToList();
+            var sysJobsInActive = Db.Set<SYSJob>().Where(x => x.Type == JobType.System && !x.Active).ToList();
             foreach (var s in sysJobsInActive)
             {
                 _jobs.RemoveRecurringJob(s.InternalRef);

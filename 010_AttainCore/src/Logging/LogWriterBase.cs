@@ -36,21 +36,21 @@ namespace Attain.Core.Logging
 		public void Info(string message)
 		{
 			WriteConsole.Info(message);
-			PersistLog(LogLevel.Information, message);
+			PersistLog(LogLevel.Info, message);
 		}
 
 		public void Info(string fmt, params object[] vars)
 		{
 			var message = string.Format(fmt, vars);
 			WriteConsole.Info(message);
-			PersistLog(LogLevel.Information, message);
+			PersistLog(LogLevel.Info, message);
 		}
 
 		public void Info(Exception exception, string fmt, params object[] vars)
 		{
 			var message = FormatException(exception, fmt, vars);
 			WriteConsole.Info(message);
-			PersistLog(LogLevel.Information, message);
+			PersistLog(LogLevel.Info, message);
 		}
 
 		public void Warning(string message)

@@ -10,5 +10,5 @@ public interface IRecurringJobProgressHandler
 
     void EnsureWorkerAccountContext(Type jobType);
     void UpdateProgress(int progress);
-    void Update(string type, string message, object data);
+    void Update(string type, string message, object data = null);
 }
