@@ -1,6 +1,7 @@
 /*
  * Connection settings for four external services, ServiceNow, DevOps, Teams and SharePoint. Each
- * has one plain section, all strings, and each stays null until configuration fills it.
+ * has one plain section, all strings, and each stays null until configuration fills it, except the
+ * base addresses of ServiceNow and DevOps, which default to the public hosts.
  */
 namespace Attain.Contract
 {
@@ -16,6 +17,11 @@ namespace Attain.Contract
     {
         public string Instance { get; set; }
         public string Token { get; set; }
+        /// <summary>
+        /// Base address of the ServiceNow API; "[i]" in it stands for <see cref="Instance"/>. Defaults to
+        /// the public ServiceNow host of the instance; a local stand-in is reached by setting it.
+        /// </summary>
+        public string BaseUrl { get; set; } = "https://[i].service-now.com/";
     }
 
     public class DevOpsIntegrationSettings
@@ -23,6 +29,11 @@ namespace Attain.Contract
         public string Organization { get; set; }
         public string Username { get; set; }
         public string Pat { get; set; }
+        /// <summary>
+        /// Base address of the Azure DevOps API, followed by <see cref="Organization"/> in each request.
+        /// Defaults to the public Azure DevOps host; a local stand-in is reached by setting it.
+        /// </summary>
+        public string BaseUrl { get; set; } = "https://dev.azure.com/";
     }
 
     public class TeamsIntegrationSettings
@@ -30,6 +41,12 @@ namespace Attain.Contract
         public string ClientId { get; set; }
         public string ClientToken { get; set; }
         public string TenantId { get; set; }
+        /// <summary>Microsoft Graph base address; empty: https://graph.microsoft.com/v1.0/.</summary>
+        public string GraphBaseUrl { get; set; }
+        /// <summary>Token authority base address; empty: https://login.microsoftonline.com/.</summary>
+        public string LoginBaseUrl { get; set; }
+        /// <summary>Public address of the Teams ChatEvents endpoint that Graph posts change notifications to.</summary>
+        public string NotificationUrl { get; set; }
     }
 
     public class SharePointIntegrationSettings
