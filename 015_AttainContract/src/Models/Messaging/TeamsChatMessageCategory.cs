@@ -18,4 +18,6 @@ public enum TeamsChatMessageCategory
     Participant = Participants,
     TopicChange = Chats,
     Unknown = Other,
+    None = Other,
+    Chat = Chats,
 }

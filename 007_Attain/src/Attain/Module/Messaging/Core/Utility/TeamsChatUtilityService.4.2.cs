@@ -110,7 +110,7 @@ namespace Attain.Module.Messaging.Core.Utility
                                 object rawMessage = await _teamsChatApiHelper.GetTeamsChatMessageAsync(teamsChatId, chatId);
                                 TeamsChatMessageCategory resultMessageCategory = await MessageProcessor.ProcessMessageAsync(rawMessage as JObject);
                                 if (resultMessageCategory != TeamsChatMessageCategory.None)
-                                    await SynchronizeByMessageCategoryAsync(resultMessageCategory, teamsChatId);
+                                    await SynchronizeChatAndAllDataAsync(teamsChatId, resultMessageCategory);
 
                                 TeamsChatMessageModel converted = E2MConverter.ChatToModel(rawMessage);
 
