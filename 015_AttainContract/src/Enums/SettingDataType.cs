@@ -15,6 +15,7 @@ public enum SettingDataType
 
     // Another name of Passwd: settings that hold a secret.
     Secret = Passwd,
+    Password = Passwd,
 
     // Upper-case names used by the module seeders.
     STRING = String,

@@ -1,5 +1,4 @@
 using Attain.Contract.Enums;
-using Attain.Module.AI.Contract.Storage;
 using Attain.Storage;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;

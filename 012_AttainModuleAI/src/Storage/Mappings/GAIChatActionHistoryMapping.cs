@@ -1,6 +1,6 @@
-using Attain.Module.AI.Contract.Storage;
 using Attain.Storage;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace Attain.Module.AI.Storage.Mappings;

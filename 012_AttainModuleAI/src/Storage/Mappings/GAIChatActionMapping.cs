@@ -1,4 +1,3 @@
-using Attain.Module.AI.Contract.Storage;
 using Attain.Storage;
 using Attain.Storage.Contract;
 using Microsoft.EntityFrameworkCore;

@@ -5,8 +5,6 @@
 using System.Collections.Generic;
 using Attain.Storage.Contract;
 using Microsoft.Extensions.DependencyInjection;
-using Attain.Storage.Repositories;
-using Attain.Tools;
 using Attain.Storage.Entities;
 using Attain.Module.AI.Storage;
 using Microsoft.EntityFrameworkCore;
