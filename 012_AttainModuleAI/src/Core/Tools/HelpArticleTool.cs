@@ -15,7 +15,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Attain.Contract.Logging;
 using Attain.Module.AI.Core.Help;
-using Attain.Module.AI.Core.Managers;
 using Attain.Module.Help.Contract.Reading;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Attain.Contract.Logging;
 using Attain.Module.AI.Core.Help;
-using Attain.Module.AI.Core.Managers;
 using Attain.Module.Help.Contract.Reading;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks; 
 using Attain.Contract.Logging; 
 using Attain.Module.AI.Contract.Models; 
-using Attain.Module.AI.Core.Providers; 
 using Attain.Module.Sources.Contract; 
 using Microsoft.Extensions.DependencyInjection; 
 using Newtonsoft.Json;

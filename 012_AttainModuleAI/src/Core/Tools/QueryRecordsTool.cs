@@ -10,11 +10,8 @@
  */
 using Attain.Contract;
 using Attain.Contract.Models;
-using Attain.Core.Contract.Tools;
 using Attain.Core.Contract.Utility;
 using Attain.Module.AI.Core.Query;
-using Attain.Module.AI.Core.Tools.Curation;
-using Attain.Module.AI.Core.Tools.Plugins;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

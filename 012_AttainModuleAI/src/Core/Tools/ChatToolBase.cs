@@ -1,0 +1,74 @@
+using System;
+using System.Threading.Tasks;
+using Attain.Contract.Logging;
+using Attain.Module.AI.Contract;
+using Newtonsoft.Json;
+
+namespace Attain.Module.AI.Core.Tools;
+
+/// <summary>
+/// Shared base of the chat tools: holds the log and the grounding the chat surface copies onto the
+/// tool before each call, and runs <see cref="OnExecuteAsync"/> under a result ceiling so one
+/// oversized result cannot fill the model's context. Tools whose result is handed to the user as a
+/// whole (generated maps) opt out through <see cref="ExemptFromResultCeiling"/>.
+/// </summary>
+public abstract class ChatToolBase : IChatTool
+{
+    /// <summary>Largest result, in characters, returned to the model.</summary>
+    protected const int ResultCeiling = 100_000;
+
+    protected ChatToolBase(ILog log)
+    {
+        Log = log;
+    }
+
+    protected ILog Log { get; }
+
+    public abstract string Name { get; }
+    public abstract string Description { get; }
+    public virtual bool AdminOnly => false;
+    public virtual bool AvailableInRealtime => true;
+    public virtual ChatToolMode Mode => ChatToolMode.Any;
+
+    public int? SessionId { get; set; }
+    public int[] GroundingSourceIds { get; set; }
+    public int[] GroundingChatAttachmentIds { get; set; }
+    public int[] GroundingAttainAttachmentIds { get; set; }
+    public int? GroundingWorkspaceId { get; set; }
+    public bool GeneralKnowledgeAllowed { get; set; } = true;
+
+    /// <summary>Whether the result may exceed <see cref="ResultCeiling"/>.</summary>
+    protected virtual bool ExemptFromResultCeiling => false;
+
+    /// <summary>Told to the model when a result is over the ceiling.</summary>
+    protected virtual string OversizedResultHint => "Ask for less: narrow the filters or request fewer items.";
+
+    public abstract object GetParametersSchema();
+
+    /// <summary>Quotes a CSV field when it holds a comma, quote or line break (quotes doubled).</summary>
+    protected static string EscapeCsvValue(string value)
+    {
+        if (string.IsNullOrEmpty(value))
+            return value ?? string.Empty;
+        if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            return value;
+        return "\"" + value.Replace("\"", "\"\"") + "\"";
+    }
+
+    public abstract Task<string> OnExecuteAsync(string arguments);
+
+    public async Task<string> ExecuteAsync(string arguments)
+    {
+        string result = await OnExecuteAsync(arguments);
+        if (!ExemptFromResultCeiling && result != null && result.Length > ResultCeiling)
+        {
+            Log?.Warning($"{Name}: result of {result.Length} characters is over the ceiling of {ResultCeiling}.");
+            return JsonConvert.SerializeObject(new
+            {
+                error = $"The result is too large ({result.Length} characters, limit {ResultCeiling}).",
+                hint = OversizedResultHint
+            });
+        }
+        return result;
+    }
+}
