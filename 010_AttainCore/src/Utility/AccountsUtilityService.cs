@@ -124,7 +124,7 @@ namespace Attain.Core.Utility
             return true;
         }
 
-        public async Task<(AccountModel account, string message)> SignInAsync(SignInModel account)
+        public async Task<(AccountModel account, string result)> SignInAsync(SignInModel account)
         {
             return (await Task.FromResult(SignIn(account, out var message)), message);
         }

@@ -19,7 +19,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
         {
             CreatedAt = DateTime.UtcNow,
             Description = "",
-            Conjunction = first ? ConjunctionType.If : ConjunctionType.And
+            Conjunction = first ? ConjunctionType.None : ConjunctionType.And
         };
     }
 
@@ -42,7 +42,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
             Deliverable = ach
         });
 
-        if (AccountContext.Service.HasFeature(Features.DeliverableTarget))
+        if (AccountContext.Service.HasFeature((int)FeatureType.DeliverableTargetsEnabled))
         {
             foreach (var target in deliverable.Targets)
             {
@@ -80,7 +80,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
             deliverableEntity.Description = deliverable.Description?.Trim();
             deliverableEntity.Conjunction = deliverable.Conjunction;
 
-            if (AccountContext.Service.HasFeature(Features.DeliverableTarget))
+            if (AccountContext.Service.HasFeature((int)FeatureType.DeliverableTargetsEnabled))
             {
                 var existingTargets = db.Set<AchDeliverableToAchTarget>()
                     .Where(x => x.DeliverableId == deliverable.Id)

@@ -223,7 +223,7 @@ namespace Attain.Core.Utility
             var sortOptions = Db.Set<REFSort>().AsNoTracking().Include(s => s.Subject).Where(s => s.Subject.InternalRef.ToLower() == types.ToLower()).ToList().Select(s => s.ToItemModel());
 
             var showPriorityField = Db.Set<REFSetting>().GetSetting<bool>(x => x.ShowPriorityField);
-            var hasReviewFeature = this.AccountContext.Service.HasFeature(AppFeatureService.Review);
+            var hasReviewFeature = this.AccountContext.Service.HasFeature((int)FeatureType.ReviewAchievements);
 
             return ApplySortAvailability(sortOptions, includeDisabled, showPriorityField, hasReviewFeature);
         }
@@ -269,7 +269,7 @@ namespace Attain.Core.Utility
             {
                 var defaultFavId = 0;
                 var filteredFavs = favs.Where(x => x.Category == category);
-                if (scope == FavoriteScope.ListPreview)
+                if (scope == FavoriteScope.Preview)
                 {
                     defaultFavId = filteredFavs.FirstOrDefault(x => getDefaultFav(x, "ach*fav-default-preview"))?.Id ?? filteredFavs.FirstOrDefault(x => x.Default)?.Id ?? 0;
                 }

@@ -174,7 +174,7 @@ public class HomeUtilityService : UtilityService, IHomeUtilityService
                 .Include(x => x.Parent.Status) // we need include role so we can ensure strict role check
                 .Include(x => x.Role).Where(x =>
                     x.ChildId == individualId &&
-                    x.Role.Mask.HasFlag(Role.ActiveManager) &&
+                    x.Role.Mask.HasFlag(Role.Manager) &&
                     (showInactiveInds || x.Parent.Status.Open))
                 .Select(x => x.ParentId).ToList().Count > 0;
 
@@ -183,7 +183,7 @@ public class HomeUtilityService : UtilityService, IHomeUtilityService
                 .Include(x => x.Child.Status) // we need include role so we can ensure strict role check
                 .Include(x => x.Role).Where(x =>
                     x.ParentId == individualId &&
-                    x.Role.Mask.HasFlag(Role.ActiveManager) &&
+                    x.Role.Mask.HasFlag(Role.Manager) &&
                     (showInactiveInds || x.Child.Status.Open))
                 .Select(x => x.ChildId).ToList().Count > 0;
 
