@@ -95,7 +95,7 @@ namespace Attain.Core.Cache
                 // when the public Get built the lambda.
                 var policy = policyExpression.Compile().Invoke();
                 _memoryCache.Set(key, item, policy);
-                return (TResult)item.DeepCopy<TResult>();
+                return ((TResult)item).DeepCopy();
             }
 
             var result = fresh.Invoke();

@@ -147,7 +147,7 @@ namespace Attain.Core.Cache
         {
             var db = _redis.GetDatabase();
             var json = JsonConvert.SerializeObject(item);
-            db.StringSet(GetPrefixedKey(key), json, ResolveTimeToLive(item.Options, DateTimeOffset.UtcNow));
+            db.StringSet(GetPrefixedKey(key), json, ResolveTimeToLive(item.Options, DateTimeOffset.UtcNow), When.Always);
         }
 
         public void Push(string key, AttainCacheItem item)

@@ -29,7 +29,7 @@ namespace Attain.Core.Jobs
 			int ctr = 0;
 			foreach (var ind in inds)
 			{
-				_notificationsUtility.UpdateAchIndicatorsOverdueNotificationByIndividual(ind.Id, addAlertsForNotOverdue: false);
+				_notificationsUtility.UpdateAchIndicatorsOverdueNotificationByIndividual(ind.Id, false);
 				ctr++;
 			}
 			progress.Update("info", $"Completed: {ctr} individuals evaluated for overdue indicators.", ctr);
