@@ -30,6 +30,9 @@ public sealed partial class AttachmentProgressRelay : IProgressHandler
 	public int? AttachmentId { get; private set; }
 	public string? FileName { get; private set; }
 
+	/// <summary>True once <see cref="Bind"/> has named the message and attachment.</summary>
+	public bool IsBound => MessageId.HasValue && AttachmentId.HasValue;
+
 	/// <summary>The furthest percent an extraction has reported so far; 0..100.</summary>
 	public int Percent => _percent;
 

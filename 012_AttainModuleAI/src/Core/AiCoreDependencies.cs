@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using Attain.Contract;
-using Attain.Contract.Api;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Cache;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,6 +1,5 @@
 using Attain.Module.AI.Contract;
 using Attain.Module.AI.Storage;
-using Attain.Module.AI.Contract.Utilities;
 using Attain.Contract;
 using Attain.Core.Contract;
 

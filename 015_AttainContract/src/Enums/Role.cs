@@ -16,5 +16,8 @@ public enum Role
     Manager = 16,
     Report = 32,
     Contributor = 64,
-    Leader = 128
+    Leader = 128,
+
+    // Another name of Contributor: a linked collaborator (shared chats, achievement links).
+    Collaborator = Contributor
 }
