@@ -4,7 +4,7 @@
  * source stamp, and either renew the entry's check time or load and index the corpus again. After
  * each rebuild the dictionary is trimmed, oldest-checked first, sparing the pinned version.
  */
-namespace Melritia.Module.AI.Core.Help;
+namespace Attain.Module.AI.Core.Help;
 
 using System;
 using System.Collections.Concurrent;
@@ -13,7 +13,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Melritia.Module.Help.Contract.Reading;
+using Attain.Module.Help.Contract.Reading;
 
 /// <summary>
 /// Per-version cache of the loaded help corpus, with source stamp invalidation.

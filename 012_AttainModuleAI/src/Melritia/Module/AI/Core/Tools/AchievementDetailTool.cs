@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Melritia.Contract.Logging;
-using Melritia.Contract.Models;
-using Melritia.Contract.Models.Ai;
-using Melritia.Core.Contract;
-using Melritia.Module.AI.Core.ToolInfrastructure;
+using Attain.Contract.Logging;
+using Attain.Contract.Models;
+using Attain.Contract.Models.Ai;
+using Attain.Core.Contract;
+using Attain.Module.AI.Core.ToolInfrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
-namespace Melritia.Module.AI.Core.Tools
+namespace Attain.Module.AI.Core.Tools
 {
     [Export(typeof(IChatTool))]
     public class AchievementDetailTool : ChatToolBase

@@ -1,14 +1,14 @@
-using Melritia.Contract.Logging;
-using Melritia.Core.Contract.Utility;
-using Melritia.Module.AI.Contract;
-using Melritia.Module.AI.Core.Converters;
-using Melritia.Module.AI.Core.Utility;
-using Melritia.Module.AI.Storage;
+using Attain.Contract.Logging;
+using Attain.Core.Contract.Utility;
+using Attain.Module.AI.Contract;
+using Attain.Module.AI.Core.Converters;
+using Attain.Module.AI.Core.Utility;
+using Attain.Module.AI.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using OpenAI.Chat;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 /// <summary>
 /// Searches within Melritia-record attachments (the files an achievement carries) by keyword and

@@ -1,7 +1,7 @@
-using Melritia.Contract.Logging;
-using Melritia.Module.AI.Contract;
+using Attain.Contract.Logging;
+using Attain.Module.AI.Contract;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 /// <summary>
 /// Base for achievement-grounding tools that may be exposed from the localized Melritia dialog but

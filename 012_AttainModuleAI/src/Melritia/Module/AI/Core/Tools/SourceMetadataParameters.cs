@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
-using Melritia.Contract.Security;
-using Melritia.Module.AI.Contract.Tools;
+using Attain.Contract.Security;
+using Attain.Module.AI.Contract.Tools;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 public class SourceMetadataParameters
 {

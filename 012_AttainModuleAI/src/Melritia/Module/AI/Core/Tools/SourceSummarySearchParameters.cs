@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 public class SourceSummarySearchParameters
 {

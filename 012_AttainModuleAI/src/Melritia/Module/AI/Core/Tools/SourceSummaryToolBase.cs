@@ -1,11 +1,11 @@
 using System.Linq.Expressions;
 using System.Net.Http;
-using Melritia.Module.AI.Contract;
-using Melritia.Module.Sources.Contract;
-using Melritia.Contract.Logging;
-using Melritia.Module.AI.Contract.Tools;
+using Attain.Module.AI.Contract;
+using Attain.Module.Sources.Contract;
+using Attain.Contract.Logging;
+using Attain.Module.AI.Contract.Tools;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 public abstract class SourceSummaryToolBase : ChatToolBase
 {

@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
-using Melritia.Module.AI.Contract;
-using Melritia.Module.AI.Contract.Tools;
-using Melritia.Contract.Logging;
+using Attain.Module.AI.Contract;
+using Attain.Module.AI.Contract.Tools;
+using Attain.Contract.Logging;
 
-namespace Melritia.Module.AI.Core.Tools;
+namespace Attain.Module.AI.Core.Tools;
 
 public abstract class WorkspaceToolBase : ChatToolBase 
 {

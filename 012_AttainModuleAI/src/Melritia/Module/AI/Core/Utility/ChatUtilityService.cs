@@ -1,22 +1,22 @@
-using Melritia.Module.AI.Contract.Services.Utility;
-using Melritia.Contract;
-using Melritia.Contract.Enums;
-using Melritia.Contract.Models;
-using Melritia.Module.AI.Contract.Models;
-using Melritia.Module.AI.Core.Chats;
-using Melritia.Module.AI.Storage;
-using Melritia.Storage;
+using Attain.Module.AI.Contract.Services.Utility;
+using Attain.Contract;
+using Attain.Contract.Enums;
+using Attain.Contract.Models;
+using Attain.Module.AI.Contract.Models;
+using Attain.Module.AI.Core.Chats;
+using Attain.Module.AI.Storage;
+using Attain.Storage;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Melritia.Core.Contract;
+using Attain.Core.Contract;
 using Microsoft.Extensions.DependencyInjection;
 
 
-namespace Melritia.Module.AI.Core.Utility
+namespace Attain.Module.AI.Core.Utility
 {
 
     [ServiceExport(typeof(IChatUtilityService), typeof(IAiCoreUtilityService), DependencyScope.Scoped)]
