@@ -2,7 +2,7 @@
 // written in T-SQL for SQL Server and are not run here. Instead the tables of the context's model
 // that the database file lacks are created from the model (several contexts share one catalog, so
 // tables that exist are left alone), text columns compare case-insensitively as under SQL Server's
-// default collation, index names are made unique in the file, and the context's migrations are recorded as applied in __EFMigrationsHistory.
+// default collation, rowversion columns admit NULL (SQLite generates no value), index names are made unique in the file, and the context's migrations are recorded as applied in __EFMigrationsHistory.
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -82,6 +82,11 @@ public class TSqlMigrator : IMigrator
             if (column.ClrType == typeof(string) && column.Collation is null)
             {
                 column.Collation = "NOCASE";
+            }
+            // SQLite generates no rowversion, so such a column stays NULL on insert.
+            if (column.IsRowVersion)
+            {
+                column.IsNullable = true;
             }
         }
         // An index name is unique per table on SQL Server but per database on SQLite.
