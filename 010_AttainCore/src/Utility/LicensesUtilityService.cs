@@ -212,7 +212,7 @@ namespace Attain.Core.Utility
             var model = license.ToModel();
 
             var features = Enum.GetValues<FeatureType>()
-                                .Where(ft => ft != FeatureType.Null)
+                                .Where(ft => ft != FeatureType.Unknown)
                                 .Select(ft => new FeatureItemModel
                                 {
                                     FeatureType = ft,
@@ -275,9 +275,9 @@ namespace Attain.Core.Utility
         [LogBefore("(de)activate feature internal id='{internalId}' for license '{licenseId}'.")]
         public void SetFeatureActive(int internalId, int licenseId, bool active)
         {
-            AccountContext.Service.ValidateFeature(FeatureType.GroupsAccess);
+            AccountContext.Service.ValidateFeature((int)FeatureType.SiteAdministrationEnabled);
 
-            if (internalId == (int)FeatureType.Null)
+            if (internalId == (int)FeatureType.Unknown)
             {
                 throw new AttainException($"Feature internal id '{internalId}' is not a valid, assignable feature.");
             }
@@ -387,7 +387,7 @@ namespace Attain.Core.Utility
 
         public bool AssignLicense(int indId, int licenseId)
         {
-            AccountContext.Service.ValidateFeature(FeatureType.GroupsAccess);
+            AccountContext.Service.ValidateFeature((int)FeatureType.SiteAdministrationEnabled);
 
             Log.Info($"Requested assigment of a license ID='{licenseId}' to individual ID='{indId}'.");
 
@@ -457,42 +457,42 @@ namespace Attain.Core.Utility
             {
                 if (acc.RoleId == 1 || (acc.IndId != null && acc.Ind.Status.Open))
                 {
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.HomeEdit) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutHome) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Home", InternalName = "Home", WebControllerUrl = "/Home/Home" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.List) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutList) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "List", InternalName = "List", WebControllerUrl = "/Home/List" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Item) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutItem) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Preview", InternalName = "Preview", WebControllerUrl = "/Home/Item" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Network) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutNetwork) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Network", InternalName = "Network", WebControllerUrl = "/Home/Network" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Nested) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutNested) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Nested", InternalName = "Nested", WebControllerUrl = "/Home/Nested" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Rgraph) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutGraphical) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Graphical", InternalName = "Rgraph", WebControllerUrl = "/Home/Rgraph" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Matrix) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.LayoutXMatrix) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "X-Matrix", InternalName = "Matrix", WebControllerUrl = "/Home/Matrix" });
                     }
 
-                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.Search) != null)
+                    if (license.Features.FirstOrDefault(x => x.FeatureType == FeatureType.SearchEngineEnabled) != null)
                     {
                         ret.Add(new LayoutItemModel { Title = "Search", InternalName = "Search", WebControllerUrl = "/Home/Search" });
                     }
