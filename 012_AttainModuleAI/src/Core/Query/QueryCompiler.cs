@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 
 using Attain.Core.Contract.Utility;
 
-using Attain.Module.AI.Contract.Query;
 
 namespace Attain.Module.AI.Core.Query;
 
@@ -169,7 +168,7 @@ public static class QueryCompiler
         var batches = new List<CompiledBatch>();
         foreach (var (path, workspace) in resolvedPaths)
         {
-            SecurityScopeRoot root = path.Root == QuerySecurityRoot.Individuals ? SecurityScopeRoot.Individuals : SecurityScopeRoot.Organizations;
+            SecurityScopeRoot root = path.Root == QuerySecurityRoot.Individuals ? SecurityScopeRoot.Individuals : SecurityScopeRoot.Achievements;
             // Each batch gets a fresh bag, so placeholder numbering restarts at @p0 and every
             // batch carries only its own values.
             var bag = new ParameterBag();

@@ -20,6 +20,8 @@ public sealed record QueryValidationResult(IReadOnlyList<string> Errors)
   public bool IsValid => Errors.Count == 0;
 }
 
+// Another version of the validator: it repeats QueryRequestValidator.cs, which the callers use.
+#if QUERY_VALIDATOR_REPEAT
 /// <summary>
 /// Validates an LLM-produced <see cref="QueryRecordsRequest"/> against the
 /// query registry: known entity/dimensions, operators allowed per dimension,
@@ -321,3 +323,4 @@ public static class QueryRequestValidator
       ? value is Newtonsoft.Json.Linq.JArray arr && arr.Count > 0 && arr.All(t => t.Type == Newtonsoft.Json.Linq.JTokenType.Integer)
       : value.Type == Newtonsoft.Json.Linq.JTokenType.Integer;
 }
+#endif

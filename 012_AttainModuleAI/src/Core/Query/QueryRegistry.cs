@@ -266,7 +266,7 @@ public static class QueryRegistry
             new("complete", "a.Complete"),
             new("organization", "org.Title"),
             new("department", "dep.Title"),
-            new("owners", OwnersListSql(), IsJson: true),
+            new("owners", OwnersListSql(), Json: true),
             new("forceLevel", "a.Level")
         },
         new[]
@@ -308,7 +308,7 @@ public static class QueryRegistry
             new("status", "st.Title"),
             new("organization", "org.Title"),
             new("department", "dep.Title"),
-            new("managers", ManagersListSql(), IsJson: true)
+            new("managers", ManagersListSql(), Json: true)
         },
         Array.Empty<QueryMeasureExpr>());
 
