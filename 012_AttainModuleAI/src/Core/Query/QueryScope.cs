@@ -31,7 +31,7 @@ public static class QueryScope
     /// The SubjectTitle under which a scope's cached statuses are stored.
     /// </summary>
     private static string Subject(SecurityScopeRoot root) =>
-        root == SecurityScopeRoot.People ? "Individual" : "Achievement";
+        root == SecurityScopeRoot.Individuals ? "Individual" : "Achievement";
 
     /// <summary>
     /// Builds the request scope from the subject's cached statuses and the range points.
@@ -56,7 +56,7 @@ public static class QueryScope
 
         var subject = Subject(root);
         // Explicit deleted records are honoured only by the workspace scope.
-        var deletedInScope = includeDeleted && root == SecurityScopeRoot.Workspace;
+        var deletedInScope = includeDeleted && root == SecurityScopeRoot.Achievements;
         // Each of the three Where clauses applies only to its own root. On a workspace build
         // without includeDeleted, the status with the deletion ref is dropped whatever its Active
         // flag. On a people build, every inactive status is dropped unless includeInactivePeople
@@ -65,9 +65,9 @@ public static class QueryScope
             .Where(s => s.SubjectTitle == subject)
             // On the workspace scope the subject's own deletion status is excluded
             // unless deleted records were requested.
-            .Where(s => root != SecurityScopeRoot.Workspace || deletedInScope || s.InternalRef != DeletedStatusRef)
+            .Where(s => root != SecurityScopeRoot.Achievements || deletedInScope || s.InternalRef != DeletedStatusRef)
             // On the people scope inactive statuses are dropped unless requested.
-            .Where(s => root != SecurityScopeRoot.People || includeInactivePeople || s.Active)
+            .Where(s => root != SecurityScopeRoot.Individuals || includeInactivePeople || s.Active)
             .ToList();
         if (statuses.Count == 0)
         {
@@ -126,7 +126,7 @@ public static class QueryScope
         // filtered the statuses, so the two never disagree.
         return new FilterModel
         {
-            WorkspaceId = root == SecurityScopeRoot.Workspace ? workspaceId : 0,
+            WorkspaceId = root == SecurityScopeRoot.Achievements ? workspaceId : 0,
             Statuses = statuses,
             RangePoints = points,
             InactiveIndividuals = false,
@@ -152,7 +152,7 @@ public static class QueryScope
         ArgumentNullException.ThrowIfNull(subject);
         ArgumentNullException.ThrowIfNull(allStatuses);
         var statuses = allStatuses.Where(s => s.SubjectTitle == subject).ToList();
-        var excludeDeleted = Subject(SecurityScopeRoot.Workspace) == subject;
+        var excludeDeleted = Subject(SecurityScopeRoot.Achievements) == subject;
         return new QueryStatusKeywordIds(
             statuses.Where(s => s.Active).Select(s => s.Id).ToList(),
             statuses.Where(s => !s.Active && (!excludeDeleted || s.InternalRef != DeletedStatusRef)).Select(s => s.Id).ToList());
@@ -168,7 +168,7 @@ public static class QueryScope
         ArgumentNullException.ThrowIfNull(allStatuses);
         // The deletion status id is looked up only under the workspace root's subject title. With
         // none cached, or with no filters, nothing can name it and the answer is false.
-        var deletedId = allStatuses.Where(s => s.SubjectTitle == Subject(SecurityScopeRoot.Workspace) && s.InternalRef == DeletedStatusRef)
+        var deletedId = allStatuses.Where(s => s.SubjectTitle == Subject(SecurityScopeRoot.Achievements) && s.InternalRef == DeletedStatusRef)
             .Select(s => (int?)s.Id).FirstOrDefault();
         if (deletedId is null || filters == null)
         {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Attain.Contract.Logging;
 using Attain.Module.AI.Contract;
@@ -44,6 +46,42 @@ public abstract class ChatToolBase : IChatTool
     protected virtual string OversizedResultHint => "Ask for less: narrow the filters or request fewer items.";
 
     public abstract object GetParametersSchema();
+
+    /// <summary>
+    /// The shared result envelope: the page of items under "results", and under "metadata" the
+    /// record type, the total available, the page's skip and count, whether more remain (with the
+    /// skip of the next page) and an optional message for the model.
+    /// </summary>
+    protected static string SerializeEnvelope<T>(IEnumerable<T> items, string recordTypeName, int totalAvailable, int skip, string message = null)
+    {
+        var list = items?.ToList() ?? new List<T>();
+        bool truncated = skip + list.Count < totalAvailable;
+        var metadata = new Dictionary<string, object>
+        {
+            ["format"] = recordTypeName,
+            ["totalAvailable"] = totalAvailable,
+            ["returned"] = list.Count,
+            ["skip"] = skip,
+            ["truncated"] = truncated,
+            ["nextSkip"] = truncated ? skip + list.Count : null,
+        };
+        if (!string.IsNullOrEmpty(message))
+            metadata["message"] = message;
+        return JsonConvert.SerializeObject(new { results = list, metadata });
+    }
+
+    /// <summary>
+    /// Holds a model-supplied workspace id to the conversation's grant: only the granted workspace
+    /// or production (0) may be read; any other id is a violation, never silently rewritten.
+    /// </summary>
+    protected (string Violation, int EffectiveWorkspaceId) ClampWorkspace(int requestedWorkspaceId)
+    {
+        int granted = GroundingWorkspaceId ?? 0;
+        if (requestedWorkspaceId == 0 || requestedWorkspaceId == granted)
+            return (null, requestedWorkspaceId);
+        return ($"Workspace {requestedWorkspaceId} is not available in this conversation; use {granted}" +
+                (granted != 0 ? " or 0 (production)." : " (production)."), granted);
+    }
 
     /// <summary>Quotes a CSV field when it holds a comma, quote or line break (quotes doubled).</summary>
     protected static string EscapeCsvValue(string value)

@@ -270,7 +270,7 @@ public class QueryRecordsTool : ChatToolBase
 
         // Without the indicators feature every answer would be a misleading zero ("overdue indicators" ⇒ "none").
         // Say so instead.
-        if (ReadsIndicators(entry, request.Filters) && !_accountContextService.HasFeature(AccountFeaturesEnum.indicators))
+        if (ReadsIndicators(entry, request.Filters) && !_accountContextService.HasFeature((int)Attain.Contract.Enums.FeatureType.IndicatorsEnabled))
             return SerializeEnvelope<object>([], "QueryRecords", 0, 0,
                 "Indicators are not enabled for this account; say so rather than reporting that there are none.");
 
@@ -360,8 +360,8 @@ public class QueryRecordsTool : ChatToolBase
         // Keyword ids for the two fixed roots, whatever dimensions the entity has.
         var statusKeywords = new Dictionary<SecurityScopeRoot, QueryStatusKeywordIds>
         {
-            [SecurityScopeRoot.Achievement] = QueryScope.StatusKeywordIds(SecurityScopeRoot.Achievement, statuses),
-            [SecurityScopeRoot.Indicator] = QueryScope.StatusKeywordIds(SecurityScopeRoot.Indicator, statuses),
+            [SecurityScopeRoot.Achievements] = QueryScope.StatusKeywordIds(SecurityScopeRoot.Achievements, statuses),
+            [SecurityScopeRoot.Individuals] = QueryScope.StatusKeywordIds(SecurityScopeRoot.Individuals, statuses),
         };
         // One entry per distinct status subject among the entity's dimensions; Distinct is needed
         // because ToDictionary throws on a duplicate key.
@@ -402,9 +402,7 @@ public class QueryRecordsTool : ChatToolBase
         {
             // The with expression copies the request, so clearing Top and Skip on the copy leaves
             // the request used for the page untouched; a count with no paging covers every match.
-            var countRequest = request with { Measure = new QueryMeasure("count", null) };
-            countRequest.Top = null;
-            countRequest.Skip = null;
+            var countRequest = request with { Measure = new QueryMeasure("count", null), Top = null, Skip = null };
             var countPlan = QueryCompiler.Compile(countRequest, entry, context);
             var countBatches = RunBatches(countPlan, statuses, rangePoints, rangeFavorite, deleted, usesStatus);
             // Only CountAll is replaced; the page's items and skip stay as assembled.
