@@ -58,7 +58,7 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
             .Set<CORIndToInd>()
             .Include(x => x.Child)
                 .ThenInclude(x => x.Status)
-            .Where(x => x.ParentId == indId && x.RoleId == (int)CORRole.IndRoleType.ProxyFor && x.Child.Status.Open)
+            .Where(x => x.ParentId == indId && x.RoleId == 5 && x.Child.Status.Open)
             .Select(x => x.ChildId)
             .ToList();
 

@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Core.Utility;
-using System.Composition;
 
 namespace Attain.Core.Utility
 {

@@ -85,7 +85,7 @@ namespace Attain.Core.Utility
                 if (scope.HasValue)
                     switch (scope.Value)
                     {
-                        case WeeklyEmailUsersScope.AllAccounts:
+                        case WeeklyEmailUsersScope.ActiveUsers:
                             return Db.Set<CORAccount>()
                                 .Where(x => x.Active && x.IndId.HasValue && x.Ind.Status.Open)
                                 .Select(x => new AccountBasicModel {
@@ -95,13 +95,13 @@ namespace Attain.Core.Utility
                                 })
                                 .ToList();
 
-                        case WeeklyEmailUsersScope.OwnersOfOpenAchievements:
+                        case WeeklyEmailUsersScope.UsersWithActiveAch:
                             return AccountsOf(OwnersOfOpenAchievements());
 
-                        case WeeklyEmailUsersScope.OwnersAndDirectManagersOfOpenAchievements:
+                        case WeeklyEmailUsersScope.UsersWithActiveAchOrTheirDirectMgmt:
                             return AccountsOf(ExpandManagers(OwnersOfOpenAchievements(), OpenManagersOf, anyLevel: false));
 
-                        case WeeklyEmailUsersScope.OwnersAndAllManagersOfOpenAchievements:
+                        case WeeklyEmailUsersScope.UsersWithActiveAchOrTheirAnyMgmt:
                             return AccountsOf(ExpandManagers(OwnersOfOpenAchievements(), OpenManagersOf, anyLevel: true));
                     }
 
