@@ -1,6 +1,9 @@
 using Attain.Api.Configuration;
 using Attain.Api.Configuration.MemoryGuard;
 using Attain.Contract;
+using Attain.Core.Cache;
+using Attain.Core.Contract.Cache;
+using Attain.Module.Pm2;
 using Hangfire;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.HttpLogging;
@@ -9,7 +12,9 @@ using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Configuration.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
+using StackExchange.Redis;
 
 namespace Attain.Api;
 
@@ -93,6 +98,9 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         if (options.Apis) Builder.Services.AddAttainSwaggerGen(() => app!);
 
         app = Builder.Build();
+        app.UseAttainDependencies(app.Services);
+        if (options.Database) app.CreateDbIfNotExists((services, logs) => { });
+        if (options.Starters) await RunStarters(app, options);
         ConfigurePipeline(app, options);
 
         await app.RunAsync();
@@ -123,7 +131,21 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         services.AddMemoryCache();
         services.AddHttpContextAccessor();
         services.AddHttpClient();
+        if (options.Database) Builder.AutoRegisterStorageContexts();
         Builder.AutoDiscoverDependencies();
+        if (settings.Redis is { } redis)
+            services.AddSingleton<IConnectionMultiplexer>(_ => ConnectionMultiplexer.Connect(new ConfigurationOptions
+            {
+                EndPoints = { { redis.Host, int.Parse(redis.Port) } },
+                User = redis.Username,
+                Password = redis.Password,
+                SyncTimeout = redis.TimeoutMs,
+            }));
+        else
+        {
+            services.RemoveAll<IRemoteCache>();
+            services.AddSingleton<IRemoteCache>(sp => sp.GetRequiredService<RemoteMemoryCache>());
+        }
         services.AddSingleton<IJwtKeyProvider, JwtKeyProvider>();
         services.AddAttainAuth(settings);
 
@@ -143,7 +165,7 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         }
         if (options.Apis)
         {
-            services.AddControllers();
+            services.AddAttainControllers();
             services.AddAttainApiVersioning();
         }
         if (options.Hangfire)
@@ -152,10 +174,27 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
             services.AddAttainFastQueues();
             if (options.Workers) services.AddHangfireServer();
         }
-        if (options.Hosted) services.AddAttainMemoryGuard(settings);
+        if (options.Hosted)
+        {
+            services.AddAttainMemoryGuard(settings);
+            if (bool.TryParse(Environment.GetEnvironmentVariable(AttainEnvironment.CommandKey_PM2Check ?? ""), out var pm2) && pm2)
+                services.AddPm2MetadataAndMetrics();
+        }
         else services.AddSingleton<RequestActivityTracker>();
         if (options.Starters) services.AddHostedService<TMainService>();
     }
+
+    /// <summary>
+    /// The boot work, in a scope of its own that the resolver of the rest of the program doesn't see:
+    /// the application context of the administrator, and the recurring jobs.
+    /// </summary>
+    private Task RunStarters(WebApplication app, AttainCoreOptions options) => Task.Run(() =>
+    {
+        using var scope = app.Services.CreateScope();
+        Sfx.SetResolver(scope.ServiceProvider);
+        if (options.Database) app.UseAttainBootContext();
+        if (options.Hangfire) app.ScheduleRecurringJobs(Builder.Services);
+    });
 
     private static void ConfigurePipeline(WebApplication app, AttainCoreOptions options)
     {

@@ -1,6 +1,7 @@
 namespace Attain.Api.Tests;
 
-public class StartTests : IClassFixture<AttainApiFactory>
+[Collection(ProgramCollection.Name)]
+public class StartTests
 {
     private readonly AttainApiFactory _factory;
 

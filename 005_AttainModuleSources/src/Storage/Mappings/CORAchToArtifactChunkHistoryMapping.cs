@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class CORAchToArtifactChunkHistoryMapping : SharedHistoryMapping<CORAchToArtifactChunkHistory, int>
+public class CORAchToArtifactChunkHistoryMapping : SharedHistoryMapping<CORAchToArtifactChunkHistory, int>, ISourcesStorageMapping
 {
     public CORAchToArtifactChunkHistoryMapping() : base("CORAchToArtifactChunk_History") { }
 

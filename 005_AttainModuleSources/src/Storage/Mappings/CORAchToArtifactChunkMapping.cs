@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class CORAchToArtifactChunkMapping : SharedVersionableMapping<CORAchToArtifactChunk, int>
+public class CORAchToArtifactChunkMapping : SharedVersionableMapping<CORAchToArtifactChunk, int>, ISourcesStorageMapping
 {
     public CORAchToArtifactChunkMapping() : base("CORAchToArtifactChunk", e => e.Id) { }
 

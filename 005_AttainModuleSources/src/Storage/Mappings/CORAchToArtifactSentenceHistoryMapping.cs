@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class CORAchToArtifactSentenceHistoryMapping : SharedHistoryMapping<CORAchToArtifactSentenceHistory, int>
+public class CORAchToArtifactSentenceHistoryMapping : SharedHistoryMapping<CORAchToArtifactSentenceHistory, int>, ISourcesStorageMapping
 {
     public CORAchToArtifactSentenceHistoryMapping() : base("CORAchToArtifactSentence_History") { }
 

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class CORAchToArtifactSentenceMapping : SharedVersionableMapping<CORAchToArtifactSentence, int>
+public class CORAchToArtifactSentenceMapping : SharedVersionableMapping<CORAchToArtifactSentence, int>, ISourcesStorageMapping
 {
     public CORAchToArtifactSentenceMapping() : base("CORAchToArtifactSentence", e => e.Id) { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class REFSourceAuthorityHistoryMapping : SharedHistoryMapping<REFSourceAuthorityHistory, int>
+public class REFSourceAuthorityHistoryMapping : SharedHistoryMapping<REFSourceAuthorityHistory, int>, ISourcesStorageMapping
 {
     public REFSourceAuthorityHistoryMapping() : base("REFSourceAuthority_History") { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings;
 
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class REFSourceAuthorityMapping : SharedVersionableMapping<REFSourceAuthority, int>
+public class REFSourceAuthorityMapping : SharedVersionableMapping<REFSourceAuthority, int>, ISourcesStorageMapping
 {
     public REFSourceAuthorityMapping() : base("REFSourceAuthority", e => e.Id) { }
 

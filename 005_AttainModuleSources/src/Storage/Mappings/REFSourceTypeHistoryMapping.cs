@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class REFSourceTypeHistoryMapping : SharedHistoryMapping<REFSourceTypeHistory, int>
+    public class REFSourceTypeHistoryMapping : SharedHistoryMapping<REFSourceTypeHistory, int>, ISourcesStorageMapping
     {
         public REFSourceTypeHistoryMapping() : base("REFSourceType_History") { }
 

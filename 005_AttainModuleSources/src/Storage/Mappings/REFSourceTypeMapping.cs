@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class REFSourceTypeMapping : SharedVersionableMapping<REFSourceType, int>
+    public class REFSourceTypeMapping : SharedVersionableMapping<REFSourceType, int>, ISourcesStorageMapping
     {
         public REFSourceTypeMapping() : base("REFSourceType", e => e.Id) { }
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class SOUArtifactAccessLogMapping : SharedVersionableMapping<SOUArtifactAccessLog, int>
+    public class SOUArtifactAccessLogMapping : SharedVersionableMapping<SOUArtifactAccessLog, int>, ISourcesStorageMapping
     {
         public SOUArtifactAccessLogMapping() : base("SOUArtifactAccessLog", e => e.Id) { }
 

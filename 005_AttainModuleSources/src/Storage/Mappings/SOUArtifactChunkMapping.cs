@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class SOUArtifactChunkMapping : SharedVersionableMapping<SOUArtifactChunk, int>
+    public class SOUArtifactChunkMapping : SharedVersionableMapping<SOUArtifactChunk, int>, ISourcesStorageMapping
     {
         public SOUArtifactChunkMapping() : base("SOUArtifactChunk", e => e.Id) { }
 

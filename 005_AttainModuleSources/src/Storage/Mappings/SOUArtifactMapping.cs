@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class SOUArtifactMapping : SharedVersionableMapping<SOUArtifact, int>
+    public class SOUArtifactMapping : SharedVersionableMapping<SOUArtifact, int>, ISourcesStorageMapping
     {
         public SOUArtifactMapping() : base("SOUArtifact", e => e.Id) { }
 

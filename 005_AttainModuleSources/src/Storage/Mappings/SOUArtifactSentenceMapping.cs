@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.Sources.Storage.Mappings
 {
     [StorageExport(typeof(ISourcesStorageMapping))]
-    public class SOUArtifactSentenceMapping : SharedVersionableMapping<SOUArtifactSentence, int>
+    public class SOUArtifactSentenceMapping : SharedVersionableMapping<SOUArtifactSentence, int>, ISourcesStorageMapping
     {
         public SOUArtifactSentenceMapping() : base("SOUArtifactSentence", e => e.Id) { }
 

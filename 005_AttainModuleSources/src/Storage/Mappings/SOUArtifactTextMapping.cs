@@ -19,7 +19,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUArtifactTextMapping : SharedVersionableMapping<SOUArtifactText, int>
+public class SOUArtifactTextMapping : SharedVersionableMapping<SOUArtifactText, int>, ISourcesStorageMapping
 {
 	#region Constructors
 

@@ -15,7 +15,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUChangeEventMapping : SharedVersionableMapping<SOUChangeEvent, int>
+public class SOUChangeEventMapping : SharedVersionableMapping<SOUChangeEvent, int>, ISourcesStorageMapping
 {
 	#region Constructors
 

@@ -15,7 +15,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUIndexStateMapping : SharedVersionableMapping<SOUIndexState, int>
+public class SOUIndexStateMapping : SharedVersionableMapping<SOUIndexState, int>, ISourcesStorageMapping
 {
 	#region Constructors
 

@@ -15,7 +15,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUSourceHistoryMapping : SharedHistoryMapping<SOUSourceHistory, int>
+public class SOUSourceHistoryMapping : SharedHistoryMapping<SOUSourceHistory, int>, ISourcesStorageMapping
 {
 	#region Constructors
 

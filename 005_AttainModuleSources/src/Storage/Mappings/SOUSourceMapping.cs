@@ -22,7 +22,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUSourceMapping : SharedVersionableMapping<SOUSource, int>
+public class SOUSourceMapping : SharedVersionableMapping<SOUSource, int>, ISourcesStorageMapping
 {
 	#region Constructors
 

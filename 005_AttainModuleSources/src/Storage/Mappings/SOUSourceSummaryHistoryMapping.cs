@@ -15,7 +15,7 @@ namespace Attain.Module.Sources.Storage.Mappings;
 /// </para>
 /// </remarks>
 [StorageExport(typeof(ISourcesStorageMapping))]
-public class SOUSourceSummaryHistoryMapping : SharedHistoryMapping<SOUSourceSummaryHistory, int>
+public class SOUSourceSummaryHistoryMapping : SharedHistoryMapping<SOUSourceSummaryHistory, int>, ISourcesStorageMapping
 {
 	#region Constructors
 
