@@ -180,7 +180,7 @@ namespace Attain.Module.AI.Web
             int workspaceId, CancellationToken cancellationToken)
         {
             return await _chatService.GetLatestSessionAsync(
-                GroundingScope.WORKSPACE, workspaceId, cancellationToken);
+                GroundingScope.Workspaces, workspaceId, cancellationToken);
         }
 
         [HttpGet("session/{sessionId}")]
