@@ -7,8 +7,6 @@ using System.Threading.Channels;
 using Attain.Contract;
 using Attain.Contract.Logging;
 using Attain.Contract.Models;
-using Attain.Core.Contract.Http;
-using Attain.Module.AI.Contract.Http;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Converters.E2M;
 using Attain.Module.AI.Core.Tools;

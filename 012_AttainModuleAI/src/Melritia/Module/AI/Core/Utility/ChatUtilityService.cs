@@ -1,4 +1,3 @@
-using Attain.Module.AI.Contract.Services.Utility;
 using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
