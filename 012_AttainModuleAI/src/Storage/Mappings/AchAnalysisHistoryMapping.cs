@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class AchAnalysisHistoryMapping : SharedHistoryMapping<AchAnalysisHistory, int>
+public class AchAnalysisHistoryMapping : SharedHistoryMapping<AchAnalysisHistory, int>, IAIStorageMapping
 {
     public AchAnalysisHistoryMapping()
         : base("AchAnalysis_History")

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class AchAnalysisMapping : SharedVersionableMapping<AchAnalysis, int>
+public class AchAnalysisMapping : SharedVersionableMapping<AchAnalysis, int>, IAIStorageMapping
 {
     public AchAnalysisMapping()
         : base("AchAnalysis", e => e.Id)

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class AchQualityHistoryMapping : SharedHistoryMapping<AchQualityHistory, int>
+public class AchQualityHistoryMapping : SharedHistoryMapping<AchQualityHistory, int>, IAIStorageMapping
 {
     public AchQualityHistoryMapping()
         : base("AchQuality_History")

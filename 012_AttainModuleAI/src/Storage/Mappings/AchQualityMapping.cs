@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class AchQualityMapping : SharedVersionableMapping<AchQuality, int>
+public class AchQualityMapping : SharedVersionableMapping<AchQuality, int>, IAIStorageMapping
 {
     public AchQualityMapping()
         : base("AchQuality", e => e.Id)

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class GAIChatAccessLogMapping : SharedVersionableMapping<GAIChatAccessLog, int>
+public class GAIChatAccessLogMapping : SharedVersionableMapping<GAIChatAccessLog, int>, IAIStorageMapping
 {
     public GAIChatAccessLogMapping()
         : base("GAIChatAccessLog", e => e.Id)

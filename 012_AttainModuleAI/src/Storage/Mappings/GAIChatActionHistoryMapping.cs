@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class GAIChatActionHistoryMapping : SharedHistoryMapping<GAIChatActionHistory, int>
+public class GAIChatActionHistoryMapping : SharedHistoryMapping<GAIChatActionHistory, int>, IAIStorageMapping
 {
     public GAIChatActionHistoryMapping()
         : base("GAIChatAction_History")

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class GAIChatActionMapping : SharedVersionableMapping<GAIChatAction, int>
+public class GAIChatActionMapping : SharedVersionableMapping<GAIChatAction, int>, IAIStorageMapping
 {
     public GAIChatActionMapping()
         : base("GAIChatAction", e => e.Id)

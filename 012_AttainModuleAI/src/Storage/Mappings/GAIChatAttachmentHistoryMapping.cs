@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 namespace Attain.Module.AI.Storage.Mappings;
 
 [StorageExport(typeof(IAIStorageMapping))]
-public class GAIChatAttachmentHistoryMapping : SharedHistoryMapping<GAIChatAttachmentHistory, int>
+public class GAIChatAttachmentHistoryMapping : SharedHistoryMapping<GAIChatAttachmentHistory, int>, IAIStorageMapping
 {
     public GAIChatAttachmentHistoryMapping()
         : base("GAIChatAttachment_History")
