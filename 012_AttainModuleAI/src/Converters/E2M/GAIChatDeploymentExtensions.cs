@@ -26,7 +26,7 @@ namespace Attain.Module.AI.Converters.E2M
                 HasAPIKey = !string.IsNullOrEmpty(deployment.APIKey),
                 Active = deployment.Active,
                 Preview = deployment.Preview,
-                Type = deployment.Type,
+                Type = (Attain.Module.AI.Contract.DeploymentType)deployment.Type,
                 CreatedAt = deployment.CreatedAt.AsUtc(),
                 ModifiedAt = deployment.ModifiedAt.AsUtc()
             };

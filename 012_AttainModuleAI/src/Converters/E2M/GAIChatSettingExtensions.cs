@@ -20,7 +20,7 @@ public static class GAIChatSettingExtensions
         {
             try
             {
-                toolsObj = JsonConvert.DeserializeObject<List<ChatToolInfo>>(setting.Tools);
+                toolsObj = JsonConvert.DeserializeObject<List<AvailableToolModel>>(setting.Tools);
             }
             catch
             {
