@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Attain.Contract.Logging;
 using Attain.Module.AI.Contract;
@@ -81,6 +83,22 @@ public abstract class ChatToolBase : IChatTool
             return (null, requestedWorkspaceId);
         return ($"Workspace {requestedWorkspaceId} is not available in this conversation; use {granted}" +
                 (granted != 0 ? " or 0 (production)." : " (production)."), granted);
+    }
+
+    /// <summary>
+    /// Reads a Markdown text (prompt template or section) embedded in this assembly as
+    /// <c>{name}.md</c>, whatever folder it is embedded from.
+    /// </summary>
+    public static string ReadMarkdownResource(string name)
+    {
+        var assembly = typeof(ChatToolBase).Assembly;
+        string resourceName = assembly.GetManifestResourceNames()
+            .FirstOrDefault(n => n.EndsWith("." + name + ".md", StringComparison.OrdinalIgnoreCase));
+        if (resourceName == null)
+            throw new FileNotFoundException($"Embedded Markdown resource '{name}.md' was not found in {assembly.GetName().Name}.");
+        using var stream = assembly.GetManifestResourceStream(resourceName);
+        using var reader = new StreamReader(stream);
+        return reader.ReadToEnd();
     }
 
     /// <summary>Quotes a CSV field when it holds a comma, quote or line break (quotes doubled).</summary>

@@ -199,8 +199,8 @@ namespace Attain.Module.AI.Core.Utility
                 throw new ArgumentNullException(nameof(setting), "Chat settings cannot be null");
             }
 
-            string startingDate = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault);
-            string endingDate = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault);
+            string startingDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault);
+            string endingDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault);
             // The two stored values are joined with "-" into one range string. The result is used
             // as a two-element array, with the start at index 0 and the end at index 1.
             DateTime[] dateTimes = Utils.GetFiscalYearRange(startingDate + "-" + endingDate);

@@ -38,7 +38,7 @@ public class QualityAdvisorUtilityService(AiCoreDependencies coreDependencies, I
     [LogBefore("get quality rating for achievement #{achId}, factor '{factor}'")]
     public async Task<AchQualityModel?> GetAsync(int achId, AchievementQualityFactor factor, CancellationToken cancellationToken = default)
     {
-        if (factor != AchievementQualityFactor.Deliverables)
+        if (factor != AchievementQualityFactor.Deliverable)
         {
             return null;
         }
@@ -51,7 +51,7 @@ public class QualityAdvisorUtilityService(AiCoreDependencies coreDependencies, I
     [LogBefore("advise quality for achievement #{achId}, factor '{factor}'")]
     public async Task<AchQualityModel?> AdviseAsync(int achId, AchievementQualityFactor factor, CancellationToken cancellationToken = default)
     {
-        if (factor != AchievementQualityFactor.Deliverables)
+        if (factor != AchievementQualityFactor.Deliverable)
         {
             return null;
         }
@@ -156,7 +156,7 @@ public class QualityAdvisorUtilityService(AiCoreDependencies coreDependencies, I
         List<int> achIds = achItems.Select(a => a.Id).ToList();
 
         var ratings = await Db.Set<AchQuality>().AsNoTracking()
-            .Where(x => achIds.Contains(x.AchId) && x.Factor == AchievementQualityFactor.Deliverables)
+            .Where(x => achIds.Contains(x.AchId) && x.Factor == AchievementQualityFactor.Deliverable)
             .Select(x => new { x.AchId, x.Rating })
             .ToListAsync(cancellationToken);
 
