@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
@@ -50,7 +51,7 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
     /// <returns>IndicatorItemModel</returns>
     public IndicatorItemModel CreateIndicatorItem(CORAch parentAch, int? parentAchId, IndicatorItemModel indicator, bool autoSave = true)
     {
-        AccountContext.Service.ValidateFeature(FeatureEntityType.PERSONAL_ACHIEVEMENT_INDICATOR);
+        AccountContext.Service.ValidateFeature((int)FeatureType.IndicatorsEnabled);
 
         if(parentAchId != null && parentAchId != 0)
         {            
@@ -95,7 +96,7 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
     /// <param name="indicatorId">Indicator id</param>
     public void RemoveIndicatorItem(int achId, int indicatorId)
     {
-        AccountContext.Service.ValidateFeature(FeatureEntityType.PERSONAL_ACHIEVEMENT_INDICATOR);
+        AccountContext.Service.ValidateFeature((int)FeatureType.IndicatorsEnabled);
 
         if(achId != 0)
         {
@@ -203,7 +204,7 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
     /// <returns>IndicatorItemModel</returns>
     public IndicatorItemModel UpdateIndicatorItem(IndicatorItemModel indicator)
     {
-        AccountContext.Service.ValidateFeature(FeatureEntityType.PERSONAL_ACHIEVEMENT_INDICATOR);
+        AccountContext.Service.ValidateFeature((int)FeatureType.IndicatorsEnabled);
         indicator.Validate();
 
         if(Utility.Security.GetSecuritySettings(indicator.Id, "indicator").CanEditAchievement is false)
@@ -278,7 +279,7 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
             throw new AttainException("Missing permission to get indicator.");
         }
 
-        AccountContext.Service.ValidateFeature(FeatureEntityType.PERSONAL_ACHIEVEMENT_INDICATOR);
+        AccountContext.Service.ValidateFeature((int)FeatureType.IndicatorsEnabled);
         AchIndicator indicator = Db.Set<AchIndicator>()
                                    .Include(x => x.AchToIndicator)
                                    .ThenInclude(x => x.Ach)

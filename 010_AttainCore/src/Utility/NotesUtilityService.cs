@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using System;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
@@ -16,7 +17,6 @@ using Attain.Storage;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using EntityModelExtensions = Attain.Storage.Entities.EntityModelExtensions;
 
 namespace Attain.Core.Utility
 {
@@ -51,7 +51,7 @@ namespace Attain.Core.Utility
         [LogBefore("get note #{id} details with attachment")]
         public NoteModel Get(int id)
         {
-            AccountContext.Service.ValidateFeature(Feature.Notes);
+            AccountContext.Service.ValidateFeature((int)FeatureType.StickyNotesEnabled);
 
             var model = Db.Set<CORNote>().Include(n => n.NoteToAttachment).Single(x => x.Id == id).ToModel(Db);
 
@@ -87,7 +87,7 @@ namespace Attain.Core.Utility
         [LogBefore("create a note for {parentAch.Id}{parentAchId}")]
         public NoteItemModel CreateNoteItem(CORAch parentAch, int? parentAchId, NoteItemModel note, int? parentIndicatorId = null, bool autoSave = true)
         {
-            AccountContext.Service.ValidateFeature(Feature.Notes);
+            AccountContext.Service.ValidateFeature((int)FeatureType.StickyNotesEnabled);
 
             if (parentAchId != null && parentAchId != 0)
                 if (!Utility.Security.GetSecuritySettings(parentAchId.Value, "ach").CanAddNotes)
@@ -159,7 +159,7 @@ namespace Attain.Core.Utility
         [LogBefore("update the note #{note.Id}")]
         public UpdateModel<NoteItemModel> UpdateNoteItem(NoteItemModel note)
         {
-            AccountContext.Service.ValidateFeature(Feature.Notes);
+            AccountContext.Service.ValidateFeature((int)FeatureType.StickyNotesEnabled);
 
             note.Validate();
 

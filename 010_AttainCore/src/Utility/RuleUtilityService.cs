@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Configuration;
 using Attain.Core.Contract;
@@ -317,7 +318,7 @@ namespace Attain.Core.Utility
                         // get all of the individual ids that act as managers of all of our assigned
                         // also only the open individuals with the current status
                         var managerIndIds = Db.Set<CORIndToIndInheritance>()
-                            .Where(x => linkedIndIds.Contains(x.Ind2Id) && x.Direction == IndividualInheritanceDirection.Manager)
+                            .Where(x => linkedIndIds.Contains(x.Ind2Id) && x.Direction == Direction.Below)
                             .Select(x => x.Ind1Id).ToList().Distinct();
 
                         if (managerIndIds.ToList().Contains(indId))

@@ -18,7 +18,7 @@ public class StatusesUtilityService(CoreDependencies coreDependencies): UtilityS
     [LogBefore("set the status #{id} field '{field}' to '{value}'")]
     public bool SetField(int id, string field, string value)
     {
-        AccountContext.Service.ValidateFeature(Features.AttainmentsManagement);
+        AccountContext.Service.ValidateFeature((int)FeatureType.SiteSettingsEnabled);
         if (field.ToLower() == "order")
         {
             int order = 0;

@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Misc;
@@ -99,7 +100,7 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 	[LogBefore("list of all support tickets.")]
 	public ICollection<SupportTicketItemModel> GetTicketLists(int skip, int take)
 	{
-		AccountContext.Service.ValidateFeature(AllFeatures.Support);
+		AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 
 		return Db.Set<CORSupport>()
 			.Include(x => x.Account)
@@ -232,7 +233,7 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 			if (enti.StatusId != ticket.StatusData.Id)
 			{
 				//status updated
-				AccountContext.Service.ValidateFeature(AllFeatures.Support);
+				AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 			}
 			var desc = ticket.Description?.Trim();
 			if (enti.Description != desc)

@@ -13,6 +13,7 @@ namespace Attain.Contract.Models
         public bool Created { get; set; }
         public DateTime CreatedAt { get; set; }
         public string? CreatedBy { get; set; }
+        public int? AchId { get; set; }
         public int? IndicatorId { get; set; }   // A reference to an indicator that might belong to an Organization instead of an Individual..
     }
 
