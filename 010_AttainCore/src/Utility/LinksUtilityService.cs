@@ -266,7 +266,7 @@ namespace Attain.Core.Utility
 
                     int achToIndPermissionsType = achToIndPermissions?.PermissionLevelId ?? 4;
                     PermissionLevel permissionLevelMask = achToIndPermissions?.PermissionLevel?.Mask ?? PermissionLevel.Full;
-                    Permission permissionMask = achToIndPermissions == null ? Permission.VIEW : achToIndPermissions.PermissionMask;
+                    Permission permissionMask = achToIndPermissions == null ? Permission.Read : achToIndPermissions.PermissionMask;
 
                     var insertedAchToInd = Db.Set<CORAchToInd>().Add(new CORAchToInd
                     {
@@ -289,7 +289,7 @@ namespace Attain.Core.Utility
                     // Check whether the account has a parent; used for the achievement visibility permissions.
                     bool accHasParent = await Db.Set<CORIndToInd>().CountAsync(x => x.ChildId == acc.IndividualId) > 0;
                     var pendingAccAgreementIndividualParentIds = await Db.Set<CORIndToIndInheritance>()
-                        .Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Storage.Entities.Direction.UP)
+                        .Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above)
                         .Select(x => x.Ind2Id)
                         .ToListAsync();
 
@@ -404,7 +404,7 @@ namespace Attain.Core.Utility
                 else
                 {
                     // Get default role (Member = 2)
-                    int roleId = (await Db.Set<SECRole>().FirstAsync(r => r.Mask == Role.MEMBER)).Id;
+                    int roleId = (await Db.Set<SECRole>().FirstAsync(r => r.Mask == Role.Viewer)).Id;
 
                     Db.Set<CORIndToOrg>().Add(new CORIndToOrg
                     {
@@ -571,7 +571,7 @@ namespace Attain.Core.Utility
                 // Check whether the account has a parent; used for the achievement visibility permissions.
                 bool accHasParent = await Db.Set<CORIndToInd>().CountAsync(x => x.ChildId == acc.IndividualId) > 0;
                 var pendingAccAgreementIndividualParentIds = await Db.Set<CORIndToIndInheritance>()
-                    .Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Storage.Entities.Direction.UP)
+                    .Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above)
                     .Select(x => x.Ind2Id)
                     .ToListAsync();
 
