@@ -40,7 +40,7 @@ public class AccountController : AttainController
     }
 
     [HttpGet(template: "context")]
-    [LogException(whatsHappening: "get the account context of the signed in user")]
+    [LogException("get the account context of the signed in user")]
     public async Task<AccountAndApiContextModel> Context()
     {
         var context = AccountContext.Current;
@@ -58,7 +58,7 @@ public class AccountController : AttainController
     }
 
     [HttpGet(template: "photo/{id}")]
-    [LogException(whatsHappening: "grab a photo from Microsoft Graph API")]
+    [LogException("grab a photo from Microsoft Graph API")]
     public async Task<IActionResult> Photo(string id, string? ix = null, int? size = 48)
     {
         var response = await Core.Accounts.GetAvatarAsync(id, ix, size);
@@ -83,7 +83,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpPost(template: "signin")]
-    [LogException(whatsHappening: "sign in user with username and password authentication")]
+    [LogException("sign in user with username and password authentication")]
     public async Task<IActionResult> SignIn(SignInModel account)
     {
         try
@@ -112,14 +112,14 @@ public class AccountController : AttainController
     }
 
     [HttpGet(template: "proxies")]
-    [LogException(whatsHappening: "get accessible proxy individuals")]
+    [LogException("get accessible proxy individuals")]
     public async Task<ICollection<IndItemModel>> GetAccessibleProxies(int skip = 0, int take = 50, string keyword = null)
     {
         return await Core.Accounts.GetAccessibleProxiesAsync(skip, take, keyword);
     }
 
     [HttpPost(template: "proxy/{id}")]
-    [LogException(whatsHappening: "set proxy to individual #{id}")]
+    [LogException("set proxy to individual #{id}")]
     public async Task<string> Proxy(int id)
     {
         await Core.Accounts.SetProxyAsync(id);
@@ -226,7 +226,7 @@ public class AccountController : AttainController
     [NoAttainResponse]
     [HttpPost(template: "uri")]
     [HttpGet(template: "uri")]
-    [LogException(whatsHappening: "validate URI in the Account Wizard")]
+    [LogException("validate URI in the Account Wizard")]
     public async Task<UriResponseModel> Uri(DeviceSignInModel device)
     {
         var identity = await Core.Accounts.ValidateUriAsync(device, new Uri(Request.GetEncodedUrl()));
@@ -253,7 +253,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpGet(template: "signinconfig")]
-    [LogException(whatsHappening: "get sign-in screen configuration")]
+    [LogException("get sign-in screen configuration")]
     public IActionResult SignInConfig()
     {
         var config = new SignInConfigModel
@@ -281,7 +281,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpPost(template: "identity")]
-    [LogException(whatsHappening: "validate the identity in Account Wizard")]
+    [LogException("validate the identity in Account Wizard")]
     public async Task<IActionResult> Identity(IdentityValidationModel identity)
     {
         try
@@ -312,7 +312,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpGet(template: "mfa/qrcode")]
-    [LogException(whatsHappening: "generate MFA QR code PNG for setup")]
+    [LogException("generate MFA QR code PNG for setup")]
     public IActionResult MfaQrCode()
     {
         var token = ResolveMfaToken();
@@ -329,7 +329,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpGet(template: "mfa/qrcode64")]
-    [LogException(whatsHappening: "generate MFA QR code for setup")]
+    [LogException("generate MFA QR code for setup")]
     public IActionResult MfaQrCode64()
     {
         var token = ResolveMfaToken();
@@ -346,7 +346,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpPost(template: "mfa/verify")]
-    [LogException(whatsHappening: "verify MFA setup code")]
+    [LogException("verify MFA setup code")]
     public IActionResult MfaVerify([FromQuery] string? code)
     {
         var token = ResolveMfaToken();
@@ -383,7 +383,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpGet(template: "mfa/amail")]
-    [LogException(whatsHappening: "send MFA authentication code email")]
+    [LogException("send MFA authentication code email")]
     public IActionResult MfaAmail()
     {
         var token = ResolveMfaToken();
@@ -432,7 +432,7 @@ public class AccountController : AttainController
     }
 
     [HttpGet(template: "mfa/vmail")]
-    [LogException(whatsHappening: "send MFA verification code email")]
+    [LogException("send MFA verification code email")]
     public IActionResult MfaVmail()
     {
         var context = AccountContext.Current;
@@ -445,7 +445,7 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpPost(template: "reset")]
-    [LogException(whatsHappening: "to generate/send a password reset email for '{email}'")]
+    [LogException("to generate/send a password reset email for '{email}'")]
     public async Task<IActionResult> Reset(string email)
     {
         var resetPassword = await Core.Accounts.CreatePasswordResetItem(email);
@@ -465,12 +465,11 @@ public class AccountController : AttainController
     [AllowAnonymous]
     [NoAttainResponse]
     [HttpPost(template: "access")]
-    [LogException(whatsHappening: "to change the account password for '{model.Guid}' request")]
+    [LogException("to change the account password for '{model.Guid}' request")]
     public async Task<IActionResult> Access(AccountNewPasswordModel model)
     {
-        var passwordResetItem = await Core.Accounts.GetPasswordResetItem(model);
-        var copyModel = AccountPasswordResetModel.CopyFromModel(model);
-        var eventId = await Core.Events.PasswordResetCompleteAsync(passwordResetItem, copyModel);
+        var passwordResetItem = await Core.Accounts.ChangePassword(model);
+        var eventId = await Core.Events.PasswordChangeCompleteAsync(passwordResetItem);
 
         await Core.Rules.CheckEventAsync(eventId);
 
@@ -478,7 +477,7 @@ public class AccountController : AttainController
     }
 
     [HttpPost(template: "synchronize")]
-    [LogException(whatsHappening: "get account synchronization data")]
+    [LogException("get account synchronization data")]
     public async Task<ActionResult<AccountSyncModel>> Synchronize(SyncModel sync, CancellationToken cancellationToken)
     {
         var result = new AccountSyncModel

@@ -6,7 +6,6 @@ using Attain.Contract.Models;
 using Attain.Core;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Storage.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -3,7 +3,6 @@ using Asp.Versioning;
 using Attain.Api.Configuration;
 using Attain.Contract;
 using Attain.Contract.Models;
-using Attain.Contract.Repo.Models;
 using Attain.Core;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
@@ -11,7 +10,6 @@ using Attain.Core.Contract.Aspects;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
-using static Attain.Core.Contract.Constants;
 
 using ExportFactory = Microsoft.Extensions.DependencyInjection.ExportFactory<Attain.Core.Contract.ICoreServices>;
 

@@ -35,7 +35,7 @@ namespace Attain.Api.Controllers
 			var etl = new EtlFileModel();
 			var dataAsString = file.Data.Contains(',') ? file.Data.Split(',').Last() : file.Data;
 			var bytes = Convert.FromBase64String(dataAsString);
-			var userCount = await Core.Etl.PerformETLAsync(bytes, file.Link, ExtractSource.ETL);
+			var userCount = await Core.Etl.PerformETLAsync(bytes, file.Link, ExtractSource.UI);
 			if (userCount > 0)
 			{
 				var eventId = await Core.Events.UsersProvisionedAsync(userCount);

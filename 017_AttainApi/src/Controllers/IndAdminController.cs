@@ -13,7 +13,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using Attain.Api.Configuration;
-using Attain.Api.Helpers;
 using Attain.Contract;
 using Attain.Contract.Models;
 using Attain.Core;

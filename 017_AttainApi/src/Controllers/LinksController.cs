@@ -1,3 +1,4 @@
+using Asp.Versioning;
 using Attain.Api.Configuration;
 using Attain.Contract.Models;
 using Attain.Core;

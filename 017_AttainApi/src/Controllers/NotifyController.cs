@@ -1,3 +1,4 @@
+using Asp.Versioning;
 using Attain.Api.Configuration;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;

@@ -1,3 +1,4 @@
+using Asp.Versioning;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Attain.Api.Configuration;

@@ -1,14 +1,4 @@
 using System.Security.Claims;
-using NUglify.Helpers;
-using Attain.Core.CoreServices;
-using Attain.Core.MediationBroker.Commands.SettingsCommands;
-using Attain.Core.MediationBroker.DTO;
-using Attain.Core.MediationBroker.Queries.UserQueries;
-using Attain.Core.MediationBroker.Queries.ListQueries;
-using Attain.Core.MediationBroker.Queries.SearchQueries;
-using Attain.Core.MediationBroker.Responses.ListResponses;
-using Attain.Core.MediationBroker.Responses.SearchResponses;
-using Attain.Core.MediationBroker.Responses.UserResponses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Extensions;
@@ -18,47 +8,18 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Asp.Versioning;
 using Attain.Api.Configuration;
-using Attain.Contract.Models.Auth;
-using Attain.Contract.Models.Help;
-using Attain.Contract.Models.Hubs;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Jobs;
-using Attain.Core.Services.Transitory;
-using Attain.Crosscutting;
-using Attain.Module.AI.DTO;
-using Attain.Module.Messaging.Dto;
-using Attain.Module.Sources.DTO;
-using Attain.Module.Sources.Models;
-using Attain.Module.Sources.Services;
-using Attain.Storage.Data;
-using Attain.Storage.DataServices;
-using Attain.Storage.Extensions;
-using Attain.Storage.Repository.Entity;
 using Attain.Core;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Services.Transitory;
 using Attain.Module.Communication.Contract;
 using Attain.Module.Communication.Models;
-using Attain.Module.Hub.Models;
-using Attain.Module.Scim.Dto;
-using Attain.Storage.Contract.Repository;
-using Attain.Storage.DataServices.Contract;
-using Attain.Storage.MetadataService;
-using Attain.Storage.MetadataService.Models;
-using Attain.Storage.Services.Data;
 using Microsoft.Extensions.DependencyInjection;
-using OpenIddict.Server;
 using StackExchange.Redis;
 using Attain.Contract;
-using Attain.Core.Contract.Models.Auth;
-using Attain.Storage.Services;
-using Attain.Storage.Services.Items;
-using Attain.Storage.Services.Items.Models;
-using Attain.Storage.Services.User;
 using CsvHelper;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using Error = Attain.Core.MediationBroker.DTO.Error;
 
 namespace Attain.Api.Controllers
 {
@@ -95,7 +56,7 @@ namespace Attain.Api.Controllers
         [LogException("get site settings")]
         public SiteSettingsModel? GetSiteSettings()
         {
-            var result = Core?.Settings.GetSiteSettings(publicOnly: false);
+            var result = Core?.Settings.GetSiteSettings(coreSettingsOnly: false);
             return result;
         }
     }

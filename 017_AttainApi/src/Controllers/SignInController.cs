@@ -1,12 +1,8 @@
 using Asp.Versioning;
 using Attain.Api.Configuration;
-using Attain.Contract.Constants;
-using Attain.Contract.DependencyInjection;
 using Attain.Contract.Models;
-using Attain.Contract.Models.Scim.v1._1;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Storage.Contract.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,7 +17,6 @@ using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using Microsoft.IdentityModel.Tokens;
-using Attain.Contract.Config;
 
 namespace Attain.Api.Controllers
 {
@@ -59,8 +54,8 @@ namespace Attain.Api.Controllers
                     IndividualFirstName = "Test",
 
                     // Roles
-                    RoleId = (int)Contract.Enums.RoleEnum.User,
-                    Role = nameof(Contract.Enums.RoleEnum.User),
+                    RoleId = (int)Contract.Enums.Role.Viewer,
+                    Role = nameof(Contract.Enums.Role.Viewer),
 
                     UniqueId = Guid.NewGuid()
                 };
@@ -69,7 +64,7 @@ namespace Attain.Api.Controllers
                 var claims = new Claim[]
                 {
                     new(ClaimTypes.Name, request.Username),
-                    new(ClaimTypes.Role, nameof(Contract.Enums.RoleEnum.User)),
+                    new(ClaimTypes.Role, nameof(Contract.Enums.Role.Viewer)),
                     new("AttainAccountContext", accountString)
                 };
 

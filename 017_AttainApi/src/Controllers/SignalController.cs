@@ -1,9 +1,7 @@
 using Asp.Versioning;
 using Attain.Api.Configuration;
-using Attain.Contract.Constants;
 using Attain.Contract.Logging;
 using Attain.Contract.Models;
-using Attain.Contract.Models.ArtificialIntelligence;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Microsoft.AspNetCore.Authorization;

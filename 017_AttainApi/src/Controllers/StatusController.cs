@@ -1,9 +1,7 @@
 using Asp.Versioning;
 using Attain.Api.Configuration;
-using Attain.Contract.Constants;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Storage.Contract.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,6 +1,5 @@
 using Asp.Versioning;
 using Attain.Api.Configuration;
-using Attain.Contract.Constants;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;

@@ -2,7 +2,6 @@
  * Sample endpoints that echo the route id and the p2 and p3 values back as text, one over GET and
  * one over PUT.
  */
-using Attain.Core.Models.Result;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Attain.Api.Controllers
