@@ -19,7 +19,6 @@ using String = System.String;
 using System.Transactions;
 
 using CsvHelper;
-using System.Composition;
 using Newtonsoft.Json;
 using Attain.Storage.Entities;
 using System.Security.Cryptography;
