@@ -117,7 +117,7 @@ namespace Attain.Module.AI.Core.Tools
             // access check is skipped.
             var titles = achIds.Length == 0
                             ? new Dictionary<int, string>()
-                            : AchievementAccess.TrimToAccessible(_utilityServices, achIds).ToDictionary(a => a.Id, a => string.IsNullOrWhiteSpace(a.Title) ? $"Achievement {a.Id}" : a.Title!);
+                            : AchievementAccess.TrimToAccessible(_utilityServices, achIds, GroundingWorkspaceId).ToDictionary(a => a.Id, a => string.IsNullOrWhiteSpace(a.Title) ? $"Achievement {a.Id}" : a.Title!);
 
             // When grouping by achievement, items with no achievement and items about inaccessible
             // achievements share the single "ach:none" group. This keeps inaccessible ids out of
