@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Attain.Module.Help.Contract.Reading;
 
 namespace Attain.Module.AI.Core.Help
 {
