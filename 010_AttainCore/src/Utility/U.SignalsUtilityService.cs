@@ -26,7 +26,7 @@ namespace Attain.Core.Utility
 
             // OA-1: Missing owner
             bool hasOwner = await Db.Set<CORAchToInd>().AsNoTracking()
-                .AnyAsync(l => l.AchId == achId && l.RoleId == (int)CORRole.Owner, cancellationToken);
+                .AnyAsync(l => l.AchId == achId && l.Role.Mask == Attain.Contract.Enums.Role.Owner, cancellationToken);
 
             if (!hasOwner)
             {
@@ -37,7 +37,7 @@ namespace Attain.Core.Utility
             // OA-2: Owner churn
             var churnCutoff = now.AddDays(-30);
             var ownerChangeCount = await Db.Set<CORAchToIndHistory>().AsNoTracking()
-                .Where(h => h.AchId == achId && h.RoleId == (int)CORRole.Owner && h.ModifiedAt >= churnCutoff)
+                .Where(h => h.AchId == achId && Db.Set<SECRole>().Any(r => r.Id == h.RoleId && r.Mask == Attain.Contract.Enums.Role.Owner) && h.ModifiedAt >= churnCutoff)
                 .CountAsync(cancellationToken);
 
             if (ownerChangeCount >= 3)
