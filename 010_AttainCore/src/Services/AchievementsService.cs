@@ -474,8 +474,8 @@ public class AchievementsService : CoreService, IAchievementsService
         var count = 0;
 
         var individuals = parentId > 0
-            ? Utility.Security.IndNestedBranchQuery(parentId, level).ToList()
-            : Utility.Security.IndNestedRootsQuery(out count, skip: skip, take: take).ToList();
+            ? Utility.Security.IndNestedBranchQuery(parentId, level, filter).ToList()
+            : Utility.Security.IndNestedRootsQuery(out count, filter, skip: skip, take: take).ToList();
 
         if (level == 1)
         {
@@ -497,7 +497,7 @@ public class AchievementsService : CoreService, IAchievementsService
                 ItemType = new TypItemModel(),
                 Type = "ind",
                 Unsecured = !x.Secured,
-                Visibility = x.Filtered ? VisibilityType.Restricted : VisibilityType.Unrestricted,
+                Visibility = x.Filtered ? VisibilityType.Restricted : VisibilityType.Visible,
                 CountOfChildId = x.HasAnyFilteredChildren != false ? 1 : 0,
                 HasChildren = x.HasAnyFilteredChildren != false ? 1 : 0,
                 Expanded = parentId > 0 && (level == null || level >= 999),
@@ -818,7 +818,7 @@ public class AchievementsService : CoreService, IAchievementsService
                 Priority = x.Priority,
                 Confirm = x.Confirm,
                 Unsecured = !x.Secured,
-                Visibility = x.Filtered ? VisibilityType.Restricted : VisibilityType.Unrestricted,
+                Visibility = x.Filtered ? VisibilityType.Restricted : VisibilityType.Visible,
                 CountOfChildId = x.HasAnyFilteredChildren != false ? 1 : 0,
                 HasChildren = x.HasAnyFilteredChildren != false ? 1 : 0,
                 PrimaryInds = x.ListAchItemDtoPrimaryInfoInds(Db),

@@ -71,7 +71,7 @@ public class IndividualsService(CoreDependencies coreDependencies) : CoreService
                 ItemType = new TypItemModel { Id = x.TypeId, Title = x.TypeTitle, Type = "ind" },
                 Type = "ind",
                 Unsecured = !x.Secured,
-                Visibility = x.Filtered ? VisibilityType.Visible : VisibilityType.Filtered,
+                Visibility = x.Filtered ? VisibilityType.Visible : VisibilityType.Contextual,
                 CountOfChildId = x.HasAnyFilteredChildren ? 1 : 0,
                 HasChildren = x.HasAnyFilteredChildren ? 1 : 0,
                 Expanded = parentId > 0 && (!level.HasValue || level >= 999),

@@ -6,6 +6,7 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Services;
+using Attain.Storage;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
 using Attain.Storage.Mappings;
@@ -88,7 +89,7 @@ namespace Attain.Core.Services
 
 				StatusFavorites2 = Utility.Filters.GetStatusFavorites("all"),
 
-				DefaultFilterFavorite = Utility.Filters.GetDefaultFavorite(),
+				DefaultFilterFavorite = Utility.Filters.GetDefaultFavorite(null),
 
 				SecondarySections = Utility.Filters.GetSecondaryFiltersSectionModels("ach"),
 
@@ -134,7 +135,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFStatusHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -190,7 +191,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFTypeHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -236,7 +237,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFThemeHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -282,7 +283,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFThemeImageHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -360,7 +361,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFSortHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date && (x.SubjectId == 2 || x.SubjectId == 3))
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date && (x.SubjectId == 2 || x.SubjectId == 3))
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -406,7 +407,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFSettingHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -458,7 +459,7 @@ namespace Attain.Core.Services
 
 			var deleted = await Db.Set<REFLinkTypeHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -534,7 +535,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFFavoriteOldHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -712,7 +713,7 @@ namespace Attain.Core.Services
 			//GET DELETED ITEMS
 			var deleted = await Db.Set<REFSupportCategoryHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -757,7 +758,7 @@ namespace Attain.Core.Services
 
 			var defaultDeleted = await Db.Set<AccountDefaultSettingHistory>()
 				.AsNoTracking()
-				.Where(x => x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.GroupBy(x => x.Id)
 				.Select(g => g.Key)
 				.ToListAsync(cancellationToken);
@@ -787,7 +788,7 @@ namespace Attain.Core.Services
 
 			var accDeleted = await Db.Set<AccountSettingHistory>()
 				.AsNoTracking()
-				.Where(x => x.AccountId == accContext.Id && x.ChangeType == History.ChangeTypeValue.Deleted && x.ModifiedAt > date && x.CreatedAt <= date)
+				.Where(x => x.AccountId == accContext.Id && x.ChangeType == ChangeType.D && x.ModifiedAt > date && x.CreatedAt <= date)
 				.Select(x => x.DefaultId)
 				.ToListAsync(cancellationToken);
 
