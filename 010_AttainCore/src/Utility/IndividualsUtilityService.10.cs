@@ -113,7 +113,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                         PasswordExpire = hasPass ? Utility.AuthSettings.GetNextPasswordExpireDate() : null,
                         PasswordTemporary = ind.LinkedAccount.PasswordTemporary,
                         Ind = corInd,
-                        RoleId = (int)Role.STAFF,
+                        RoleId = RegularAccountRoleId,
                         Active = ind.LinkedAccount.Active,
                         MfaSecret = Base32Encoding.ToString(KeyGeneration.GenerateRandomKey(20)),
                         ManualLockTime = ind.LinkedAccount.ManualLockTime,
@@ -150,7 +150,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                 var accIdentity = Db.Set<AccountIdentity>().FirstOrDefault(x => x.AccountId == corAcc.Id);
                 if (accIdentity is null)
                 {
-                    var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => x.Authentication == AuthenticationType.ADFS);
+                    var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => x.Authentication == AuthType.ADFS);
                     if (authenticator is not null)
                     {
                         if (AttainSettings.Authentication?.SingleSignOn ?? false)
@@ -415,7 +415,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         {
             if (!corAcc.Active)
             {
-                _ = Cache.Get($"expire-{corAcc.Id}", () => DateTime.Now.ToString(), AttainCache.EvictInterval);
+                Cache.Get<string>($"expire-{corAcc.Id}", () => DateTime.Now.ToString(), AttainCache.EvictInterval);
             }
             else
             {
@@ -455,7 +455,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                 await Utility.Achievements.RecalculateApprovalForIndIdAsync(ind.Id);
             }
 
-            foreach (var parentId in Db.Set<CORIndToInd>().Where(x => x.ChildId == ind.Id && x.Role.Mask.HasFlag(Role.SPONSOR) && x.Parent.Status.Open).Select(x => x.ParentId).ToList())
+            foreach (var parentId in Db.Set<CORIndToInd>().Where(x => x.ChildId == ind.Id && x.Role.Mask.HasFlag(Role.Manager) && x.Parent.Status.Open).Select(x => x.ParentId).ToList())
             {
                 Utility.Notifications.UpdatePendingApprovalNotificationByIndividual(parentId);
             }

@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Attain.Contract.Misc.Syntax;
 using Attain.Contract.Models;
-using Attain.Contract.ObjectStorage;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Interface;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
-using Attain.Logging.Contract;
 using Attain.Module.AI.Contract;
 using Attain.Storage.Entities;
+using Attain.Contract.Enums;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -21,6 +18,7 @@ namespace Attain.Core.Utility;
 
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
+#if false // repeats IndividualsUtilityService.2.cs (only the proxy members below are built from this copy)
     public async Task<ICollection<IndWithInfoModel>> GetActiveIndividualsPagedAsync(int skip = 0, int take = 50, string keyword = null)
     {
         if (skip < 0) skip = 0;
@@ -119,26 +117,27 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         return ind.GetIndTitle();
     }
 
+#endif
     [LogBefore("create auto-proxy entries for IndId=#'{indId}', ProxyIndId=#'{proxyIndId}'.")]
     public async Task CreateAutoProxiesAsync(int indId, int proxyIndId)
     {
-        if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == proxyIndId && x.Ind.Accounts.Any(z => z.Login == x.Ind.Email)))
+        if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == proxyIndId && x.Reports == ProxyReportsMode.Auto))
         {
-            var proxy = new IndProxy { IndId = indId, ProxyIndId = proxyIndId, Reports = IndProxy.ReportsType.Auto };
+            var proxy = new IndProxy { IndId = indId, ProxyIndId = proxyIndId, Reports = ProxyReportsMode.Auto };
             // first add the one-level relationship
             await Db.Set<IndProxy>().AddAsync(proxy);
 
             // search for direct reports of this ind that are managed by someone else
-            var reportsIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == indId && x.RoleId == 16).Select(x => x.ChildId);
+            var reportsIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == indId && x.Role.Mask == Role.Manager).Select(x => x.ChildId);
             // find their existing proxies
             var SubreportsIds = Db.Set<IndProxy>().Where(x => (x.ProxyIndId == indId || x.IndId == proxyIndId) && reportsIds.Contains(x.IndId) && x.ProxyIndId != proxyIndId && x.Ind.Status.Open).Select(x => x.IndId);
             if (SubreportsIds.Any())
             {
                 foreach (var subReport in SubreportsIds)
                 {
-                    if (!Db.Set<IndProxy>().Any(x => x.IndId == subReport && x.ProxyIndId == proxyIndId && x.Ind.Accounts.Any(z => z.Login == x.Ind.Email)))
+                    if (!Db.Set<IndProxy>().Any(x => x.IndId == subReport && x.ProxyIndId == proxyIndId && x.Reports == ProxyReportsMode.Auto))
                     {
-                        var subProxy = new IndProxy { IndId = subReport, ProxyIndId = proxyIndId, Reports = IndProxy.ReportsType.Auto };
+                        var subProxy = new IndProxy { IndId = subReport, ProxyIndId = proxyIndId, Reports = ProxyReportsMode.Auto };
                         // add the multi-level relationship
                         await Db.Set<IndProxy>().AddAsync(subProxy);
                     }
@@ -146,15 +145,15 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
             }
 
             // search for the manager of this ind if he is managed by someone
-            var managersIds = Db.Set<CORIndToInd>().Where(x => x.ChildId == proxyIndId && x.RoleId == 16).Select(x => x.ParentId);
+            var managersIds = Db.Set<CORIndToInd>().Where(x => x.ChildId == proxyIndId && x.Role.Mask == Role.Manager).Select(x => x.ParentId);
             var metricsIds = Db.Set<IndProxy>().Where(x => x.IndId == proxyIndId && (managersIds.Contains(x.ProxyIndId) || x.ProxyIndId == indId)).Select(x => x.ProxyIndId);
             if (metricsIds.Any())
             {
                 foreach (var metric in metricsIds)
                 {
-                    if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == metric && x.Ind.Accounts.Any(z => z.Login == x.Ind.Email)))
+                    if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == metric && x.Reports == ProxyReportsMode.Auto))
                     {
-                        var subProxy = new IndProxy { IndId = indId, ProxyIndId = metric, Reports = IndProxy.ReportsType.Auto };
+                        var subProxy = new IndProxy { IndId = indId, ProxyIndId = metric, Reports = ProxyReportsMode.Auto };
                         // add the metric relationship
                         await Db.Set<IndProxy>().AddAsync(subProxy);
                     }
@@ -180,8 +179,8 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         if (proxyExist)
         {
             // first clean up
-            await Db.Set<IndProxy>().Where(x => x.Reports == IndProxy.ReportsType.Grandchildren).ExecuteDeleteAsync();
-            var oldProxies = await Db.Set<IndProxy>().Where(x => x.Reports == IndProxy.ReportsType.Children).ToListAsync();
+            await Db.Set<IndProxy>().Where(x => x.Reports == ProxyReportsMode.Auto).ExecuteDeleteAsync();
+            var oldProxies = await Db.Set<IndProxy>().Where(x => x.Reports == ProxyReportsMode.Include).ToListAsync();
 
             foreach (var item in oldProxies)
             {
@@ -197,6 +196,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         RecreateEntireProxyAsync(checkPoint).GetAwaiter().GetResult();
     }
 
+#if false // repeats IndividualsUtilityService.2.cs
     [LogBefore("get all reports ids for IndId=#{indId}")]
     public async Task<ICollection<int>> GetAllReportsIdsAsync(int indId)
     {
@@ -282,4 +282,5 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
         return result;
     }
+#endif
 }

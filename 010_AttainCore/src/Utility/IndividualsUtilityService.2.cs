@@ -9,6 +9,7 @@
  * each item, and returns the items sorted by Order.
  */
 using System.Diagnostics;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
@@ -132,6 +133,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         return ind == null ? "Unknown" : ind.GetIndTitle();
     }
 
+#if false // another version (Mask flags exist nowhere; IndProxy.Reports is a ProxyReportsMode): the proxy members are built from IndividualsUtilityService.2.2.cs
     [LogBefore("create auto-proxy entries for IndId=#'{indId}', ProxyIndId=#'{proxyIndId}'.")]
     public async Task CreateAutoProxiesAsync(int indId, int proxyIndId)
     {
@@ -235,6 +237,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         RecreateEntireProxyAsync(checkPoint).GetAwaiter().GetResult();
     }
 
+#endif
     [LogBefore("get all reports ids for IndId=#{indId}")]
     public async Task<ICollection<int>> GetAllReportsIdsAsync(int indId)
     {
@@ -257,7 +260,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         // out here, though the bit test in GetReportsRecursivelyAsync includes it.
         return await Db.Set<CORIndToInd>()
             .AsNoTracking()
-            .Where(link => link.ParentId == managerId && link.Role.Mask == Mask.Reports)
+            .Where(link => link.ParentId == managerId && link.Role.Mask == Role.Manager)
             .Select(link => link.ChildId)
             .Distinct()
             .ToListAsync();
@@ -271,7 +274,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 
         var relations = await Db.Set<CORIndToInd>()
             .AsNoTracking()
-            .Where(rel => indIds.Contains(rel.ChildId) && (rel.Role.Mask & Mask.Reports) != 0)
+            .Where(rel => indIds.Contains(rel.ChildId) && (rel.Role.Mask & Role.Manager) != 0)
             .ToListAsync();
 
         // Individuals with no reporting link are absent from the dictionary, and one with two
@@ -291,7 +294,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
     private async Task GetReportsRecursivelyAsync(int managerId, List<int> allReportsIds)
     {
         // Step 1: Get direct reports for the given managerId
-        var directReports = await Db.Set<CORIndToInd>().Where(rel => rel.ParentId == managerId && (rel.Role.Mask & Mask.Reports) != 0).Select(rel => rel.ChildId).ToListAsync();
+        var directReports = await Db.Set<CORIndToInd>().Where(rel => rel.ParentId == managerId && (rel.Role.Mask & Role.Manager) != 0).Select(rel => rel.ChildId).ToListAsync();
 
         // Step 2: Recursively fetch reports for each direct report
         foreach (var reportId in directReports)

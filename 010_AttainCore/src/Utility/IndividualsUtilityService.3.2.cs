@@ -60,8 +60,8 @@ namespace Attain.Core.Utility
             }
             else if (def.InternalRef == "general*release-mode")
             {
-                bool canAlpha = AccountContext.Service.HasFeatureActually(FeatureType.V7ReleaseModeAlpha);
-                bool canBeta = AccountContext.Service.HasFeatureActually(FeatureType.V7ReleaseModeBeta);
+                bool canAlpha = AccountContext.Service.HasFeatureActually((int)FeatureType.AlphaReleaseMode);
+                bool canBeta = AccountContext.Service.HasFeatureActually((int)FeatureType.BetaReleaseMode);
 
                 def.Options = Enum.GetValues(typeof(V7ReleaseMode)).OfType<V7ReleaseMode>()
                     .Where(x => canAlpha || x != V7ReleaseMode.Alpha)
@@ -211,7 +211,7 @@ namespace Attain.Core.Utility
         {
             if (internalRef == "general*show-inactive-ind")
             {
-                bool hasLicense = AccountContext.Service.HasFeatureActually(FeatureType.SectionInactiveIndsV6, expAccId);
+                bool hasLicense = AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOn, expAccId);
                 defaultValue = hasLicense ? "1" : "0";
             }
         }
@@ -221,8 +221,8 @@ namespace Attain.Core.Utility
         {
             if (internalRef == "general*show-inactive-ind")
             {
-                var hasLicense = AccountContext.Service.HasFeatureActually(FeatureType.ShowInactiveSettingV6, expAccId);
-                var hasHistoryFeature = AccountContext.Service.HasFeatureActually(FeatureType.SectionInactiveIndsV6, expAccId);
+                var hasLicense = AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOff, expAccId);
+                var hasHistoryFeature = AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOn, expAccId);
                 if (!hasLicense && !hasHistoryFeature)
                 {
                     setting = "0";
@@ -240,10 +240,10 @@ namespace Attain.Core.Utility
             else if (internalRef == "sync*customer-data-sync-mode")
             {
                 var featureTypes = Utility.Licenses.GetFeaturesForAccount(expAccId ?? AccountContext.Current?.Id ?? -1);
-                var hasLicense = featureTypes.Contains(FeatureType.SyncCustomerData);
+                var hasLicense = featureTypes.Contains(FeatureType.CustomerDataSynchronization);
                 if (!hasLicense)
                 {
-                    setting = ((int)SynchronizationMode.None).ToString();
+                    setting = ((int)SynchronizationMode.Disabled).ToString();
                     return;
                 }
 
@@ -263,7 +263,7 @@ namespace Attain.Core.Utility
             }
             else if (internalRef == "general*new-ui")
             {
-                if (!AccountContext.Service.HasFeatureActually(FeatureType.NewUI, expAccId))
+                if (!AccountContext.Service.HasFeatureActually((int)FeatureType.NewLayoutSwitch, expAccId))
                 {
                     setting = "0";
                 }
@@ -281,7 +281,7 @@ namespace Attain.Core.Utility
         public async Task<IndModel> GetDefaultAsync(bool manualLockTime = true)
         {
             var accAchFav = Db.Set<REFFavorite>().Where(x => x.Active && x.Category == "Achievements").OrderBy(x => x.Order).First();
-            var hasAdfsAuth = this.AttainSettings.Authentication?.SingleSignOn ?? false ? (this.AttainSettings.Authentication?.UseAdfs ?? false) ? Db.Set<AccountAuthenticator>().Count(x => x.Active && x.Authentication == AuthenticationType.Adfs) > 0 : false : false;
+            var hasAdfsAuth = this.AttainSettings.Authentication?.SingleSignOn ?? false ? (this.AttainSettings.Authentication?.UseAdfs ?? false) ? Db.Set<AccountAuthenticator>().Count(x => x.Active && x.Authentication == AuthType.ADFS) > 0 : false : false;
 
             var pEtlEnable = Db.Set<REFSetting>().GetSetting<bool>(x => x.EtlEnable);
             var setAccLiveDate = Db.Set<REFSetting>().GetSetting<bool>(x => x.SetAccLiveDateAuto);

@@ -39,14 +39,14 @@ namespace Attain.Core.Utility
                 // Prefers the Achievements favorite that is flagged Default. If none is flagged,
                 // the next line takes the Achievements favorite with the lowest Order. If the
                 // category has no rows, defFav stays null.
-                var defFav = Db.REFFavorite.FirstOrDefault(f => f.Default == true && f.Category.Equals("Achievements"));
+                var defFav = Db.Set<REFFavorite>().FirstOrDefault(f => f.Default == true && f.Category.Equals("Achievements"));
                 if (defFav == null)
-                    defFav = Db.REFFavorite.OrderBy(x => x.Order).FirstOrDefault(f => f.Category.Equals("Achievements"));
+                    defFav = Db.Set<REFFavorite>().OrderBy(x => x.Order).FirstOrDefault(f => f.Category.Equals("Achievements"));
 
                 internalLogs += $"GetInd[AchFav]: {swInternal.ElapsedMilliseconds} ms; ";
                 swInternal.Restart();
 
-                var defaultLicense = Db.REFLicense.FirstOrDefault(l => l.InternalRef == "20");
+                var defaultLicense = Db.Set<REFLicense>().FirstOrDefault(l => l.InternalRef == "20");
                 if (defaultLicense != null)
                     defaultLicense.ToItemModel(Db);
 
@@ -63,7 +63,7 @@ namespace Attain.Core.Utility
                 //Def Settings
                 var linkIdentities = (AttainSettings.Authentication?.SingleSignOn ?? false) &&
                                  (AttainSettings.Authentication?.UseAdfs ?? false) &&
-                                 Db.AccountAuthenticator.Count(x => x.Active == true && x.Authentication == Contract.Repository.AuthenticatorProvider.Adfs) > 0;
+                                 Db.Set<AccountAuthenticator>().Count(x => x.Active == true && x.Authentication == AuthType.ADFS) > 0;
                 // This is true only when single sign-on and ADFS are both enabled and at least one
                 // active ADFS authenticator exists. A missing Authentication section counts as
                 // disabled.
@@ -79,6 +79,21 @@ namespace Attain.Core.Utility
         {
             return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
             {
+                // The linked account is the one whose IndId is this individual; with none, the
+                // model keeps its empty LinkedAccount.
+                var account = Db.Set<CORAccount>().FirstOrDefault(x => x.IndId == ind.Id);
+                if (account != null)
+                {
+                    indModel.HasLinkedAccount = true;
+                    indModel.LinkedAccount = new AccountModel
+                    {
+                        AccId = account.Id,
+                        AccName = account.Login,
+                        IndividualId = ind.Id,
+                        Active = account.Active
+                    };
+                }
+#if false // another version (Account, AccountPresetGroups, REFPresetGroup, REFGroup, AccountRole and IndModel.Account exist nowhere): the account is mapped above onto IndItemModel.LinkedAccount
                 // Preset groups are loaded eagerly with the account, so the checks below need no
                 // further queries. When no account is linked to the individual, indModel.Account
                 // is left unset.
@@ -118,6 +133,8 @@ namespace Attain.Core.Utility
                     };
                 }
 
+#endif
+
                 internalLogs += $"GetInd[Account]: {swInternal.ElapsedMilliseconds} ms; ";
             });
         }
@@ -132,13 +149,13 @@ namespace Attain.Core.Utility
 
                 // When the individual has no links, AchLinks is not assigned and only the final
                 // timing entry is written.
-                var achLinks = Db.CORAchToInd.Where(x => x.IndId == id).ToList();
+                var achLinks = Db.Set<CORAchToInd>().Where(x => x.IndId == id).ToList();
 
                 var achLinksIds = achLinks.Select(x => x.AchId).ToArray();
 
                 if (achLinksIds.Count() > 0)
                 {
-                    var achLinkTypes = Db.REFLinkType.ToList();
+                    var achLinkTypes = Db.Set<REFLinkType>().ToList();
 
                     internalLogs += $"GetInd[achLinksIds]: {swInternal.ElapsedMilliseconds} ms; ";
                     swInternal.Restart();
@@ -196,7 +213,7 @@ namespace Attain.Core.Utility
                     indModel.AchLinks = indAchs.OrderByDescending(x => x.LinkSide)
                         .ThenBy(x => x.Status.Order)
                         .ThenByDescending(x => x.EndDate)
-                        .ToList();
+                        .ToList<AchItemLinkedModel>();
                 }
 
                 internalLogs += $"GetInd[AchLinks]: {swInternal.ElapsedMilliseconds} ms; ";
@@ -213,8 +230,8 @@ namespace Attain.Core.Utility
 
                 // Where this individual is the parent, the other side is tagged "child" (direct
                 // report). The next line tags links where it is the child as "parent" (manager).
-                var indLinksfromc = Db.CORIndToInd.Where(x => x.ParentId == id).ToList().Select(x => new { LinkSide = "child", LinkSideT = "Direct Report", x.LinkTypeId, IndId = x.ChildId, x.Child });
-                var indLinksfromp = Db.CORIndToInd.Where(x => x.ChildId == id).ToList().Select(x => new { LinkSide = "parent", LinkSideT = "Manager", x.LinkTypeId, IndId = x.ParentId, x.Parent });
+                var indLinksfromc = Db.Set<CORIndToInd>().Where(x => x.ParentId == id).ToList().Select(x => new { LinkSide = "child", LinkSideT = "Direct Report", x.LinkTypeId, IndId = x.ChildId, Ind = x.Child });
+                var indLinksfromp = Db.Set<CORIndToInd>().Where(x => x.ChildId == id).ToList().Select(x => new { LinkSide = "parent", LinkSideT = "Manager", x.LinkTypeId, IndId = x.ParentId, Ind = x.Parent });
 
                 var indLinks = indLinksfromc.Union(indLinksfromp);
 
@@ -222,7 +239,7 @@ namespace Attain.Core.Utility
 
                 if (indLinksIds.Length > 0)
                 {
-                    var indLinkTypes = Db.REFLinkType.ToList();
+                    var indLinkTypes = Db.Set<REFLinkType>().ToList();
 
                     internalLogs += $"GetInd[indLinksIds]: {swInternal.ElapsedMilliseconds} ms; ";
                     swInternal.Restart();
@@ -286,7 +303,7 @@ namespace Attain.Core.Utility
                 var indId = indModel.Id;
                 // Only attachments whose TypeRef is 1 or 4 are kept. Include loads each Attachment
                 // so the mapping below needs no extra query.
-                var attachs = Db.CORIndToAttachment.Where(x => x.IndId == indId && ((int)x.Attachment.TypeRef == 1 || (int)x.Attachment.TypeRef == 4)).Include(x=> x.Attachment).ToList();
+                var attachs = Db.Set<CORIndToAttachment>().Where(x => x.IndId == indId && ((int)x.Attachment.TypeRef == 1 || (int)x.Attachment.TypeRef == 4)).Include(x=> x.Attachment).ToList();
 
                 // The callback turns each modifying account id into a person's name through
                 // GetIndNameByAccId, and it runs once per attachment.
@@ -331,7 +348,7 @@ namespace Attain.Core.Utility
 
             // Reads the account's stored nested layout choice. The value is null when the account
             // has no such setting.
-            var accValue = (from accSetting in Db.AccountSetting
+            var accValue = (from accSetting in Db.Set<AccountSetting>()
                             where accSetting.AccountId == accountId && accSetting.InternalRef == "nested*layout-mode"
                             select accSetting.Value).FirstOrDefault();
 
@@ -348,7 +365,7 @@ namespace Attain.Core.Utility
         public ModeModel GetRgraphLayoutMode(int accId)
         {
             // The first matching setting row for the account is used.
-            var accSetting = Db.AccountSetting.FirstOrDefault(s =>
+            var accSetting = Db.Set<AccountSetting>().FirstOrDefault(s =>
                     s.InternalRef == "rgraph*layout-mode" &&
                     s.AccountId == accId
             );

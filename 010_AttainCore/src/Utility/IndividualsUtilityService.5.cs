@@ -30,7 +30,7 @@ namespace Attain.Core.Utility
 		{
 			// Password rules come from the auth settings, and they are checked before any database
 			// work, so a bad password fails with nothing staged.
-			ind.Validate(minPasswordLength: Utility.AuthSettings.GetMinAccountPassword(), enforcePasswordComplexity: Utility.AuthSettings.EnforcePasswordComplexity(), validatePasswordReuse: Utility.AuthSettings.ValidatePasswordReuse);
+			ind.Validate(minPasswordLength: Utility.AuthSettings.GetMinAccountPassword(), enforcePasswordComplexity: Utility.AuthSettings.EnforcePasswordComplexity(), checkPassPolicy: Utility.AuthSettings.ValidatePasswordReuse);
 
 			if (ind.HasLinkedAccount && ind.LinkedAccount != null)
 			{
@@ -337,8 +337,8 @@ namespace Attain.Core.Utility
 					var recalcGuid = Guid.NewGuid().ToString("D");
 					// Only links whose RoleId equals the Member role are used. Parent ids are
 					// passed as (parent, new person) and child ids as (new person, child).
-					int[] ipids = corIndLinks.Where(x => x.RoleId == (int)Enums.Roles.Member).Select(x => x.ParentId).ToArray();
-					int[] icids = corIndLinks.Where(x => x.RoleId == (int)Enums.Roles.Member).Select(x => x.ChildId).ToArray();
+					int[] ipids = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ParentId).ToArray();
+					int[] icids = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ChildId).ToArray();
 					foreach (var id in ipids)
 					{
 						await Utility.Security.LinkIndToIndInheritanceUpdateAsync(id, corInd.Id, recalcGuid);

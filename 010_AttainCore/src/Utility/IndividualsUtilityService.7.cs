@@ -32,8 +32,8 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 
         // Both switches are read once per call and copied into every model, so a caller can tell a
         // switched-off feature from an empty list.
-        var linkedIndividualsEnabled = AccountContext.Service.HasFeature(AccountAppFeature.LinkedIndividuals);
-        var linkedAchievementsEnabled = AccountContext.Service.HasFeature(AccountAppFeature.LinkedAchievements);
+        var linkedIndividualsEnabled = AccountContext.Service.HasFeature((int)FeatureType.LinkedIndividualsEnabled);
+        var linkedAchievementsEnabled = AccountContext.Service.HasFeature((int)FeatureType.LinkedAchievementsEnabled);
 
         if (!linkedIndividualsEnabled)
             Log.Warning("Account does not have access to the Linked Individuals feature in IndividualsUtilityService.GetIndividualLinksBatchAsync.");
@@ -153,9 +153,9 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                         l.LinkTypeId,
                         Role = l.RoleMask switch
                         {
-                            Role.AchievementOwner => "owned",
-                            Role.AchievementContributor => "contributed",
-                            Role.AchievementViewer => "viewing",
+                            Role.Owner => "owned",
+                            Role.Contributor => "contributed",
+                            Role.Viewer => "viewing",
                             _ => null
                         }
                     })
@@ -166,8 +166,8 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                         .Select(l => new IndLinkedAchievementItemModel
                         {
                             AchId = l.AchId,
-                            LinkTypeId = l.LinkTypeId,
-                            Role = l.Role
+                            LinkType = linkTypes.TryGetValue(l.LinkTypeId, out var linkType) ? linkType.Title : null,
+                            Group = l.Role
                         })
                         .ToList();
             }

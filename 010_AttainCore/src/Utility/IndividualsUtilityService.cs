@@ -7,6 +7,7 @@
  * return people whose status is open, sorted by last name and then first name.
  */
 using Attain.Contract;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Cache;
 using Attain.Core.Contract;
@@ -99,15 +100,15 @@ namespace Attain.Core.Utility
 
             // Achievements, colleagues, and hyperlinks with attachments are only added when the
             // service has the matching feature.
-            if (AccountContext.Service.HasFeature(Contract.Features.StaffDevelopment))
+            if (AccountContext.Service.HasFeature((int)FeatureType.LinkedAchievementsEnabled))
             {
                 output += TryGetLinkedAchievements(model, ref sw);
             }
-            if (AccountContext.Service.HasFeature(Contract.Features.StaffManagement))
+            if (AccountContext.Service.HasFeature((int)FeatureType.LinkedIndividualsEnabled))
             {
                 output += TryGetLinkedIndividuals(model, ref sw);
             }
-            if (AccountContext.Service.HasFeature(Contract.Features.Hyperlinks))
+            if (AccountContext.Service.HasFeature((int)FeatureType.IndividualAttachmentsEnabled))
             {
                 output += TryGetIndividualHyperlinks(model, ref sw);
                 output += TryGetIndividualAttachments(model, ref sw);
@@ -153,7 +154,7 @@ namespace Attain.Core.Utility
 
             // Both sides are cast to int, so the role whose Mask equals the Manager value is
             // found.
-            var managerRole = await Db.Set<SECRole>().FirstOrDefaultAsync(r => (int)r.Mask == (int)AttainRole.Role.Manager);
+            var managerRole = await Db.Set<SECRole>().FirstOrDefaultAsync(r => (int)r.Mask == (int)Role.Manager);
             // If no manager role exists, the id becomes 0, and only link rows with RoleId 0 would
             // match.
             int managerRoleId = managerRole?.Id ?? 0;
@@ -206,7 +207,7 @@ namespace Attain.Core.Utility
         public async Task<IndModel> SetAccountActiveAsync(int indId, bool active)
         {
             // The feature is validated before anything is loaded, so nothing changes without it.
-            AccountContext.Service.ValidateFeature(Contract.Features.Accounts);
+            AccountContext.Service.ValidateFeature((int)FeatureType.IndividualEdit);
             // The person is loaded with status, type and accounts, so the ToModel call at the end
             // can run on this same entity.
             var account = Db

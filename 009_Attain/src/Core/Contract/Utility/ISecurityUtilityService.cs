@@ -25,6 +25,7 @@ public interface ISecurityUtilityService : IUtilityService, IServiceWithCache
     int SecondaryFilterCount(string query);
 
     bool HasAccessToAchievement(params int[] achIds);
+    bool HasAccessToIndividual(params int[] indIds);
 
     IList<int?> AchUniqueProperties(string columnName, FilterModel filter, bool withSecondary);
     IList<int> AchUniqueSignals(FilterModel filter, bool withSecondary);
