@@ -58,6 +58,8 @@ namespace Attain.Core.Services
         Role = acc.Role?.Title ?? EDefaultType.None.ToString(),
         UniqueId = acc.UniqueId
       };
+      AccountContext.Service.Set(am);
+      AccountContext.Service.TrySetRemoteRequestMetadata();
       return await Task.FromResult(am);
     }
   }
