@@ -518,7 +518,7 @@ namespace Attain.Core.Utility
             {
                 return null;
             }
-            var identity = Db.Set<AccountIdentity>().FirstOrDefault(i => i.Account.IndId == individualId && i.Authenticator.Authentication == AuthenticationType.InternalIdentityProvider);
+            var identity = Db.Set<AccountIdentity>().FirstOrDefault(i => i.Account.IndId == individualId && i.Authenticator.Authentication == AuthType.ADFS);
             if (string.IsNullOrEmpty(identity?.Identity))
             {
                 return null;
@@ -573,7 +573,7 @@ namespace Attain.Core.Utility
         {
             var currentAcc = AccountContext.Current;
             var originalAcc = currentAcc.IsProxy ? currentAcc.NonProxyAccount : currentAcc;
-            var canProxyNoAcc = !originalAcc.IsAdmin && AccountContext.Service.OriginalAccountHasFeature(FeatureType.AccountProxy);
+            var canProxyNoAcc = !originalAcc.IsAdmin && AccountContext.Service.OriginalAccountHasFeature((int)FeatureType.ProxyIndividualWithNoAccount);
             return AccessibleProxiesQuery(originalAcc, canProxyNoAcc,
                 Db.Set<CORInd>(), Db.Set<IndProxy>(), Db.Set<CORIndToIndInheritance>(), Db.Set<CORAccount>());
         }
@@ -587,9 +587,9 @@ namespace Attain.Core.Utility
         {
             var indId = originalAcc.IndividualId;
             if (originalAcc.IsAdmin) return individuals.Where(x => x.Status.Open);
-            var proxyWithReports = proxies.Where(x => x.IndId == indId && x.Reports == IndProxyReports.Inherited).Select(x => x.ProxyIndId).ToList();
-            var proxiesQuery = proxies.Where(x => x.IndId == indId && x.Reports == IndProxyReports.Specific).Select(x => x.ProxyInd)
-                    .Union(inheritance.Where(x => proxyWithReports.Contains(x.Ind1Id) && (x.Direction == IndProxyDirection.ActorIntegrated || x.Direction == IndProxyDirection.Both)).Select(x => x.Ind2));
+            var proxyWithReports = proxies.Where(x => x.IndId == indId && x.Reports == ProxyReportsMode.Include).Select(x => x.ProxyIndId).ToList();
+            var proxiesQuery = proxies.Where(x => x.IndId == indId && x.Reports == ProxyReportsMode.DontInclude).Select(x => x.ProxyInd)
+                    .Union(inheritance.Where(x => proxyWithReports.Contains(x.Ind1Id) && (x.Direction == Direction.Below || x.Direction == Direction.Peer)).Select(x => x.Ind2));
             return from ind in proxiesQuery
                    join account in accounts on ind.Id equals account.IndId into indAccounts
                    where (ind.Id != indId) && ind.Status.Open && (canProxyNoAcc || indAccounts.Any())
@@ -632,7 +632,7 @@ namespace Attain.Core.Utility
         //so the batch methods inject this callback instead of calling it inside the projection.
         private bool AccountHasNoAccountProxyFeature(int accountId)
         {
-            return Utility.Licenses.GetFeaturesForAccount(accountId)?.Contains(FeatureType.AccountProxy) ?? false;
+            return Utility.Licenses.GetFeaturesForAccount(accountId)?.Contains(FeatureType.ProxyIndividualWithNoAccount) ?? false;
         }
 
         //shared, context-free resolution of proxy targets for many accounts.
@@ -661,10 +661,10 @@ namespace Attain.Core.Utility
             //(actor individual, target individual) pairs:
             //        specific grants (p.ProxyIndId == target) union reports-inherited
             //        grants (inheritance(Ind1 == p.ProxyIndId and Direction in (ActorIntegrated, Both)) -> target == Ind2)
-            var specific = proxies.Where(p => grantHolders.Contains(p.IndId) && p.Reports == IndProxyReports.Specific)
+            var specific = proxies.Where(p => grantHolders.Contains(p.IndId) && p.Reports == ProxyReportsMode.DontInclude)
                                       .Select(p => new { Actor = p.IndId, Target = p.ProxyIndId });
-            var inherited = proxies.Where(p => grantHolders.Contains(p.IndId) && p.Reports == IndProxyReports.Inherited)
-                                       .Join(inheritance.Where(h => h.Direction == IndProxyDirection.ActorIntegrated || h.Direction == IndProxyDirection.Both),
+            var inherited = proxies.Where(p => grantHolders.Contains(p.IndId) && p.Reports == ProxyReportsMode.Include)
+                                       .Join(inheritance.Where(h => h.Direction == Direction.Below || h.Direction == Direction.Peer),
                                              p => p.ProxyIndId, h => h.Ind1Id,
                                              (p, h) => new { Actor = p.IndId, Target = h.Ind2Id })
                                        .Distinct();
@@ -708,11 +708,11 @@ namespace Attain.Core.Utility
             if (targetIds.Count == 0) return result;
 
             //individual-specific proxies: target -> actor
-            var specific = proxies.Where(p => targetIds.Contains(p.ProxyIndId) && p.Reports == IndProxyReports.Specific)
+            var specific = proxies.Where(p => targetIds.Contains(p.ProxyIndId) && p.Reports == ProxyReportsMode.DontInclude)
                                       .Select(p => new { Actor = p.IndId, Target = p.ProxyIndId });
             //IND-to-IND inherited proxies: the grant lives on Ind1, so targeting Ind2 -> Ind1-granting individuals -> actor
-            var inherited = proxies.Where(p => p.Reports == IndProxyReports.Inherited)
-                                       .Join(inheritance.Where(h => targetIds.Contains(h.Ind2Id) && (h.Direction == IndProxyDirection.ActorIntegrated || h.Direction == IndProxyDirection.Both)),
+            var inherited = proxies.Where(p => p.Reports == ProxyReportsMode.Include)
+                                       .Join(inheritance.Where(h => targetIds.Contains(h.Ind2Id) && (h.Direction == Direction.Below || h.Direction == Direction.Peer)),
                                              p => p.ProxyIndId, h => h.Ind1Id,
                                              (p, h) => new { Actor = p.IndId, Target = h.Ind2Id })
                                        .Distinct();
@@ -792,7 +792,7 @@ namespace Attain.Core.Utility
             var accCtx = new AccountContextModel();
             accCtx.CopyProperties(AccountContext.Service.Get());
 
-            var originalAccHasAccountProxy = this.AccountContext.Service.OriginalAccountHasFeature(FeatureType.AccountProxy);
+            var originalAccHasAccountProxy = this.AccountContext.Service.OriginalAccountHasFeature((int)FeatureType.ProxyIndividualWithNoAccount);
             if (id == 0)
             {
                 var nonProxyAcc = accCtx.NonProxyAccount;
