@@ -67,7 +67,7 @@ namespace Attain.Core.Admin
         [LogBefore("get activity")]
         public async Task<ActivityLogModel> GetActivityAsync(ActivityFilterModel filter, CancellationToken cancellationToken)
         {
-            AccountContext.Service.ValidateFeature(CoreFeature.ActivityDashboard);
+            AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
             filter ??= new ActivityFilterModel();
 
             // Resolve the bounds once; the label and chart derive from these same fields.
@@ -157,7 +157,7 @@ namespace Attain.Core.Admin
         public async Task<ActivityPersonDayDetailModel> GetPersonDayAsync(ActivityPersonDayRequestModel request, CancellationToken cancellationToken)
         {
             ArgumentNullException.ThrowIfNull(request, nameof(request));
-            AccountContext.Service.ValidateFeature(CoreFeature.ActivityDashboard);
+            AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
 
             var gapMinutes = Math.Clamp(
                 request.SessionGapMinutes <= 0 ? DefaultSessionGapMinutes : request.SessionGapMinutes,
@@ -247,7 +247,7 @@ namespace Attain.Core.Admin
             detail.ActiveSeconds = (int)visits.Sum(s => (s.EndUtc - s.StartUtc).TotalSeconds);
 
             var apiCalls = ActivityApiCalls.Count(rows.Where(r => r.Layer == Layer.Api).Select(r => r.Component));
-            detail.ApiCount = apiCalls.Complete;
+            detail.ApiCount = apiCalls.Invocations;
             detail.ApiIncompleteCount = apiCalls.Incomplete;
             detail.UiCount = rows.Count(r => r.Layer == Layer.Ui);
             detail.CoreCount = rows.Count(r => r.Layer == Layer.Model);
@@ -258,8 +258,8 @@ namespace Attain.Core.Admin
                 .Where(r => !ActivityApiCalls.IsApiCallRow(r.Component))
                 .GroupBy(r => r.Component ?? "(none)")
                 .Select(g => new ActivityLabelCountModel { Label = g.Key, Count = g.Count() })
-                .Concat(apiCalls.Complete > 0
-                    ? new[] { new ActivityLabelCountModel { Label = "API calls", Count = apiCalls.Complete } }
+                .Concat(apiCalls.Invocations > 0
+                    ? new[] { new ActivityLabelCountModel { Label = "API calls", Count = apiCalls.Invocations } }
                     : Array.Empty<ActivityLabelCountModel>())
                 .OrderByDescending(c => c.Count).ThenBy(c => c.Label)
                 .Take(TopBreakdownCount)

@@ -11,7 +11,7 @@ public static class ActivityApiCalls
     /// <returns>
     /// The number of invocations, and the number of invocations without a matching execution.
     /// </returns>
-    public static (int Invocations, int Fulfilled) Count(IEnumerable<string> layer3Components)
+    public static (int Invocations, int Incomplete) Count(IEnumerable<string> layer3Components)
     {
         ArgumentNullException.ThrowIfNull(layer3Components);
         var invocations = 0;

@@ -25,7 +25,7 @@ public class AlertsAdminService(CoreDependencies coreDependencies, Attain.Core.L
     [LogBefore("get the alerts status")]
     public async Task<Attain.Contract.Models.Logging.AlertsStatusModel> GetStatusAsync(CancellationToken cancellationToken)
     {
-        AccountContext.Service.ValidateFeature(AppFeatureRef.OpsConsole);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
         var status = new Attain.Contract.Models.Logging.AlertsStatusModel
         {
             Gate = gate.Snapshot(DateTime.UtcNow),
@@ -68,7 +68,7 @@ public class AlertsAdminService(CoreDependencies coreDependencies, Attain.Core.L
     [LogBefore("send a test performance alert (bypass throttle: {bypassThrottle})")]
     public Attain.Contract.Models.Logging.AlertTestResultModel TestPerformance(bool bypassThrottle)
     {
-        AccountContext.Service.ValidateFeature(AppFeatureRef.OpsConsole);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
         var key = Attain.Core.Logging.Alerts.AlertGate.UsageKey(TestComponent, TestMethod);
         if (bypassThrottle) gate.Reset(key);
         var threshold = Utility.Communication.GetPerformanceThresholds()[TestComponent]?[TestMethod];
@@ -87,7 +87,7 @@ public class AlertsAdminService(CoreDependencies coreDependencies, Attain.Core.L
     [LogBefore("send a test error alert (bypass throttle: {bypassThrottle})")]
     public Attain.Contract.Models.Logging.AlertTestResultModel TestError(bool bypassThrottle)
     {
-        AccountContext.Service.ValidateFeature(AppFeatureRef.OpsConsole);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
         var key = Attain.Core.Logging.Alerts.AlertGate.ErrorKey(typeof(Attain.AlertTestException));
         if (bypassThrottle) gate.Reset(key);
         var result = Routed(new Attain.Contract.Models.Logging.AlertTestResultModel { Kind = "error", CorrelationId = CorrelationId() });
@@ -99,7 +99,7 @@ public class AlertsAdminService(CoreDependencies coreDependencies, Attain.Core.L
     [LogBefore("reset the alert gate (key: {key})")]
     public void Reset(string key)
     {
-        AccountContext.Service.ValidateFeature(AppFeatureRef.OpsConsole);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
         gate.Reset(string.IsNullOrWhiteSpace(key) ? null : key);
     }
 

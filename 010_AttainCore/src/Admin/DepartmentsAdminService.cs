@@ -11,7 +11,7 @@ namespace Attain.Core.Admin;
 
 /// <summary>
 /// Admin operations for departments and their members: list, create/update and the
-/// "manage people" read, every call behind <see cref="OrganisationFeature.TeamsManagement"/>.
+/// "manage people" read, every call behind <see cref="Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled"/>.
 /// Member save diffs the wanted set against the current links, inserts additions with the
 /// Viewer role and removes deselected ones. People are only ever <i>linked</i> here, never deleted.
 /// </summary>
@@ -104,7 +104,10 @@ public class DepartmentsAdminService : AdminService, IDepartmentsAdminService
                 i.FirstName,
                 i.LastName,
                 i.PreferredName,
-                ManagerId = i.INDToManagerId,
+                ManagerId = _db.Set<CORIndToInd>()
+                    .Where(l => l.ChildId == i.Id && l.Role.Mask.HasFlag(Attain.Contract.Enums.Role.Manager))
+                    .Select(l => (int?)l.ParentId)
+                    .FirstOrDefault(),
                 DepartmentIds = _db.Set<CORIndToDepartment>()
                     .Where(l => l.IndId == i.Id)
                     .Select(l => l.DepartmentId)
@@ -181,7 +184,7 @@ public class DepartmentsAdminService : AdminService, IDepartmentsAdminService
             }
 
             int viewerRoleId = await _db.Set<SECRole>().AsNoTracking()
-                .Where(r => r.Mask == RoleMask.Viewer)
+                .Where(r => r.Mask == Attain.Contract.Enums.Role.Viewer)
                 .Select(r => r.Id)
                 .FirstOrDefaultAsync(cancellationToken);
 
@@ -238,6 +241,6 @@ public class DepartmentsAdminService : AdminService, IDepartmentsAdminService
 
     private void Guard()
     {
-        AccountContext.Service.ValidateFeature((long)OrganisationFeature.TeamsManagement);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
     }
 }

@@ -38,10 +38,10 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
 			scope == FavoriteScope.Nested ? favEntity.NestedActive :
 			scope == FavoriteScope.Rgraph ? favEntity.RgraphActive :
 			scope == FavoriteScope.Matrix ? favEntity.MatrixActive :
-			scope == FavoriteScope.Matrix_L1 ? favEntity.MatrixL1Active :
-			scope == FavoriteScope.Matrix_L2 ? favEntity.MatrixL2Active :
-			scope == FavoriteScope.Matrix_L3 ? favEntity.MatrixL3Active :
-			scope == FavoriteScope.Matrix_LX ? favEntity.MatrixLXActive :
+			scope == FavoriteScope.MatrixL1 ? favEntity.MatrixL1Active :
+			scope == FavoriteScope.MatrixL2 ? favEntity.MatrixL2Active :
+			scope == FavoriteScope.MatrixL3 ? favEntity.MatrixL3Active :
+			scope == FavoriteScope.MatrixLX ? favEntity.MatrixLXActive :
 			scope == FavoriteScope.Link ? favEntity.LinkActive :
 			scope == FavoriteScope.Network ? favEntity.NetworkActive :
 			favEntity.Active);
@@ -55,19 +55,19 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
 			favEntity.RgraphActive = nextState;
 		else if(scope == FavoriteScope.Matrix)
 			favEntity.MatrixActive = nextState;
-		else if(scope == FavoriteScope.Matrix_L1)
+		else if(scope == FavoriteScope.MatrixL1)
 			favEntity.MatrixL1Active = nextState;
-		else if(scope == FavoriteScope.Matrix_L2)
+		else if(scope == FavoriteScope.MatrixL2)
 			favEntity.MatrixL2Active = nextState;
-		else if(scope == FavoriteScope.Matrix_L3)
+		else if(scope == FavoriteScope.MatrixL3)
 			favEntity.MatrixL3Active = nextState;
-		else if(scope == FavoriteScope.Matrix_LX)
+		else if(scope == FavoriteScope.MatrixLX)
 			favEntity.MatrixLXActive = nextState;
 		else if(scope == FavoriteScope.Network)
 			favEntity.NetworkActive = nextState;
 		else if(scope == FavoriteScope.Link)
 			favEntity.LinkActive = nextState;
-		else if(scope == FavoriteScope.Regular)
+		else if(scope == FavoriteScope.Undefined)
 			favEntity.Active = nextState;
 
 		Db.Set<REFFavorite>().Update(favEntity);
@@ -128,7 +128,7 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
                 Db.Set<REFFavorite>().Where(x => x.Category == fav.Category && x.Id != fav.Id).ToList()
 					.ForEach(x => { x.MatrixDefault = false; });
             }
-        }else if (scope == FavoriteScope.Matrix_L1)
+        }else if (scope == FavoriteScope.MatrixL1)
         {
             fav.MatrixL1Default = isDefault;
 
@@ -138,7 +138,7 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
                 Db.Set<REFFavorite>().Where(x => x.Category == fav.Category && x.Id != fav.Id).ToList()
 					.ForEach(x => { x.MatrixL1Default = false; });
             }
-        }else if (scope == FavoriteScope.Matrix_L2)
+        }else if (scope == FavoriteScope.MatrixL2)
         {
             fav.MatrixL2Default = isDefault;
 
@@ -148,7 +148,7 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
                 Db.Set<REFFavorite>().Where(x => x.Category == fav.Category && x.Id != fav.Id).ToList()
 					.ForEach(x => { x.MatrixL2Default = false; });
             }
-        }else if (scope == FavoriteScope.Matrix_L3)
+        }else if (scope == FavoriteScope.MatrixL3)
         {
             fav.MatrixL3Default = isDefault;
 
@@ -158,7 +158,7 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
                 Db.Set<REFFavorite>().Where(x => x.Category == fav.Category && x.Id != fav.Id).ToList()
 					.ForEach(x => { x.MatrixL3Default = false; });
             }
-        }else if (scope == FavoriteScope.Matrix_LX)
+        }else if (scope == FavoriteScope.MatrixLX)
         {
             fav.MatrixLXDefault = isDefault;
 
@@ -188,7 +188,7 @@ public class FilterFavoritesAdminService : AdminService, IFilterFavoritesAdminSe
                 Db.Set<REFFavorite>().Where(x => x.Category == fav.Category && x.Id != fav.Id).ToList()
 					.ForEach(x => { x.LinkDefault = false; });
             }
-        }else if(scope == FavoriteScope.Regular)
+        }else if(scope == FavoriteScope.Undefined)
         {
             fav.Default = isDefault;
 

@@ -14,7 +14,7 @@ using NCrontab;
 
 namespace Attain.Core.Admin;
 
-/// <summary>The system jobs — the recurring background jobs that keep Attain alive. The scheduling comes from code (which classes exist), the schedule and the on/off switch from the database, and a mirror setting keeps a job's toggle working on its own. Needs the Jobs feature (<see cref="Attain.Contract.Enums.AccountFeature.Jobs"/>).</summary>
+/// <summary>The system jobs — the recurring background jobs that keep Attain alive. The scheduling comes from code (which classes exist), the schedule and the on/off switch from the database, and a mirror setting keeps a job's toggle working on its own. Needs the site administration feature (<see cref="Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled"/>).</summary>
 [ServiceExport(typeof(IJobsAdminService), typeof(IAdminService), DependencyScope.Scoped)]
 public class JobsAdminService : AdminService, IJobsAdminService
 {
@@ -269,7 +269,7 @@ public class JobsAdminService : AdminService, IJobsAdminService
 		}
 	}
 
-	private void Guard() => AccountContext.Service.ValidateFeature(AccountFeature.Jobs);
+	private void Guard() => AccountContext.Service.ValidateFeature((int)FeatureType.SiteAdministrationEnabled);
 
 	/// <summary>A job toggle that also has a setting: the job's ref → the setting's ref.</summary>
 	private static readonly IReadOnlyDictionary<string, string> MirrorRefs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)

@@ -364,7 +364,7 @@ namespace Attain.Core.Admin
                         }
                     }
 
-                    var created = await Utility!.Individuals.CreateAsync(model);
+                    var created = await Utility!.Individuals.CreateAsync(model, true, false);
                     item.IndId = created.Id;
                     item.Saved = true;
                 }

@@ -81,7 +81,7 @@ public class LogsAdminService : AdminService, ILogsAdminService
     {
         // the same gate as GetLogsAsync/GetWebLogsAsync - this reads the
         // very same database
-        AccountContext.Service.ValidateFeature(ServiceFeature.FullActivityLogs);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
 
         // the four reads run back-to-back on the one context
         var apiLogs = await Correlated(_logsDb.Set<SYSApiLog>(), correlationId).Select(ApiProjection).ToListAsync(cancellationToken);
@@ -120,7 +120,7 @@ public class LogsAdminService : AdminService, ILogsAdminService
     {
         ArgumentNullException.ThrowIfNull(request);
 
-        AccountContext.Service.ValidateFeature(ServiceFeature.FullActivityLogs);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
 
         var filter = request.Data ?? new LogFilterModel();
         var take = request.Take > 0 ? request.Take : 100;

@@ -59,7 +59,7 @@ public class PushAdminService(CoreDependencies coreDependencies, AttainDbContext
 	[LogBefore("get the push notifications status")]
 	public async Task<PushStatusModel> GetStatusAsync(string token, CancellationToken cancellationToken)
 	{
-		AccountContext.Service.ValidateFeature(AdminFeature.PushDiagnostics);
+		AccountContext.Service.ValidateFeature((int)FeatureType.SiteAdministrationEnabled);
 		int accountId = CurrentAccountId();
 		List<SYSDevice> devices = await LoadDevicesAsync(accountId, cancellationToken);
 		// A null or empty token matches nothing; otherwise the browser's token is compared exactly
@@ -92,7 +92,7 @@ public class PushAdminService(CoreDependencies coreDependencies, AttainDbContext
 	[LogBefore("send a test push notification")]
 	public async Task<PushTestResultModel> SendTestAsync(PushTestRequestModel request, CancellationToken cancellationToken)
 	{
-		AccountContext.Service.ValidateFeature(AdminFeature.PushDiagnostics);
+		AccountContext.Service.ValidateFeature((int)FeatureType.SiteAdministrationEnabled);
 		// Any kind other than a case-insensitive "refresh" becomes "notification", so a null or
 		// unknown value still sends a visible test.
 		string kind = Normalize(request.Kind, "notification", "refresh");
@@ -235,7 +235,7 @@ public class PushAdminService(CoreDependencies coreDependencies, AttainDbContext
 				Tag = TestTag,
 			};
 		}
-		if (type == DeviceType.IOS)
+		if (type == DeviceType.iOS)
 		{
 			return new IOSNotification()
 			{
@@ -247,7 +247,7 @@ public class PushAdminService(CoreDependencies coreDependencies, AttainDbContext
 		}
 		// Every device type other than WebBrowser and IOS falls through to an Android
 		// notification.
-		return new AndroidNotification()
+		return new FirebaseNet.Messaging.AndroidNotification()
 		{
 			Title = title,
 			Body = body,

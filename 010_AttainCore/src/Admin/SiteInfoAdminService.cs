@@ -16,9 +16,7 @@ namespace Attain.Core.Admin
 	{
 		private static readonly FeatureType[] SiteSettingsFeatures =
 		{
-			FeatureType.SiteSettingsView,
-			FeatureType.SiteSettingsRestore,
-			FeatureType.SiteSettingsSeed
+			FeatureType.SiteSettingsEnabled
 		};
 
 		private readonly AttainDbContext _db;
@@ -38,7 +36,7 @@ namespace Attain.Core.Admin
 			var any = SiteSettingsFeatures.Any(f => AccountContext.Service.HasFeature((int)f));
 			if (!any)
 			{
-				AccountContext.Service.ValidateFeature((int)FeatureType.SiteSettingsView);
+				AccountContext.Service.ValidateFeature((int)FeatureType.SiteSettingsEnabled);
 			}
 
 			var organizationTitle = await _db.Set<Storage.Entities.COROrg>()

@@ -38,7 +38,7 @@ namespace Attain.Core.Admin
 		{
 			ArgumentNullException.ThrowIfNull(progress);
 
-			if (!AccountContext.Service.HasFeature((int)FeatureType.SiteSettingsSeed))
+			if (!AccountContext.Service.HasFeature((int)FeatureType.SiteSettingsEnabled))
 			{
 				await progress.ReportProgressAsync("error", "Unauthorized", null);
 				return;

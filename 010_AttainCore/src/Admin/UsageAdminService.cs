@@ -146,7 +146,7 @@ public class UsageAdminService(
     ArgumentNullException.ThrowIfNull(request);
 
     // Runs before any usage table is queried.
-    AccountContext.Service.ValidateFeature(FeatureAction.RetentionUsageView);
+    AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteAdministrationEnabled);
 
     var filter = request.Data ?? new UsageFilterModel();
     // A Take of zero or less becomes 100 and a negative Skip becomes 0, so Take 0, Skip -5 reads

@@ -19,5 +19,9 @@ namespace Attain.Contract.Models
         public List<EtlNoteModel> Notes { get; set; } = new List<EtlNoteModel>();
         public int? AchId { get; set; }
         public bool Saved { get; set; }
+        public int? Order { get; set; }
+        public int? StatusId { get; set; }
+        public string StatusName { get; set; }
+        public List<int> SupportsAchRowIndexes { get; set; } = new List<int>();
     }
 }

@@ -7,5 +7,7 @@ namespace Attain.Contract.Models
         public bool Success { get; set; }
         public string ErrorMessage { get; set; }
         public ICollection<EtlAchItemModel> Items { get; set; } = new List<EtlAchItemModel>();
+        public bool HasStatusColumn { get; set; }
+        public bool HasSupportsColumn { get; set; }
     }
 }

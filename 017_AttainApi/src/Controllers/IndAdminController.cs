@@ -103,11 +103,11 @@ namespace Attain.Api.Controllers
         if (save && result.Success)
           result = await Admin.LoadIndividuals.SaveFromCsvAsync(result, file.Link, progress);
 
-        await progress.ReportProgressAsync(status: "complete", message: save ? "saved" : "loaded", value: new { result });
+        await progress.ReportProgressAsync(type: "complete", message: save ? "saved" : "loaded", data: new { result });
       }
       catch (Exception ex)
       {
-        await progress.ReportProgressAsync(status: "error", message: $"{(save ? "Save" : "Load")} failed: {ex.Message}");
+        await progress.ReportProgressAsync(type: "error", message: $"{(save ? "Save" : "Load")} failed: {ex.Message}");
         // The error event is written first, then the exception is rethrown.
         throw;
       }

@@ -84,7 +84,7 @@ public class CsvOverFtpProvisioningProvider : IUserProvisioningProvider
             {
                 LogInfo(FlatLogFile, "RALDEDEX processing started.");
 
-                var id = await Utility.Etl.PerformETLAsync(file.Value.Value, file.Value.Key);
+                var id = await Utility.Etl.PerformETLAsync(file.Value.Value, file.Value.Key, Attain.Contract.Enums.ExtractSource.FTP);
                 if (id == 0)
                 {
                     LogInfo(FlatLogFile, $"RALDEDEX processing ID {id} didn't finish becuase RALDEDEX is disabled.");

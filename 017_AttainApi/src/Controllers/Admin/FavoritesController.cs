@@ -31,7 +31,7 @@ public class FavoritesController(ExportFactory<IAdminServices> adminServices, Ex
     [LogException("get filter favorites for administration")]
     public async Task<ICollection<FilterFavoriteModel>> GetFavoritesList() {
         // The arguments are fixed here, so callers cannot choose the key, the scope or the flag.
-        var r = await Core.Filters.GetFavoritesAsync("ach", FavoriteScope.Personal, false);
+        var r = await Core.Filters.GetFavoritesAsync("ach", FavoriteScope.Undefined, false);
         return r;
     }
 
