@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Attain.Contract;
 using Attain.Core.Contract;
+using Attain.Core.Contract.Configuration;
 using Attain.Module.AI.Contract;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Core.Utility;

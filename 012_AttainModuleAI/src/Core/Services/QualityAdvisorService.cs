@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Attain.Contract.Enums;
 using Attain.Core.Contract;
+using Attain.Core.Contract.Configuration;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Core.Utility;
 using Microsoft.Extensions.DependencyInjection;

@@ -15,7 +15,6 @@ using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Module.AI.Contract.Models;
-using Attain.Module.AI.Contract.Utility;
 using Attain.Module.AI.Storage;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -24,7 +23,7 @@ namespace Attain.Module.AI.Core.Utility
 {
     public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityService, IAiCoreUtilityService, IServiceWithCache
     {
-        public async Task<ChatMessageFeedbackModel> SubmitMessageFeedbackAsync(
+        public async Task<ChatMessageFeedbackModel> SubmitFeedbackAsync(
             int messageId,
             ChatFeedbackRequest request,
             CancellationToken cancellationToken = default)
@@ -54,7 +53,7 @@ namespace Attain.Module.AI.Core.Utility
 
             Role role = await GetRoleInSessionAsync(session, ctx, cancellationToken);
             // Only the Owner and Admin roles pass; any other role is logged and refused.
-            if (role != Role.Owner && role != Role.Admin)
+            if (role != Role.Owner && role != Role.Administrator)
             {
                 Log.Warning($"Unauthorized attempt to submit feedback on message #{messageId}.");
                 throw new UnauthorizedAccessException("Unauthorized access.");

@@ -31,7 +31,6 @@ using Attain.Module.AI.Converters;
 using Attain.Module.AI.Converters.E2M;
 using Attain.Module.AI.Converters.M2E;
 using Attain.Module.AI.Storage;
-using Attain.Module.AI.Core.Constants;
 using Attain.Storage;
 using Azure.AI.OpenAI;
 using Microsoft.Extensions.DependencyInjection;
@@ -155,7 +154,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         // Id so the list is stable between calls.
         var deployments = await Db.Set<GAIChatDeployment>()
             .AsNoTracking()
-            .Where(d => d.Active && DeploymentTypeGroups.Chat.Contains(d.Type))
+            .Where(d => d.Active && ChatDeploymentFilter.Chat.Contains(d.Type))
             .OrderBy(d => d.Id)
             .ToListAsync(cancellationToken);
 
@@ -460,8 +459,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             // History is built after the user message is saved, so the new message is already
             // stored for the session. The chat attachment ids are passed as an array, or as null
             // when the request has none.
-            var messages = await BuildConversationHistoryWithSlidingFidelityAsync(session.Id, systemMessage, null,
-                cancellationToken, request.ChatAttachmentIds?.ToArray());
+            var messages = await BuildConversation(null, cancellationToken, session.Id, systemMessage,
+                request.ChatAttachmentIds?.ToArray());
             // The UI note and the Attain attachments are inserted into the same message list after
             // the history, so they reach the model in this call.
             UiContextComposer.InsertNote(messages, request.UiContext);
@@ -473,7 +472,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             // returned to the caller as EstimatedInputTokens.
             var estimatedTokens = EstimateTotalTokens(messages);
 
-            var chatExecution = await CallChatAsync(messages, chatCompletionOptions, request, cancellationToken);
+            var chatExecution = await CompleteChatWithToolsAsync(request, messages, chatCompletionOptions, cancellationToken);
 
             // The assistant reply and its tool calls come from the execution result, not from the
             // request.

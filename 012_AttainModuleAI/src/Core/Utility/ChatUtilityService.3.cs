@@ -17,29 +17,24 @@ using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Aspects;
-using Attain.Core.Contract.Exceptions;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
 using Attain.Module.AI.Configuration;
-using Attain.Module.AI.Contract.ChatToolHandlers;
+using Attain.Module.AI.Contract;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Contract.Services;
-using Attain.Module.AI.Core.ChatToolHandlers;
-using Attain.Module.AI.Core.Service;
 using Attain.Module.AI.Core.Tools;
 using Attain.Module.AI.Core.Chats;
 using Attain.Module.AI.Storage;
 using Attain.Module.Sources.Contract.Services;
 using Attain.Storage;
 using Attain.Storage.Entities;
-using HtmlAgilityPack;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using OpenAI.Chat;
 using OpenAI.Embeddings;
 using OpenAI.Images;
-using ISourcesService = Attain.Module.AI.Contract.Services.ISourcesService;
 namespace Attain.Module.AI.Core.Utility;
 
 public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityService
@@ -70,7 +65,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             var session = await GetOrCreateChatSessionAsync(request, progressHandler, cancellationToken);
 
             // Assert the caller is the session owner or a permitted participant
-            if (session.Role != Role.List && session.Role != Role.Execute)
+            if (session.Role != Role.Owner && session.Role != Role.Collaborator)
             {
                 // Only List, the role owners and new sessions get, and Execute may send. A
                 // participant resolved to any other mask is stopped here.
@@ -104,7 +99,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             var systemMessage = await BuildSystemMessageAsync(settings, session, request, request.Message, cancellationToken);
 
             // Build messages with sliding fidelity
-            var messages = await BuildConversationHistoryWithSlidingFidelityAsync(session.Id, systemMessage, progressHandler, cancellationToken, request.ChatAttachmentIds?.ToArray());
+            var messages = await BuildConversation(progressHandler, cancellationToken, session.Id, systemMessage, request.ChatAttachmentIds?.ToArray());
 
             // Insert UI context note after the latest user user message (if any)
             UiContextComposer.InsertNote(messages, request.UiContext);
@@ -123,7 +118,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             await progressHandler.ReportProgressAsync("debug", $"Built conversation history with {messages.Count} messages. Estimated input tokens: {estimatedTokens}");
 
             // Call chat with tools
-            var chatExecution = await CallChatAsync(messages, options, request, cancellationToken);
+            var chatExecution = await CompleteChatWithToolsAsync(request, messages, options, cancellationToken);
 
             // Save assistant response
             var assistantMessage = await SaveAssistantMessageAsync(session.Id, chatExecution.AssistantContent, chatExecution.ToolCalls, cancellationToken);
@@ -302,7 +297,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
             // The creator gets List, the same role an owner resolves to, so the permission check
             // in ContinueConversationAsync lets the first message through.
-            session.Role = Role.List;
+            session.Role = Role.Owner;
             // Written back so the later steps of this turn that receive the request work with the
             // new session.
             request.SessionId = session.Id;
@@ -327,8 +322,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         {
             // Ownership is checked before any participation row, so an owner always resolves to
             // List.
-            session.Role = Role.List;
-            return Role.List;
+            session.Role = Role.Owner;
+            return Role.Owner;
         }
 
         // Check participation role
@@ -408,10 +403,10 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         var groundingGrounded = sourcesGrounded || signalsGrounded || workspacesGrounded;
 
         // Fiscal year start/end, with defaults when the settings are not set.
-        var startDate = Db.Set<REFSetting>().GetSetting(x => x.AchStartDateDefault) ?? "01-01";
+        var startDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchStartDateDefault) ?? "01-01";
         // Both month-day values go into a single "start-end" string, such as "01-01-12-31" with
         // the defaults, for GetFiscalYearRange; its result is read below as an array of bounds.
-        var endDate = Db.Set<REFSetting>().GetSetting(x => x.AchEndDateDefault) ?? "12-31";
+        var endDate = Db.Set<REFSetting>().GetSetting<string>(x => x.AchEndDateDefault) ?? "12-31";
 
         // Get fiscal year range
         var fyRange = Utils.GetFiscalYearRange($"{startDate}-{endDate}");
@@ -634,7 +629,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         // for an admin, when the workspace grounding is missing or its WorkspaceId is 0.
         if (tool.AdminOnly && !isAdmin)
             return false;
-        if (tool.Mode == ChatToolMode.Workspace &&
+        if (tool.Mode == ChatToolMode.WorkspacesOnly &&
             !(request.WorkspacesGrounding?.WorkspaceId > 0))
             return false;
         // Scope limits apply only when the request says it narrows tools; otherwise tools of every
@@ -649,8 +644,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         // A null feature list is treated as empty and gives false. Either workspace feature alone
         // is enough.
         var features = _licensesUtilityService.GetFeaturesForCurrentAccount() ?? Array.Empty<FeatureType>();
-        return features.Contains(FeatureType.Workspaces) ||
-               features.Contains(FeatureType.OrganizationWorkspaces);
+        return features.Contains(FeatureType.AIChatAccess);
     }
 
     /// <summary>Retrieves chat client instance from load-balanced deployments.</summary>
@@ -658,7 +652,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
     {
         // Only active, non-preview deployments of a chat type are candidates, and they are read
         // fresh from the database on every call.
-        var deployments = await Db.Set<GAIChatDeployment>().AsNoTracking().Where(x => x.Active && !x.Preview && DeploymentTypeGroups.Chat.Contains(x.Type)).ToListAsync(cancellationToken);
+        var deployments = await Db.Set<GAIChatDeployment>().AsNoTracking().Where(x => x.Active && !x.Preview && ChatDeploymentFilter.Chat.Contains(x.Type)).ToListAsync(cancellationToken);
         // With no candidate, the call fails before the shared balancer is replaced.
         if (deployments.Count == 0)
             throw new InvalidOperationException("No active chat deployments found in the database.");

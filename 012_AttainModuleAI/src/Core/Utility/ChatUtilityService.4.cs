@@ -19,7 +19,6 @@ using Attain.Module.AI.Core.Tools;
 using Attain.Module.AI.Storage;
 using DocumentFormat.OpenXml.Presentation;
 using global::OpenAI.Chat;
-using HtmlAgilityPack;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -359,20 +358,22 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
    private static string SelectSourcesGroundingMessage(SourcesGroundingMode mode) =>
       mode switch
       {
-         SourcesGroundingMode.SourceRetrievalOnly =>
+         SourcesGroundingMode.SourcesOnly =>
             """
             You may only use information retrieved from the provided Sources.
             You do not have access to records, signals, or external information.
             If the answer cannot be found in the Sources, say so clearly.
             Do not infer facts beyond what the Sources state.
             """,
-         SourcesGroundingMode.SourceAssisted =>
+         SourcesGroundingMode.SourcesAndChat =>
             """
             You may use Sources, records, and other permitted tools to help the user.
             Respect all access controls. Explain your reasoning when helpful.
             """,
+#if false // SourcesGroundingMode has no None; the default arm below gives the same empty text
          SourcesGroundingMode.None =>
             string.Empty,
+#endif
          _ => string.Empty
       };
 
@@ -383,7 +384,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
    private static string SelectSignalsGroundingMessage(SignalsGroundingMode mode) =>
       mode switch
       {
-         SignalsGroundingMode.SignalRetrievalOnly =>
+         SignalsGroundingMode.SignalsOnly =>
             """
             You must reason ONLY over the provided Signals.
             Do not analyze or reinterpret Records or Sources beyond what is included in the Signal context.
@@ -391,7 +392,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             If a question cannot be answered using the provided Signals, say so clearly.
             Do not generate new Signals.
             """,
-         SignalsGroundingMode.SignalAssisted =>
+         SignalsGroundingMode.Explain =>
             """
             You are explaining a single AI-generated Signal.
             Your response must be limited to explaining:
@@ -407,14 +408,16 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
             Stay strictly within the provided Signal context.
             """,
-         SignalsGroundingMode.BackgroundSignals =>
+         SignalsGroundingMode.SignalsAndChat =>
             """
             You may reason using provided Signals, Records, and Sources.
             Signals represent AI-generated observations and should be treated as interpretive flags.
             You may expand on them using provided context but do not generate new Signals unless explicitly asked.
             """,
+#if false // SignalsGroundingMode has no None; the default arm below gives the same empty text
          SignalsGroundingMode.None =>
             string.Empty,
+#endif
          _ => string.Empty
       };
 
@@ -591,6 +594,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
       }
    }
 
+#if false // repeats StreamingToolCallBuilder of ChatUtilityService.5.cs
    /// <summary>
    /// Gathers one tool call's streamed id, name and argument fragments until the stream ends.
    /// </summary>
@@ -600,4 +604,5 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
       public string? FunctionName { get; set; }
       public StringBuilder Arguments { get; set; } = new();
    }
+#endif
 }

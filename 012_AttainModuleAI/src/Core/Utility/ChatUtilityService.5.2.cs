@@ -2,16 +2,12 @@ using Attain.Contract;
 using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
-using Attain.Module.AI.Common;
 using Attain.Module.AI.Configuration;
-using Attain.Module.AI.Constants;
 using Attain.Module.AI.Contract;
 using Attain.Module.AI.Contract.Models;
-using Attain.Module.AI.Core.Contract;
 using Attain.Module.AI.Core.Tools;
 using Attain.Module.AI.Converters.E2M;
 using Attain.Module.AI.Storage;
-using HtmlAgilityPack;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.ML.Tokenizers;
@@ -19,7 +15,6 @@ using Newtonsoft.Json;
 using OpenAI.Chat;
 using System.ClientModel;
 using System.Diagnostics;
-using static Attain.Module.AI.Core.Tools.ToolHelpers;
 
 namespace Attain.Module.AI.Core.Utility;
 
@@ -28,6 +23,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
     #region CHAT SESSION
 
+#if false // another version of GetUserSessionsAsync (GAIChatSession.IsDeleted and SessionRoleCache exist nowhere); nothing calls it
     public async Task<List<ChatSessionModel>> GetChatSessions(int? start = null, int? end = null, CancellationToken cancellationToken = default)
     {
         var sessions = await Db.Set<GAIChatSession>()
@@ -50,6 +46,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             })
             .ToList();
     }
+
+#endif
 
     #region Build conversation
 

@@ -12,30 +12,18 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Attain.ApplicationManagement.Contract.Services;
-using Attain.ApplicationManagement.Utility;
 using Attain.Contract;
 using Attain.Contract.Exceptions;
-using Attain.Contract.Models.ViewModels;
-using Attain.Contract.Utilities;
 using Attain.Core;
-using Attain.DomainManagement.Contract.Models.DataModels;
 using Attain.Module.AI.Configuration;
 using Attain.Module.AI.Contract.Models;
-using Attain.Module.AI.Contract.Queries;
 using Attain.Module.AI.Contract.Services;
 using Attain.Module.AI.Converters.E2M;
 using Attain.Module.AI.Core.Converters;
-using Attain.Module.AI.Core.Models;
-using Attain.Module.AI.Core.Resources;
 using Attain.Module.AI.Core.Tools;
-using Attain.Module.AI.Core.Utility.Services;
 using Attain.Module.AI.Storage;
-using Attain.Module.AI.Storage.Storages;
-using Attain.Module.Course.Contract.Storages;
-using Attain.Module.Grade.Contract.Storages;
-using Attain.Module.StandardizedTest.Contract.Storages;
 using Attain.Storage.Contract;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Module.AI.Core.Utility;
 
@@ -244,12 +232,12 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
     {
         // Reads the rows for this session, sorted by ascending Id and capped at
         // SessionAttachmentCatalogMax rows.
-        var rows = await GetAll<IGAIChatSessionAttachmentStorage, GAIChatSessionAttachment, int>(
-            new GAIChatSessionAttachmentQuery
-            {
-                SessionIds = new[] { sessionId },
-                Query = new DataSelectionQuery { Sorts = [new ("Id", DataSortDirection.Ascending)], Size = SessionAttachmentCatalogMax },
-            }, cancellationToken);
+        var rows = await Db.Set<GAIChatAttachment>().AsNoTracking()
+            .Where(a => a.Message.SessionId == sessionId)
+            .OrderBy(a => a.Id)
+            .Take(SessionAttachmentCatalogMax)
+            .Select(a => new { a.Id, a.FileName })
+            .ToListAsync(cancellationToken);
 
         // Duplicate ids keep their first row, which is the one in Id order.
         return rows.DistinctBy(x => x.Id).Select(x => (x.Id, x.FileName)).ToList();

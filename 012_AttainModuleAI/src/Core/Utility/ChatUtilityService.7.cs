@@ -77,7 +77,7 @@ namespace Attain.Module.AI.Core.Utility
                         continue;
 
                     string? toolResult;
-                    var matchingTool = _chatTools.FirstOrDefault(t => t.FunctionName == functionCall.FunctionName);
+                    var matchingTool = _chatTools.FirstOrDefault(t => t.Name == functionCall.FunctionName);
                     if (matchingTool is not null)
                     {
                         SetToolContext(matchingTool, request);

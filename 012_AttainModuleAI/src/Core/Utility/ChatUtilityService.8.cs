@@ -14,25 +14,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Attain.Contract.Enums;
 using Attain.Contract.Models;
-using Attain.Core.Converters;
-using Attain.Core.Converters.Constraints;
-using Attain.Core.Converters.Values;
 using Attain.Module.AI.Contract.Models;
-using Attain.Module.AI.Core.Constants;
-using Attain.Module.AI.Core.Data;
-using Attain.Module.AI.Core.Utility.Chat.Agent;
-using Attain.Module.AI.Core.Utility.Chat.Providers;
-using Attain.Module.AI.Core.Utility.Chat.Registry;
-using Attain.Module.AI.Core.Utility.Chat.Tools;
-using Attain.Module.AI.Core.Utility.Context;
-using Attain.Module.AI.Core.Utility.Providers;
 using Attain.Module.AI.Storage;
-using Attain.Module.AI.Storage.Context;
 using Attain.Module.AI.Converters.M2E;
 using Attain.Module.AI.Converters.E2M;
-using Attain.Module.AI.Core.Constants.Extensions;
 using Attain.Module.Sources.Contract.Models;
-using Attain.Storage.Context.Constraints;
 using Attain.Storage.Entities;
 
 using DocumentFormat.OpenXml;
@@ -43,7 +29,6 @@ using Microsoft.Extensions.DependencyInjection;
 using UglyToad.PdfPig;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Attain.Core.Contract;
-using HtmlAgilityPack;
 using System.Web;
 using System.Data;
 using System.Collections.Concurrent;
@@ -93,7 +78,7 @@ namespace Attain.Module.AI.Core.Utility
             foreach (var link in links)
             {
                 // Role, Sharewith, Assignee.
-                int internalRef = link.Role?.Mask == Role.Assignee ? 8 : link.Role?.Mask == Role.ShareRead ? 7 : 14;
+                int internalRef = link.Role?.Mask == Role.Owner ? 8 : link.Role?.Mask == Role.Collaborator ? 7 : 14;
                 // If no link type has that InternalRef, the entry gets LinkTypeId 0 and the title
                 // "Unknown". If several match, the first is used.
                 var linkType = linkTypes.FirstOrDefault(lt => lt.InternalRef == internalRef);
@@ -102,7 +87,7 @@ namespace Attain.Module.AI.Core.Utility
                     Id = link.Id, 
                     IndId = link.IndId, 
                     ChatId = link.ChatId, 
-                    Title = link.Ind.GetIndTitle(),
+                    Title = Attain.Storage.Entities.CORIndExtensions.GetIndTitle(link.Ind),
                     Status = link.Ind?.Status?.ToStaItemModel(),
                     LinkTypeId = linkType?.Id ?? 0 ,
                     LinkType = linkType?.Title ?? "Unknown",

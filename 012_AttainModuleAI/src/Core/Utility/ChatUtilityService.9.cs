@@ -11,9 +11,8 @@
 
 using System.Linq.Expressions;
 using System.Net.Http.Headers;
+using Attain.Contract;
 using Attain.Contract.Enums;
-using Attain.Contract.Helper;
-using Attain.Contract.Model.Progress;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Storage;
 using Attain.Module.Sources.Contract;
@@ -31,8 +30,8 @@ namespace Attain.Module.AI.Core.Utility;
 public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityService
 {
     /// <inheritdoc />
-    public async Task StreamConversationAsync(SharedChatCompletionRequest request,
-        IAsyncProgressHandler progressHandler,
+    public async Task StreamConversationAsync(ChatCompletionRequest request,
+        IProgressHandler progressHandler,
         CancellationToken cancellationToken)
     {
         // Both modes replace request.MessageId with a different existing row, so allowing both
@@ -71,7 +70,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             var session = await GetOrCreateChatSessionAsync(request, progressHandler, cancellationToken);
 
             // Only roles with write access may post to the session.
-            if (session.Role is not (Role.Admin or Role.Write))
+            if (session.Role is not (Role.Owner or Role.Collaborator))
             {
                 // The client gets this explicit message first; the throw below then reaches the
                 // general catch, which reports "error" again with the exception text.
@@ -191,8 +190,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
                 cancellationToken, false);
 
             // Build conversation history with sliding fidelity compression applied to old images.
-            var messages = await BuildConversationHistoryWithSlidingFidelityAsync(
-                session.Id, systemContent, progressHandler, cancellationToken,
+            var messages = await BuildConversation(
+                progressHandler, cancellationToken, session.Id, systemContent,
                 request.ChatAttachmentIds?.ToArray());
 
             // Insert the user's UiContext as a system note.

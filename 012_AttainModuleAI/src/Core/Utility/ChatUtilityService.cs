@@ -35,7 +35,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         var acc = AccountContext.Current ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
         var scoped = ((int)scope).ToString();
         var id = await Db.Set<GAIChatSession>()
-            .Where(x => x.ParticipantId == acc.Id && EF.Functions.JsonValue(x.Options, "$.Scope") == scoped)
+            .Where(x => x.ParticipantId == acc.Id && x.Options.JsonValue("$.Scope") == scoped)
             .OrderByDescending(x => x.ModifiedAt)
             .Select(x => x.Id)
             .FirstOrDefaultAsync(cancellationToken);
@@ -48,14 +48,14 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         var acc = AccountContext.Current ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
         var typename = scope switch
         {
-            GroundingScope.Signal => "Signal", GroundingScope.Source => "Source", GroundingScope.Workspace => "Workspace",
+            GroundingScope.Signals => "Signal", GroundingScope.Sources => "Source", GroundingScope.Workspaces => "Workspace",
             _ => throw new ArgumentException("Invalid scope.", nameof(scope))
         };
 
         var scoped = ((int)scope).ToString();
         var scopedId = id.ToString();
         var grounding = $"$.{typename}sGrounding.{typename}Id";
-        var cid = await Db.Set<GAIChatSession>().Where(x => x.ParticipantId == acc.Id && EF.Functions.JsonValue(x.Options, "$.Scope") == scoped && EF.Functions.JsonValue(x.Options, grounding) == scopedId)
+        var cid = await Db.Set<GAIChatSession>().Where(x => x.ParticipantId == acc.Id && x.Options.JsonValue("$.Scope") == scoped && x.Options.JsonValue(grounding) == scopedId)
             .OrderByDescending(x => x.ModifiedAt)
             .Select(x => x.Id)
             .FirstOrDefaultAsync(cancellationToken);
@@ -113,7 +113,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         var result = await GetRoleInSessionAsync(session, acc, cancellationToken);
         switch (result)
         {
-            case Role.Profile:
+            case Role.Administrator:
             case Role.Owner:
                 session.Title = title.Trim();
                 await db.SaveChangesAsync(cancellationToken);
@@ -188,6 +188,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         return session.ToModelWithMessages(acc.Id, db);
     }
 
+#if false // another version of SubmitFeedbackAsync (GAIChatMessage.Feedback, ChatFeedbackRequest.Value and the feedback Id/Date exist nowhere); SubmitFeedbackAsync is built from ChatUtilityService.10.cs
     /// <summary>
     /// Submit feedback on chat message.
     /// </summary>
@@ -227,6 +228,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         };
     }
 
+#endif
     private static ChatMessageFeedbackModel? TryParseFeedbackContent(string content)
     {
         if (string.IsNullOrWhiteSpace(content))
@@ -257,7 +259,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
         var session = await Db.Set<GAIChatSession>().FirstOrDefaultAsync(s => s.Id == attachment.Message.SessionId, cancellationToken) ?? throw new InvalidOperationException("Chat session not found.");
         var result = await GetRoleInSessionAsync(session, acc, cancellationToken);
-        if (result != Role.Owner && result != Role.Profile)
+        if (result != Role.Owner && result != Role.Administrator)
         {
             Log.Warning($"Unauthorized attempt to get attachment #{attachmentId}.");
             throw new UnauthorizedAccessException("Unauthorized access.");
@@ -283,7 +285,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
         var session = await Db.Set<GAIChatSession>().FirstOrDefaultAsync(s => s.Id == toolCall.Message.SessionId, cancellationToken) ?? throw new InvalidOperationException("Chat session not found.");
         var result = await GetRoleInSessionAsync(session, acc, cancellationToken);
-        if (result != Role.Owner && result != Role.Profile)
+        if (result != Role.Owner && result != Role.Administrator)
         {
             Log.Warning($"Unauthorized attempt to get tool call result #{callId}.");
             throw new UnauthorizedAccessException("Unauthorized access.");

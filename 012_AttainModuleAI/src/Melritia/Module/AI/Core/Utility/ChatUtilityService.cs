@@ -3,6 +3,7 @@ using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Module.AI.Contract.Models;
 using Attain.Module.AI.Core.Chats;
+using Attain.Module.AI.Converters.E2M;
 using Attain.Module.AI.Storage;
 using Attain.Storage;
 using Microsoft.EntityFrameworkCore;
@@ -49,7 +50,7 @@ namespace Attain.Module.AI.Core.Utility
                 .Select(x => new { x.ChatId, x.Role.Mask })
                 .ToListAsync(cancellationToken);
 
-            return sessions.Select(s => new ChatSessionModel(s.Session)).ToList();
+            return sessions.Select(s => s.Session.ToModel()).ToList();
         }
 
     }
