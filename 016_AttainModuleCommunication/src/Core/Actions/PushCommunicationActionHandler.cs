@@ -47,7 +47,7 @@ namespace Attain.Module.Communication.Core.Actions
                     List<string> recipients = new List<string>();
                     foreach (CORAccountToDevice device in devices)
                     {
-                        if (Utility.Communication.PushNotification(action.InternalRef, acc.Id, device.Device.Token, title, message, device.Device.Type, acc.UniqueId) != Attain.Core.EventStatus.Failed)
+                        if (Utility.Communication.PushNotification(action.InternalRef, acc.Id, device.Device.Token, title, message, device.Device.Type, acc.UniqueId) != Attain.Core.EventStatus.Error)
                         {
                             hadSuccess = true;
                             recipients.Add(device.Device.Token);
