@@ -15,7 +15,7 @@ FROM CORAch a;
 WITH RECURSIVE
 Links AS
 (
-    SELECT DISTINCT l.ParentId, l.ChildId FROM CORAchToAch l WHERE l.ParentId <> l.ChildId
+    SELECT l.ParentId, l.ChildId FROM CORAchToAch l WHERE l.ParentId <> l.ChildId
 ),
 Down (Ach1Id, Ach2Id, Degree, Path) AS
 (
@@ -32,7 +32,7 @@ SELECT d.Ach1Id, d.Ach2Id, 2, d.Degree, d.Path FROM Down d;
 WITH RECURSIVE
 Links AS
 (
-    SELECT DISTINCT l.ParentId, l.ChildId FROM CORAchToAch l WHERE l.ParentId <> l.ChildId
+    SELECT l.ParentId, l.ChildId FROM CORAchToAch l WHERE l.ParentId <> l.ChildId
 ),
 Up (Ach1Id, Ach2Id, Degree, Path) AS
 (

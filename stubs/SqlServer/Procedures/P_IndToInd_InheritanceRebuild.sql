@@ -15,7 +15,7 @@ FROM CORInd a;
 WITH RECURSIVE
 Links AS
 (
-    SELECT DISTINCT l.ParentId, l.ChildId FROM CORIndToInd l WHERE l.RoleId = 5 AND l.ParentId <> l.ChildId
+    SELECT l.ParentId, l.ChildId FROM CORIndToInd l WHERE l.RoleId = 5 AND l.ParentId <> l.ChildId
 ),
 Down (Ind1Id, Ind2Id, Degree, Path) AS
 (
@@ -32,7 +32,7 @@ SELECT d.Ind1Id, d.Ind2Id, 2, d.Degree, d.Path FROM Down d;
 WITH RECURSIVE
 Links AS
 (
-    SELECT DISTINCT l.ParentId, l.ChildId FROM CORIndToInd l WHERE l.RoleId = 5 AND l.ParentId <> l.ChildId
+    SELECT l.ParentId, l.ChildId FROM CORIndToInd l WHERE l.RoleId = 5 AND l.ParentId <> l.ChildId
 ),
 Up (Ind1Id, Ind2Id, Degree, Path) AS
 (

@@ -16,7 +16,7 @@ BEGIN
         Ach2Id int NOT NULL,
         Direction int NOT NULL,
         Degree int NOT NULL,
-        Path nvarchar(max) NOT NULL
+        Path nvarchar(max) COLLATE DATABASE_DEFAULT NOT NULL
     );
 
     INSERT INTO #Closure (Ach1Id, Ach2Id, Direction, Degree, Path)
@@ -25,7 +25,7 @@ BEGIN
 
     WITH Links AS
     (
-        SELECT DISTINCT l.[ParentId], l.[ChildId]
+        SELECT l.[ParentId], l.[ChildId]
         FROM [dbo].[CORAchToAch] l
         WHERE l.[ParentId] <> l.[ChildId]
     ),
@@ -46,7 +46,7 @@ BEGIN
 
     WITH Links AS
     (
-        SELECT DISTINCT l.[ParentId], l.[ChildId]
+        SELECT l.[ParentId], l.[ChildId]
         FROM [dbo].[CORAchToAch] l
         WHERE l.[ParentId] <> l.[ChildId]
     ),

@@ -16,7 +16,7 @@ BEGIN
         Ind2Id int NOT NULL,
         Direction int NOT NULL,
         Degree int NOT NULL,
-        Path nvarchar(max) NOT NULL
+        Path nvarchar(max) COLLATE DATABASE_DEFAULT NOT NULL
     );
 
     INSERT INTO #Closure (Ind1Id, Ind2Id, Direction, Degree, Path)
@@ -25,7 +25,7 @@ BEGIN
 
     WITH Links AS
     (
-        SELECT DISTINCT l.[ParentId], l.[ChildId]
+        SELECT l.[ParentId], l.[ChildId]
         FROM [dbo].[CORIndToInd] l
         WHERE l.[RoleId] = 5 AND l.[ParentId] <> l.[ChildId]
     ),
@@ -46,7 +46,7 @@ BEGIN
 
     WITH Links AS
     (
-        SELECT DISTINCT l.[ParentId], l.[ChildId]
+        SELECT l.[ParentId], l.[ChildId]
         FROM [dbo].[CORIndToInd] l
         WHERE l.[RoleId] = 5 AND l.[ParentId] <> l.[ChildId]
     ),
