@@ -21,7 +21,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
 
         var activateAccounts = Db.Set<REFSetting>().GetSetting<bool>(x => x.EtlActivateAccounts);
 
-        foreach (var item in updates.Where(x => x.Status != EtlStatus.Failed && x.Status != EtlStatus.Success))
+        foreach (var item in updates.Where(x => x.Status != EtlStatus.Error && x.Status != EtlStatus.Loaded))
         {
             try
             {
@@ -128,17 +128,17 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                     }
                 }
 
-                if (!string.IsNullOrWhiteSpace(item.ManagerInternalId) && item.Status != EtlStatus.Skipped)
+                if (!string.IsNullOrWhiteSpace(item.ManagerInternalId) && item.Status != EtlStatus.Ignore)
                 {
                     var managerAcc = Db.Set<EXTUserToAccount>().Include(x => x.Account).ThenInclude(x => x.Ind).FirstOrDefault(x => x.InternalId == item.ManagerInternalId)!.Account;
 
-                    if (Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndId && x.ParentId == managerAcc.IndId && x.Role.Mask == 16 && x.LinkTypeId == 13) <= 0)
+                    if (Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndId && x.ParentId == managerAcc.IndId && x.Role.Mask == Role.Manager && x.LinkTypeId == 13) <= 0)
                     {
                         await Utility.Links.RelationLoopExistsAsync<IndItemLinkedModel>(managerAcc.IndId!.Value, acc.IndId!.Value, "ind");
 
                         var relations = Db.Set<CORIndToInd>()
                             .Include(x => x.Parent)
-                            .Where(x => x.ChildId == acc.Ind!.Id && x.Role.Mask == 16 && x.LinkTypeId == 13)
+                            .Where(x => x.ChildId == acc.Ind!.Id && x.Role.Mask == Role.Manager && x.LinkTypeId == 13)
                             .ToList();
 
                         if (relations.Count > 1)
@@ -160,7 +160,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                             {
                                 var addingErr = $"A manager from the feed ({managerAcc.Login}) was ignored because an administrator changed the manager manually to {relation.Parent.FirstName} {relation.Parent.LastName} (IndId: {relation.ParentId})";
                                 Log.Warning($"RALDEDEX: {addingErr} for user {item.Email} (InternalId: {item.InternalId}).");
-                                ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.InternalData, acc.Id);
+                                ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.ManagerOverriddenManually, acc.Id);
                             }
                         }
                         else if (CanEtlSetManager(extractId, item))
@@ -177,7 +177,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                         {
                             var addingErr = $"A manager from the feed ({managerAcc.Login}) was ignored because an administrator manually removed the existing manager";
                             Log.Warning($"RALDEDEX: {addingErr} for user {item.Email} (InternalId: {item.InternalId}).");
-                            ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.InternalData, acc.Id);
+                            ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.ManagerOverriddenManually, acc.Id);
                         }
                     }
                 }
@@ -185,7 +185,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                 {
                     var relations = Db.Set<CORIndToInd>()
                                 .Include(x => x.Parent)
-                                .Where(x => x.ChildId == acc.IndId && x.Role.Mask == 16);
+                                .Where(x => x.ChildId == acc.IndId && x.Role.Mask == Role.Manager);
 
                     if (CanEtlSetManager(extractId, item))
                     {
@@ -200,7 +200,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                             var parent = relations.FirstOrDefault()!.Parent;
                             var addingErr = $"A empty manager from the feed was ignored because an administrator set the manager manually to {parent.FirstName} {parent.LastName} (IndId: {parent.Id})";
                             Log.Warning($"RALDEDEX: {addingErr} for user {item.Email} (InternalId: {item.InternalId}).");
-                            ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.InternalData, acc.Id);
+                            ExtLog("update-error", addingErr, extractId, item.RowId, EtlErrorType.ManagerOverriddenManually, acc.Id);
                         }
                     }
                 }
@@ -209,7 +209,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                 if (await Db.SaveChangesAsync() > 0)
                 {
                     process = true;
-                    item.Status = EtlStatus.Success;
+                    item.Status = EtlStatus.Loaded;
 
                     if (item.Mode == EtlMode.Reactivate)
                     {
@@ -246,12 +246,12 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
             catch (ValidationException ex)
             {
                 try { LogInternalValidationError(ex, item, extractId, item.Mode == EtlMode.Reactivate ? "reactivate-error" : "update-error"); Log.Error(ex, ""); } catch { }
-                item.Status = EtlStatus.Failed;
+                item.Status = EtlStatus.Error;
             }
             catch (Exception ex)
             {
                 try { LogInternalError(ex, item, extractId, item.Mode == EtlMode.Reactivate ? "reactivate-error" : "update-error"); Log.Error(ex, ""); } catch { }
-                item.Status = EtlStatus.Failed;
+                item.Status = EtlStatus.Error;
             }
         }
 

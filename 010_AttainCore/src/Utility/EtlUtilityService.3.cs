@@ -15,7 +15,7 @@ namespace Attain.Core.Utility
         [LogBefore("get unauthorized ETL users")]
         private ICollection<EtlIndividualModel> GetUnauthorized(ICollection<EtlIndividualModel> extUsers)
         {
-            string? emailFilter = Db.REFSettings.GetSetting(x => x.EtlEmailFilter).ToLower().Trim();
+            string? emailFilter = Db.Set<REFSetting>().GetSetting<string>(x => x.EtlEmailFilter).ToLower().Trim();
             List<string> emailFilters = emailFilter.Split(',').Select(x => x.Trim()).Where(x => x != "").ToList();
             List<string> hierarchyFilters = GetHierarchyFilters();
             List<string> usersAuthorizedByHierarchy = new List<string>();

@@ -20,7 +20,7 @@ namespace Attain.Core.Utility
         private List<EtlIndividualModel> GetDeactivates(List<EtlIndividualModel> extUsers, List<string> ignoredEmails, List<string> existingIdentifiers)
         {
 
-            var accounts = Db.Set<CORAccount>().Where(x => x.Active || (x.IndId.HasValue && x.Ind.Status.Open)).Where(x => !ignoredEmails.Contains(x.Login)).Where(x => x.ManualLockTime == null).Where(x => !x.Role.Mask.HasFlag(Role.Admin));
+            var accounts = Db.Set<CORAccount>().Where(x => x.Active || (x.IndId.HasValue && x.Ind.Status.Open)).Where(x => !ignoredEmails.Contains(x.Login)).Where(x => x.ManualLockTime == null).Where(x => !x.Role.Mask.HasFlag(Role.Administrator));
 
             var existingAccounts = Db.Set<EXTUserToAccount>();
 
@@ -70,10 +70,10 @@ namespace Attain.Core.Utility
             var updateIndividuals = extUsers.Where(x => existingIdentifiers.Contains(x.InternalId, StringComparer.OrdinalIgnoreCase))
                 .Where(x => !deactivatesIdentifiers.Contains(x.InternalId, StringComparer.OrdinalIgnoreCase))
                 .Where(x => !ignoredEmails.Contains(x.Email, StringComparer.OrdinalIgnoreCase))
-                .Where(x => x.Status != EtlStatus.UnprocessableMailMissing)
+                .Where(x => x.Status != EtlStatus.Error)
                 .ToList();
             // set mode to Edit
-            updateIndividuals.ForEach(x => x.Mode = EtlMode.Edit);
+            updateIndividuals.ForEach(x => x.Mode = EtlMode.Update);
             return updateIndividuals;
         }
 
@@ -84,7 +84,7 @@ namespace Attain.Core.Utility
         [LogBefore("mark ETL issues")]
         private void MarkEtlIssues(ICollection<EtlIndividualModel> users, int extractId, string errorType)
         {
-            foreach (var user in users.Where(x => x.Status == EtlStatus.UnprocessableError))
+            foreach (var user in users.Where(x => x.Status == EtlStatus.Error))
             {
                 try
                 {
@@ -93,7 +93,7 @@ namespace Attain.Core.Utility
                         ? Db.Set<CORAccount>().FirstOrDefault(x => x.Id == user.AccountId.Value)
                         : Db.Set<EXTUserToAccount>().Include(x => x.Account).FirstOrDefault(x => x.InternalId == user.InternalId).Account;
                     // skip if admin
-                    if (account.RoleId == (int)Role.Admin)
+                    if (account.RoleId == (int)Role.Administrator)
                         continue;
                     // update EtlError
                     if (!account.EtlIssue)
@@ -108,7 +108,7 @@ namespace Attain.Core.Utility
                     }
                     catch { }
                     // set status to error to keep record
-                    user.Status = EtlStatus.UnprocessableError;
+                    user.Status = EtlStatus.Error;
                 }
                 try
                 {
@@ -123,7 +123,7 @@ namespace Attain.Core.Utility
                     }
                     catch { }
                     // set status to error to keep record
-                    user.Status = EtlStatus.UnprocessableError;
+                    user.Status = EtlStatus.Error;
                     continue;
                 }
             }

@@ -23,7 +23,7 @@ namespace Attain.Core.Utility
                     CORAccount acc = Db.Set<EXTUserToAccount>().Include(x => x.Account).ThenInclude(x => x.Role).Include(x => x.Account).ThenInclude(x => x.Ind).FirstOrDefault(x => x.InternalId == item.InternalId)?.Account;
                     if (acc is null)
                         continue;
-                    if (acc.Role.Mask.HasFlag(Role.Admin))
+                    if (acc.Role.Mask.HasFlag(Role.Administrator))
                         continue;
 
                     if (acc.Active)
@@ -47,21 +47,21 @@ namespace Attain.Core.Utility
                     CORAccount acc = Db.Set<EXTUserToAccount>().Include(x => x.Account.Role).Include(x => x.Account.Ind).FirstOrDefault(x => x.InternalId == item.InternalId)?.Account;
                     if (acc is null)
                         continue;
-                    if (acc.Role.Mask.HasFlag(Role.Admin))
+                    if (acc.Role.Mask.HasFlag(Role.Administrator))
                         continue;
 
                     if (item.UnauthorizedEmail && acc.Active)
                     {
                         acc.Active = false;
                         Cache.Get($"expire-{acc.Id}", () => acc.UniqueId.ToString(), AttainCache.EvictInterval);
-                        ExtLog("deactivate-acc-info", $"The account doesn't qualify to Email Filter and has been deactivated.", extractId, 0, EtlErrorType.EmailFilter, acc.Id);
+                        ExtLog("deactivate-acc-info", $"The account doesn't qualify to Email Filter and has been deactivated.", extractId, 0, EtlErrorType.UnauthorizedEmail, acc.Id);
                     }
 
                     if (item.UnauthorizedHierarchy && !AttainHierarchyAuthorized(acc) && acc.Active)
                     {
                         acc.Active = false;
                         Cache.Get($"expire-{acc.Id}", () => acc.UniqueId.ToString(), AttainCache.EvictInterval);
-                        ExtLog("deactivate-acc-info", $"The account doesn't qualify to Hierarchy Filter and has been deactivated.", extractId, 0, EtlErrorType.HierarchyFilter, acc.Id);
+                        ExtLog("deactivate-acc-info", $"The account doesn't qualify to Hierarchy Filter and has been deactivated.", extractId, 0, EtlErrorType.UnauthorizedHierarchy, acc.Id);
                     }
                 }
                 catch (Exception ex)
@@ -74,11 +74,11 @@ namespace Attain.Core.Utility
             {
                 try
                 {
-                    if (acc.Role.Mask.HasFlag(Role.Admin))
+                    if (acc.Role.Mask.HasFlag(Role.Administrator))
                         continue;
                     acc.Active = false;
                     Cache.Get($"expire-{acc.Id}", () => acc.UniqueId.ToString(), AttainCache.EvictInterval);
-                    ExtLog("deactivate-acc-info", $"The account doesn't exist in the feed and has been deactivated. You can renew in user profile.", extractId, 0, EtlErrorType.AccountMissingFromFeed, acc.Id);
+                    ExtLog("deactivate-acc-info", $"The account doesn't exist in the feed and has been deactivated. You can renew in user profile.", extractId, 0, EtlErrorType.AccountDoesNotExistInFeed, acc.Id);
                 }
                 catch (Exception ex)
                 {
@@ -92,7 +92,7 @@ namespace Attain.Core.Utility
         private bool AttainHierarchyAuthorized(CORAccount acc)
         {
             var filters = GetHierarchyFilters();
-            var allManagersIndIds = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind2Id == acc.Ind.Id && x.Direction == IndInheritanceDirection.Forward).Select(x => x.Ind1Id).ToList().Distinct();
+            var allManagersIndIds = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind2Id == acc.Ind.Id && x.Direction == Direction.Above).Select(x => x.Ind1Id).ToList().Distinct();
             int count = Db.Set<CORAccount>().Include(x => x.Ind).Where(x => x.Ind != null && allManagersIndIds.Contains((int)x.IndId)).Select(x => x.Login.ToLower()).ToList().Intersect(filters).Count();
             return count > 0;
         }
@@ -100,7 +100,7 @@ namespace Attain.Core.Utility
         [LogBefore("load ETL deactivates")]
         private async Task<bool> LoadDeactivatesAsync(ICollection<EtlIndividualModel> deactivates, int extractId, bool process)
         {
-            foreach (EtlIndividualModel item in deactivates.Where(x => x.Status != EtlStatus.Error && x.Status != EtlStatus.Ok))
+            foreach (EtlIndividualModel item in deactivates.Where(x => x.Status != EtlStatus.Error && x.Status != EtlStatus.Loaded))
             {
                 CORAccount acc = null;
                 try
@@ -115,7 +115,7 @@ namespace Attain.Core.Utility
 
                     acc.Active = false;
                     acc.EtlIssue = false;
-                    acc.RaldedexStatus &= ~RaldedexStatus.PendingApproval;
+                    acc.RaldedexStatus &= ~RaldedexStatus.MergeConflict;
 
                     if (acc.Ind != null)
                     {
@@ -132,7 +132,7 @@ namespace Attain.Core.Utility
                         Cache.Get($"expire-{acc.Id}", () => acc.UniqueId.ToString(), AttainCache.EvictInterval);
 
                         process = true;
-                        item.Status = EtlStatus.Ok;
+                        item.Status = EtlStatus.Loaded;
 
                         // log
                         ExtLog("deactivate-info", $"Deactivated user {acc.Login} with associate_id: {item.InternalId ?? "[not set]"}.", extractId, item.RowId, acc?.Id);
@@ -191,7 +191,7 @@ namespace Attain.Core.Utility
 
             List<CORAchToInd> deactUsrAch = Db.Set<CORAchToInd>()
                                               .Include(x => x.Ach)
-                                              .Where(x => x.IndId == indId && x.Role.Mask == Role.Student && x.Ach.Status.Open)
+                                              .Where(x => x.IndId == indId && x.Role.Mask == Role.Owner && x.Ach.Status.Open)
                                               .ToList();
 
             if (deactUsrManager != null)
@@ -209,17 +209,17 @@ namespace Attain.Core.Utility
                 {
                     int _decision = etlActionToDeactivatedUserAchievements;
 
-                    if (_decision == REFSetting.ETLActiveAchDeactivating_Mv_To_Manager) //Move to Manager
+                    if (_decision == (int)DeactivateAchievementMode.TransferToManager) //Move to Manager
                     {
                         if (deactUsrManager is not null)
                         {
                             var ach = Db.Set<CORAch>().FirstOrDefault(x => x.Id == a2i.AchId) ?? throw new Exception($"Achievement with ID {a2i.AchId} was not found.");
-                            LinkType tp = LinkType.CourseCerOfIndividual;
+                            int tp = ApiConst.LinkType.Owner;
                             var roleId = E2M.LinkTypeIdToRoleId((int)tp);
                             var pl = Db.Set<SECRoleToItemTypeToPermissionLevel>().FirstOrDefault(x => x.RoleId == roleId && x.InheritanceRoleId == roleId && x.ItemType.Id == ach.TypeId);
-                            int plId = pl?.PermissionLevelId ?? E2M.PermissionLevelMaskToPermissionLevelId(PermissionLevel.Full);
+                            int plId = pl?.PermissionLevelId ?? 4;
                             var plMk = pl?.PermissionLevel?.Mask ?? PermissionLevel.Full;
-                            var plPer = pl?.PermissionMask ?? Permission.Execute;
+                            var plPer = pl?.PermissionMask ?? Permission.Read;
 
                             a2i.IndId = deactUsrManager.ParentId;
                             a2i.RoleId = roleId;
@@ -235,7 +235,7 @@ namespace Attain.Core.Utility
                             throw new Exception("No manager to move the achievements to.");
                         }
                     }
-                    else if (_decision == REFSetting.ETLActiveAchDeactivating_Unknown) //Unknown
+                    else if (_decision == (int)DeactivateAchievementMode.ChangeToUnknown) //Unknown
                     {
                         if (stUnknownCert is null)
                         {

@@ -89,7 +89,7 @@ namespace Attain.Core.Utility
             string errorKindLocal = errorKind;
 
             ExtLog(errorKindLocal, $"[{"associate_id"} {item.InternalId}]: {ex.Message}{("; " + ex.InnerException?.Message)}{("; " + ex.InnerException?.InnerException?.Message)}",
-                extractId, item.RowId, EtlErrorType.InternalError);
+                extractId, item.RowId, EtlErrorType.Internal);
         }
 
         private void LogInternalValidationError(ValidationException ex, EtlIndividualModel item, int extractId, string errorKind)
@@ -100,7 +100,7 @@ namespace Attain.Core.Utility
                 validationError += x.Message + ",";
             }
 
-            ExtLog(errorKind, $"[{"associate_id"} {item.InternalId}]: Internal Validation: {validationError}", extractId, item.RowId, EtlErrorType.InternalError);
+            ExtLog(errorKind, $"[{"associate_id"} {item.InternalId}]: Internal Validation: {validationError}", extractId, item.RowId, EtlErrorType.Internal);
         }
 
         private void ExtLog(string kind, string message, int extractId, int rowNumber, EtlErrorType errType, int? accountId = null)
@@ -125,7 +125,7 @@ namespace Attain.Core.Utility
             ICollection<EtlIndividualModel> unknowns, ICollection<EtlIndividualModel> unauthorized, ICollection<string> ignoredEmails,
             ICollection<string> admins, int extractId)
         {
-            foreach (var item in deactivates.Where(x => x.Status == EtlStatus.Errors))
+            foreach (var item in deactivates.Where(x => x.Status == EtlStatus.Error))
             {
                 foreach (var err in item.Errors)
                 {
@@ -133,7 +133,7 @@ namespace Attain.Core.Utility
                 }
             }
 
-            foreach (var item in updates.Where(x => x.Status == EtlStatus.Errors))
+            foreach (var item in updates.Where(x => x.Status == EtlStatus.Error))
             {
                 foreach (var err in item.Errors)
                 {
@@ -141,7 +141,7 @@ namespace Attain.Core.Utility
                 }
             }
 
-            foreach (var item in creates.Where(x => x.Status == EtlStatus.Errors))
+            foreach (var item in creates.Where(x => x.Status == EtlStatus.Error))
             {
                 foreach (var err in item.Errors)
                 {
@@ -151,7 +151,7 @@ namespace Attain.Core.Utility
 
             foreach (var item in unknowns)
             {
-                ExtLog("field-error", $"Field {"associate_id"} is not valid in line {item.RowId}: {item.InternalId}", extractId, item.RowId, EtlErrorType.One);
+                ExtLog("field-error", $"Field {"associate_id"} is not valid in line {item.RowId}: {item.InternalId}", extractId, item.RowId, EtlErrorType.InternalIdInvalid);
             }
 
             foreach (var item in unauthorized)

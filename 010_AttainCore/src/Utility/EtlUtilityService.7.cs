@@ -74,7 +74,7 @@ namespace Attain.Core.Utility
         #region Validation
         private void InitializeValidation()
         {
-            _authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => x.Authentication == CredentialType.PlainText);
+            _authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => x.Authentication == AuthType.ADFS);
             _loginRegex = new("^[^\\s^\\\\]+\\\\[^\\s^\\\\]+$|^([0-9a-zA-Z]([\\+\\-_\\.][0-9a-zA-Z]+)*)+@(([0-9a-zA-Z][-\\w]*[0-9a-zA-Z]*\\.)+[a-zA-Z0-9]{2,17})$");
         }
 
@@ -155,31 +155,31 @@ namespace Attain.Core.Utility
                     .Count(
                         x => x.ChildId == acc.IndId
                         && x.ParentId == managerIndId
-                        && x.Role.Mask == RoleType.Manager
+                        && x.Role.Mask == Role.Manager
                         && x.LinkTypeId == 13)
                          > 0;
 
-                bool canBeManager = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndId && x.Role.Mask == RoleType.Manager && x.LinkTypeId == 13) == 0 && managerIndId == 0;
+                bool canBeManager = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndId && x.Role.Mask == Role.Manager && x.LinkTypeId == 13) == 0 && managerIndId == 0;
 
                 //individuals are not created
                 if (!acc.Ind.FirstName!.Equals(extUser.FirstName, StringComparison.OrdinalIgnoreCase))
                 {
-                    errors.Add(EtlErrorType.DifferentFirstName);
+                    errors.Add(EtlErrorType.FirstNameDifferent);
                 }
 
                 if (!acc.Ind.LastName!.Equals(extUser.LastName, StringComparison.OrdinalIgnoreCase))
                 {
-                    errors.Add(EtlErrorType.DifferentLastName);
+                    errors.Add(EtlErrorType.LastNameDifferent);
                 }
 
                 if (!acc.Login.Equals(extUser.Email, StringComparison.OrdinalIgnoreCase))
                 {
-                    errors.Add(EtlErrorType.DifferentEmail);
+                    errors.Add(EtlErrorType.EmailDifferent);
                 }
 
                 if (!canBeManager && !legacyRelationshipExists)
                 {
-                    errors.Add(EtlErrorType.MultipleManagers);
+                    errors.Add(EtlErrorType.ManagerDifferent);
                 }
 
                 //Because we don't want it to update the UserName to the Identity so we just let CORE take care of it.
@@ -197,7 +197,7 @@ namespace Attain.Core.Utility
                                 .FirstOrDefault()?.Identity?.ToLower() ?? string.Empty)
                                 .Equals(extUser.Login, StringComparison.OrdinalIgnoreCase))
                             {
-                                errors.Add(EtlErrorType.DifferentLoginIdentityAdfs);
+                                errors.Add(EtlErrorType.LoginDifferent);
                             }
                         }
                     }
@@ -278,7 +278,7 @@ namespace Attain.Core.Utility
             var manaDeactivating = Db.Set<REFSetting>().GetSetting<int>(x => x.EtlActiveAchDeactivating);
 
             //No need to continue if we are ignoring
-            if (extUser.IndId == null || manaDeactivating != (int)CORESettingValueEtlActiveAchDeactivating.Error)
+            if (extUser.IndId == null || manaDeactivating != (int)DeactivateAchievementMode.TransferToManager)
             {
                 return true;
             }
@@ -288,7 +288,7 @@ namespace Attain.Core.Utility
                 .Include(x => x.Role)
                 .Include(x => x.Ach)
                 .Include(x => x.Ach.Status)
-                .Where(x => x.IndId == extUser.IndId && x.Role.Mask == RoleType.AchManager && x.Ach.Status.Open)
+                .Where(x => x.IndId == extUser.IndId && x.Role.Mask == Role.Owner && x.Ach.Status.Open)
                 .ToList();
 
             if (active.Count > 0)
@@ -297,7 +297,7 @@ namespace Attain.Core.Utility
                     .Include(x => x.Parent)
                     .ThenInclude(x => x.Status)
                     .Include(x => x.Role)
-                    .Where(x => x.ChildId == extUser.IndId && x.Parent.Status.Open && x.Role.Mask == RoleType.Manager)
+                    .Where(x => x.ChildId == extUser.IndId && x.Parent.Status.Open && x.Role.Mask == Role.Manager)
                     .FirstOrDefault();
 
                 var legacyRelationshipExists = parentRel != null;
@@ -316,7 +316,7 @@ namespace Attain.Core.Utility
 
                         if (countMana == 0 && !legacyRelationshipExists)
                         {
-                            errors.Add(EtlErrorType.CannotDeactivateManager);
+                            errors.Add(EtlErrorType.NoManagerToMoveAchievements);
                             return false;
                         }
                     }
@@ -341,7 +341,7 @@ namespace Attain.Core.Utility
 
             if (hasDirectReports)
             {
-                errors.Add(EtlErrorType.HasActiveDirectReports);
+                errors.Add(EtlErrorType.IndividualHasActiveDirectReports);
                 return false;
             }
 
@@ -360,7 +360,7 @@ namespace Attain.Core.Utility
         {
             if (string.IsNullOrWhiteSpace(extUser.FirstName) || string.IsNullOrWhiteSpace(extUser.LastName))
             {
-                errors.Add(EtlErrorType.MissingRequiredNamePart);
+                errors.Add(EtlErrorType.EmptyName);
             }
         }
         #endregion

@@ -24,19 +24,19 @@ namespace Attain.Core.Utility
         {
             if (string.IsNullOrWhiteSpace(extUser.Email))
             {
-                errors.Add(EtlErrorType.MissingEmail);
+                errors.Add(EtlErrorType.EmailInvalid);
                 return;
             }
             var dublicated = allExtUsers.Count(x => x.Email?.ToLower() == extUser.Email?.ToLower() && x != extUser);
             if (dublicated > 0)
             {
-                errors.Add(EtlErrorType.DuplicatedEmail);
+                errors.Add(EtlErrorType.EmailDuplicate);
                 return;
             }
             var extists = Db.Set<EXTUserToAccount>().Include(x => x.Account).Count(x => x.Account.Login.Equals(extUser.Email) && !x.InternalId.Equals(extUser.InternalId));
             if (extists > 0)
             {
-                errors.Add(EtlErrorType.DuplicatedEmail);
+                errors.Add(EtlErrorType.EmailDuplicate);
                 return;
             }
             var acc = Db.Set<CORAccount>().FirstOrDefault(x => x.Login.Equals(extUser.Email));
@@ -45,7 +45,7 @@ namespace Attain.Core.Utility
                 var extUserAcc = Db.Set<EXTUserToAccount>().Count(x => x.AccountId == acc.Id);
                 if (extUserAcc == 0)
                 {
-                    errors.Add(EtlErrorType.DuplicatedEmail);
+                    errors.Add(EtlErrorType.EmailDuplicate);
                     return;
                 }
             }
@@ -55,17 +55,17 @@ namespace Attain.Core.Utility
             var mode = extUser.Mode;
             if (string.IsNullOrWhiteSpace(extUser.Login))
             {
-                errors.Add(EtlErrorType.MissingLogin);
+                errors.Add(EtlErrorType.LoginInvalid);
                 return;
             }
 
-            if (_authenticator != null && _authenticator.Authentication == AuthType.Prowress)
+            if (_authenticator != null && _authenticator.Authentication == AuthType.ADFS)
             {
                 var login = extUser.Login.Trim();
                 var isCorrect = _loginRegex.Match(login).Success;
                 if (!isCorrect)
                 {
-                    errors.Add(EtlErrorType.MissingLogin);
+                    errors.Add(EtlErrorType.LoginInvalid);
                     return;
                 }
             }
@@ -74,7 +74,7 @@ namespace Attain.Core.Utility
                 var dublicated = allExtUsers.Count(x => x.Login?.ToLower() == extUser.Login?.ToLower() && x != extUser);
                 if (dublicated > 0)
                 {
-                    errors.Add(EtlErrorType.DuplicatedLogin);
+                    errors.Add(EtlErrorType.LoginDuplicate);
                     return;
                 }
                 if (_authenticator == null)
@@ -86,7 +86,7 @@ namespace Attain.Core.Utility
                 var extists = Db.Set<AccountIdentity>().Include(x => x.Authenticator).Include(x => x.Identity).Count(x => x.Authenticator.Id == _authenticator.Id && x.Identity.Equals(extUser.Login) && x.AccountId != extUserAccId);
                 if (extists > 0)
                 {
-                    errors.Add(EtlErrorType.DuplicatedLogin);
+                    errors.Add(EtlErrorType.LoginDuplicate);
                     return;
                 }
             }
@@ -96,22 +96,22 @@ namespace Attain.Core.Utility
             var mode = extUser.Mode;
             if (string.IsNullOrWhiteSpace(extUser.InternalId))
             {
-                errors.Add(EtlErrorType.MissingInternalId);
+                errors.Add(EtlErrorType.InternalIdInvalid);
                 return;
             }
 
             var dublicated = allExtUsers.Count(x => x.InternalId?.ToLower() == extUser.InternalId?.ToLower() && x != extUser);
             if (dublicated > 0)
             {
-                errors.Add(EtlErrorType.DuplicatedInternalId);
+                errors.Add(EtlErrorType.InternalIdDuplicate);
                 return;
             }
 
-            if (mode == EtlMode.New)
+            if (mode == EtlMode.Create)
             {
                 var exists = Db.Set<EXTUserToAccount>().Count(x => x.InternalId.Equals(extUser.InternalId));
                 if (exists > 0)
-                    errors.Add(EtlErrorType.DuplicatedInternalId);
+                    errors.Add(EtlErrorType.InternalIdDuplicate);
             }
         }
         private void ValidateManagerId(EtlIndividualModel extUser, ICollection<EtlIndividualModel> allExtUsers, ref List<EtlErrorType> errors)
@@ -122,26 +122,26 @@ namespace Attain.Core.Utility
                 {
                     if (GetHierarchyFilters().Contains(extUser.Email.Trim().ToLower()))
                     {
-                        extUser.Status = EtlStatus.Done;
+                        extUser.Status = EtlStatus.None;
                     }
                     else
-                        errors.Add(EtlErrorType.SelfSetManager);
+                        errors.Add(EtlErrorType.SelfManager);
                     return;
                 }
                 var manager = Db.Set<EXTUserToAccount>().Include(x => x.Account).Include(x => x.Account.Ind).Include(x => x.Account.Ind.Status).FirstOrDefault(x => x.InternalId == extUser.ManagerInternalId);
                 if (manager == null)
                 {
-                    errors.Add(EtlErrorType.ManagerNotFound);
+                    errors.Add(EtlErrorType.ManagerDoesNotExist);
                     var mng = allExtUsers.FirstOrDefault(x => x.InternalId == extUser.ManagerInternalId);
                     if (mng?.Unauthorized == true)
-                        errors.Add(EtlErrorType.ManagerPushedAfterHimSelf);
+                        errors.Add(EtlErrorType.ManagerUnauthorized);
                 }
                 else if (manager.Account.Ind == null || !manager.Account.Ind.Status.Open)
                 {
-                    errors.Add(EtlErrorType.InactiveManager);
+                    errors.Add(EtlErrorType.ManagerInactive);
                     var mng = allExtUsers.FirstOrDefault(x => x.InternalId == extUser.ManagerInternalId);
                     if (mng?.Unauthorized == true)
-                        errors.Add(EtlErrorType.ManagerPushedAfterHimSelf);
+                        errors.Add(EtlErrorType.ManagerUnauthorized);
                 }
             }
         }
@@ -149,11 +149,11 @@ namespace Attain.Core.Utility
         {
             if (extUser.UnauthorizedHierarchy)
             {
-                errors.Add(EtlErrorType.UnauthorizedHierarchyFilter);
+                errors.Add(EtlErrorType.UnauthorizedHierarchy);
             }
             if (extUser.UnauthorizedEmail)
             {
-                errors.Add(EtlErrorType.UnauthorizedEmailFilter);
+                errors.Add(EtlErrorType.UnauthorizedEmail);
             }
         }
     }

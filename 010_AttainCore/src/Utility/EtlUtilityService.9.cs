@@ -84,7 +84,7 @@ namespace Attain.Core.Utility
             var activateOnLoad = Db.Set<REFSetting>().GetSetting<bool>(x => x.EtlActivateAccounts);
             var setAccLiveDateAuto = Db.Set<REFSetting>().GetSetting<bool>(x => x.SetAccLiveDateAuto);
             
-            foreach (var item in creates.Where(x => x.Status != EtlStatus.InternalValidationError && x.Status != EtlStatus.ValidationPassed)) {
+            foreach (var item in creates.Where(x => x.Status != EtlStatus.Error && x.Status != EtlStatus.Loaded)) {
                 try {
                     
                     var model = new IndModel {
@@ -114,7 +114,7 @@ namespace Attain.Core.Utility
                         }
                     };
 
-                    if(!string.IsNullOrWhiteSpace(item.ManagerInternalId) && item.Status != EtlStatus.DeactivateError) {
+                    if(!string.IsNullOrWhiteSpace(item.ManagerInternalId) && item.Status != EtlStatus.Error) {
 
                         model.IndLinks = new List<IndItemLinkedModel>(){
                             new IndItemLinkedModel {
@@ -129,7 +129,7 @@ namespace Attain.Core.Utility
                     
                     process = true;
                     
-                    item.Status = EtlStatus.ValidationPassed;
+                    item.Status = EtlStatus.Loaded;
                     
                     ExtLog("create-info", $"Created user {model.FirstName} {model.LastName} with associate_id: {item.InternalId}.", extractId, item.RowId);
                     model = null;
@@ -144,7 +144,7 @@ namespace Attain.Core.Utility
                     }
                     catch {};
                     
-                    item.Status = EtlStatus.InternalValidationError;
+                    item.Status = EtlStatus.Error;
                     continue;
                 }
                 catch (Exception err) {
@@ -156,7 +156,7 @@ namespace Attain.Core.Utility
                     }
                     catch {};
 
-                    item.Status = EtlStatus.InternalValidationError;
+                    item.Status = EtlStatus.Error;
                 }
             }
 

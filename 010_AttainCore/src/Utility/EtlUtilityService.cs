@@ -241,7 +241,7 @@ namespace Attain.Core.Utility
 
                                         EXTTransform transformItem = new EXTTransform
                                         {
-                                            Category = TransformCategory.NONE, // NONE means the transform has not yet been processed at all.
+                                            Category = (TransformCategory)0, // NONE means the transform has not yet been processed at all.
                                             ExtractId = extractId,
                                             FieldNameId = fieldNameItems.FirstOrDefault(f => f.Name.ToLower() == fieldName)?.Id ?? 0, // 0 means not defined in our DB fieldnames list.
                                             FieldValue = fieldValue.Trim(),
