@@ -119,7 +119,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
         var item = Db.Set<REFSetting>().SingleOrDefault(x => x.Id == setting.Id);
         var previousValue = item!.Value;
 
-        if (item.DataType == SettingDataType.Boolean)
+        if (item.DataType == SettingDataType.Bool)
         {
             // Boolean settings
             item.Value = (string.IsNullOrWhiteSpace(setting.Value) || !Convert.ToBoolean(setting.Value)) ? "0" : "1";
@@ -289,7 +289,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             IEnumerable<string>? arrTypes = restrictedTypes.InternalValue.Split(',').Select(x => x.Trim());
             string serializedValue = JsonConvert.SerializeObject(Db.Set<REFType>().Include(x => x.Subject)
                 .Where(x => arrTypes.Contains(x.InternalRef)).ToList().Select(x =>
-                            x.ToItemModel(f => Db.Set<REFSetting>().GetSetting<int?>(f))).ToList());
+                            x.ToItemModel(Db)).ToList());
 
             restrictedTypes.InternalValue = serializedValue;
         }
@@ -313,12 +313,12 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
 
         // Sync modifier
         var syncMode = settings.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-mode");
-        AccountSettingsOptionModel? syncModeValues = ((SynchronizationMode)int.Parse(syncMode!.InternalValue)).EnumToAccountSettingsOptionModel();
+        AccountSettingsOptionModel? syncModeValues = CoreUtils.EnumToAccountSettingsOptionModel((SynchronizationMode)int.Parse(syncMode!.InternalValue));
         syncMode.InternalValue = JsonConvert.SerializeObject(syncModeValues);
 
         // Sync range
         var syncRange = settings.FirstOrDefault(x => x.InternalRef == "sync*customer-data-sync-range");
-        AccountSettingsOptionModel? syncRangeModeValues = ((SynchronizationDataRange)int.Parse(syncRange!.InternalValue)).EnumToAccountSettingsOptionModel();
+        AccountSettingsOptionModel? syncRangeModeValues = CoreUtils.EnumToAccountSettingsOptionModel((SynchronizationDataRange)int.Parse(syncRange!.InternalValue));
         syncRange.InternalValue = JsonConvert.SerializeObject(syncRangeModeValues);
 
         var autoUserAdminMethod = settings.FirstOrDefault(x => x.InternalRef == "etl*auto-user-admin-method");
@@ -340,7 +340,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
                 }
             ]
         };
-        autoUserAdminMethod.DataType = SettingDataType.Options;
+        autoUserAdminMethod.DataType = SettingDataType.SsList;
         autoUserAdminMethod.InternalValue = JsonConvert.SerializeObject(autoUserAdminVM);
 
         // Auto-link
@@ -360,12 +360,12 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
 
         // Active ach deactivating
         var accActiveAchDeactivating = settings.FirstOrDefault(x => x.InternalRef == "etl*active-ach-deactivating");
-        AccountSettingsOptionModel? deactVM = ((DeactivateAchievementMode)int.Parse(accActiveAchDeactivating!.InternalValue)).EnumToAccountSettingsOptionModel();
+        AccountSettingsOptionModel? deactVM = CoreUtils.EnumToAccountSettingsOptionModel((DeactivateAchievementMode)int.Parse(accActiveAchDeactivating!.InternalValue));
         accActiveAchDeactivating.InternalValue = JsonConvert.SerializeObject(deactVM);
 
         // Security validation mode mode
         var valMode = settings.FirstOrDefault(x => x.InternalRef == "ref*security-validation-mode");
-        AccountSettingsOptionModel? secModeVM = ((SecurityValidationMode)int.Parse(valMode!.InternalValue)).EnumToAccountSettingsOptionModel();
+        AccountSettingsOptionModel? secModeVM = CoreUtils.EnumToAccountSettingsOptionModel((SecurityValidationMode)int.Parse(valMode!.InternalValue));
         valMode.InternalValue = JsonConvert.SerializeObject(secModeVM);
 
 
@@ -577,7 +577,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             Ind1Id = item.Ind1Id,
             Ind2Id = item.Ind2Id,
             Degree = item.Degree,
-            Reason = ProxyReason.Manual,
+            Reason = ProxyReason.Explicit,
             CorrelationName = string.IsNullOrWhiteSpace(item.CorrelationName) ? null : item.CorrelationName,
         });
         return Db.SaveChanges() > 0;
@@ -611,7 +611,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
                 .Include(x => x.Ind).ThenInclude(ind => ind.ItemType)
                 .Include(x => x.ProxyInd).ThenInclude(ind => ind.ItemType)
                 .Include(x => x.InheritInd).ThenInclude(ind => ind.ItemType)
-                .Where(x => x.Reports != ProxyReportsMode.AutoAssigned)
+                .Where(x => x.Reports != ProxyReportsMode.Auto)
                 .ToList().Select(x => x.ToModel()).ToList();
     }
 
@@ -661,7 +661,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     {
         return new ProxyItemModel
         {
-            Reports = ProxyReportsMode.Manual
+            Reports = ProxyReportsMode.DontInclude
         };
     }
 
@@ -685,7 +685,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     {
         var ind = item.Ind!.Id;
         var proxy = item.ProxyInd!.Id;
-        bool autoReport = (item.Reports == ProxyReportsMode.Auto);
+        bool autoReport = (item.Reports == ProxyReportsMode.Include);
 
         var proxyItem = Db.Set<IndProxy>()
                         .FirstOrDefault(x => (x.IndId == ind && x.ProxyIndId == proxy));
@@ -711,12 +711,12 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             {
                 IndId = ind,
                 ProxyIndId = proxy,
-                Reports = autoReport ? ProxyReportsMode.Auto : ProxyReportsMode.Manual
+                Reports = autoReport ? ProxyReportsMode.Include : ProxyReportsMode.DontInclude
             });
         }
         else
         {
-            proxyItem.Reports = autoReport ? ProxyReportsMode.Auto : ProxyReportsMode.Manual;
+            proxyItem.Reports = autoReport ? ProxyReportsMode.Include : ProxyReportsMode.DontInclude;
         }
 
         Db.SaveChanges();
@@ -836,7 +836,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     [LogBefore("get support tickets list (skip='{skip}', take='{take}').")]
     public ICollection<SupportTicketItemModel> GetTicketLists(int skip, int take)
     {
-        AccountContext.Service.ValidateFeature(FeatureType.SecTraffic);
+        AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
         return Db.Set<CORSupport>().Include(x => x.Status).OrderByDescending(x => x.CreatedAt).Skip(skip).Take(take).ToList().Select(t => t.ToModel()).ToList();
     }
 
@@ -871,7 +871,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     [LogBefore("recreate entire proxy configuration.")]
     public void RecreateEntireProxy()
     {
-        if (AccountContext.Service.HasFeature(FeatureType.SecTraffic))
+        if (AccountContext.Service.HasFeature((int)FeatureType.SiteManagementEnabled))
         {
             Utility.Individuals.RecreateEntireProxy(DateTime.MinValue);
         }
@@ -885,9 +885,9 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     [LogBefore("remove automatic proxy configurations.")]
     public void RemoveAutoProxy()
     {
-        if (AccountContext.Service.HasFeature(FeatureType.SecTraffic))
+        if (AccountContext.Service.HasFeature((int)FeatureType.SiteManagementEnabled))
         {
-            Db.Set<IndProxy>().RemoveMany(x => x.Reports == ProxyReportsMode.AutoAssigned); //remove all auto-assigned ones to avoid duplicants.
+            Db.Set<IndProxy>().RemoveMany(x => x.Reports == ProxyReportsMode.Auto); //remove all auto-assigned ones to avoid duplicants.
             Db.SaveChanges();
         }
 
@@ -987,7 +987,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
                 Title = "Configure an Authenticator App",
                 Label = "QR Code",
                 Order = 1001,
-                DataType = SettingDataType.MfaQrCode,
+                DataType = SettingDataType.Custom,
                 Value = JsonConvert.SerializeObject(dataObj),
                 Options = new List<AccountSettingsOptionModel>()
             };
@@ -1039,7 +1039,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     private ICollection<AccountDefaultSettingModel> ValidateForUserDisplay(ICollection<AccountDefaultSettingModel> settings, bool newUI)
     {
         bool forcedCustomerSync = Db.Set<REFSetting>().GetSetting<bool>(c => c.SyncCustomerDataSync);
-        bool isSyncRestricted = !AccountContext.Service.HasFeatureActually(FeatureType.NetworkSync);
+        bool isSyncRestricted = !AccountContext.Service.HasFeatureActually((int)FeatureType.CustomerDataSynchronization);
 
         if (forcedCustomerSync || isSyncRestricted)
         {
@@ -1065,8 +1065,8 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             settings = settings.Where(x => !x.InternalRef.StartsWith("achdetail*description-under-title")).ToList();
         }
 
-        bool hasInactive = AccountContext.Service.HasFeatureActually(FeatureType.Inactive);
-        bool isJustinMind = AccountContext.Service.HasFeatureActually(FeatureType.JustInMind);
+        bool hasInactive = AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOff);
+        bool isJustinMind = AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOn);
 
         if (!hasInactive && !isJustinMind)
         {
@@ -1081,44 +1081,44 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             }
         }
 
-        if (!(AccountContext.Service.HasFeatureActually(FeatureType.Releases) || AccountContext.Service.HasFeatureActually(FeatureType.Versions)))
+        if (!(AccountContext.Service.HasFeatureActually((int)FeatureType.AlphaReleaseMode) || AccountContext.Service.HasFeatureActually((int)FeatureType.BetaReleaseMode)))
         {
             settings = settings.Where(x => x.InternalRef != "general*release-mode").ToList();
         }
 
         if (newUI)
         {
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.CogsReports))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.Reports))
             {
                 settings = settings.Where(x => x.InternalRef != "general*show-deleted-ach").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.NetListMode))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutList))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-list").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.NetPreviewMode))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutItem))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-preview").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.NetAchievementNetworkMode))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutNetwork))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-network").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.NetAchievementNestedMode))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutNested))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-nested").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.RgfxLayout))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutGraphical))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-graphical").ToList();
             }
 
-            if (!AccountContext.Service.HasFeatureActually(FeatureType.NetAchievementMatrixMode))
+            if (!AccountContext.Service.HasFeatureActually((int)FeatureType.LayoutXMatrix))
             {
                 settings = settings.Where(x => x.InternalRef != "ach*fav-default-matrix").ToList();
             }
@@ -1180,7 +1180,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     public ICollection<AccountAuthModel> GetAccountsAuthenticationData()
     {
         // Check feature
-        AccountContext.Service.ValidateFeature(FeatureType.SecTraffic);
+        AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 
         int failedSignInlockoutDuration = Db.Set<REFSetting>().GetSetting<int>(x => x.AccFailedSignInLockoutDuration);
 
@@ -1218,7 +1218,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     public void UnlockAccount(int id)
     {
         // Check feature
-        AccountContext.Service.ValidateFeature(FeatureType.SecTraffic);
+        AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 
         var account = Db.Set<CORAccount>().Single(x => x.Id == id);
 
@@ -1489,7 +1489,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
         msg += $"GetSettings[Proxy]: {sw.ElapsedMilliseconds} ms; ";
         sw.Restart();
 
-        if (!AccountContext.Service.HasFeatureActually(FeatureType.Inactive) && !AccountContext.Service.HasFeatureActually(FeatureType.JustInMind))
+        if (!AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOff) && !AccountContext.Service.HasFeatureActually((int)FeatureType.InactiveIndividualsDefaultOn))
         {
             model.ShowInactiveIndividuals = false;
         }
@@ -1512,9 +1512,9 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
         else
         {
             var features = Cache.Get(accContext.Id, "features-for-account", () => Utility.Licenses.GetFeaturesForCurrentAccount());
-            if (features?.Contains(FeatureType.NetworkSync) == false)
+            if (features?.Contains(FeatureType.CustomerDataSynchronization) == false)
             {
-                model.SyncMode = SynchronizationMode.Read; // Enforce if the limited feature is not available
+                model.SyncMode = SynchronizationMode.Manual; // Enforce if the limited feature is not available
             }
         }
 
@@ -1562,7 +1562,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
 
         if (setting.SettingInternalName == "general*show-inactive-ind")
         {
-            Cache.Evict("filter-options-ind-" + FavoriteScope.Default);
+            Cache.Evict("filter-options-ind-" + FavoriteScope.Undefined);
         }
 
         if (setting.SettingInternalName.StartsWith("ach*fav-default-"))
@@ -1612,7 +1612,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
         var mfaAlgorithm = mfaItems.FirstOrDefault(x => x.InternalRef == "auth*mfa-algorithm");
         if (mfaAlgorithm != null)
         {
-            AccountSettingsOptionModel? mfaAlgorithmValues = ((OneTimePasswordAuthAlgorithm)int.Parse(mfaAlgorithm.InternalValue)).EnumToAccountSettingsOptionModel();
+            AccountSettingsOptionModel? mfaAlgorithmValues = CoreUtils.EnumToAccountSettingsOptionModel((OneTimePasswordAuthAlgorithm)int.Parse(mfaAlgorithm.InternalValue));
             mfaAlgorithm.InternalValue = JsonConvert.SerializeObject(mfaAlgorithmValues);
         }
 
@@ -1712,7 +1712,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     [LogBefore("update default account setting '{setting.SettingInternalName}' to '{setting.SelectedOptionInternalName}'.")]
     public AccountSettingUpdateModel UpdateDefaultAccountSettings(AccountSettingUpdateModel setting)
     {
-        AccountContext.Service.ValidateFeature(FeatureType.SecTraffic);
+        AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 
         var item = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == setting.SettingInternalName);
         if (item != null)
