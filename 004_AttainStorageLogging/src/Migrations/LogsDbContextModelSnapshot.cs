@@ -22,6 +22,129 @@ namespace Attain.Storage.Logging.Migrations
 
             SqlServerModelBuilderExtensions.UseIdentityColumns(modelBuilder);
 
+            modelBuilder.Entity("Attain.Storage.Logging.Entities.SYSApiLog", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("int");
+
+                    SqlServerPropertyBuilderExtensions.UseIdentityColumn(b.Property<int>("Id"));
+
+                    b.Property<int?>("AccountId")
+                        .HasColumnType("int")
+                        .HasColumnName("AccountId");
+
+                    b.Property<Guid?>("CorrelationId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<string>("Frontend")
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Frontend");
+
+                    b.Property<string>("Level")
+                        .IsRequired()
+                        .HasMaxLength(256)
+                        .HasColumnType("nvarchar(256)")
+                        .HasColumnName("Level");
+
+                    b.Property<string>("Message")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Message");
+
+                    b.Property<int?>("ProxyId")
+                        .HasColumnType("int")
+                        .HasColumnName("ProxyId");
+
+                    b.Property<string>("RemoteAddress")
+                        .IsRequired()
+                        .HasMaxLength(45)
+                        .HasColumnType("nvarchar(45)")
+                        .HasColumnName("RemoteAddress");
+
+                    b.Property<DateTime>("Time")
+                        .HasColumnType("datetime2")
+                        .HasColumnName("Time");
+
+                    b.Property<string>("UserAgent")
+                        .HasMaxLength(1024)
+                        .HasColumnType("nvarchar(1024)")
+                        .HasColumnName("UserAgent");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SYSApiLog", (string)null);
+                });
+
+            modelBuilder.Entity("Attain.Storage.Logging.Entities.SYSApiUsage", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("int");
+
+                    SqlServerPropertyBuilderExtensions.UseIdentityColumn(b.Property<int>("Id"));
+
+                    b.Property<int?>("AccountId")
+                        .HasColumnType("int")
+                        .HasColumnName("AccountId");
+
+                    b.Property<string>("Component")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Component");
+
+                    b.Property<Guid?>("CorrelationId")
+                        .HasColumnType("uniqueidentifier");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("datetime2");
+
+                    b.Property<string>("Frontend")
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Frontend");
+
+                    b.Property<int>("Layer")
+                        .HasColumnType("int")
+                        .HasColumnName("Layer");
+
+                    b.Property<string>("Method")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Method");
+
+                    b.Property<string>("Params")
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Params");
+
+                    b.Property<string>("Performance")
+                        .IsRequired()
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Performance");
+
+                    b.Property<int?>("ProxyId")
+                        .HasColumnType("int")
+                        .HasColumnName("ProxyId");
+
+                    b.Property<string>("RemoteAddress")
+                        .IsRequired()
+                        .HasMaxLength(45)
+                        .HasColumnType("nvarchar(45)")
+                        .HasColumnName("RemoteAddress");
+
+                    b.Property<DateTime>("Time")
+                        .HasColumnType("datetime2")
+                        .HasColumnName("Time");
+
+                    b.Property<string>("UserAgent")
+                        .HasMaxLength(1024)
+                        .HasColumnType("nvarchar(1024)")
+                        .HasColumnName("UserAgent");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SYSApiUsage", (string)null);
+                });
+
             modelBuilder.Entity("Attain.Storage.Logging.Entities.SYSAppUsage", b =>
                 {
                     b.Property<int>("Id")
