@@ -71,6 +71,9 @@ public class RealtimeSessionMonitor : IRealtimeSessionMonitor, IDisposable
     /// <summary>Number of calls with an attached control pump.</summary>
     public int ActiveCount => _pumps.Count;
 
+    /// <summary>True while a monitor runs for the call.</summary>
+    public bool IsAttached(string callId) => callId != null && _pumps.ContainsKey(callId);
+
     /// <summary>
     /// Filters the registered tool set for a realtime call: available in realtime and within the
     /// caller's rights. Public for testability.

@@ -101,7 +101,7 @@ namespace Attain.Module.AI.Core.Services
                          && x.Type == type)
                 .OrderBy(x => x.Id)
                 .FirstOrDefaultAsync(cancellationToken)
-                ?? throw new RealtimeDeploymentMissingException(type);
+                ?? throw new RealtimeDeploymentMissingException(type, false);
         }
 
         /// <summary>
