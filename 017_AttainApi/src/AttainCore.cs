@@ -218,6 +218,8 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         }
         if (options.Hangfire)
             app.UseHangfireDashboard("/hangfire", new DashboardOptions { Authorization = new[] { new AttainDashboardAuthorizationFilter() } });
+        // web sockets (also for the Teams/Chat route) and the Teams chat sockets at /ws/messaging/teams
+        if (options.Apis) Attain.Module.Messaging.Web.TeamsWebSocketExtensions.UseTeamsChatWebSockets(app);
         if (options.Apis) app.MapControllers();
     }
 }

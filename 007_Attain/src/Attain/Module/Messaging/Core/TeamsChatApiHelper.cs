@@ -157,6 +157,15 @@ public class TeamsChatApiHelper
     }
 
     /// <summary>
+    /// The newest messages of a chat (one page of at most 50, Graph's largest page for chat
+    /// messages), newest first: a JObject whose "value" member holds the messages.
+    /// </summary>
+    public async Task<dynamic> GetTeamsChatMessagesAsync(string chatId)
+    {
+        return await SendJsonAsync(HttpMethod.Get, $"chats/{Uri.EscapeDataString(chatId ?? string.Empty)}/messages?$top=50");
+    }
+
+    /// <summary>
     /// Subscribes to the messages of a chat for the given number of hours (Graph caps chat
     /// message subscriptions at one hour without lifecycle notifications).
     /// </summary>

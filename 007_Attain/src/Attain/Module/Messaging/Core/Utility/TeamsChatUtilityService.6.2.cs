@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Attain.Contract.Enums;
 using Attain.Contract.Models.Messaging;
 using Attain.Core.Contract.Configuration;
 using Attain.Storage.Entities;
@@ -30,8 +31,8 @@ namespace Attain.Module.Messaging.Core.Utility
 
             var userAccount = AccountContext.Current;
 
-            int ownerRoleId = await Db.Set<SECRole>().Where(r => r.Mask == SecurityRoleMask.AchInd).Select(r => r.Id).FirstOrDefaultAsync();
-            int managerRoleId = await Db.Set<SECRole>().Where(r => r.Mask == SecurityRoleMask.IndManager).Select(r => r.Id).FirstOrDefaultAsync();
+            int ownerRoleId = await Db.Set<SECRole>().Where(r => r.Mask == Role.Owner).Select(r => r.Id).FirstOrDefaultAsync();
+            int managerRoleId = await Db.Set<SECRole>().Where(r => r.Mask == Role.Manager).Select(r => r.Id).FirstOrDefaultAsync();
 
             List<int> achIdsDescending = await Db.Set<CORAchToAch>().Where(x => (x.ParentId == achId || x.ChildId == achId)).Select(x => x.ParentId == achId ? x.ChildId : x.ParentId).ToListAsync();
             List<int> achIdsAll = achIdsDescending.Append(achId).Distinct().ToList();
@@ -85,7 +86,7 @@ namespace Attain.Module.Messaging.Core.Utility
                 string displayName = inds.FirstOrDefault(i => i.Id == indId)?.Title ?? (aad?.DisplayName ?? account?.Login ?? string.Empty);
 
                 List<string> forOwner = ownerInds.Where(o => o.IndId == indId).Select(o => achTitles.FirstOrDefault(t => t.Id == o.AchId)?.Title).Distinct().ToList();
-                List<string> forManager = achToInds.Where(m => m.ParentId == indId).Select(m => achTitles.FirstOrDefault(t => t.Id == m.ChildId)?.Title).Distinct().ToList();
+                List<string> forManager = achToInds.Where(m => m.ParentId == indId).Select(m => inds.FirstOrDefault(i => i.Id == m.ChildId)?.Title).Distinct().ToList();
 
                 List<string> descriptions = new List<string>();
                 if (forManager.Count > 0) descriptions.Add("Manager of " + String.Join(", ", forManager));
