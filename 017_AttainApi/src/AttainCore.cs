@@ -218,8 +218,9 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         }
         if (options.Hangfire)
             app.UseHangfireDashboard("/hangfire", new DashboardOptions { Authorization = new[] { new AttainDashboardAuthorizationFilter() } });
-        // web sockets (also for the Teams/Chat route) and the Teams chat sockets at /ws/messaging/teams
-        if (options.Apis) Attain.Module.Messaging.Web.TeamsWebSocketExtensions.UseTeamsChatWebSockets(app);
+        // web sockets and the Teams chat sockets (/ws/messaging/teams, the Teams/Chat route) on the messaging paths only:
+        // the sockets middleware resolves the Teams chat service for each request it sees
+        if (options.Apis) app.UseWhen(c => c.Request.Path.StartsWithSegments("/ws/messaging") || c.Request.Path.StartsWithSegments("/api/messaging"), teams => Attain.Module.Messaging.Web.TeamsWebSocketExtensions.UseTeamsChatWebSockets(teams));
         if (options.Apis) app.MapControllers();
     }
 }
