@@ -31,7 +31,7 @@ public partial class TeamsChatUtilityService
             var chat = (JToken)await _teamsChatApiHelper.GetTeamsChatAsync(msgTeamsChat.ChatId, true);
             if (chat is not JObject graphChat || graphChat["error"] != null)
             {
-                Log.Warning($"[Graph API] Teams chat '{msgTeamsChat.ChatId}' not synchronized: {chat?["error"] ?? "Graph API returned null"}");
+                Log.Warning($"[Graph API] Teams chat '{msgTeamsChat.ChatId}' not synchronized: {(chat as JObject)?["error"] ?? "Graph API returned null"}");
                 continue;
             }
 
@@ -125,7 +125,7 @@ public partial class TeamsChatUtilityService
         var page = (JToken)await _teamsChatApiHelper.GetTeamsChatMessagesAsync(msgTeamsChat.ChatId);
         if (page is not JObject messagesPage || messagesPage["error"] != null)
         {
-            Log.Warning($"[Graph API] Messages of Teams chat '{msgTeamsChat.ChatId}' not synchronized: {page?["error"] ?? "Graph API returned null"}");
+            Log.Warning($"[Graph API] Messages of Teams chat '{msgTeamsChat.ChatId}' not synchronized: {(page as JObject)?["error"] ?? "Graph API returned null"}");
             return;
         }
 
