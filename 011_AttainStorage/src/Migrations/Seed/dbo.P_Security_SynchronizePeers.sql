@@ -4,7 +4,9 @@
 -- those listed, less those listed in security*peer-view-access-excludes. Each ordered pair of peers
 -- (Ind1Id sees Ind2Id) has one row with ManagerId = @managerId and Reason = 1 (ProxyReason.Manager:
 -- access that comes from the manager). Missing pairs are added (Degree 0, set by
--- P_Security_RecalculateAccessPeerView) and the manager's rows of pairs that no longer hold are deleted.
+-- P_Security_RecalculateAccessPeerView) and the manager's rows of pairs that no longer hold are deleted;
+-- each change is written to CORIndToInd_AccessHistory as the storage context does (ChangeType I = 0, D = 2,
+-- by the system account 0).
 CREATE OR ALTER PROCEDURE [dbo].[P_Security_SynchronizePeers]
     @managerId int
 AS
@@ -42,6 +44,11 @@ BEGIN
     BEGIN TRANSACTION;
 
     DELETE a
+    OUTPUT deleted.[Id], deleted.[Ind1Id], deleted.[Ind2Id], deleted.[Degree], deleted.[ManagerId], deleted.[CorrelationName],
+           deleted.[Reason], deleted.[CreatedAt], deleted.[CreatedBy], SYSUTCDATETIME(), 0, NULL, 2, 0, deleted.[Version] + 1
+    INTO [dbo].[CORIndToInd_AccessHistory]
+        ([Id], [Ind1Id], [Ind2Id], [Degree], [ManagerId], [CorrelationName], [Reason],
+         [CreatedAt], [CreatedBy], [ModifiedAt], [ModifiedBy], [ProxyId], [ChangeType], [Hidden], [Version])
     FROM [dbo].[CORIndToInd_Access] a
     WHERE a.[Reason] = 1 AND a.[ManagerId] = @managerId
       AND (NOT EXISTS (SELECT 1 FROM #Peers p WHERE p.Ind1Id = a.[Ind1Id] AND p.Ind2Id = a.[Ind2Id])
@@ -52,6 +59,12 @@ BEGIN
     INSERT INTO [dbo].[CORIndToInd_Access]
         ([Ind1Id], [Ind2Id], [Degree], [ManagerId], [CorrelationName], [Reason],
          [CreatedAt], [CreatedBy], [ModifiedAt], [ModifiedBy], [ProxyId], [Version])
+    OUTPUT inserted.[Id], inserted.[Ind1Id], inserted.[Ind2Id], inserted.[Degree], inserted.[ManagerId], inserted.[CorrelationName],
+           inserted.[Reason], inserted.[CreatedAt], inserted.[CreatedBy], inserted.[ModifiedAt], inserted.[ModifiedBy],
+           inserted.[ProxyId], 0, 0, inserted.[Version]
+    INTO [dbo].[CORIndToInd_AccessHistory]
+        ([Id], [Ind1Id], [Ind2Id], [Degree], [ManagerId], [CorrelationName], [Reason],
+         [CreatedAt], [CreatedBy], [ModifiedAt], [ModifiedBy], [ProxyId], [ChangeType], [Hidden], [Version])
     SELECT p.Ind1Id, p.Ind2Id, 0, @managerId, NULL, 1,
            SYSUTCDATETIME(), 0, SYSUTCDATETIME(), 0, NULL, 1
     FROM #Peers p
