@@ -149,14 +149,19 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
     {
         var violations = new List<(string Type, string Detail)>();
 
-        var linked = await Db.Set<CORAchToAch>()
+        var children = await Db.Set<CORAchToAch>()
             .AsNoTracking()
-            .Where(l => l.ParentId == achId || l.ChildId == achId)
-            .Select(l => l.ParentId == achId ? l.Child : l.Parent)
-            .Where(a => a != null && a.Id != achId && a.Status != null && a.Status.Open)
-            .Select(a => new { a.Id, StatusRef = a.Status.InternalRef })
-            .Distinct()
+            .Where(l => l.ParentId == achId && l.ChildId != achId && l.Child.Status.Open)
+            .Select(l => new { l.Child.Id, StatusRef = l.Child.Status.InternalRef })
             .ToListAsync(cancellationToken);
+
+        var parents = await Db.Set<CORAchToAch>()
+            .AsNoTracking()
+            .Where(l => l.ChildId == achId && l.ParentId != achId && l.Parent.Status.Open)
+            .Select(l => new { l.Parent.Id, StatusRef = l.Parent.Status.InternalRef })
+            .ToListAsync(cancellationToken);
+
+        var linked = children.Concat(parents).Distinct().ToList();
 
         if (linked.Count == 0)
         {
