@@ -97,11 +97,11 @@ namespace Attain.Core.Utility
                     {
                         var model = new AchDeliverableItemModel
                         {
-                            Id = r.DeliverableId,
+                            DeliverableId = r.DeliverableId,
+                            AchId = g.AchId,
                             Description = r.Description,
                             Order = r.Order,
-                            Conjunction = r.Conjunction,
-                            CreatedAt = r.LinkedAt
+                            Conjunction = r.Conjunction.ToString()
                         };
 
                         if (targetsByDeliverable.TryGetValue(r.DeliverableId, out var tupl))

@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract;
 using Attain.Contract.Dtos;
 using Attain.Core.Contract.Utility;
@@ -96,7 +97,7 @@ namespace Attain.Core.Utility
             if (achIds == null || achIds.Length == 0)
                 return result;
 
-            if (!AccountContext.Service.HasFeature(Foundation.Account.Security.Feature.Indicators))
+            if (!AccountContext.Service.HasFeature((int)FeatureType.IndicatorsEnabled))
             {
                 Log.Warning("Account does not have access to the Indicators feature in AchievementsUtilityService.GetAchievementIndicatorCountsBatchAsync.");
                 return result;

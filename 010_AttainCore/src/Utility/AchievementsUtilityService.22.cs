@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models.Ai;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
@@ -33,7 +34,7 @@ namespace Attain.Core.Utility
 
             // Align with access control behavior
             if (!AccountContext.Service.HasFeature(
-                    (int)Attain.Contract.Enums.FeatureSystemCodes.Indicators))
+                    (int)FeatureType.IndicatorsEnabled))
             {
                 Log.Warning(
                     "Account does not have access to the Indicators feature in AchievementsUtilityService.GetAchievementIndicatorsBatchAsync.");
@@ -88,11 +89,12 @@ namespace Attain.Core.Utility
                         .Select(r => new AchIndicatorItemModel
                         {
                             IndicatorId = r.IndicatorId,
+                            AchId = achGroup.Key,
                             Title = r.Title,
                             DueDate = r.DueDate,
-                            Status = r.StatusTitle,
-                            IsOverdue = r.StatusOpen && r.DueDate.Date < today,
-                            AchStatusOpen = r.AchStatusOpen
+                            StatusTitle = r.StatusTitle,
+                            StatusOpen = r.StatusOpen,
+                            Overdue = r.StatusOpen && r.DueDate.Date < today
                         })
                         .ToList();
 

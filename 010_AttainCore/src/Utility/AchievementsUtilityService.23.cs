@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Entities;
@@ -28,7 +29,7 @@ namespace Attain.Core.Utility
             if (achIds == null || achIds.Length == 0)
                 return result;
 
-            if (!this.AccountContext.Service.HasFeature(CORAccountFeatures.FEATURE_NOTES))
+            if (!this.AccountContext.Service.HasFeature((int)FeatureType.StickyNotesEnabled))
             {
                 Log.Warning($"Account does not have access to the Notes feature in {nameof(AchievementsUtilityService)}.{nameof(GetAchievementNoteCountsBatchAsync)}.");
                 return result;

@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models.Ai;
 using Attain.Core.Contract.Configuration;
 using Attain.Core.Contract.Utility;
@@ -23,7 +24,7 @@ namespace Attain.Core.Utility
                 skipPerAchievement = 0;
             }
 
-            if (!AccountContext.Service.HasFeature(Feature.Feat_Notes))
+            if (!AccountContext.Service.HasFeature((int)FeatureType.StickyNotesEnabled))
             {
                 Log.Warning("Account does not have access to the Notes feature in AchievementsUtilityService.GetAchievementNotesBatchAsync.");
                 return result;
@@ -67,14 +68,13 @@ namespace Attain.Core.Utility
                     .Take(takePerAchievement)
                     .Select(r => new AchNoteItemModel
                     {
-                        Id = r.NoteId,
+                        NoteId = r.NoteId,
+                        AchId = r.AchId,
                         Title = r.Title,
-                        Description = r.Description,
-                        TypeRef = r.TypeRef,
+                        Text = r.Description,
                         TypeTitle = r.TypeTitle,
                         ModifiedAt = r.ModifiedAt,
-                        ModifiedBy = r.ModifiedBy,
-                        CreatedAt = r.CreatedAt,
+                        Created = r.CreatedAt == r.ModifiedAt,
                         AuthorName = authorNames[(r.ModifiedBy, r.ProxyId)]
                     })
                     .ToList();

@@ -27,7 +27,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 			return result;
 		}
 
-		if (!AccountContext.Service.HasFeature(FeatureType.Target))
+		if (!AccountContext.Service.HasFeature((int)FeatureType.DeliverableTargetsEnabled))
 		{
 			Log.Warning("Account does not have access to the Deliverable Targets feature in AchievementsUtilityService.GetDeliverableTargetsBatchAsync.");
 			return result;
@@ -69,7 +69,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 			{
 				TargetId = r.TargetId,
 				Label = r.Title!,
-				Condition = r.ConditionRef == (int)ComparisonOperatorType.Greater ? "gte" : "lte",
+				Condition = r.ConditionRef == (int)TargetConditionEnum.GreaterThanOrEqual ? "gte" : "lte",
 				Value = r.Value,
 				Unit = r.Unit
 			}).ToList(), total);

@@ -48,10 +48,10 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 			if (!achRangePoints.ContainsKey(ach.Id))
 			{
 				var rangePoints = new List<FilterRangePointModel>();
-				rangePoints.GetRangePointFromDto(ach.OwnerDirection, ach.OwnerDegree);
+				SqlAchItemDtoExtensions.GetRangePointFromDto(rangePoints, ach.OwnerDirection, ach.OwnerDegree);
 				foreach (var ownerId in multiOwnerRelations.GetValueOrDefault(ach.Id, []))
 					foreach (var relation in multiOwnerIndRelations.GetValueOrDefault(ownerId, []))
-						rangePoints.GetRangePointFromDto(relation.direction, relation.degree);
+						SqlAchItemDtoExtensions.GetRangePointFromDto(rangePoints, relation.direction, relation.degree);
 				achRangePoints[ach.Id] = rangePoints.DistinctBy(x => new { x.Id, x.Level }).ToList();
 			}
 		}
