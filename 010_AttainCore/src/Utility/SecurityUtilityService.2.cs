@@ -269,7 +269,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         // 1) Skip unless something actually changed
         if (!forceRecalc)
         {
-            long anyInsert = AccountContext.Current.AnyPeerAccessInsert;
+            long anyInsert = Db.Set<Attain.Storage.Entities.AccountSetting>().LongCount(s => s.InternalRef == "security*peer-view-access" && s.Value == "1")
+                + Db.Set<Attain.Storage.Entities.CORIndToIndAccess>().LongCount(x => x.Reason == Attain.Contract.Enums.ProxyReason.Manager);
             if (anyInsert <= 0.5)
             {
                 return;
@@ -279,10 +280,11 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         // 2) Which managers are affected?
         int[] managers = managerId is > 0
             ? new[] { managerId.Value }
-            : await Db.IndividualType
-                .Where(t => t.TypeId == (int)IndividualTypeId.Manager)
-                .OrderBy(r => r.IndividualId)                  // deterministic order
-                .Select(m => m.IndividualId)
+            : await Db.Set<Attain.Storage.Entities.CORIndToInd>()
+                .Where(t => t.RoleId == 5)
+                .Select(m => m.ParentId)
+                .Distinct()
+                .OrderBy(r => r)                  // deterministic order
                 .ToArrayAsync();
 
         // 3) Ensure peer rows exist and recalc once per manager

@@ -68,12 +68,12 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
         var linkTypesOwner = new[]
         {
-            (int)LinkType.Collaborates,
-            (int)LinkType.Owns
+            (int)ApiConst.LinkType.Champion,
+            (int)ApiConst.LinkType.Owner
         };
         var linkTypesContributor = new[]
         {
-            (int)LinkType.Contributes
+            (int)ApiConst.LinkType.Contributor
         };
 
         if (type == "ach" || type == "note" || type == "indicator" || type == "deliverable")
@@ -123,7 +123,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
             if (list.Any(x => x.a2iExplicit != null 
                               && x.i2iRelationship != null 
-                              && x.i2iRelationship.Direction == Direction.Down
+                              && x.i2iRelationship.Direction == Direction.Below
                               && x.i2iRelationship.Degree == 1))
             {
                 ret.CanAddNotes = true;
@@ -139,11 +139,11 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
                 var one = list.Any(x => x.a2iExplicit != null
                                           && x.i2iRelationship != null
-                                          && x.i2iRelationship.Direction == Direction.Up
+                                          && x.i2iRelationship.Direction == Direction.Above
                                           && x.i2iRelationship.Degree == 1);
                 var two = list.Any(x => x.a2iExplicit != null
                                         && x.i2iRelationship != null
-                                        && x.i2iRelationship.Direction == Direction.Up
+                                        && x.i2iRelationship.Direction == Direction.Above
                                         && x.i2iRelationship.Degree == 1);
 
                 if (one)
@@ -176,7 +176,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             var superUser = Db.Set<CORIndToIndInheritance>().Count(x =>
                 x.Ind1Id == mainIndId 
                 && x.Ind2Id == id 
-                && x.Direction == Direction.Down) > 0;
+                && x.Direction == Direction.Below) > 0;
 
             if (mainIndId == id || superUser)
             {
@@ -201,12 +201,12 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
         var linkTypesOwner = new[]
         {
-            (int)LinkType.Collaborates,
-            (int)LinkType.Owns
+            (int)ApiConst.LinkType.Champion,
+            (int)ApiConst.LinkType.Owner
         };
         var linkTypesContributor = new[]
         {
-            (int)LinkType.Contributes
+            (int)ApiConst.LinkType.Contributor
         };
 
         if (type == "ach" || type == "note" || type == "indicator" || type == "deliverable")
@@ -256,7 +256,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
             if (list.Any(x => x.a2iExplicit != null 
                               && x.i2iRelationship != null 
-                              && x.i2iRelationship.Direction == Direction.Down
+                              && x.i2iRelationship.Direction == Direction.Below
                               && x.i2iRelationship.Degree == 1))
             {
                 ret.CanAddNotes = true;
@@ -272,11 +272,11 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
                 var one = list.Any(x => x.a2iExplicit != null
                                         && x.i2iRelationship != null
-                                        && x.i2iRelationship.Direction == Direction.Up
+                                        && x.i2iRelationship.Direction == Direction.Above
                                         && x.i2iRelationship.Degree == 1);
                 var two = list.Any(x => x.a2iExplicit != null
                                         && x.i2iRelationship != null
-                                        && x.i2iRelationship.Direction == Direction.Up
+                                        && x.i2iRelationship.Direction == Direction.Above
                                         && x.i2iRelationship.Degree == 1);
 
                 if (one)
@@ -309,7 +309,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             var superUserQuery = await Db.Set<CORIndToIndInheritance>().CountAsync(x =>
                 x.Ind1Id == mainIndId
                 && x.Ind2Id == id
-                && x.Direction == Direction.Down);
+                && x.Direction == Direction.Below);
 
             bool superUser = superUserQuery > 0;
 

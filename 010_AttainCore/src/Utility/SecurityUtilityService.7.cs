@@ -71,7 +71,7 @@ namespace Attain.Core.Utility
                     bool containsDirectLink = anyAccessibleAchs.Any(x =>
                         x.a2iExplicit != null &&
                         x.i2iRelationship != null &&
-                        x.i2iRelationship.Direction == Attain.Contract.Enums.Direction.Descendent &&
+                        x.i2iRelationship.Direction == Attain.Contract.Enums.Direction.Below &&
                         x.i2iRelationship.Degree == 1);
                     bool isContributor = anyAccessibleAchs.Any(x =>
                         (int?)x.a2iExplicit.IndId == indId &&
@@ -92,7 +92,7 @@ namespace Attain.Core.Utility
             }
             else if (type == "ind")
             {
-                if (AccountContext.Service.HasFeature(Attain.Contract.Enums.Feature.EditIndividualInformation))
+                if (AccountContext.Service.HasFeature((int)Attain.Contract.Enums.FeatureType.IndividualEdit))
                     res.CanEditIndividual = true;
 
                 // Look up inheritance
@@ -103,7 +103,7 @@ namespace Attain.Core.Utility
                 // Or is a root created by this individual
                 // Check for Viewing Individual Documents
                 bool indRoot = originalIndId == id | await (from rel in Db.Set<CORIndToIndInheritance>()
-                                                            where rel.Ind1Id == originalIndId && rel.Ind2Id == id && rel.Direction == Attain.Contract.Enums.Direction.Ascendent
+                                                            where rel.Ind1Id == originalIndId && rel.Ind2Id == id && rel.Direction == Attain.Contract.Enums.Direction.Above
                                                             select rel).CountAsync() > 0; /* We're not caring for degree at the moment */
 
                 if (indRoot)

@@ -36,8 +36,8 @@ namespace Attain.Core.Utility
 
             var sb = new StringBuilder();
             SqlAchSecondariesDto secondaries = null;
-            PriorityAndTypesMask prioritiesAndTypes = null;
-            IdTitleModel[] owners = null;
+            SqlAchSecondaryTypesDto prioritiesAndTypes = null;
+            IndBasicModel[] owners = null;
 
             var baseQuery1 = PrepareAchListBaseQuery(filter, true, null , false, false );
             var baseQuery2 = PrepareAchListBaseQuery(filter, true, null, true, false);
@@ -82,7 +82,7 @@ namespace Attain.Core.Utility
 
             var t2 = DoWorkAsync(sw =>
             {
-                prioritiesAndTypes = DoQueryFilter<PriorityAndTypesMask>(baseQuery3,
+                prioritiesAndTypes = DoQueryFilter<SqlAchSecondaryTypesDto>(baseQuery3,
                 @"SQL+
                 SELECT 
                     200 & 1023 & 1024 & Sum(CASE WHEN list.PriorityFilter IS NULL THEN 1024 ELSE 1 << list.PriorityFilter END) AS PriorityMask,
@@ -91,12 +91,12 @@ namespace Attain.Core.Utility
                 JOIN CORInd owner ON owner.Id = list.OwnId
                 @joins
                 WHERE ManagerRank = 1 AND @condition
-                SQL-");
+                SQL-").FirstOrDefault();
             }, $"{nameof(DynamicSecondaryFilters)}[TypesPriorities]", sb);
 
             var t3 = DoWorkAsync(sw =>
             {
-                owners = DoQueryEntities<IdTitleModel>(baseQuery2, 
+                owners = DoQueryEntities<IndBasicModel>(baseQuery2, 
                 @"SQL+
                 SELECT  
                     owner.Id,
@@ -189,49 +189,49 @@ namespace Attain.Core.Utility
         {
             var result = new List<IdTitleModel>();
 
-            if (dto.PriorityMask.HasFlag(PriorityMask.Blank))
+            if (dto.PriorityMask.HasFlag(PriorityMask.Undefined))
             {
-                result.Add(new IdTitleModel { Id = Priority.None.Id, Title = "No priority set" });
+                result.Add(new IdTitleModel { Id = 0, Title = "No priority set" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P1))
             {
-                result.Add(new IdTitleModel { Id = Priority.P1.Id, Title = "1" });
+                result.Add(new IdTitleModel { Id = 1, Title = "1" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P2))
             {
-                result.Add(new IdTitleModel { Id = Priority.P2.Id, Title = "2" });
+                result.Add(new IdTitleModel { Id = 2, Title = "2" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P3))
             {
-                result.Add(new IdTitleModel { Id = Priority.P3.Id, Title = "3" });
+                result.Add(new IdTitleModel { Id = 3, Title = "3" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P4))
             {
-                result.Add(new IdTitleModel { Id = Priority.P4.Id, Title = "4" });
+                result.Add(new IdTitleModel { Id = 4, Title = "4" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P5))
             {
-                result.Add(new IdTitleModel { Id = Priority.P5.Id, Title = "5" });
+                result.Add(new IdTitleModel { Id = 5, Title = "5" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P6))
             {
-                result.Add(new IdTitleModel { Id = Priority.P6.Id, Title = "6" });
+                result.Add(new IdTitleModel { Id = 6, Title = "6" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P7))
             {
-                result.Add(new IdTitleModel { Id = Priority.P7.Id, Title = "7" });
+                result.Add(new IdTitleModel { Id = 7, Title = "7" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P8))
             {
-                result.Add(new IdTitleModel { Id = Priority.P8.Id, Title = "8" });
+                result.Add(new IdTitleModel { Id = 8, Title = "8" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P9))
             {
-                result.Add(new IdTitleModel { Id = Priority.P9.Id, Title = "9" });
+                result.Add(new IdTitleModel { Id = 9, Title = "9" });
             }
             if (dto.PriorityMask.HasFlag(PriorityMask.P10))
             {
-                result.Add(new IdTitleModel { Id = Priority.P10.Id, Title = "10" });
+                result.Add(new IdTitleModel { Id = 10, Title = "10" });
             }
             return [.. result];
         }

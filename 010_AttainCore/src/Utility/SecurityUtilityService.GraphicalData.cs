@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Attain.Contract;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
@@ -83,14 +84,14 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 filter.SelectedSecondaryFiltersOptionIds.Contains(SecondaryFilterId.AchNoFutureExpectedIndicators) ||
                 filter.SelectedSecondaryFiltersOptionIds != null &&
                 filter.SelectedSecondaryFiltersOptionIds.Contains(SecondaryFilterId.AchOverdueIndicators) ||
-                filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == KeywordSearchOptions.Indicators) != null)
+                filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.Indicator) != null)
             {
                 joins += @"
                     LEFT JOIN CORAchToAchIndicator a2ai ON a2ai.AchId = a.Id 
                     LEFT JOIN AchIndicator ai ON ai.Id = a2ai.IndicatorId";
             }
 
-            if (filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == KeywordSearchOptions.Targets) != null)
+            if (filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.DeliverableTarget) != null)
             {
                 joins += @" 
                     LEFT JOIN CORAchToAchDeliverable a2del ON a2del.AchId = a.Id 
@@ -177,10 +178,10 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         {
             var keywordQuery = new List<string>();
 
-            var isTitle = filter.KeywordSearchOptions is not { Count: > 0 } || filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == KeywordSearchOptions.Title) is not null;
-            var isDescription = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == KeywordSearchOptions.Description) is not null;
-            var isIndicators = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == KeywordSearchOptions.Indicators) is not null;
-            var isTargets = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == KeywordSearchOptions.Targets) is not null;
+            var isTitle = filter.KeywordSearchOptions is not { Count: > 0 } || filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.Title) is not null;
+            var isDescription = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.Deliverable) is not null;
+            var isIndicators = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.Indicator) is not null;
+            var isTargets = filter.KeywordSearchOptions is not null && filter.KeywordSearchOptions.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.DeliverableTarget) is not null;
 
             if (isTitle)
             {
@@ -324,12 +325,12 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         if (filter != null && filter.RangePoints != null)
         {
             var selectedPoints = filter.RangePoints.Where(x => x.Selected);
-            var selfAndPeers = selectedPoints.Any(a => a.IndDirection == IndividualDirection.SelfAndPeers);
-            var superiors = selectedPoints.FirstOrDefault(a => a.IndDirection == IndividualDirection.Superiors)?.Level;
-            var subordinates = selectedPoints.FirstOrDefault(a => a.IndDirection == IndividualDirection.Subordinates)?.Level;
-            var relatedOnly = selectedPoints.Any(a => a.IndDirection == IndividualDirection.RelatedOnly);
+            var selfAndPeers = selectedPoints.Any(a => a.IndDirection == (int)Direction.Self);
+            var superiors = selectedPoints.FirstOrDefault(a => a.IndDirection == (int)Direction.Above)?.Level;
+            var subordinates = selectedPoints.FirstOrDefault(a => a.IndDirection == (int)Direction.Below)?.Level;
+            var relatedOnly = selectedPoints.Any(a => a.IndDirection == (int)RangePoint.Other);
 
-            string DegreeClause(int? deg) => deg.HasValue && deg.Value != SelectedIndividualsDegree.RelatedOnly ? $"AND i2i.IndDegree <= {deg.Value}" : "";
+            string DegreeClause(int? deg) => deg.HasValue && deg.Value != (int)RangePoint.Other ? $"AND i2i.IndDegree <= {deg.Value}" : "";
 
             conditionsList = conditionsList
                 .SqlOrIf(selfAndPeers, "i2i.IndDirection = 0")
@@ -386,7 +387,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             }
         }
 
-        if (filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == KeywordSearchOptions.Owners) is not null && !string.IsNullOrWhiteSpace(filter.KeywordSearch))
+        if (filter.KeywordSearchOptions?.FirstOrDefault(o => o.Id == (int)KeywordSearchOption.Owner) is not null && !string.IsNullOrWhiteSpace(filter.KeywordSearch))
         {
             var keywords = filter.KeywordSearch.ToLower().Split([' '], StringSplitOptions.RemoveEmptyEntries)
                 .Select(w => $"CHARINDEX('{w.Replace("'", "''")}', COALESCE(i.PreferredName, i.FirstName) + ' ' + i.LastName) > 0").ToList();
