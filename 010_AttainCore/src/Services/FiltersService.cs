@@ -62,7 +62,7 @@ namespace Attain.Core.Services
             sw.Start();
             var result = Utility.Filters.GetDateRanges();
             sw.Stop();
-            Log.TraceApi(Misc.Utils.GetClassName(), Misc.Utils.GetMethodName(), sw.Elapsed);
+            Log.TraceApi(Utils.GetClassName(), Utils.GetMethodName(), sw.Elapsed);
             return result;
         }
 
@@ -107,7 +107,7 @@ namespace Attain.Core.Services
             fo.DefaultFavorite = GetDefaultFavorite(favScope, cat, activeFavorites);
 
             sw.Stop();
-            Log.TraceApi(Misc.Utils.GetClassName(), Misc.Utils.GetMethodName(), sw.Elapsed);
+            Log.TraceApi(Utils.GetClassName(), Utils.GetMethodName(), sw.Elapsed);
             return fo;
         }
 
@@ -121,11 +121,11 @@ namespace Attain.Core.Services
             {
                 "preview" => FavoriteScope.Preview,
                 "nested" => FavoriteScope.Nested,
-                "graphical" => FavoriteScope.Graphical,
+                "graphical" => FavoriteScope.Rgraph,
                 "matrix" => FavoriteScope.Matrix,
                 "link" => FavoriteScope.Link,
                 "network" => FavoriteScope.Network,
-                _ => FavoriteScope.Card
+                _ => FavoriteScope.Undefined
             };
         }
 
@@ -209,7 +209,7 @@ namespace Attain.Core.Services
                 // if S3  planning then copy to the filter options 
                 DoWorkAsync(filterOptions, fo =>
                 {
-                    if (AccountContext.Service.HasFeature(FeatureEnum.SolutionPlanning))
+                    if (AccountContext.Service.HasFeature((int)FeatureType.ReviewAchievements))
                     {
                         filterOptions.PlanningSections = Utility.Review.GetPlanningFiltersSectionModels();
                         filterOptions.PlanningOptions = Utility.Review.GetPlanningFiltersOptionModels();
@@ -221,7 +221,7 @@ namespace Attain.Core.Services
                  {
                      // status
                      var availableStatusIds = !acc.IsAdmin ?
-                                                Utility.Security.AchUniqueProperties("StatusId").Select(x => x.Value) :
+                                                Utility.Security.AchUniqueProperties("StatusId", null, false).Select(x => x.Value) :
                                                 [.. Db.Set<CORAch>().Select(x => x.StatusId).Distinct()];
 
                      filterOptions.Statuses = [.. statuses.Where(x => (x.Enabled || availableStatusIds.Contains(x.Id))
@@ -258,7 +258,7 @@ namespace Attain.Core.Services
                                                                 x.RoleId == 5) > 0;
 
             sw.Stop();
-            Log.TraceApi(Misc.Utils.GetClassName(), Misc.Utils.GetMethodName(), sw.Elapsed);
+            Log.TraceApi(Utils.GetClassName(), Utils.GetMethodName(), sw.Elapsed);
             return filterOptions;
         }
 
@@ -303,7 +303,7 @@ namespace Attain.Core.Services
             sw.Start();
             var result = Utility.Filters.GetStatusFavorites(type, showInactive, statuses);
             sw.Stop();
-            Log.TraceApi(Misc.Utils.GetClassName(), Misc.Utils.GetMethodName(), sw.Elapsed);
+            Log.TraceApi(Utils.GetClassName(), Utils.GetMethodName(), sw.Elapsed);
             return result;
         }
 
@@ -361,7 +361,7 @@ namespace Attain.Core.Services
             sw.Start();
             var result = Utility.Filters.GetDefaultFavorite(scope, category, favorites);
             sw.Stop();
-            Log.TraceApi(GetType().Name, Misc.Utils.GetMethodName(), sw.Elapsed);
+            Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
             return result;
         }
 

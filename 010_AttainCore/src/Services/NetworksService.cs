@@ -22,7 +22,7 @@ namespace Attain.Core.Services
 
         private void ValidateFeature()
         {
-            AccountContext.Service.ValidateFeature(EnumAppFeature.Networks);
+            AccountContext.Service.ValidateFeature((int)FeatureType.LayoutNetwork);
         }
 
         [LogBefore("list network canvases of workspace '{workspaceId}'")]

@@ -44,7 +44,7 @@ namespace Attain.Core.Services
 
 			return await Task.Run(() =>
 			{
-				Db.CORNoteToAttachment.Add(new Storage.Entities.CORNoteToAttachment()
+				Db.Set<Storage.Entities.CORNoteToAttachment>().Add(new Storage.Entities.CORNoteToAttachment()
 				{
 					NoteId = note.Id,
 					AttachmentId = attachment.Id
@@ -53,7 +53,7 @@ namespace Attain.Core.Services
 				Db.SaveChanges();
 
 				NoteWithAttachmentModel result = new NoteWithAttachmentModel();
-				result.CopyProperties(note, ignoreNulls: true);
+				result.CopyProperties(note, overwriteAll: true);
 				result.Attachment = attachment;
 				return result;
 			});

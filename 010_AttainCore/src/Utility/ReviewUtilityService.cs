@@ -239,7 +239,7 @@ namespace Attain.Core.Utility
                         dbAch.Priority = priority;
                     }
                     else if (item.InternalRef == "static-note" && !string.IsNullOrEmpty(item.Value)) {
-                        AccountContext.Service.ValidateFeature(AccountFeature.AchievementNotes);
+                        AccountContext.Service.ValidateFeature((int)FeatureType.StickyNotesEnabled);
                         var itemTypes = Cache.Get("note-item-types", () => Db.Set<REFType>()
                                                         .Include(t => t.Subject)
                                                         .Where(t => t.Subject != null && t.Subject.InternalRef == "not")
@@ -272,7 +272,7 @@ namespace Attain.Core.Utility
 
         [LogBefore("set a new '{field}' field value for Status #{id}.")]
         public void SetField(int id, string field, string value) {
-            AccountContext.Service.ValidateFeature(AccountFeature.WorkflowStates);
+            AccountContext.Service.ValidateFeature((int)FeatureType.SiteSettingsEnabled);
             if (field.ToLower() == "order") {
                 var item = Db.Set<REFStatus>().FirstOrDefault(s => s.Id == id);
                 if (item != null) {
@@ -287,7 +287,7 @@ namespace Attain.Core.Utility
             if (field.ToLower() == "requires") {
                 var item = Db.Set<REFStatus>().FirstOrDefault(s => s.Id == id);
                 if (item != null) {
-                    StatusRequires validRequires = StatusRequires.None;
+                    StatusRequires validRequires = StatusRequires.Nothing;
                     if (Enum.TryParse(value, out validRequires)) {
                         item.Requires = validRequires;
                         Db.SaveChanges();

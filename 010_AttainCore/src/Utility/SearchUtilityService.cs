@@ -32,8 +32,8 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
             KeywordSearch = keywords,
             KeywordSearchOptions = new List<IdTitleModel>
             {
-                new() { Id = (int)FilterKeywordOptions.AchTitle },
-                new() { Id = (int)FilterKeywordOptions.AchAchievementCode }
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Title },
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Deliverable }
             }
         });
 
@@ -53,7 +53,7 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
             KeywordSearch = keywords,
             KeywordSearchOptions = new List<IdTitleModel>
             {
-                new() { Id = (int)FilterKeywordOptions.AchNoteDescription }
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Note }
             }
         });
 
@@ -125,8 +125,8 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
             KeywordSearch = keywords,
             KeywordSearchOptions = new List<IdTitleModel>
             {
-                new() { Id = (int)FilterKeywordOptions.AchTitle },
-                new() { Id = (int)FilterKeywordOptions.AchAchievementCode }
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Title },
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Deliverable }
             }
         };
 
@@ -216,7 +216,7 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
             KeywordSearch = keywords,
             KeywordSearchOptions = new List<IdTitleModel>
             {
-                new() { Id = (int)FilterKeywordOptions.AchNoteDescription }
+                new() { Id = (int)Attain.Contract.Enums.KeywordSearchOption.Note }
             }
         };
 

@@ -149,7 +149,7 @@ public class ThemesUtilityService : UtilityService, IThemesUtilityService
     [LogBefore("set theme id='{id}' active='{active}'")]
     public void SetThemeActive(int id, bool active)
     {
-        AccountContext.Service.ValidateFeature(Feature.SelectTheme);
+        AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.SiteSettingsEnabled);
 
         var theme = Db.Set<REFTheme>().FirstOrDefault(t => t.Id == id);
         if (theme != null)

@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
@@ -31,8 +32,8 @@ namespace Attain.Core.Utility
         {
             var q = Db.Set<CORWorkspace>().Where(x => includeInactive || x.Active);
 
-            if (!AccountContext.Service.HasFeature(FeatureType.Testing))
-                q = q.Where(x => x.Production && x.Type == CORWorkspaceType.Manager);
+            if (!AccountContext.Service.HasFeature((int)FeatureType.AlphaReleaseMode))
+                q = q.Where(x => x.Production && x.Type == WorkspaceType.Production);
 
             var models = q
                 .OrderBy(x => x.Title)
@@ -55,8 +56,8 @@ namespace Attain.Core.Utility
         {
             var q = Db.Set<CORWorkspace>().Where(x => x.Active && x.Id == workspaceId);
 
-            if (!AccountContext.Service.HasFeature(FeatureType.Testing))
-                q = q.Where(x => x.Production && x.Type == CORWorkspaceType.Manager);
+            if (!AccountContext.Service.HasFeature((int)FeatureType.AlphaReleaseMode))
+                q = q.Where(x => x.Production && x.Type == WorkspaceType.Production);
 
             return (await q.FirstOrDefaultAsync())?.ToItemModel();
         }
