@@ -221,7 +221,7 @@ public sealed class HelpIndex
                 return null; // a dangling or chained alias resolves to nothing
             // Via reports the alias slug as stored, not the caller's casing.
             through = article.Slug;
-            anchor = redirect.Anchor;
+            anchor = redirect.Fragment;
             article = destination;
         }
         // Visibility is checked on the destination, so an alias pointing at an editorial article

@@ -16,5 +16,8 @@ namespace Attain.Module.AI.Core.Help
 
         /// <summary>An editorial cross-category grouping (union-only criterion).</summary>
         Editorial,
+
+        /// <summary>A chapter of the help (a heading, with no page of its own to link to).</summary>
+        Chapter,
     }
 }

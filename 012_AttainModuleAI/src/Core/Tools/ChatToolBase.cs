@@ -44,8 +44,12 @@ public abstract class ChatToolBase : IChatTool
     /// <summary>Whether the result may exceed <see cref="ResultCeiling"/>.</summary>
     protected virtual bool ExemptFromResultCeiling => false;
 
-    /// <summary>Told to the model when a result is over the ceiling.</summary>
-    protected virtual string OversizedResultHint => "Ask for less: narrow the filters or request fewer items.";
+    /// <summary>Told to the model when a result is over the ceiling even with one item.</summary>
+    protected virtual string OversizedItemHint => "Ask for less: narrow the filters or request fewer items.";
+
+    /// <summary>Told to the model when only the first items of an envelope fit under the ceiling.</summary>
+    protected virtual string PartialResultPagingHint(int nextSkip) =>
+        $"Only part of the result fits; to get the rest, call this tool again with skip {nextSkip}.";
 
     public abstract object GetParametersSchema();
 
@@ -86,6 +90,17 @@ public abstract class ChatToolBase : IChatTool
     }
 
     /// <summary>
+    /// Holds a model-supplied Attain (record) attachment id to the conversation's grant: when the
+    /// turn names its Attain attachments, only those may be read; the violation text, else null.
+    /// </summary>
+    protected string ClampMelritiaAttachment(int attachmentId)
+    {
+        if (GroundingAttainAttachmentIds == null || GroundingAttainAttachmentIds.Contains(attachmentId))
+            return null;
+        return $"Attachment {attachmentId} is not in this conversation's context; use one of: {string.Join(", ", GroundingAttainAttachmentIds)}.";
+    }
+
+    /// <summary>
     /// Reads a Markdown text (prompt template or section) embedded in this assembly as
     /// <c>{name}.md</c>, whatever folder it is embedded from.
     /// </summary>
@@ -119,12 +134,43 @@ public abstract class ChatToolBase : IChatTool
         if (!ExemptFromResultCeiling && result != null && result.Length > ResultCeiling)
         {
             Log?.Warning($"{Name}: result of {result.Length} characters is over the ceiling of {ResultCeiling}.");
-            return JsonConvert.SerializeObject(new
+            return TrimEnvelope(result) ?? JsonConvert.SerializeObject(new
             {
                 error = $"The result is too large ({result.Length} characters, limit {ResultCeiling}).",
-                hint = OversizedResultHint
+                hint = OversizedItemHint
             });
         }
         return result;
+    }
+
+    /// <summary>
+    /// For a result in the shared envelope, keeps the leading items that fit under the ceiling and
+    /// marks the page truncated with the paging hint; null when the result is no envelope or not
+    /// even its first item fits.
+    /// </summary>
+    private string TrimEnvelope(string result)
+    {
+        Newtonsoft.Json.Linq.JObject envelope;
+        try { envelope = Newtonsoft.Json.Linq.JObject.Parse(result); }
+        catch (JsonException) { return null; }
+        if (envelope["results"] is not Newtonsoft.Json.Linq.JArray items || envelope["metadata"] is not Newtonsoft.Json.Linq.JObject metadata)
+            return null;
+
+        int skip = metadata.Value<int?>("skip") ?? 0;
+        while (items.Count > 0)
+        {
+            items.RemoveAt(items.Count - 1);
+            if (items.Count == 0)
+                return null;
+            int nextSkip = skip + items.Count;
+            metadata["returned"] = items.Count;
+            metadata["truncated"] = true;
+            metadata["nextSkip"] = nextSkip;
+            metadata["message"] = PartialResultPagingHint(nextSkip);
+            string trimmed = envelope.ToString(Formatting.None);
+            if (trimmed.Length <= ResultCeiling)
+                return trimmed;
+        }
+        return null;
     }
 }

@@ -6,7 +6,6 @@ using Attain.Contract.Logging;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
 using Attain.Core.Contract;
-using Attain.Module.AI.Core.ToolInfrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 

@@ -11,12 +11,12 @@ namespace Attain.Module.AI.Core.Tools;
 /// Those tools read a specific achievement's graph (details, attachments). In the localized view
 /// the subject is that achievement; on the global assistant there is no subject, so the tool's
 /// runtime access check rejects it — but the schema would still be advertised, making the chat
-/// model call a tool every invocation refuses. Marking them <see cref="ChatToolMode.Signal"/> keeps
+/// model call a tool every invocation refuses. Marking them <see cref="ChatToolMode.SignalsOnly"/> keeps
 /// them available to the Signal context while excluded from the copilot surface by construction.
 /// </remarks>
 public abstract class SignalToolBase : ChatToolBase
 {
-    public override ChatToolMode Mode => ChatToolMode.Signal;
+    public override ChatToolMode Mode => ChatToolMode.SignalsOnly;
 
     protected SignalToolBase(ILog log) : base(log)
     {

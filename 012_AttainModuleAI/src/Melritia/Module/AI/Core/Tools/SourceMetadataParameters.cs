@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Attain.Contract.Security;
-using Attain.Module.AI.Contract.Tools;
 
 namespace Attain.Module.AI.Core.Tools;
 

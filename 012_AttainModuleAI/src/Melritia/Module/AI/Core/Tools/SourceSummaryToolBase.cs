@@ -3,14 +3,13 @@ using System.Net.Http;
 using Attain.Module.AI.Contract;
 using Attain.Module.Sources.Contract;
 using Attain.Contract.Logging;
-using Attain.Module.AI.Contract.Tools;
 
 namespace Attain.Module.AI.Core.Tools;
 
 public abstract class SourceSummaryToolBase : ChatToolBase
 {
 	#region Properties
-	public override ChatToolMode Mode => ChatToolMode.Summarize;
+	public override ChatToolMode Mode => ChatToolMode.SourcesOnly;
 	#endregion
 	#region Constructors
 	protected SourceSummaryToolBase(ILog log) : base(log) { }

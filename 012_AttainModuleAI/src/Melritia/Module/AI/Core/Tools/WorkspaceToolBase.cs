@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Attain.Module.AI.Contract;
-using Attain.Module.AI.Contract.Tools;
 using Attain.Contract.Logging;
 
 namespace Attain.Module.AI.Core.Tools;
@@ -8,7 +7,7 @@ namespace Attain.Module.AI.Core.Tools;
 public abstract class WorkspaceToolBase : ChatToolBase 
 {
 	#region Properties
-	public override ChatToolMode Mode => ChatToolMode.Research;
+	public override ChatToolMode Mode => ChatToolMode.WorkspacesOnly;
 	#endregion
 	#region Constructors
 	protected WorkspaceToolBase(ILog log) : base(log) { }
