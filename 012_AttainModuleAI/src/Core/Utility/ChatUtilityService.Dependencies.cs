@@ -1,12 +1,14 @@
 /*
  * The services the chat utility works with (tools, worker AI, licences, attachment converters,
- * Attain attachments and, where one is registered, the web fetch service), the limits its turns
+ * the core utility services, read when a turn carries Attain attachments, and, where one is
+ * registered, the web fetch service), the limits its turns
  * use, and the members its other pieces call that no piece declares: the Attain attachment note,
  * the grounding sections of the system message, and the chat attachment uploads.
  */
 using System.Text;
 using Attain.Contract;
 using Attain.Contract.Logging;
+using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
 using Attain.Module.AI.Contract;
 using Attain.Module.AI.Contract.Models;
@@ -41,7 +43,7 @@ public partial class ChatUtilityService
     private readonly IWorkerAIService _workerAIService;
     private readonly ILicensesUtilityService _licensesUtilityService;
     private readonly IEnumerable<IChatMessageContentPartConverter> _availableConverters;
-    private readonly IAttachmentsUtilityService _attachmentsUtilityService;
+    private readonly IUtilityServices _utilityServices;
     private readonly IEnumerable<IWebFetchService> _webFetchServices;
 
     public ChatUtilityService(AiCoreDependencies coreDependencies,
@@ -49,7 +51,7 @@ public partial class ChatUtilityService
         IWorkerAIService workerAIService,
         ILicensesUtilityService licensesUtilityService,
         IEnumerable<IChatMessageContentPartConverter> availableConverters,
-        IAttachmentsUtilityService attachmentsUtilityService,
+        IUtilityServices utilityServices,
         IEnumerable<IWebFetchService> webFetchServices)
         : base(coreDependencies)
     {
@@ -57,7 +59,7 @@ public partial class ChatUtilityService
         _workerAIService = workerAIService;
         _licensesUtilityService = licensesUtilityService;
         _availableConverters = availableConverters;
-        _attachmentsUtilityService = attachmentsUtilityService;
+        _utilityServices = utilityServices;
         _webFetchServices = webFetchServices;
     }
 
@@ -72,7 +74,7 @@ public partial class ChatUtilityService
 
         var files = new List<AttainAttachmentComposer.AttachmentText>();
         var fetch = _webFetchServices.FirstOrDefault();
-        foreach (var model in _attachmentsUtilityService.GetForGrounding(attainAttachmentIds.ToArray()))
+        foreach (var model in _utilityServices.Attachments.GetForGrounding(attainAttachmentIds.ToArray()))
         {
             if (AttainHyperlinkReader.IsHyperlink(model))
             {
