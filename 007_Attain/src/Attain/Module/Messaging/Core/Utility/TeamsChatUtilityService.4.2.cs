@@ -54,6 +54,8 @@ namespace Attain.Module.Messaging.Core.Utility
             MSGTeamsChatMessage eventMessage = new MSGTeamsChatMessage()
             {
                 TeamsChatId = msgParticipant.TeamsChatId,
+                // an id of its own: (TeamsChatId, TeamsMessageId) is unique, so a second warn message of the chat with an empty id would not save
+                TeamsMessageId = Guid.NewGuid().ToString("N"),
                 CreatedAt = DateTime.UtcNow,
                 CreatedBy = 0,
                 Content = JsonConvert.SerializeObject(msgContent),

@@ -13,6 +13,9 @@ namespace Attain.Module.Messaging.Core.Utility;
 /// </summary>
 public partial class TeamsChatUtilityService
 {
+    // Db is one context per thread: every change is saved before the next await, so that the
+    // context that saves is the one that holds the change.
+
     /// <summary>
     /// Synchronizes at most <paramref name="count"/> of the chats that <paramref name="getEntities"/>
     /// selects: each is fetched from Graph with its members, then its title and data, participants
@@ -92,6 +95,7 @@ public partial class TeamsChatUtilityService
                 Db.Update(participant);
             }
         }
+        await Db.SaveChangesAsync();
 
         var memberIds = members.Select(m => m.Value<string>("userId")).ToHashSet();
         foreach (var participant in participants.Where(p => !p.Deleted && !string.IsNullOrEmpty(p.UserId) && !memberIds.Contains(p.UserId)).ToList())
@@ -99,17 +103,18 @@ public partial class TeamsChatUtilityService
             try
             {
                 await RestoreParticipantInternalAsync(participant, msgTeamsChat.ChatId);
+                await Db.SaveChangesAsync();
                 await CreateWarnMessageAsync(participant);
+                await Db.SaveChangesAsync();
             }
             catch (AttainException e)
             {
                 Log.Warning($"[Graph API] Participant '{participant.UserId}' of Teams chat '{msgTeamsChat.ChatId}' not restored: {e.Message}");
                 participant.Deleted = true;
                 Db.Update(participant);
+                await Db.SaveChangesAsync();
             }
         }
-
-        await Db.SaveChangesAsync();
     }
 
     /// <summary>
@@ -156,7 +161,9 @@ public partial class TeamsChatUtilityService
                 {
                     // System events (members added, chat renamed, ...) have no sender.
                     message.Id = 0;
-                    Db.Add(await message.ToEntityAsync(Db));
+                    var entity = await message.ToEntityAsync(Db);
+                    Db.Add(entity);
+                    await Db.SaveChangesAsync();
                 }
             }
             else if (existing.Content != message.Content || existing.Preview != message.Preview || existing.Deleted != deleted)
@@ -166,9 +173,8 @@ public partial class TeamsChatUtilityService
                 existing.Data = message.Data ?? string.Empty;
                 existing.Deleted = deleted;
                 Db.Update(existing);
+                await Db.SaveChangesAsync();
             }
         }
-
-        await Db.SaveChangesAsync();
     }
 }
