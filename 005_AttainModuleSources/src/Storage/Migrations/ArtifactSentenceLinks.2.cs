@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
@@ -5,6 +6,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Attain.Module.Sources.Storage.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(SourcesMigrationsDbContext))]
+    [Migration("20260611000000_ArtifactSentenceLinks")]
     public partial class ArtifactSentenceLinks : Migration
     {
     }
