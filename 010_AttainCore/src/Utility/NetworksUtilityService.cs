@@ -37,7 +37,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                 Network = x,
                 NodeCount = context.Set<AchNetworkNode>().AsNoTracking().Count(n => n.NetworkId == x.Id)
             })
-            .OrderByDescending(x => x.Network.Modified)
+            .OrderByDescending(x => x.Network.ModifiedAt)
             .ToListAsync();
 
         return [.. items.Select(x => x.Network.ToItemModel(x.NodeCount))];
@@ -49,7 +49,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
 
         var items = await context.Set<AchNetwork>().AsNoTracking()
             .Where(x => x.Active)
-            .Where(x => x.Nodes.Any(n => n.AchId == achId))
+            .Where(x => context.Set<AchNetworkNode>().Any(n => n.NetworkId == x.Id && n.AchId == achId))
             .Select(x => new
             {
                 Network = x,
@@ -690,7 +690,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                     .ToListAsync())
                 .Select(x => Apply(new NetworkEdgeModel
                 {
-                    LinkKind = NetworkLinkKind.AchAch,
+                    LinkKind = NetworkLinkKind.AchToAch,
                     LinkId = x.Id,
                     FromNodeId = achNodes[x.ChildId],
                     ToNodeId = achNodes[x.ParentId],
@@ -706,7 +706,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                     .ToListAsync())
                 .Select(x => Apply(new NetworkEdgeModel
                 {
-                    LinkKind = NetworkLinkKind.AchInd,
+                    LinkKind = NetworkLinkKind.AchToInd,
                     LinkId = x.Id,
                     FromNodeId = indNodes[x.IndId],
                     ToNodeId = achNodes[x.AchId],
@@ -723,7 +723,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                     .ToListAsync())
                 .Select(x => Apply(new NetworkEdgeModel
                 {
-                    LinkKind = NetworkLinkKind.IndInd,
+                    LinkKind = NetworkLinkKind.IndToInd,
                     LinkId = x.Id,
                     FromNodeId = indNodes[x.ChildId],
                     ToNodeId = indNodes[x.ParentId],
@@ -740,7 +740,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                     .ToListAsync())
                 .Select(x => Apply(new NetworkEdgeModel
                 {
-                    LinkKind = NetworkLinkKind.IndOrg,
+                    LinkKind = NetworkLinkKind.IndToOrg,
                     LinkId = x.Id,
                     FromNodeId = indNodes[x.IndId],
                     ToNodeId = orgNodes[x.OrgId],
@@ -758,7 +758,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
                     .ToListAsync())
                 .Select(x => Apply(new NetworkEdgeModel
                 {
-                    LinkKind = NetworkLinkKind.AchOrg,
+                    LinkKind = NetworkLinkKind.AchToOrg,
                     LinkId = x.Id,
                     FromNodeId = achNodes[x.AchId],
                     ToNodeId = orgNodes[x.OrgId],

@@ -251,7 +251,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 
 		var tmp = grouped.Concat(flatList);
 
-		if (!AccountContext.Service.HasFeature(Feature.AttainGL))
+		if (!AccountContext.Service.HasFeature((int)FeatureType.IndicatorsEnabled))
 			tmp = tmp.Where(x => x.InternalRef != NotificationConst.AchIndicatorsOverdue);
 
 		return tmp.ToList();
@@ -341,7 +341,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 						.Where(x => x.Id == ach.Id && x.AgreeCount == ach.AgreeCount && x.Agree == false).ToList()
 							.GroupBy(x => x.PendingAgreeCount).Select(g => g.OrderBy(e => e.ModifiedAt).First())
 					.OrderByDescending(x => x.PendingAgreeCount).FirstOrDefault()?.ModifiedAt ?? DateTime.UtcNow,
-					Ach = ach.ToItemModelLight2(Db)
+					Ach = ach.ToItemModelLight2(Db, null)
 				}).ToList();
 
 				foreach (var i in data2.Where(x => x.Ach.Agreement.Pending == true && x.Ach.Status.ReqAgreeNote == true && x.Ach.ItemType.ReqAgreeNote == true))
@@ -685,7 +685,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 				dev = new SYSDevice()
 				{
 					Token = token,
-					Type = DeviceType.Cloud
+					Type = deviceType
 				};
 
 				Db.Set<SYSDevice>().Add(dev);
@@ -940,7 +940,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 				sw.Stop();
 				if (!suppressTrace)
 					Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
-				return NotificationSendingStatus.OK;
+				return NotificationSendingStatus.Success;
 			}
 			catch (Exception ex)
 			{
