@@ -49,7 +49,7 @@ namespace Attain.Core.Utility
         public HyperlinkItemModel CreateHyperlinkItem(CORAch parentAch, int? parentAchId, HyperlinkItemModel link, bool autoSave = true)
         {
             // security check
-            AccountContext.Service.ValidateFeature(Feature.Attachments);
+            AccountContext.Service.ValidateFeature((int)FeatureType.HyperlinksAddEnabled);
             if (parentAchId.HasValue && parentAchId.Value != 0 && !Utility.Security.GetSecuritySettings(parentAchId.Value, "ach").CanEditAchievement)
             {
                 throw new AttainException("Missing permission to update this achievement.");
@@ -63,7 +63,7 @@ namespace Attain.Core.Utility
                 Title = string.IsNullOrEmpty(link.Title) ? link.Url : link.Title,
                 Size = 0,
                 MimeType = string.Empty,
-                TypeRef = AttachmentType.Hyperlink
+                TypeRef = AttachmentType.Uri
             };
 
             Db.Set<CORAttachment>().Add(corAtt);
@@ -177,7 +177,7 @@ namespace Attain.Core.Utility
                 Title = string.IsNullOrEmpty(hyperlink.Title) ? hyperlink.Url : hyperlink.Title,
                 Size = 0,
                 MimeType = string.Empty,
-                TypeRef = AttachmentType.Hyperlink
+                TypeRef = AttachmentType.Uri
             };
 
             Db.Set<CORAttachment>().Add(corAtt);
@@ -380,9 +380,9 @@ namespace Attain.Core.Utility
         {
             AttachmentExtensionModel? output = null;
 
-            if (id.ToLower() == nameof(AttachmentExtensionModel.SharePointAttachments).ToLower())
+            if (id.ToLower() == "SharePointAttachments".ToLower())
             {
-                if (select == nameof(AttachmentExtensionModel.sites))
+                if (select == "sites")
                 {
                     var result = SharePointApiHelper.GetSites(AccountContext.Current?.Title?.Split(' ').LastOrDefault(), null);
                     return new AttachmentExtensionModel { value = result };
@@ -561,7 +561,7 @@ namespace Attain.Core.Utility
                 Title = string.IsNullOrEmpty(attachment.Title) ? attachment.Link : attachment.Title,
                 Size = attachment.Size,
                 MimeType = dataPieces[0],
-                TypeRef = AttachmentType.Downloadable
+                TypeRef = AttachmentType.File
             };
 
             Db.Set<CORAttachment>().Add(corAtt);
@@ -626,7 +626,7 @@ namespace Attain.Core.Utility
                 Title = string.IsNullOrEmpty(attachment.Title) ? attachment.Link : attachment.Title,
                 Size = attachment.Size,
                 MimeType = attachment.Data,
-                TypeRef = AttachmentType.SharePointFile
+                TypeRef = AttachmentType.Sharepoint
             });
             Db.SaveChanges();
 
@@ -643,13 +643,12 @@ namespace Attain.Core.Utility
         {
             switch (attachment.Type)
             {
-                case AttachmentType.Downloadable:
+                case AttachmentType.File:
                     return UpdateDocumentStoreFile(attachment, corAtt);
-                case AttachmentType.SharePointFile:
+                case AttachmentType.Sharepoint:
                     return UpdateSharePointFile(attachment, corAtt);
-                case AttachmentType.Hyperlink:
-                case AttachmentType.Announcement:
-                case AttachmentType.None:
+                case AttachmentType.Uri:
+                case AttachmentType.Communications:
                 default:
                     return UpdateDocumentStoreFile(attachment, corAtt);
             }
@@ -664,13 +663,12 @@ namespace Attain.Core.Utility
         {
             switch (attachment.Type)
             {
-                case AttachmentType.Downloadable:
+                case AttachmentType.File:
                     return CreateDocumentStoreFile(attachment);
-                case AttachmentType.SharePointFile:
+                case AttachmentType.Sharepoint:
                     return CreateSharePointFile(attachment);
-                case AttachmentType.Hyperlink:
-                case AttachmentType.Announcement:
-                case AttachmentType.None:
+                case AttachmentType.Uri:
+                case AttachmentType.Communications:
                 default:
                     return CreateDocumentStoreFile(attachment);
             }
@@ -714,8 +712,8 @@ namespace Attain.Core.Utility
             return Db.Set<CORAchToAttachment>()
                 .AsNoTracking()
                 .Where(x => accessibleIds.Contains(x.AchId) &&
-                            (x.Attachment.TypeRef == AttachmentType.Downloadable ||
-                             x.Attachment.TypeRef == AttachmentType.SharePointFile))
+                            (x.Attachment.TypeRef == AttachmentType.File ||
+                             x.Attachment.TypeRef == AttachmentType.Sharepoint))
                 .Include(x => x.Attachment)
                 .ToList()
                 .Select(x => new AchAttachmentListItemModel
