@@ -142,41 +142,41 @@ namespace Attain.Core.Utility
                 body = entity.Data;
             }
 
-            if (entity.TypeRef == (int)EventType.Email)
+            if (entity.TypeRef == (int)EventType.Mail)
             {
                 var mailStatus = SendMail(entity.Receipient, entity.Sender, header, body);
 
-                if (mailStatus == NotificationSendingStatus.Sent)
+                if (mailStatus == NotificationSendingStatus.Success)
                 {
                     entity.StatusRef = (int)EventStatus.Sent;
                     entity.SentMessage = $"Title: {header}; Content: {body}.";
                 }
-                else if (mailStatus == NotificationSendingStatus.Failed)
+                else if (mailStatus == NotificationSendingStatus.Error)
                 {
-                    entity.StatusRef = (int)EventStatus.Failed;
+                    entity.StatusRef = (int)EventStatus.Error;
                 }
-                else if (mailStatus == NotificationSendingStatus.Suppressed)
+                else if (mailStatus == NotificationSendingStatus.Disabled)
                 {
-                    entity.StatusRef = (int)EventStatus.Suppressed;
+                    entity.StatusRef = (int)EventStatus.EmailOff;
                 }
                 Db.SaveChanges();
             }
-            else if (entity.TypeRef == (int)EventType.PushAndroid || entity.TypeRef == (int)EventType.PushIOS || entity.TypeRef == (int)EventType.PushWP)
+            else if (entity.TypeRef == (int)EventType.Android || entity.TypeRef == (int)EventType.iOS || entity.TypeRef == (int)EventType.Web)
             {
                 var pushStatus = PushNotificationInternal(entity.AccountId, entity.Receipient, header, body, EventTypeToDevice((EventType)entity.TypeRef), Guid.Empty);
 
-                if (pushStatus == NotificationSendingStatus.Sent)
+                if (pushStatus == NotificationSendingStatus.Success)
                 {
                     entity.StatusRef = (int)EventStatus.Sent;
                     entity.SentMessage = $"Title: {header}; Content: {body}.";
                 }
-                else if (pushStatus == NotificationSendingStatus.Failed)
+                else if (pushStatus == NotificationSendingStatus.Error)
                 {
-                    entity.StatusRef = (int)EventStatus.Failed;
+                    entity.StatusRef = (int)EventStatus.Error;
                 }
-                else if (pushStatus == NotificationSendingStatus.Suppressed)
+                else if (pushStatus == NotificationSendingStatus.Disabled)
                 {
-                    entity.StatusRef = (int)EventStatus.FailedToDevice;
+                    entity.StatusRef = (int)EventStatus.PushOff;
                 }
 
                 Db.SaveChanges();
@@ -234,7 +234,7 @@ namespace Attain.Core.Utility
 
                     if (!emailNotificationsFlag)
                     {
-                        return NotificationSendingStatus.Suppressed;
+                        return NotificationSendingStatus.Disabled;
                     }
 
                     var prodFlag = AttainSettings.SendMailProductionMode;
@@ -246,7 +246,7 @@ namespace Attain.Core.Utility
                         {
                             Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
                         }
-                        return NotificationSendingStatus.Suppressed;
+                        return NotificationSendingStatus.Disabled;
                     }
 
                     if (!string.IsNullOrWhiteSpace(subject))
@@ -316,7 +316,7 @@ namespace Attain.Core.Utility
                     {
                         Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
                     }
-                    return NotificationSendingStatus.Sent;
+                    return NotificationSendingStatus.Success;
                 }
                 catch (Exception ex)
                 {
@@ -332,7 +332,7 @@ namespace Attain.Core.Utility
             }
 
             // failed 3 times, time to give up
-            return NotificationSendingStatus.Failed;
+            return NotificationSendingStatus.Error;
         }
 
         /// <summary>
@@ -352,15 +352,15 @@ namespace Attain.Core.Utility
         /// <returns>An instance of DeviceType</returns>
         DeviceType EventTypeToDevice(EventType et)
         {
-            if (et == EventType.PushWP)
+            if (et == EventType.Web)
             {
                 return DeviceType.Windows;
             }
-            else if (et == EventType.PushAndroid)
+            else if (et == EventType.Android)
             {
                 return DeviceType.Android;
             }
-            else if (et == EventType.PushIOS)
+            else if (et == EventType.iOS)
             {
                 return DeviceType.iOS;
             }
@@ -381,21 +381,21 @@ namespace Attain.Core.Utility
             string content,
             string replyTo = null)
         {
-            var result = EventStatus.Dispatched;
+            var result = EventStatus.Created;
 
             var status = SendMail(recipient, sender, title, content, replyTo: replyTo);
 
-            if (status == NotificationSendingStatus.Sent)
+            if (status == NotificationSendingStatus.Success)
             {
                 result = EventStatus.Sent;
             }
-            else if (status == NotificationSendingStatus.Failed)
+            else if (status == NotificationSendingStatus.Error)
             {
-                result = EventStatus.Failed;
+                result = EventStatus.Error;
             }
-            else if (status == NotificationSendingStatus.Suppressed)
+            else if (status == NotificationSendingStatus.Disabled)
             {
-                result = EventStatus.Suppressed;
+                result = EventStatus.EmailOff;
             }
 
             return result;
@@ -412,20 +412,20 @@ namespace Attain.Core.Utility
             Guid accountUniqueId,
             string data = null)
         {
-            var result = EventStatus.Dispatched;
+            var result = EventStatus.Created;
             var status = PushNotificationInternal(accId, recipient, title, content, deviceType, accountUniqueId, data);
 
-            if (status == NotificationSendingStatus.Sent)
+            if (status == NotificationSendingStatus.Success)
             {
                 result = EventStatus.Sent;
             }
-            else if (status == NotificationSendingStatus.Failed)
+            else if (status == NotificationSendingStatus.Error)
             {
-                result = EventStatus.Failed;
+                result = EventStatus.Error;
             }
-            else if (status == NotificationSendingStatus.Suppressed)
+            else if (status == NotificationSendingStatus.Disabled)
             {
-                result = EventStatus.FailedToDevice;
+                result = EventStatus.PushOff;
             }
 
             return result;
@@ -457,7 +457,7 @@ namespace Attain.Core.Utility
                 var pushEnabled = Db.Set<D.REFSetting>().GetSetting<bool>(x => x.PushNotifications);
                 if (!pushEnabled)
                 {
-                    return NotificationSendingStatus.Suppressed;
+                    return NotificationSendingStatus.Disabled;
                 }
 
                 int unreadAlertsCount = receipientAccId != null ? Db.Set<D.SYSNew>().Count(x => x.AccountId == receipientAccId && x.Receipt == false) : 0;
@@ -467,7 +467,7 @@ namespace Attain.Core.Utility
                 {
                     Utility.PushSharpNotifications.PushNotification(to, deviceType, subject, message, unreadAlertsCount);
                 }
-                else if (deviceType == DeviceType.Android || deviceType == DeviceType.iOS || deviceType == DeviceType.Web)
+                else if (deviceType == DeviceType.Android || deviceType == DeviceType.iOS || deviceType == DeviceType.WebBrowser)
                 {
                     var fcmServerKey = Db.Set<D.REFSetting>().GetSetting<string>(x => x.FcmServerKey);
                     F.INotification notification;
@@ -487,10 +487,10 @@ namespace Attain.Core.Utility
                             Title = subject,
                         };
                     }
-                    else if (deviceType == DeviceType.Web)
+                    else if (deviceType == DeviceType.WebBrowser)
                     {
                         var siteUri = new Uri(AttainSettings.SiteLink);
-                        var cAction = data != null ? $"https://{siteUri.Host}/v2{data.GetNotificationTileAction(true).Layout}" : $"https://{siteUri.Host}/v2/Achievements/List";
+                        var cAction = data != null ? $"https://{siteUri.Host}/v2{E2M.GetNotificationTileAction(data, true).Layout}" : $"https://{siteUri.Host}/v2/Achievements/List";
                         notification = new Configuration.WebBrowserNotification()
                         {
                             Body = message,
@@ -550,13 +550,13 @@ namespace Attain.Core.Utility
 
                 sw.Stop();
                 Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
-                return NotificationSendingStatus.Sent;
+                return NotificationSendingStatus.Success;
             }
             catch (Exception ex)
             {
                 Log.Error(ex, $"Error trying to send a mobile notification to {to} (subject: {subject}).");
                 sw.Stop();
-                return NotificationSendingStatus.Failed;
+                return NotificationSendingStatus.Error;
             }
         }
 
@@ -564,20 +564,20 @@ namespace Attain.Core.Utility
         /// Data can be used with Windows & Android device types only
         public EventStatus PushSilentBadge(string deviceToken, DeviceType deviceType, string title, string content, int newsId, int count, Guid accountUniqueId, IDictionary<string, string> data = null)
         {
-            var result = EventStatus.Dispatched;
+            var result = EventStatus.Created;
             var status = PushSilentBadgeInternal(deviceToken, deviceType, title, content, newsId, count, accountUniqueId, data);
 
-            if (status == NotificationSendingStatus.Sent)
+            if (status == NotificationSendingStatus.Success)
             {
                 result = EventStatus.Sent;
             }
-            else if (status == NotificationSendingStatus.Failed)
+            else if (status == NotificationSendingStatus.Error)
             {
-                result = EventStatus.Failed;
+                result = EventStatus.Error;
             }
-            else if (status == NotificationSendingStatus.Suppressed)
+            else if (status == NotificationSendingStatus.Disabled)
             {
-                result = EventStatus.FailedToDevice;
+                result = EventStatus.PushOff;
             }
 
             return result;
@@ -605,10 +605,10 @@ namespace Attain.Core.Utility
                 var pushEnabled = Db.Set<D.REFSetting>().GetSetting<bool>(x => x.PushNotifications);
                 if (!pushEnabled)
                 {
-                    return NotificationSendingStatus.Suppressed;
+                    return NotificationSendingStatus.Disabled;
                 }
 
-                if (deviceType == DeviceType.iOS || deviceType == DeviceType.Android || deviceType == DeviceType.Web)
+                if (deviceType == DeviceType.iOS || deviceType == DeviceType.Android || deviceType == DeviceType.WebBrowser)
                 {
                     var task = new Task(async () => await Utility.FirebaseNotifications.PushSilentData(deviceToken, title, content, newsId, count, accountUniqueId, deviceType, data));
                     task.Start();
@@ -627,13 +627,13 @@ namespace Attain.Core.Utility
 
                 sw.Stop();
                 Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
-                return NotificationSendingStatus.Sent;
+                return NotificationSendingStatus.Success;
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "Error to send a silent notification to device token: " + deviceToken + ".");
                 sw.Stop();
-                return NotificationSendingStatus.Failed;
+                return NotificationSendingStatus.Error;
             }
         }
 
@@ -1069,7 +1069,7 @@ namespace Attain.Core.Utility
                     }
                     if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(body))
                     {
-                        if (deviceType == DeviceType.Web)
+                        if (deviceType == DeviceType.WebBrowser)
                         {
                             var siteUri = new Uri(AttainSettings.SiteLink);
                             var cAction = NotificationsUtilityService.NotificationTileFavorites.ContainsKey(sysNotification.InternalRef) ? $"https://{siteUri.Host}/{NotificationsUtilityService.NotificationTileFavorites[sysNotification.InternalRef]}" : null;

@@ -8,5 +8,7 @@ namespace FirebaseNet.Messaging
         public string Body { get; set; }
 
         public string Tag { get; set; }
+
+        public string Icon { get; set; }
     }
 }
