@@ -10,7 +10,7 @@ public class DeploymentModel
     public bool HasAPIKey { get; set; }
     public bool Active { get; set; }
     public bool Preview { get; set; }
-    public DeploymentType Type { get; set; }
+    public Attain.Contract.Enums.DeploymentType Type { get; set; }
 
     public DateTime CreatedAt { get; set; }
     public DateTime ModifiedAt { get; set; }

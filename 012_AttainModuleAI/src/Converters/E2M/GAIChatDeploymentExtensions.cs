@@ -26,7 +26,7 @@ namespace Attain.Module.AI.Converters.E2M
                 HasAPIKey = !string.IsNullOrEmpty(deployment.APIKey),
                 Active = deployment.Active,
                 Preview = deployment.Preview,
-                Type = (Attain.Module.AI.Contract.DeploymentType)deployment.Type,
+                Type = deployment.Type,
                 CreatedAt = deployment.CreatedAt.AsUtc(),
                 ModifiedAt = deployment.ModifiedAt.AsUtc()
             };

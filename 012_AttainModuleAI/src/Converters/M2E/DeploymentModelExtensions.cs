@@ -26,7 +26,7 @@ namespace Attain.Module.AI.Converters.M2E
                 APIKey = model.APIKey,
                 Active = model.Active,
                 Preview = model.Preview,
-                Type = (Attain.Contract.Enums.DeploymentType)model.Type
+                Type = model.Type
             };
             
             return entity;
@@ -51,7 +51,7 @@ namespace Attain.Module.AI.Converters.M2E
             // the stored key.
             entity.Active = model.Active;
             entity.Preview = model.Preview;
-            entity.Type = (Attain.Contract.Enums.DeploymentType)model.Type;
+            entity.Type = model.Type;
         }
     }
 }
