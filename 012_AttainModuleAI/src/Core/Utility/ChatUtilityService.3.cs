@@ -641,8 +641,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
     private bool HasWorkspaceChatAccess()
     {
-        // A null feature list is treated as empty and gives false. Either workspace feature alone
-        // is enough.
+        // A null feature list is treated as empty and gives false. The licence features have no
+        // workspace feature of their own; workspace chat is AI chat, so the AI chat feature decides.
         var features = _licensesUtilityService.GetFeaturesForCurrentAccount() ?? Array.Empty<FeatureType>();
         return features.Contains(FeatureType.AIChatAccess);
     }
