@@ -165,7 +165,7 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         }
         if (options.Apis)
         {
-            services.AddAttainControllers();
+            services.AddAttainControllers().AddNewtonsoftJson();
             services.AddAttainApiVersioning();
         }
         if (options.Hangfire)
