@@ -7,7 +7,8 @@ TreeRoots (AchId) AS
 (
     SELECT q.AchId
     FROM ListQuery q
-    LEFT JOIN CORAchToAch_Inheritance inh ON inh.[Ach2Id] = q.AchId AND inh.[Direction] IN (0, 2)
+    LEFT JOIN CORAchToAch_Inheritance inh ON inh.[Ach2Id] = q.AchId
+                                          AND (inh.[Direction] IN (0, 2) OR inh.[Ach1Id] = inh.[Ach2Id])
     LEFT JOIN CORAchToAch a2a ON a2a.[ChildId] = q.AchId AND a2a.[ParentId] <> q.AchId
                              AND a2a.[ParentId] IN (SELECT lp.AchId FROM ListQuery lp)
     WHERE @rootsCondition

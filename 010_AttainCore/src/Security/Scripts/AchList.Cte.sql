@@ -5,10 +5,11 @@
 -- a2aJoins and a2aConditions (empty in this version).
 -- Directions (CORIndToInd_Inheritance, Ind1Id = current individual): 0 self or peer, 1 above, 2 below, 3 related only.
 WITH
--- individuals related to the current individual: the flattened hierarchy, the individual itself and peer views
+-- individuals related to the current individual: the flattened hierarchy (its self row counts as self whatever
+-- direction it was stored with), the individual itself and peer views
 IndToIndRelated (IndId, IndDirection, IndDegree) AS
 (
-    SELECT inh.[Ind2Id], inh.[Direction], inh.[Degree]
+    SELECT inh.[Ind2Id], CASE WHEN inh.[Ind2Id] = inh.[Ind1Id] THEN 0 ELSE inh.[Direction] END, inh.[Degree]
     FROM CORIndToInd_Inheritance inh
     WHERE inh.[Ind1Id] = @indId
     UNION ALL
@@ -39,7 +40,7 @@ AchHierarchyAccess (AchId, IndDirection, AchDirection, AchDegree) AS
 (
     SELECT a2a.[Ach2Id], h.IndDirection, a2a.[Direction], a2a.[Degree]
     FROM IndHierarchyAccess h
-    JOIN CORAchToAch_Inheritance a2a ON a2a.[Ach1Id] = h.AchId AND a2a.[Direction] IN (1, 2)
+    JOIN CORAchToAch_Inheritance a2a ON a2a.[Ach1Id] = h.AchId AND a2a.[Direction] IN (1, 2) AND a2a.[Degree] > 0
     JOIN SECAchByAchHierarchy sah ON sah.[IndDirection] = h.IndDirection AND sah.[AchDirection] = a2a.[Direction]
                                  AND sah.[AchDegree] >= a2a.[Degree]
 ),

@@ -65,7 +65,7 @@ LEFT JOIN REFStatus os ON os.[Id] = o.[StatusId]
 LEFT JOIN CORAccount oacc ON oacc.[Id] = (SELECT MIN(x.[Id]) FROM CORAccount x WHERE x.[IndId] = o.[Id])
 LEFT JOIN (SELECT r.[Ind2Id] AS IndId, MIN(r.[Direction]) AS Direction, MIN(r.[Degree]) AS Degree
            FROM CORIndToInd_Inheritance r
-           WHERE r.[Ind1Id] = @indId
+           WHERE r.[Ind1Id] = @indId AND r.[Ind2Id] <> r.[Ind1Id]
            GROUP BY r.[Ind2Id]) orel ON orel.IndId = o.[Id]
 WHERE fl.IndRank = 1
 ORDER BY @order

@@ -6,7 +6,7 @@
 WITH
 IndToIndRelated (IndId, IndDirection, IndDegree) AS
 (
-    SELECT inh.[Ind2Id], inh.[Direction], inh.[Degree]
+    SELECT inh.[Ind2Id], CASE WHEN inh.[Ind2Id] = inh.[Ind1Id] THEN 0 ELSE inh.[Direction] END, inh.[Degree]
     FROM CORIndToInd_Inheritance inh
     WHERE inh.[Ind1Id] = @indId
     UNION ALL
