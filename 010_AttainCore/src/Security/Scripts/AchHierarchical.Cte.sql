@@ -1,7 +1,8 @@
 -- The achievement tree, continuing the WITH list of AchList.Cte (hence the leading comma).
 -- rootsCondition (PrepareAchHierarchicalCte) binds inh (an ancestor-or-self row of CORAchToAch_Inheritance)
 -- and a2a (the link to a listed parent, NULL for none). The callers fill degree (depth below the roots or the
--- parent) and parentId (BranchData). Path has the form -a-b-c-, so the link parent-child lies on it as -parent-child-.
+-- parent) and parentId (BranchData). Level: the roots are 1 and their descendants 1 + degree below them;
+-- the branch rows count from the parent (its children are 1). Path has the form -a-b-c-, so the link parent-child lies on it as -parent-child-.
 ,
 TreeRoots (AchId) AS
 (
@@ -16,10 +17,10 @@ TreeRoots (AchId) AS
 ),
 RootsData (AchId, DirectParentId, Level, LinkTypeId) AS
 (
-    SELECT r.AchId, CAST(NULL AS int), 0, CAST(NULL AS int)
+    SELECT r.AchId, CAST(NULL AS int), 1, CAST(NULL AS int)
     FROM TreeRoots r
     UNION ALL
-    SELECT DISTINCT inh.[Ach2Id], a2a.[ParentId], inh.[Degree], a2a.[LinkTypeId]
+    SELECT DISTINCT inh.[Ach2Id], a2a.[ParentId], inh.[Degree] + 1, a2a.[LinkTypeId]
     FROM TreeRoots r
     JOIN CORAchToAch_Inheritance inh ON inh.[Ach1Id] = r.AchId AND inh.[Direction] = 2 AND inh.[Degree] <= @degree
     JOIN CORAchToAch a2a ON a2a.[ChildId] = inh.[Ach2Id]

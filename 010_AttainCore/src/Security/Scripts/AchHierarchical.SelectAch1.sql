@@ -1,7 +1,8 @@
 -- The achievement tree rows (SqlAchNestedItemDto, SqlAchGraphicalItemDto), appended to AchList.Cte and
 -- AchHierarchical.Cte. SourceName is RootsData or BranchData; order is a whole ORDER BY clause; skip, take,
--- the current individual id and extraColumns are filled by the callers. Secured: the account may not see the
--- achievement (shown as a placeholder in the tree, without title); Filtered: it is in the filtered list.
+-- the current individual id and extraColumns are filled by the callers. Secured: the account may see the
+-- achievement (otherwise it is a placeholder in the tree, without title: restricted = !Secured in the services);
+-- Filtered: it is in the filtered list; HasAnyFilteredChildren: an achievement below it is.
 SELECT
     a.[Id],
     CASE WHEN acs.AchId IS NULL THEN NULL ELSE a.[Title] END AS Title,
@@ -59,9 +60,11 @@ SELECT
     d.DirectParentId,
     d.Level,
     (SELECT COUNT(*) FROM CORAchToAch la WHERE la.[ChildId] = a.[Id]) AS LinkedAboveCount,
-    CAST(CASE WHEN acs.AchId IS NULL THEN 1 ELSE 0 END AS bit) AS Secured,
+    CAST(CASE WHEN acs.AchId IS NULL THEN 0 ELSE 1 END AS bit) AS Secured,
     CAST(CASE WHEN fl.AchId IS NULL THEN 0 ELSE 1 END AS bit) AS Filtered,
-    CAST(0 AS bit) AS HasAnyFilteredChildren,
+    CAST(CASE WHEN EXISTS (SELECT 1 FROM CORAchToAch_Inheritance dsc JOIN ListQuery lq ON lq.AchId = dsc.[Ach2Id]
+                           WHERE dsc.[Ach1Id] = a.[Id] AND dsc.[Direction] = 2 AND dsc.[Degree] > 0)
+              THEN 1 ELSE 0 END AS bit) AS HasAnyFilteredChildren,
     'ach' AS Type,
     d.LinkTypeId @extraColumns
 FROM @SourceName d

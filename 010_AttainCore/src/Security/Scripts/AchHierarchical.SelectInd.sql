@@ -5,7 +5,7 @@ SELECT
     i.[Id],
     a.[Id] AS DirectParentId,
     d.Level + 1 AS Level,
-    CAST(0 AS bit) AS Secured,
+    CAST(1 AS bit) AS Secured,
     CAST(CASE WHEN fl.AchId IS NULL THEN 0 ELSE 1 END AS bit) AS Filtered,
     CONCAT(COALESCE(i.[PreferredName], i.[FirstName]), ' ', i.[LastName]) AS Title,
     CAST(NULL AS datetime2) AS EndDate,

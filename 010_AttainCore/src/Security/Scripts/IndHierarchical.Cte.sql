@@ -1,6 +1,7 @@
 -- The individual tree by the manager links (CORIndToInd, RoleId 5: ParentId manages ChildId), continuing the
 -- WITH list of IndList.Cte (hence the leading comma). The callers fill degree (depth below the roots or the
--- parent) and parentId (BranchData). Path has the form -a-b-c-, so the link manager-report lies on it as -manager-report-.
+-- parent) and parentId (BranchData). Level: the roots are 1 and their reports 1 + degree below them;
+-- the branch rows count from the parent (its reports are 1). Path has the form -a-b-c-, so the link manager-report lies on it as -manager-report-.
 ,
 IndTreeRoots (IndId) AS
 (
@@ -14,10 +15,10 @@ IndTreeRoots (IndId) AS
 ),
 RootsData (IndId, DirectParentId, Level) AS
 (
-    SELECT r.IndId, CAST(NULL AS int), 0
+    SELECT r.IndId, CAST(NULL AS int), 1
     FROM IndTreeRoots r
     UNION ALL
-    SELECT DISTINCT inh.[Ind2Id], m.[ParentId], inh.[Degree]
+    SELECT DISTINCT inh.[Ind2Id], m.[ParentId], inh.[Degree] + 1
     FROM IndTreeRoots r
     JOIN CORIndToInd_Inheritance inh ON inh.[Ind1Id] = r.IndId AND inh.[Direction] = 2 AND inh.[Degree] <= @degree
     JOIN CORIndToInd m ON m.[ChildId] = inh.[Ind2Id] AND m.[RoleId] = 5

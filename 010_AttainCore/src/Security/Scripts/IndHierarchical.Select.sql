@@ -1,7 +1,7 @@
 -- The individual tree rows (SqlIndNestedItemDto), appended to IndList.Cte and IndHierarchical.Cte.
 -- SourceName is RootsData or BranchData; order is a whole ORDER BY clause; skip, take and extraColumns are
--- filled by the callers. Secured: the account may not see the individual (a placeholder without name);
--- Filtered: the individual is in the filtered list.
+-- filled by the callers. Secured: the account may see the individual (otherwise a placeholder without name);
+-- Filtered: the individual is in the filtered list; HasAnyFilteredChildren: one of the reports below is.
 SELECT
     i.[Id],
     CASE WHEN acs.IndId IS NULL THEN NULL ELSE CONCAT(COALESCE(i.[PreferredName], i.[FirstName]), ' ', i.[LastName]) END AS Title,
@@ -22,9 +22,12 @@ SELECT
     i.[ModifiedAt],
     d.DirectParentId,
     d.Level,
-    CAST(CASE WHEN acs.IndId IS NULL THEN 1 ELSE 0 END AS bit) AS Secured,
+    CAST(CASE WHEN acs.IndId IS NULL THEN 0 ELSE 1 END AS bit) AS Secured,
     CAST(CASE WHEN fl.IndId IS NULL THEN 0 ELSE 1 END AS bit) AS Filtered,
-    CAST(0 AS bit) AS HasAnyFilteredChildren @extraColumns
+    CAST(CASE WHEN EXISTS (SELECT 1 FROM CORIndToInd_Inheritance dsc
+                           JOIN FilteredList lq ON lq.IndId = dsc.[Ind2Id] AND lq.ManagerRank = 1
+                           WHERE dsc.[Ind1Id] = i.[Id] AND dsc.[Direction] = 2 AND dsc.[Degree] > 0)
+              THEN 1 ELSE 0 END AS bit) AS HasAnyFilteredChildren @extraColumns
 FROM @SourceName d
 JOIN CORInd i ON i.[Id] = d.IndId
 JOIN REFStatus s ON s.[Id] = i.[StatusId]
