@@ -1,4 +1,7 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Security.Cryptography;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -26,6 +29,29 @@ public class AttainApiFactory : WebApplicationFactory<Program>
         Console.SetOut(TextWriter.Synchronized(_console));
         Environment.SetEnvironmentVariable("Attain__Authentication__JwtKey", Convert.ToHexString(RandomNumberGenerator.GetBytes(32)));
         Environment.SetEnvironmentVariable("ATTAIN_SQLITE_DIR", DataFolder);
+    }
+
+    private Task<string> _administratorToken;
+
+    /// <summary>
+    /// The seeded administrator's token, from one sign-in through <c>POST /api/v1.2/SignIn</c> with the temporary
+    /// password.
+    /// </summary>
+    public Task<string> AdministratorTokenAsync() => _administratorToken ??= SignInAdministratorAsync();
+
+    public async Task<HttpClient> CreateAdministratorClientAsync()
+    {
+        var client = CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await AdministratorTokenAsync());
+        return client;
+    }
+
+    private async Task<string> SignInAdministratorAsync()
+    {
+        using var client = CreateClient();
+        var response = await client.PostAsJsonAsync("/api/v1.2/SignIn", new { username = "admin", password = TemporaryPassword });
+        var body = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        return body.GetProperty("result").GetProperty("token").GetString();
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseEnvironment("Production");

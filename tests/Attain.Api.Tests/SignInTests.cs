@@ -28,8 +28,7 @@ public class SignInTests
         using var client = _factory.CreateClient();
         var temporary = _factory.TemporaryPassword;
 
-        var legacy = await PostAsync(client, "/api/v1.2/SignIn", new { username = "admin", password = temporary });
-        await AssertAuthorizedRouteOpensAsync(legacy.GetProperty("result").GetProperty("token").GetString());
+        await AssertAuthorizedRouteOpensAsync(await _factory.AdministratorTokenAsync());
 
         var expired = await PostAsync(client, "/api/v7/Account/signin", new { accName = "admin", accPassword = temporary });
         Assert.True(expired.GetProperty("result").GetProperty("passwordExpired").GetBoolean());
