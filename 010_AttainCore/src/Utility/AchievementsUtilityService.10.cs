@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Attain.Contract.Dtos;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Misc;
@@ -66,7 +67,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
                 .ToList();
 
             var achModels = achModelDtos
-                .Select(a => a.ToItemModel(Db, acc!, allInds: false))
+                .Select(a => a.ToItemModel(Db, acc!))
                 .ToList();
 
             internalLogs += $"GetAch[achModels]: {swInternal.ElapsedMilliseconds} ms; ";
@@ -128,7 +129,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             var statuses = Utility.Filters.GetCachedStatuses();
             var filterModel = new FilterModel
             {
-                Statuses = [.. Utility.Filters.GetCachedStatuses().Where(x => x.SubjectTitle == $"{Table.Individual}")],
+                Statuses = [.. Utility.Filters.GetCachedStatuses().Where(x => x.SubjectTitle == "Individual")],
                 RangePoints = rangePoints,
 
                 LinkedIndividualsIds = indLinksIds
@@ -152,7 +153,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             swInternal.Restart();
 
             var managerLinks = Db.Set<CORIndToInd>()
-                .Where(x => indLinksIds.Contains(x.ChildId) && x.Role.Mask == 16)
+                .Where(x => indLinksIds.Contains(x.ChildId) && x.Role.Mask == Role.Manager)
                 .Include(x => x.Parent)
                 .Include(x => x.Parent.Status)
                 .Include(x => x.Parent.Accounts)
@@ -215,6 +216,25 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
         });
     }
 
+    // The achievement's notes as its sticky notes (the note types that the update keeps apart, "nct" and "nml", are left out the same way).
+    string TryGetAchievementNotes(AchModel achModel, ref Stopwatch sw)
+    {
+        return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
+        {
+            achModel.StickyNotes = Db.Set<CORAchToNote>()
+                .Where(x => x.AchId == achModel.Id && x.Note.Type.InternalRef != "nct" && x.Note.Type.InternalRef != "nml")
+                .Select(x => x.Note)
+                .Include(n => n.Type)
+                .OrderByDescending(n => n.ModifiedAt)
+                .ToList()
+                .Select(n => n.ToItemModel(Db))
+                .ToList();
+
+            internalLogs += $"GetAch[AchNotes]: {swInternal.ElapsedMilliseconds} ms; ";
+        });
+    }
+
+#if false // another version (AchNotesModel, SecurityRole, AchNotesAccessMask, ApplicationRole, EmployeeFlags exist nowhere): the notes are read as sticky notes above
     string TryGetAchievementNotes(AchModel achModel, ref Stopwatch sw)
     {
         return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
@@ -287,4 +307,5 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             internalLogs += $"GetAch[AchNotes]: {swInternal.ElapsedMilliseconds} ms; ";
         });
     }
+#endif
 }

@@ -1,3 +1,4 @@
+using Attain.Contract.Enums;
 using Attain.Contract.Exceptions;
 using Attain.Contract.Misc;
 using Attain.Contract.Models;
@@ -21,7 +22,7 @@ namespace Attain.Core.Utility
             {
                 var achId = achModel.Id;
                 var fullItems = Db.Set<CORAchToAttachment>()
-                    .Where(x => x.AchId == achId && x.Attachment.TypeRef == CoreConstants.AttachmentTypeRefCode.Hyperlink)
+                    .Where(x => x.AchId == achId && x.Attachment.TypeRef == AttachmentType.Uri)
                     .Include(x => x.Attachment)
                     .ToList();
 
@@ -39,7 +40,7 @@ namespace Attain.Core.Utility
             {
                 var achId = achModel.Id;
                 var fullItems = Db.Set<CORAchToAttachment>()
-                        .Where(x => x.AchId == achId && (x.Attachment.TypeRef == CoreConstants.AttachmentTypeRefCode.File || x.Attachment.TypeRef == CoreConstants.AttachmentTypeRefCode.POAMIncompleteTask))
+                        .Where(x => x.AchId == achId && x.Attachment.TypeRef == AttachmentType.File) // POAMIncompleteTask has no AttachmentType here
                         .Include(x => x.Attachment)
                         .ToList();
 
@@ -166,6 +167,7 @@ namespace Attain.Core.Utility
         private Task<string> TryGetAchievementIndicatorsAsync(AchModel achModel) =>
             Task.Run(() => { var sw = Stopwatch.StartNew(); return TryGetAchievementIndicators(achModel, ref sw); });
 
+#if false // another version (AchievementEnrichmentData has no ExternalObjects, Deliverables): GetAchievementEnrichmentDataAsync is built from AchievementsUtilityService.21.cs
         /// <summary>
         /// Returns detail-only enrichment data for achievements: Description (when requested),
         /// ExternalObjects, and Deliverables.
@@ -195,5 +197,6 @@ namespace Attain.Core.Utility
 
             return result;
         }
+#endif
     }
 }

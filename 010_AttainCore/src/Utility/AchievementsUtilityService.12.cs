@@ -45,7 +45,7 @@ namespace Attain.Core.Utility
                 prevItem = achHistory;
             }
             CORAchToIndHistory? prevLinkItem = null;
-            var ownerRoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == RoleLevel.Owner)?.Id;
+            var ownerRoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == Role.Owner)?.Id;
             // Inds
             var indHistories = Db.Set<CORAchToIndHistory>().Where(h => !h.Hidden &&
                 h.AchId == achId && h.RoleId == ownerRoleId).ToList().OrderBy(h => h.Id).ThenBy(h => h.Version).ToList();
@@ -126,9 +126,7 @@ namespace Attain.Core.Utility
                                 x.AchId == achId && x.AchHistoryVersion == historyVersion);
                             if (item is not null)
                             {
-                                if(item.ApproveStatus == ApproveStatus.Disapproved ||
-                                    item.ApproveStatus == ApproveStatus.ApprovedPendingAutomaticApproval ||
-                                    item.ApproveStatus == ApproveStatus.ApprovedWithAutomaticApproval)
+                                if(item.ApproveStatus == ApproveStatus.NotApproved) // the automatic-approval statuses have no ApproveStatus here
                                 {
                                     history[i].RequiresApproval = true;
                                     history[i].Approve = item.ApproveStatus;

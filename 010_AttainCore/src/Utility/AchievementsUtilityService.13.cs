@@ -131,9 +131,9 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             }
         }
 
-        achModel.Notifications = tiles.OrderBy(x => x.CreatedAt).ToList();
-        achModel.NotificationCount = achModel.Notifications.Where(x => x.Count).Count();
-        var sugs = Db.Set<CORAchToSuggestion>().Where(x => x.AchId == id && x.Suggestion.Active).Select(x => x.Suggestion).OrderByDescending(x => x.ModifiedAt).ToList().Select(x => E2M.REFSuggestion(x)).ToList();
+        achModel.Notifications = tiles.OrderBy(x => x.OccurredAt).ToList();
+        achModel.NotificationCount = achModel.Notifications.Where(x => !x.Read).Count();
+        var sugs = Db.Set<CORAchToSuggestion>().Where(x => x.AchId == id && x.Suggestion.Active).Select(x => x.Suggestion).OrderByDescending(x => x.ModifiedAt).ToList().Select(x => new SuggestionItemModel { Id = x.Id, InternalRef = x.InternalRef, Title = x.Title, Active = x.Active }).ToList();
         achModel.Suggestions = sugs;
         achModel.SuggestionCount = achModel.Suggestions.Count;
     }
@@ -166,7 +166,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
         int longPendingDays = 21;
 
         // Feature check - only show the indicator suggestions if the feature is enabled
-        bool hasIndicatorsFeature = AccountContext.Service.HasFeature(Attain.Contract.Features.Indicators) && (ach.ItemType?.IndicatorOption != CoreItemTypeIndicatorOption.None);
+        bool hasIndicatorsFeature = AccountContext.Service.HasFeature((int)Attain.Contract.Enums.FeatureType.IndicatorsEnabled) && (ach.ItemType?.IndicatorOption != BaseOptions.OFF);
         var lastHistory = Db.Set<CORAchHistory>().Where(x => x.Id == achId && x.AgreeCount == ach.AgreeCount && x.Agree == false).OrderBy(x => x.ModifiedAt).FirstOrDefault();
 
         // Suggestions that are not time dependant

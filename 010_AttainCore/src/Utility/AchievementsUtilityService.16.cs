@@ -39,7 +39,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
 		//validate entries - duplicates
 		item.Validate();
-		if (item.AchLinks != null && AccountContext.Service.HasFeature(Feature.Ach2AchLinkage)) {
+		if (item.AchLinks != null && AccountContext.Service.HasFeature((int)FeatureType.LinkedAchievementsEnabled)) {
 			await Utility.Links.RelationLoopExistsAsync(0, 0, "ach", item.AchLinks, null);
 		}
 
@@ -70,7 +70,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 			//default if not found
 			?? db.Set<REFType>().AsNoTracking().Include(t => t.Subject).FirstOrDefault(t => t.Active);
 
-		bool multiOwner = AccountContext.Service.HasFeature(Feature.MultipleOwnersPerAch);
+		bool multiOwner = AccountContext.Service.HasFeature((int)FeatureType.LinkedIndividualAddEnabled);
 
 		int defaultLinkTypeId = GetDefaultIndLinkType(type.Id);
 
@@ -147,7 +147,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 		var corAchsTempForInheritance = new List<CORAchToAch>();
 
 		//ach-to-ach
-		if (item.AchLinks != null && AccountContext.Service.HasFeature(Feature.Ach2AchLinkage)) {
+		if (item.AchLinks != null && AccountContext.Service.HasFeature((int)FeatureType.LinkedAchievementsEnabled)) {
 			foreach (var achLinkedModel in item.AchLinks) {
 				if (achLinkedModel.LinkSide == "child") {
 					var corAchToAch = new CORAchToAch() { ChildId = achLinkedModel.Id, Parent = corAch, LinkTypeId = achLinkedModel.LinkTypeId };//I am ur father
@@ -271,7 +271,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 		if (recalcInheritance) {
 			//now that the achievement exists, let's generate inheritance rules for it
 			//generate inheritance rules for itself
-			db.Set<CORAchToAchInheritance>().Add(new CORAchToAchInheritance { Ach1Id = corAch.Id, Ach2Id = corAch.Id, Direction = Direction.Up, Degree = 0, Path = $"-{corAch.Id}-" });
+			db.Set<CORAchToAchInheritance>().Add(new CORAchToAchInheritance { Ach1Id = corAch.Id, Ach2Id = corAch.Id, Direction = Direction.Self, Degree = 0, Path = $"-{corAch.Id}-" });
 			await db.SaveChangesAsync(); //we need the new inheritance rules saved, because when recalcing inheritance below, it tries to get them from DB
 
 

@@ -44,7 +44,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
 
         #region CORAchToHistoryInd
-        int ownerRoleId = (await Db.Set<SECRole>().FirstOrDefaultAsync(r => r.Mask == SecSubjectRefs.CORInd.Read.Mask))?.Id ?? 0;
+        int ownerRoleId = (await Db.Set<SECRole>().FirstOrDefaultAsync(r => r.Mask == Role.Owner))?.Id ?? 0;
         var indIds = await Db.Set<CORAchToIndHistory>().Where(h => h.Hidden == false && h.AchId == achId && h.RoleId == ownerRoleId).OrderBy(h => h.Id).ThenBy(h => h.Version).ToListAsync();
         var inds = await Db.Set<CORInd>().Where(i => indIds.Select(h => h.IndId).Contains(i.Id)).ToDictionaryAsync(i => i.Id, i => i.GetIndTitle());
         var modifiedByAccIds = indIds.Select(h => h.ModifiedBy).Distinct().ToList();
@@ -121,13 +121,13 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             {
                 E2M.ProcessHistoryItemApproval(
                     db: Db,
-                    history: historyItem,
-                    itemHistory: itemsBeforeMinGA,
-                    agreeTimes: agreeTimes,
-                    approves: approves,
-                    triggers: historyTriggers,
-                    newValueId: historyItem.NewValueId,
-                    getAccName: id => E2M.GetIndNameByAccId(Db, id)
+                    ciModel: historyItem,
+                    explicitApproveHistory: itemsBeforeMinGA,
+                    allApprovedHistory: agreeTimes,
+                    approvals: approves,
+                    approveTriggers: historyTriggers,
+                    value: historyItem.NewValueId,
+                    getName: id => E2M.GetIndNameByAccId(Db, id)
                     );
             }
 
@@ -136,7 +136,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             {
                 if (history[i].RequiresApproval == true && history[i].ApprovedBy == 0)
                 {
-                    if (history.Where(x => new int[] { 0, (int)ApproveStatus.WaitingForPublishing }.Contains(x.ApprovedBy) == false && x.FieldName == history[i].FieldName && x.ChangedAt < history[i].ChangedAt && x.NewValue == history[i].NewValue).Count() > 0)
+                    if (history.Where(x => new int[] { 0 }.Contains(x.ApprovedBy) == false && x.FieldName == history[i].FieldName && x.ChangedAt < history[i].ChangedAt && x.NewValue == history[i].NewValue).Count() > 0)
                     {
                         history[i].RequiresApproval = false;
                         continue;
@@ -148,7 +148,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
                     if (approved != null)
                     {
-                        if (new[] { ApproveStatus.Rejected, ApproveStatus.Archived, ApproveStatus.Cancelled }.Contains(approved.ApproveStatus))
+                        if (new[] { ApproveStatus.NotApproved } /* Archived, Cancelled have no ApproveStatus here */.Contains(approved.ApproveStatus))
                         {
                             history[i].RequiresApproval = true;
                             history[i].Approve = approved.ApproveStatus;

@@ -23,7 +23,7 @@ namespace Attain.Core.Utility
         /// </summary>
         /// <param name="achievementIds">Achievement ids to enrich.</param>
         /// <param name="includeDescription">When false, the description is not loaded and comes back empty. Default true.</param>
-        public async Task<Dictionary<int, AchievementEnrichmentData>> GetAchievementEnrichmentDataBatchAsync(IEnumerable<int> achievementIds, bool includeDescription = true)
+        public async Task<Dictionary<int, AchievementEnrichmentData>> GetAchievementEnrichmentDataAsync(IEnumerable<int> achievementIds, bool includeDescription = true)
         {
             #region — Normalise input —
 

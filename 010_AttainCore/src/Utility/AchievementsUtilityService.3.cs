@@ -74,7 +74,7 @@ namespace Attain.Core.Utility
 
             if ( !confirmed )
             {
-                AccountContext.Service.ValidateFeature( (int)FeatureCode.MaxConfirmedAchCount );
+                AccountContext.Service.ValidateFeature( (int)FeatureType.AgreementEnabled );
             }
 
             var ach = Db.Set<CORAch>().SingleOrDefault( a => a.Id == id )
@@ -264,8 +264,7 @@ namespace Attain.Core.Utility
             }
 
             // if the approval is public
-            if ( !item.Agreement.HideApproval && ( item.Agreement.Approve == ApproveStatus.Unspecified
-                    || item.Agreement.Approve == ApproveStatus.Again || item.Agreement.Approve == ApproveStatus.Simply ) )
+            if ( !item.Agreement.HideApproval && ( item.Agreement.Approve == ApproveStatus.Undetermined ) ) // Again, Simply have no ApproveStatus here
             {
                 item.Agreement.CanSee = true;
             }
@@ -292,8 +291,7 @@ namespace Attain.Core.Utility
             else
             {
                 // *if* the approval is public
-                if ( !item.Agreement.HideApproval && ( item.Agreement.Approve == ApproveStatus.Unspecified
-                        || item.Agreement.Approve == ApproveStatus.Again || item.Agreement.Approve == ApproveStatus.Simply ) )
+                if ( !item.Agreement.HideApproval && ( item.Agreement.Approve == ApproveStatus.Undetermined ) ) // Again, Simply have no ApproveStatus here
                 {
                     item.Agreement.CanSee = true;
                 }

@@ -1,4 +1,5 @@
 using Attain.Contract.Dtos;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Misc;
 using Attain.Core.Contract.Utility;
@@ -18,7 +19,7 @@ namespace Attain.Core.Utility
         public IList<PendingAgreementItemModel> GetApprovalData(int achId, bool showOnlyPending = false)
         {
             var approveTriggers = Db.Set<REFSetting>().GetApproveTriggers();
-            var statusesNotToShow = new List<Contract.Enums.ApproveStatus> { Contract.Enums.ApproveStatus.Approved, Contract.Enums.ApproveStatus.Revert, Contract.Enums.ApproveStatus.Archived };
+            var statusesNotToShow = new List<ApproveStatus> { ApproveStatus.Approved, ApproveStatus.Reverted }; // Archived has no ApproveStatus here
             var history = GetAchHistory(achId, approveTriggers.Select(x => x.Trigger).ToList());
 
             var actions = history
@@ -76,7 +77,7 @@ namespace Attain.Core.Utility
                 return result;
             }
 
-            var accountHasApprovalSource = AccountContext.Service.HasFeature(Attain.Contract.Enums.ApiFeatures.Approval);
+            var accountHasApprovalSource = AccountContext.Service.HasFeature((int)Attain.Contract.Enums.FeatureType.AgreementEnabled);
             if (!accountHasApprovalSource)
             {
                 Log.Warning("Account does not have access to the Approval feature in AchievementsUtilityService.GetAchievementAgreementBatchAsync.");
@@ -108,7 +109,7 @@ namespace Attain.Core.Utility
                 return Task.FromResult((IReadOnlyDictionary<int, IList<PendingAgreementItemModel>>)result);
             }
 
-            var accountHasApprovalSource = AccountContext.Service.HasFeature(Attain.Contract.Enums.ApiFeatures.Approval);
+            var accountHasApprovalSource = AccountContext.Service.HasFeature((int)Attain.Contract.Enums.FeatureType.AgreementEnabled);
             if (!accountHasApprovalSource)
             {
                 Log.Warning("Account does not have access to the Approval feature in AchievementsUtilityService.GetAchievementPendingApprovalsBatchAsync.");
@@ -148,7 +149,7 @@ namespace Attain.Core.Utility
             }
 
             var agree = countActions == 0;
-            var status = agree ? Contract.Enums.ApproveStatus.Approved : Contract.Enums.ApproveStatus.Pending;
+            var status = agree ? ApproveStatus.Approved : ApproveStatus.PendingApproval;
             var pendingAgreeCount = agree ? 0 : countActions;
             toUpdate.Agree = agree;
             toUpdate.Approve = status;
@@ -207,7 +208,7 @@ namespace Attain.Core.Utility
             watchMain.Start();
 
             var acc = AccountContext.Current;
-            AccountContext.Service.ValidateFeature(Attain.Contract.Enums.ApiFeatures.Approval);
+            AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.AgreementEnabled);
 
             var doc = LoadAchWithNavigations(id);
 
@@ -226,7 +227,7 @@ namespace Attain.Core.Utility
                 }
             }
 
-            doc.Approve = Contract.Enums.ApproveStatus.Approved;
+            doc.Approve = ApproveStatus.Approved;
             doc.Agree = true;
             doc.Confirm = false;
             doc.AgreeCount += 1;
@@ -234,9 +235,9 @@ namespace Attain.Core.Utility
 
             Db.Set<CORAch>().Update(doc);
 
-            foreach (var ach in Db.Set<AchApprove>().Where(x => x.AchId == id && x.ApproveStatus != Contract.Enums.ApproveStatus.Approved && x.ApproveStatus != Contract.Enums.ApproveStatus.Archived && x.ApproveStatus != Contract.Enums.ApproveStatus.Revert))
+            foreach (var ach in Db.Set<AchApprove>().Where(x => x.AchId == id && x.ApproveStatus != ApproveStatus.Approved && x.ApproveStatus != ApproveStatus.Reverted)) // Archived has no ApproveStatus here
             {
-                ach.ApproveStatus = Contract.Enums.ApproveStatus.Approved;
+                ach.ApproveStatus = ApproveStatus.Approved;
                 Db.Set<AchApprove>().Update(ach);
             }
 
@@ -281,7 +282,7 @@ namespace Attain.Core.Utility
                 throw new AttainException("Saving changes requires a note.");
             }
 
-            var changedStatus = default(Contract.Enums.ApproveStatus);
+            var changedStatus = default(ApproveStatus);
             var achPending = ApproveChanges(achId, changes?.Fields, out changedStatus);
 
             var noteModel = new NoteItemModel()
@@ -291,16 +292,16 @@ namespace Attain.Core.Utility
             };
             switch (changedStatus)
             {
-                case Contract.Enums.ApproveStatus.ApprovedWithChange:
+                case ApproveStatus.ApprovedWithChange:
                     noteModel.Title = "Approved With Change";
                     break;
-                case Contract.Enums.ApproveStatus.Approved:
+                case ApproveStatus.Approved:
                     noteModel.Title = "Approved";
                     break;
-                case Contract.Enums.ApproveStatus.Disapproved:
+                case ApproveStatus.NotApproved:
                     noteModel.Title = "Discussion Needed";
                     break;
-                case Contract.Enums.ApproveStatus.Pending:
+                case ApproveStatus.PendingApproval:
                 default:
                     noteModel.Title = "Manager Approval";
                     break;

@@ -32,7 +32,7 @@ namespace Attain.Core.Utility
             var ctx = AccountContext.Current;
 
             // Validate feature
-            AccountContext.Service.ValidateFeature(Features.Approval);
+            AccountContext.Service.ValidateFeature((int)FeatureType.AgreementEnabled);
 
             // Get ach data
             CORAch ach = LoadAchWithNavigations(achId);
@@ -69,7 +69,7 @@ namespace Attain.Core.Utility
 
                 switch (change.ApproveStatus)
                 {
-                    case ApproveStatus.Revert:
+                    case ApproveStatus.Reverted:
                         // Get achHistory values for given ach and given field
                         CORAchHistory prevAchHistRec = GetPrevAchHistory(fieldDbName, fieldValue, ach.Id, version);
 
@@ -105,10 +105,9 @@ namespace Attain.Core.Utility
                         }
                         break;
 
-                    case ApproveStatus.Pending: break;
+                    case ApproveStatus.PendingApproval: break;
                     case ApproveStatus.Approved: break;
-                    case ApproveStatus.ManuallyApproved: break;
-                    case ApproveStatus.PreviouslyAgreed: break;
+                    case ApproveStatus.ApprovedWithChange: break;
                 }
 
                 // First check if given field exists in the output or not.
@@ -138,17 +137,17 @@ namespace Attain.Core.Utility
             // Update DB status
 
             // Check if all selected fields have been approved, reverted or previously agreed.
-            bool othersAreApproved = changes.All(c => c.ApproveStatus == ApproveStatus.Approved || c.ApproveStatus == ApproveStatus.Revert || c.ApproveStatus == ApproveStatus.PreviouslyAgreed);
+            bool othersAreApproved = changes.All(c => c.ApproveStatus == ApproveStatus.Approved || c.ApproveStatus == ApproveStatus.Reverted); // PreviouslyAgreed has no ApproveStatus here
 
             // Check if is approved manually (Revert) or PrevAgree.
-            bool isApprovedManually = changes.Any(c => c.ApproveStatus == ApproveStatus.Revert || c.ApproveStatus == ApproveStatus.PreviouslyAgreed);
+            bool isApprovedManually = changes.Any(c => c.ApproveStatus == ApproveStatus.Reverted);
 
             // Check if pending.
-            bool isPending = changes.Any(c => c.ApproveStatus == ApproveStatus.Pending);
+            bool isPending = changes.Any(c => c.ApproveStatus == ApproveStatus.PendingApproval);
 
             if (othersAreApproved)
             {
-                ach.Approve = isApprovedManually ? ApproveStatus.ManuallyApproved : ApproveStatus.Approved;
+                ach.Approve = isApprovedManually ? ApproveStatus.ApprovedWithChange : ApproveStatus.Approved;
                 ach.Agree = true;
                 ach.Confirm = false;
                 ach.AgreeCount += 1;
@@ -160,7 +159,7 @@ namespace Attain.Core.Utility
             else
             {
                 // If Rejected show it as such, otherwise as Pending.
-                var approval = isPending ? ApproveStatus.Pending : ApproveStatus.Rejected;
+                var approval = isPending ? ApproveStatus.PendingApproval : ApproveStatus.NotApproved;
                 ach.Approve = approval;
                 Db.Set<CORAch>().Update(ach);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Attain.Contract;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
@@ -112,7 +113,7 @@ namespace Attain.Core.Utility {
                 var m = defInd?.ToItemModel(true);
                 tmp.Add(new IndItemLinkedToAchModel(m) {
                     LinkTypeId = defaultLinkType,
-                    LinkType = defaultLinkType.GetAch2IndLinkTypeName()
+                    LinkType = E2M.GetAch2IndLinkTypeName(defaultLinkType)
                 });
             }
             return tmp;
@@ -123,7 +124,7 @@ namespace Attain.Core.Utility {
             if(!linkTypeId.HasValue || linkTypeId.Value <= 0) {
                 if(userRoleToAchTypeId.HasValue && userRoleToAchTypeId.Value > 0)
                     return userRoleToAchTypeId.Value;
-                return (int)IndToAchLinkTypeRefs.Benefactor;
+                return ApiConst.LinkType.Owner;
             }
             return linkTypeId.Value;
         }
@@ -133,7 +134,7 @@ namespace Attain.Core.Utility {
         public static bool HasOwnerLink(IEnumerable<IndItemLinkedToAchModel> indLinks) {
             if(indLinks == null)
                 return false;
-            return indLinks.Any(x => x.Id > 0 && x.LinkTypeId.LinkTypeIdToRoleId() == CORRoleRefs.Owner);
+            return indLinks.Any(x => x.Id > 0 && E2M.LinkTypeIdToRoleId(x.LinkTypeId) == E2M.LinkTypeIdToRoleId(ApiConst.LinkType.Owner));
         }
 
         /// <summary>Return true if the caller is required to supply an initial owner.</summary>
@@ -168,37 +169,37 @@ namespace Attain.Core.Utility {
                 .Where(x => x.Id == id).Single() ?? throw new AttainException($"Achievement #{id} not found.");
             var ach = a.ToModel(Db, null, 0);
             ach.AchType = a.ItemType?.InternalRef;
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementReview)) {
+            if(AccountContext.Service.HasFeature((int)FeatureType.ReviewAchievements)) {
                 ach.InReview = a.InReview;
                 ach.Review = string.IsNullOrEmpty(a.Review) == true ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<ReviewItemModel[]>(a.Review);
             }
             internalLogs += $"GetAch[AchToAchModel]: {swInternal.ElapsedMilliseconds} ms; ";
             swInternal.Restart();
             var loadTasks = new List<Task<string>>();
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementLinkToAchievement))
+            if(AccountContext.Service.HasFeature((int)FeatureType.LinkedAchievementsEnabled))
                 loadTasks.Add(TryGetLinkedAchievementsAsync(ach));
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementLinkToIndividual))
+            if(AccountContext.Service.HasFeature((int)FeatureType.LinkedIndividualsEnabled))
                 loadTasks.Add(TryGetLinkedIndividualsAsync(ach));
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementSecurity))
+            if(AccountContext.Service.HasFeature((int)FeatureType.AchievementSecurity))
                 loadTasks.Add(TryGetAchievementSecurityAsync(ach, a));
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementNotes))
+            if(AccountContext.Service.HasFeature((int)FeatureType.StickyNotesEnabled))
                 loadTasks.Add(TryGetAchievementNotesAsync(ach));
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementHyperlinks)) {
+            if(AccountContext.Service.HasFeature((int)FeatureType.HyperlinksAddEnabled)) {
                 loadTasks.Add(TryGetAchievementHyperlinksAsync(ach));
                 loadTasks.Add(TryGetAchievementAttachmentsAsync(ach));
             }
-            if(AccountContext.Service.HasFeature(FeatureRefs.IntegratedBenchmarking)) {
+            if(AccountContext.Service.HasFeature((int)FeatureType.CustomerDataSynchronization)) {
                 loadTasks.Add(TryGetAchievementIntegratedSystemsAsync(ach));
                 loadTasks.Add(TryGetAchievementExternalObjectsAsync(ach));
             }
             loadTasks.Add(TryGetAchievementDeliverablesAsync(ach));
-            if(AccountContext.Service.HasFeature(FeatureRefs.AchievementIndicator))
+            if(AccountContext.Service.HasFeature((int)FeatureType.IndicatorsEnabled))
                 loadTasks.Add(TryGetAchievementIndicatorsAsync(ach));
             string[] results = await Task.WhenAll(loadTasks);
             internalLogs += string.Join("", results);
             Log.Info(internalLogs);
             bool isSelfService = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndividualId) > 0;
-            var massuredIndTo = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == IndToIndSearchDirectionRefs.From).Select(x => x.Ind2Id).ToList();
+            var massuredIndTo = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above).Select(x => x.Ind2Id).ToList();
             foreach(var c in ach.AchLinks.Where(x => x.Agreement.Pending)) {
                 ProcessPendingAgreementBasic(c, massuredIndTo, acc.IndividualId, isSelfService, isAdmin);
             }

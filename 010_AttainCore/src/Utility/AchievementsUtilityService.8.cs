@@ -1,4 +1,5 @@
 using Attain.Contract;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Utility;
 using Attain.Storage.Entities;
@@ -227,7 +228,7 @@ namespace Attain.Core.Utility
 			ach.Version = corAch.Version;
 
 			//Hyperlinks
-			if (ach.Hyperlinks != null && AccountContext.Service.HasFeature(SecuritySettingsComponent.Hyperlink))
+			if (ach.Hyperlinks != null && AccountContext.Service.HasFeature((int)FeatureType.HyperlinksAddEnabled))
 			{
 				foreach (var hyperlink in ach.Hyperlinks)
 				{
@@ -255,7 +256,7 @@ namespace Attain.Core.Utility
 			Db.Set<CORNoteToAttachment>().RemoveMany(x => notesToRemove.Contains(x.NoteId));
 			Db.Set<CORNote>().RemoveMany(x => notesToRemove.Contains(x.Id));
 
-			if (ach.StickyNotes != null && AccountContext.Service.HasFeature(SecuritySettingsComponent.Note))
+			if (ach.StickyNotes != null && AccountContext.Service.HasFeature((int)FeatureType.StickyNotesEnabled))
 			{
 				foreach (var n in ach.StickyNotes.Where(x => x.Type.InternalId != "nct" && x.Type.InternalId != "nml")) // #17247
 				{
@@ -295,7 +296,7 @@ namespace Attain.Core.Utility
 			ach.StickyNotes = ach.StickyNotes.Where(x => !indicatorsNotesToRemove.Contains(x.Id)).ToList();
 			Db.SaveChanges();
 
-			if (ach.Indicators != null && AccountContext.Service.HasFeature(SecuritySettingsComponent.Ind))
+			if (ach.Indicators != null && AccountContext.Service.HasFeature((int)FeatureType.IndicatorsEnabled))
 			{
 				foreach (var i in ach.Indicators)
 				{
@@ -313,7 +314,7 @@ namespace Attain.Core.Utility
 
 			//Pending Agreements
 			var subordinates = Db.Set<CORIndToIndInheritance>()
-				.Where(x => x.Ind1Id == acc.IndividualId && x.Direction == IndToIndInheritanceBothDirection.Subordinate)
+				.Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Attain.Contract.Enums.Direction.Above)
 				.Select(x => x.Ind2Id).ToList();
 
 			ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSubordinate, isOwner);

@@ -18,6 +18,18 @@ namespace Attain.Core.Utility
         [LogBefore("get achievement notes of ach #{achId}")]
         public async Task<IList<Attain.Contract.Models.NoteItemModel>> GetAchNotesAsync(int achId)
         {
+            var notes = await Db.Set<CORAchToNote>()
+                .Where(x => x.AchId == achId)
+                .Select(x => x.Note)
+                .Include(n => n.Type)
+                .OrderByDescending(n => n.ModifiedAt)
+                .ToListAsync();
+            return notes.Select(n => n.ToItemModel(Db)).ToList();
+        }
+
+#if false // another version (AITAchievementIndicatorNotes, REFSubject exist nowhere; NoteItemModel has no Code, Time, UserName, Value): the notes are read from CORAchToNote above
+        public async Task<IList<Attain.Contract.Models.NoteItemModel>> GetAchNotesAsync(int achId)
+        {
             var query = from ind in Db.Set<AITAchievementIndicatorNotes>()
                         join sub in Db.Set<REFSubject>() on ind.SubjectId equals sub.Id
                         where ind.AchievementIndicatorId == achId
@@ -31,6 +43,7 @@ namespace Attain.Core.Utility
                         };
             return await query.ToListAsync();
         }
+#endif
 
         [LogBefore("set status #{id} to enabled '{enabled}'")]
         public async Task SetStatusEnabledAsync(int id, bool enabled)
