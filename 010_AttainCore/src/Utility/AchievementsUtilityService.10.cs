@@ -221,10 +221,9 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
     {
         return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
         {
-            achModel.StickyNotes = Db.Set<CORAchToNote>()
-                .Where(x => x.AchId == achModel.Id && x.Note.Type.InternalRef != "nct" && x.Note.Type.InternalRef != "nml")
-                .Select(x => x.Note)
+            achModel.StickyNotes = Db.Set<CORNote>()
                 .Include(n => n.Type)
+                .Where(n => n.AchToNote.Any(x => x.AchId == achModel.Id) && n.Type.InternalRef != "nct" && n.Type.InternalRef != "nml")
                 .OrderByDescending(n => n.ModifiedAt)
                 .ToList()
                 .Select(n => n.ToItemModel(Db))

@@ -18,10 +18,9 @@ namespace Attain.Core.Utility
         [LogBefore("get achievement notes of ach #{achId}")]
         public async Task<IList<Attain.Contract.Models.NoteItemModel>> GetAchNotesAsync(int achId)
         {
-            var notes = await Db.Set<CORAchToNote>()
-                .Where(x => x.AchId == achId)
-                .Select(x => x.Note)
+            var notes = await Db.Set<CORNote>()
                 .Include(n => n.Type)
+                .Where(n => n.AchToNote.Any(x => x.AchId == achId))
                 .OrderByDescending(n => n.ModifiedAt)
                 .ToListAsync();
             return notes.Select(n => n.ToItemModel(Db)).ToList();
