@@ -180,11 +180,13 @@ namespace Attain.Module.Sources.Core.Utility
         }
 
         /// <summary>
-        /// A short preview of the chunk: whitespace collapsed, cut at a word boundary.
+        /// A short preview of the chunk: page marker lines dropped, whitespace collapsed, cut at a
+        /// word boundary.
         /// </summary>
         private static string BuildSnippet(string? text)
         {
             if (string.IsNullOrWhiteSpace(text)) return string.Empty;
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"^\[Page \d+\][ \t]*\r?$", string.Empty, System.Text.RegularExpressions.RegexOptions.Multiline);
             var flat = string.Join(" ", text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
             if (flat.Length <= SnippetMaxChars) return flat;
 
