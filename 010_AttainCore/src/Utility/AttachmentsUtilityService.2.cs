@@ -17,7 +17,7 @@ namespace Attain.Core.Utility
 {
 
     [ServiceExportAttribute(typeof(IAttachmentsUtilityService), typeof(IUtilityService))]
-    public class AttachmentsUtilityService : UtilityService, IAttachmentsUtilityService
+    public partial class AttachmentsUtilityService : UtilityService, IAttachmentsUtilityService
     {
         private ExportFactory<IAttainSettingsProvider> _attainSettingsProviderFactory;
         private AttainSettings AttainSettings => _attainSettingsProviderFactory.Value.Get();

@@ -16,7 +16,6 @@ using Attain.Contract.Logging;
 using Attain.Contract.Dtos;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Ai;
-using Attain.Contract.Dtos.Input;
 using Attain.Core.Contract;
 using Attain.Contract;
 

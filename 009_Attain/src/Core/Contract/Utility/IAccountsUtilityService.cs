@@ -26,6 +26,10 @@ public interface IAccountsUtilityService : IUtilityService, IServiceWithCache
 
 	AccountContextModel SetProxy(int id);
 
+	Task<IReadOnlyDictionary<int, Attain.Contract.Models.Ai.IndProxyTargetsModel>> GetProxyTargetsBatchAsync(int[] indIds);
+
+	Task<IReadOnlyDictionary<int, IReadOnlyList<int>>> GetProxyActorsBatchAsync(int[] indIds);
+
 	AccountPasswordResetModel CreatePasswordResetItem(string email);
 
 	AccountPasswordResetModel ChangePassword(AccountNewPasswordModel model);

@@ -65,4 +65,6 @@ public interface IAttachmentsUtilityService : IUtilityService, IServiceWithCache
 	/// silently elided. Never throws on empty input or missing IDs.
 	/// </summary>
 	IList<AttachmentModel> GetForGrounding(int[] attachmentIds);
+
+	Task<IReadOnlyDictionary<int, Attain.Contract.Models.Ai.AttachmentsPageResultModel>> GetIndividualAttachmentsBatchAsync(int[] indIds, int takePerIndividual, int skipPerIndividual);
 }

@@ -37,6 +37,8 @@ public interface IIndividualsUtilityService : IUtilityService, IServiceWithCache
 
     Task<ICollection<int>> GetDirectReportIdsAsync(int managerId);
     Task<IReadOnlyDictionary<int, IReadOnlyList<int>>> GetManagerIdsBatchAsync(int[] indIds);
+    Task<IReadOnlyDictionary<int, Attain.Contract.Models.Ai.IndLinksResultModel>> GetIndividualLinksBatchAsync(int[] indIds);
+    Task<IReadOnlyDictionary<int, IReadOnlyList<Attain.Contract.Models.Ai.IndDepartmentItemModel>>> GetIndividualDepartmentsBatchAsync(int[] indIds);
 
     ICollection<AccountDefaultSettingModel> ProcessSettings(ICollection<AccountDefaultSettingModel> settings);
     void ProcessSetting(AccountDefaultSettingModel def, List<LayoutItemModel> layouts, ICollection<TemplateModel> weeklyEmailTemplates, ICollection<ModeModel> nestedModes, List<REFFavorite> corFavs);
