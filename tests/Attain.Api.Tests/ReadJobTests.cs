@@ -14,6 +14,7 @@ public class ReadJobTests
     [Theory]
     [InlineData("/api/v7/workspace/list", "\"title\":\"Production\"")]
     [InlineData("/api/v7/coreitem/licenses", "\"licenseName\":\"All\"")]
+    [InlineData("/api/v7/filter/options?types=ach&layoutRef=list", "\"internalId\":\"achAllThisFY\"")]
     [InlineData("/api/a7/jobs/list", "\"internalRef\":\"job*ach-overdue\"")]
     [InlineData("/api/a7/sitesettings/info", "\"organizationTitle\":\"Attain\"")]
     [InlineData("/api/ai/v7/chatsetting/list", "\"title\":\"Default Chat Settings\"")]

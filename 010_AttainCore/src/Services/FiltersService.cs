@@ -23,7 +23,7 @@ namespace Attain.Core.Services
     /// </summary>
     /// <seealso cref="IFiltersService" />
     [ServiceFilter]
-    [ServiceExport(typeof(IFiltersService), typeof(ICoreService), DependencyScope.Singleton)]
+    [ServiceExport(typeof(IFiltersService), typeof(ICoreService))]
     public class FiltersService : CoreService, IFiltersService
     {
         // ----------------------------------------------------------------------------------------------------------------
