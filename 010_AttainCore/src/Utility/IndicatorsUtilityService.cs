@@ -281,6 +281,7 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
 
         AccountContext.Service.ValidateFeature((int)FeatureType.IndicatorsEnabled);
         AchIndicator indicator = Db.Set<AchIndicator>()
+                                   .Include(x => x.Status)
                                    .Include(x => x.AchToIndicator)
                                    .ThenInclude(x => x.Ach)
                                    .ThenInclude(x => x.Status)

@@ -208,7 +208,7 @@ namespace Attain.Core.Utility
             var dbAch = Db.Set<CORAch>().FirstOrDefault(a => a.Id == achId);
             if (dbAch != null) {
                 foreach (var item in items.Where(i => i.Type == ReviewFieldType.List)) {
-                    var dbField = Db.Set<SYSReviewField>().FirstOrDefault(f => f.InternalRef == item.InternalRef);
+                    var dbField = Db.Set<SYSReviewField>().Include(f => f.Values).FirstOrDefault(f => f.InternalRef == item.InternalRef);
                     if (dbField != null) {
                         if (!dbField.Values.ToList().Any(v => v.Value == item.Value)) {
                             Db.Set<SYSReviewValue>().Add(new SYSReviewValue() {

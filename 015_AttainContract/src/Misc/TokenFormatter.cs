@@ -112,9 +112,9 @@ public static class TokenFormatter
             var type = current.GetType();
 
             // 1) Try property
-            var prop = type.GetProperty(
-                memberName,
-                BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            // A property hidden by a derived one of another type ('new') is listed twice: the derived one comes first.
+            var prop = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .FirstOrDefault(p => string.Equals(p.Name, memberName, StringComparison.OrdinalIgnoreCase));
 
             // A property is tried before a field of the same name.
             if(prop != null)

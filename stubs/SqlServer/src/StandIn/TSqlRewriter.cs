@@ -65,9 +65,16 @@ public static class TSqlRewriter
         RewriteConcatenation(tokens);
 
         var text = new StringBuilder(sql.Length + 16);
+        TSqlToken previous = null;
         foreach (TSqlToken token in tokens)
         {
+            // T-SQL ends a number at the first letter ("1 = 0AND ..."); SQLite needs the space.
+            if (previous?.Kind == TSqlTokenKind.Number && token.Kind == TSqlTokenKind.Word)
+            {
+                text.Append(' ');
+            }
             text.Append(token.Text);
+            previous = token;
         }
         return text.ToString();
     }

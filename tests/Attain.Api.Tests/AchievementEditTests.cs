@@ -1,0 +1,80 @@
+using System.Text.Json.Nodes;
+
+namespace Attain.Api.Tests;
+
+[Collection(ProgramCollection.Name)]
+public class AchievementEditTests
+{
+    private readonly AttainApiFactory _factory;
+
+    public AchievementEditTests(AttainApiFactory factory) => _factory = factory;
+
+    [Fact]
+    public async Task An_edited_achievement_reads_back_with_its_new_title()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var created = await client.CreateAchievementAsync(JobApi.Unique("Draft outcome"));
+        var id = (int)created["id"];
+        var achievement = await client.GetResultAsync($"/api/v7/achitem/get/{id}");
+        var title = JobApi.Unique("Edited outcome");
+        achievement["title"] = title;
+
+        await client.PostResultAsync("/api/v7/achitem/update", achievement);
+
+        Assert.Equal(title, (string)(await client.GetResultAsync($"/api/v7/achitem/get/{id}"))["title"]);
+    }
+
+    [Fact]
+    public async Task Confirming_and_setting_a_review_status_show_on_the_achievement_and_an_unknown_review_status_is_refused()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Reviewed outcome")))["id"];
+
+        Assert.True((bool)await client.GetResultAsync($"/api/v7/achitem/confirm/{id}?confirmed=false"));
+        var review = await client.GetResultAsync($"/api/v7/achitem/updatereviewstatus?achId={id}&rStatusId=20");
+        var unknown = await client.CallAsync(HttpMethod.Get, $"/api/v7/achitem/updatereviewstatus?achId={id}&rStatusId=999999");
+
+        var achievement = await client.GetResultAsync($"/api/v7/achitem/get/{id}");
+        Assert.True((bool)achievement["confirm"]);
+        Assert.Equal("On Track", (string)review["title"]);
+        Assert.Equal(20, (int)achievement["reviewStatus"]["id"]);
+        Assert.Equal(500, unknown.Status);
+        Assert.Equal("Review status #999999 not found.", (string)unknown.Body["message"]);
+    }
+
+    [Fact]
+    public async Task Agreeing_with_a_note_counts_the_agreement_and_keeps_the_note_as_an_approval_note()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Agreed outcome")))["id"];
+
+        await client.GetResultAsync($"/api/v7/achitem/agree/{id}?note=Agreed%20in%20the%20review");
+
+        var notes = (await client.GetResultAsync($"/api/v7/coreitem/achnotes/{id}")).AsArray();
+        var note = Assert.Single(notes);
+        Assert.Equal("npr", (string)note["type"]["internalId"]);
+        Assert.Equal("Agreed in the review", (string)note["text"]);
+        Assert.Empty((await client.GetResultAsync($"/api/v7/approve/pending/{id}")).AsArray());
+    }
+
+    [Fact]
+    public async Task Planning_values_saved_on_an_achievement_feed_the_reusable_values_and_apply_the_priority()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Planned outcome")))["id"];
+        var field = await client.PostResultAsync("/api/v7/review/create", new { title = JobApi.Unique("Budget"), type = 1, reusable = true, order = 5 });
+        var value = JobApi.Unique("Large");
+
+        await client.PostResultAsync($"/api/v7/achitem/review/{id}", new object[]
+        {
+            new { id = 1001, internalRef = "static-priority", title = "Priority", type = 2, value = "3" },
+            new { id = (int)field["id"], internalRef = (string)field["internalRef"], title = (string)field["title"], type = 1, value },
+        });
+        var applied = await client.GetResultAsync($"/api/v7/achitem/apply/{id}?field=static-priority");
+
+        var reusable = (await client.GetResultAsync($"/api/v7/review/values?id={(int)field["id"]}")).AsArray();
+        Assert.Equal(value, (string)Assert.Single(reusable)["value"]);
+        Assert.Equal(3, (int)applied["priority"]);
+        Assert.Equal((string)field["internalRef"], (string)Assert.Single(applied["review"].AsArray())["internalRef"]);
+    }
+}
