@@ -495,6 +495,20 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     }
 
     /// <summary>
+    /// Get the system settings whose internal reference is in the given allow-list.
+    /// </summary>
+    /// <param name="allowList">Internal references of the settings to read.</param>
+    /// <returns>The allowed settings.</returns>
+    [LogBefore("get system settings by allow-list.")]
+    public ICollection<SystemSettingModel> GetSettings(IEnumerable<string> allowList)
+    {
+        var refs = allowList?.ToList() ?? new List<string>();
+        return Db.Set<REFSetting>()
+            .ToList(s => refs.Contains(s.InternalRef))
+            .Select(x => x.ToModel()).ToList();
+    }
+
+    /// <summary>
     /// Retrieves the integrated systems settings and returns them as an array of integers.
     /// </summary>
     /// <returns>An array of integers representing the integrated systems settings.</returns>

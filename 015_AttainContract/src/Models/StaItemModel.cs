@@ -30,6 +30,8 @@ namespace Attain.Contract.Models
         public int SubjectId { get; set; }
         public string SubjectTitle { get; set; }
 
+        public string SubjectInternalRef { get; set; }
+
         public bool ReqAgreeNote { get; set; }
         public StatusRequires Requires { get; set; }
 

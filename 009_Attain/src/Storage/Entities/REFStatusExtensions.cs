@@ -23,6 +23,7 @@ namespace Attain.Storage.Entities
                 Default = sta.Default,
                 SubjectId = sta.SubjectId,
                 SubjectTitle = sta.Subject?.Title,
+                SubjectInternalRef = sta.Subject?.InternalRef,
                 ReqAgreeNote = sta.ReqAgreeNote,
                 Requires = sta.Requires,
                 Achieved = sta.Achieved,

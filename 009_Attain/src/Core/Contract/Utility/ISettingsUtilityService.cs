@@ -13,6 +13,7 @@ namespace Attain.Core.Contract.Utility
         void UpdateSetting(SystemSettingModel setting);
         SystemSettingsModel GetSystemSettings();
         SiteSettingsModel GetSiteSettings(bool coreSettingsOnly = false);
+        ICollection<SystemSettingModel> GetSettings(IEnumerable<string> allowList);
 
 
         // access
