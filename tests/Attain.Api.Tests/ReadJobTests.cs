@@ -14,6 +14,8 @@ public class ReadJobTests
     [Theory]
     [InlineData("/api/v7/workspace/list", "\"title\":\"Production\"")]
     [InlineData("/api/v7/coreitem/licenses", "\"licenseName\":\"All\"")]
+    [InlineData("/api/v7/coreitem/types?types=ach", "\"internalId\":\"out\"")]
+    [InlineData("/api/v7/coreitem/statuses?types=ach", "\"title\":\"Open - Critical\"")]
     [InlineData("/api/v7/filter/options?types=ach&layoutRef=list", "\"internalId\":\"achAllThisFY\"")]
     [InlineData("/api/a7/jobs/list", "\"internalRef\":\"job*ach-overdue\"")]
     [InlineData("/api/a7/sitesettings/info", "\"organizationTitle\":\"Attain\"")]
