@@ -20,14 +20,7 @@ public class ChatTests
     {
         await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
         using var client = await _factory.CreateAdministratorClientAsync();
-        // The chat picks every active, non-preview chat deployment in turn: retire those, add one on the stand-in.
-        foreach (var deployment in (await ResultAsync(client.GetAsync("/api/ai/v7/deployment/list"))).AsArray())
-            if (!(bool)deployment["preview"] && (int)deployment["type"] is 5 or 6 or 7)
-                await client.DeleteAsync($"/api/ai/v7/deployment/delete/{deployment["id"]}");
-        await client.PostAsJsonAsync("/api/ai/v7/deployment/create", new
-        {
-            host = AzureOpenAIStandIn.Address(standIn), name = "chat-test", apiKey = "test-key", active = true, preview = false, type = 5
-        });
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
         var text = $"Plan the review {Guid.NewGuid():N}";
 
         var answer = await ResultAsync(client.PostAsJsonAsync("/api/ai/v7/chat/chat", new { message = text }));
@@ -37,6 +30,19 @@ public class ChatTests
         Assert.Equal(
             new[] { ("user", text), ("assistant", $"You said: {text}") },
             session["messages"].AsArray().Select(m => ((string)m["role"], (string)m["content"])));
+    }
+
+    [Fact]
+    public async Task A_streamed_chat_message_sent_as_camel_case_json_streams_the_model_answer()
+    {
+        await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
+        var text = $"Stream the plan {Guid.NewGuid():N}";
+
+        var response = await client.PostAsJsonAsync("/api/ai/v7/chat/stream", new { message = text });
+
+        Assert.Contains(text, await response.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -61,6 +67,20 @@ public class ChatTests
         Assert.True((bool)updated["hasAPIKey"]);
         Assert.Null(updated["apiKey"]);
         Assert.DoesNotContain(list.AsArray(), d => (int)d["id"] == id);
+    }
+
+    /// <summary>
+    /// The chat picks every active, non-preview chat deployment in turn: retire those, add one on the stand-in.
+    /// </summary>
+    private static async Task PointTheChatAtAsync(HttpClient client, string host)
+    {
+        foreach (var deployment in (await ResultAsync(client.GetAsync("/api/ai/v7/deployment/list"))).AsArray())
+            if (!(bool)deployment["preview"] && (int)deployment["type"] is 5 or 6 or 7)
+                await client.DeleteAsync($"/api/ai/v7/deployment/delete/{deployment["id"]}");
+        await client.PostAsJsonAsync("/api/ai/v7/deployment/create", new
+        {
+            host, name = "chat-test", apiKey = "test-key", active = true, preview = false, type = 5
+        });
     }
 
     private static async Task<JsonNode> ResultAsync(Task<HttpResponseMessage> call)

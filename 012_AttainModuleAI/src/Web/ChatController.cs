@@ -353,7 +353,7 @@ namespace Attain.Module.AI.Web
             }
             else
             {
-                request = await System.Text.Json.JsonSerializer.DeserializeAsync<ChatCompletionRequest>(Request.Body, cancellationToken: cancellationToken);
+                request = await System.Text.Json.JsonSerializer.DeserializeAsync<ChatCompletionRequest>(Request.Body, new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web), cancellationToken);
                 if (request is null)
                 {
                     ModelState.AddModelError("request", "Chat completion request payload is required.");
@@ -432,7 +432,7 @@ namespace Attain.Module.AI.Web
             }
             else
             {
-                request = await System.Text.Json.JsonSerializer.DeserializeAsync<ChatCompletionRequest>(Request.Body, cancellationToken: cancellationToken);
+                request = await System.Text.Json.JsonSerializer.DeserializeAsync<ChatCompletionRequest>(Request.Body, new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web), cancellationToken);
                 if (request is null)
                 {
                     ModelState.AddModelError("request", "Chat completion request payload is required.");
