@@ -294,7 +294,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
 
             // One query per row. The first case-insensitive exact match on both names wins if
             // several people share them.
-            var owner = Db.Set<CORInd>().FirstOrDefault(x => x.FirstName.ToLower() == line.FirstName.ToLower() && x.LastName.ToLower() == line.LastName.ToLower());
+            var owner = Db.Set<CORInd>().FirstOrDefault(x => x.FirstName.ToLower() == (line.FirstName ?? "").ToLower() && x.LastName.ToLower() == (line.LastName ?? "").ToLower());
 
             DateTime itemDate = DateTime.Now;
             _ = DateTime.TryParse(line.EndDate, out itemDate);

@@ -117,7 +117,7 @@ namespace Attain.Core.Utility
         [LogBefore("validate ETL creates")]
         private void ValidateCreates(ICollection<EtlIndividualModel> creates, ICollection<EtlIndividualModel> allExtUsers)
         {
-            var actions = creates.Where(x => x.Status != EtlStatus.Ignore);
+            var actions = creates.Where(x => x.Status != EtlStatus.Ignore && x.Status != EtlStatus.Loaded);
 
             foreach (var item in actions)
             {

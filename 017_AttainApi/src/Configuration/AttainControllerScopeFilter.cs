@@ -47,7 +47,7 @@ namespace Attain.Api.Configuration
 
         public void OnResultExecuting(ResultExecutingContext context)
         {
-            if (context.Result is IAsyncResult)
+            if (context.Result is IAsyncResult || context.HttpContext.Response.HasStarted) // a streamed answer (SSE) has sent its headers already
             {
                 return;
             }

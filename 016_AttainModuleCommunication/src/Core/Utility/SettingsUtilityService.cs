@@ -411,7 +411,7 @@ namespace Attain.Module.Communication.Core.Utility
                 model.Ocurred = CronExpressionDescriptor.GetDescription(timeframe.Cron, new CronExpressionOptions { AnytimeText = "**Anytime**", EveryText = "any" });
             }
 
-            var rule = Db.Set<SYSRule>().FirstOrDefault(x => x.Id == setting.RuleId);
+            var rule = Db.Set<SYSRule>().Include(x => x.EventType).FirstOrDefault(x => x.Id == setting.RuleId);
             if (rule != null)
             {
                 model.RuleId = rule.Id;
