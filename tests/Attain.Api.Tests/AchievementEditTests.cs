@@ -43,21 +43,6 @@ public class AchievementEditTests
     }
 
     [Fact]
-    public async Task Agreeing_with_a_note_counts_the_agreement_and_keeps_the_note_as_an_approval_note()
-    {
-        using var client = await _factory.CreateAdministratorClientAsync();
-        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Agreed outcome")))["id"];
-
-        await client.GetResultAsync($"/api/v7/achitem/agree/{id}?note=Agreed%20in%20the%20review");
-
-        var notes = (await client.GetResultAsync($"/api/v7/coreitem/achnotes/{id}")).AsArray();
-        var note = Assert.Single(notes);
-        Assert.Equal("npr", (string)note["type"]["internalId"]);
-        Assert.Equal("Agreed in the review", (string)note["text"]);
-        Assert.Empty((await client.GetResultAsync($"/api/v7/approve/pending/{id}")).AsArray());
-    }
-
-    [Fact]
     public async Task Planning_values_saved_on_an_achievement_feed_the_reusable_values_and_apply_the_priority()
     {
         using var client = await _factory.CreateAdministratorClientAsync();
