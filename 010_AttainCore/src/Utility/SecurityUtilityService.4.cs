@@ -121,7 +121,9 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
             var list = whereClauses.ToList();
 
-            if (list.Any(x => x.a2iExplicit != null 
+            // The item's own owner (or champion) has the same rights as the owner's direct manager.
+            if (list.Any(x => x.a2iExplicit != null && x.a2iExplicit.IndId == indId && linkTypesOwner.Contains(x.a2iExplicit.LinkTypeId))
+                || list.Any(x => x.a2iExplicit != null 
                               && x.i2iRelationship != null 
                               && x.i2iRelationship.Direction == Direction.Below
                               && x.i2iRelationship.Degree == 1))
@@ -142,9 +144,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                                           && x.i2iRelationship.Direction == Direction.Above
                                           && x.i2iRelationship.Degree == 1);
                 var two = list.Any(x => x.a2iExplicit != null
-                                        && x.i2iRelationship != null
-                                        && x.i2iRelationship.Direction == Direction.Above
-                                        && x.i2iRelationship.Degree == 1);
+                                        && x.a2iExplicit.IndId == indId
+                                        && linkTypesContributor.Contains(x.a2iExplicit.LinkTypeId));
 
                 if (one)
                 {
@@ -254,7 +255,9 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
             var list = await whereClauses.ToListAsync();
 
-            if (list.Any(x => x.a2iExplicit != null 
+            // The item's own owner (or champion) has the same rights as the owner's direct manager.
+            if (list.Any(x => x.a2iExplicit != null && x.a2iExplicit.IndId == indId && linkTypesOwner.Contains(x.a2iExplicit.LinkTypeId))
+                || list.Any(x => x.a2iExplicit != null 
                               && x.i2iRelationship != null 
                               && x.i2iRelationship.Direction == Direction.Below
                               && x.i2iRelationship.Degree == 1))
@@ -275,9 +278,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                                         && x.i2iRelationship.Direction == Direction.Above
                                         && x.i2iRelationship.Degree == 1);
                 var two = list.Any(x => x.a2iExplicit != null
-                                        && x.i2iRelationship != null
-                                        && x.i2iRelationship.Direction == Direction.Above
-                                        && x.i2iRelationship.Degree == 1);
+                                        && x.a2iExplicit.IndId == indId
+                                        && linkTypesContributor.Contains(x.a2iExplicit.LinkTypeId));
 
                 if (one)
                 {
