@@ -12,6 +12,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static Attain.Module.Sources.Core.Utility.AchSentenceLinkUtilityService;
 
 namespace Attain.Module.Sources.Core.Utility
 {
@@ -206,7 +207,7 @@ namespace Attain.Module.Sources.Core.Utility
             if (achId <= 0)
                 throw new ArgumentException("Achievement ID must be greater than zero.", nameof(achId));
 
-            var (achTitle, profile) = await BuildAchievementProfileAsync(achId, cancellationToken)
+            var (achTitle, profile) = await BuildAchievementProfileAsync(Db, achId, cancellationToken)
                 ?? throw new InvalidOperationException($"Achievement {achId} not found.");
 
             var scope = await ResolveScopeAsync(achId, sourceIds, progressHandler, cancellationToken);
@@ -394,79 +395,6 @@ namespace Attain.Module.Sources.Core.Utility
         }
 
         /// <summary>
-        /// Resolves the achievement's subject-matter text — title, description, owners, indicators,
-        /// deliverables, and notes — used as the retrieval query and as judge context (the claims a
-        /// source must support). Returns null when the achievement does not exist.
-        /// </summary>
-        private async Task<(string Title, string Profile)?> BuildAchievementProfileAsync(int achId, CancellationToken cancellationToken)
-        {
-            var ach = await Db.Set<CORAch>()
-                .AsNoTracking()
-                .Include(a => a.AchToDeliverable).ThenInclude(d => d.Deliverable)
-                .Include(a => a.AchToIndicator).ThenInclude(ind => ind.Indicator)
-                .Include(a => a.AchToNote).ThenInclude(n => n.Note)
-                .Include(a => a.AchToIndExplicit).ThenInclude(x => x.Ind)
-                .FirstOrDefaultAsync(a => a.Id == achId, cancellationToken);
-            if (ach == null) return null;
-
-            var profile = new StringBuilder();
-            profile.AppendLine($"Title: {ach.Title}");
-            if (!string.IsNullOrWhiteSpace(ach.Description))
-                profile.AppendLine($"Description: {ach.Description}");
-
-            var owners = (ach.AchToIndExplicit ?? new List<CORAchToInd>())
-                .Select(x => x.Ind)
-                .Where(ind => ind != null)
-                .Select(FormatIndividual)
-                .Where(n => !string.IsNullOrWhiteSpace(n))
-                .Distinct()
-                .ToList();
-            if (owners.Count > 0)
-                profile.AppendLine($"Owners: {string.Join(", ", owners)}");
-
-            var deliverables = (ach.AchToDeliverable ?? new List<CORAchToAchDeliverable>())
-                .Select(d => d.Deliverable?.Description)
-                .Where(t => !string.IsNullOrWhiteSpace(t))
-                .ToList();
-            if (deliverables.Count > 0)
-            {
-                profile.AppendLine("Deliverables:");
-                foreach (var d in deliverables) profile.AppendLine($"- {d}");
-            }
-
-            var indicators = (ach.AchToIndicator ?? new List<CORAchToAchIndicator>())
-                .Select(ind => ind.Indicator?.Title)
-                .Where(t => !string.IsNullOrWhiteSpace(t))
-                .ToList();
-            if (indicators.Count > 0)
-            {
-                profile.AppendLine("Indicators:");
-                foreach (var i in indicators) profile.AppendLine($"- {i}");
-            }
-
-            var notes = (ach.AchToNote ?? new List<CORAchToNote>())
-                .Select(n => n.Note)
-                .Where(n => n != null)
-                .Select(n => string.Join(": ", new[] { n!.Title, n.Description }.Where(s => !string.IsNullOrWhiteSpace(s))))
-                .Where(t => !string.IsNullOrWhiteSpace(t))
-                .ToList();
-            if (notes.Count > 0)
-            {
-                profile.AppendLine("Notes:");
-                foreach (var n in notes) profile.AppendLine($"- {n}");
-            }
-
-            return (ach.Title ?? $"Achievement {achId}", profile.ToString().Trim());
-        }
-
-        private static string FormatIndividual(CORInd? ind)
-        {
-            if (ind == null) return string.Empty;
-            if (!string.IsNullOrWhiteSpace(ind.PreferredName)) return ind.PreferredName!;
-            return string.Join(" ", new[] { ind.FirstName, ind.LastName }.Where(s => !string.IsNullOrWhiteSpace(s))).Trim();
-        }
-
-        /// <summary>
         /// Asks the Worker AI model which of the candidate chunks genuinely relate to the achievement,
         /// in batches, returning verdicts keyed by chunk id. The model is the relationship
         /// discriminator, so no local cosine threshold gates it beyond the broad floor.
@@ -483,7 +411,7 @@ namespace Attain.Module.Sources.Core.Utility
                 cancellationToken.ThrowIfCancellationRequested();
 
                 var batch = candidates.Skip(offset).Take(JudgeBatchSize).ToList();
-                var prompt = BuildJudgePrompt(achTitle, profile, batch);
+                var prompt = BuildJudgePrompt(achTitle, profile, batch.Select(c => c.Text).ToList(), "passage", JudgeSnippetMaxChars);
                 var raw = await _workerAI.GenerateCompletionAsync(prompt, JudgeMaxTokens, cancellationToken);
 
                 foreach (var token in TryParseJsonArray(raw) ?? new JArray())
@@ -510,57 +438,6 @@ namespace Attain.Module.Sources.Core.Utility
             return verdicts;
         }
 
-        private static string BuildJudgePrompt(string achTitle, string profile, List<ChunkCandidate> candidates)
-        {
-            var sb = new StringBuilder();
-            sb.AppendLine("You determine which passages from a source document substantively relate to a specific achievement (an organizational outcome or task).");
-            sb.AppendLine("A passage relates if it provides evidence, context, a target, a commitment, a constraint, or an explicit reference connected to the achievement — not merely a shared keyword.");
-            sb.AppendLine("Your goal is coverage: include every passage that genuinely contributes to understanding, defining, supporting, constraining, or explaining the achievement.");
-            sb.AppendLine();
-            sb.AppendLine($"ACHIEVEMENT: {achTitle}");
-            sb.AppendLine("ACHIEVEMENT DETAILS:");
-            sb.AppendLine(profile);
-            sb.AppendLine();
-            sb.AppendLine("CANDIDATE PASSAGES:");
-            for (var i = 0; i < candidates.Count; i++)
-            {
-                var snippet = candidates[i].Text ?? string.Empty;
-                if (snippet.Length > JudgeSnippetMaxChars) snippet = snippet.Substring(0, JudgeSnippetMaxChars);
-                sb.AppendLine($"[{i}] {snippet.Replace("\r", " ").Replace("\n", " ")}");
-            }
-            sb.AppendLine();
-            sb.AppendLine("Respond with ONLY a JSON array. For every candidate that relates, include an object:");
-            sb.AppendLine("{ \"index\": <number>, \"related\": true, \"reason\": \"<one concise sentence on how it relates to the achievement>\", \"confidence\": <0..1> }");
-            sb.AppendLine("Omit passages that do not relate. If none relate, return [].");
-            return sb.ToString();
-        }
-
-        private static JArray? TryParseJsonArray(string? raw)
-        {
-            if (string.IsNullOrWhiteSpace(raw)) return null;
-            var text = raw.Trim();
-            if (text.StartsWith("```", StringComparison.Ordinal))
-            {
-                var firstNewline = text.IndexOf('\n');
-                if (firstNewline > 0) text = text.Substring(firstNewline + 1);
-                if (text.EndsWith("```", StringComparison.Ordinal)) text = text.Substring(0, text.Length - 3).TrimEnd();
-            }
-            try
-            {
-                return JArray.Parse(text);
-            }
-            catch (JsonReaderException)
-            {
-                var start = text.IndexOf('[');
-                var end = text.LastIndexOf(']');
-                if (start >= 0 && end > start)
-                {
-                    try { return JArray.Parse(text.Substring(start, end - start + 1)); } catch (JsonReaderException) { return null; }
-                }
-                return null;
-            }
-        }
-
         /// <summary>
         /// Cosine similarity between the achievement profile query embedding and the chunk's
         /// stored embedding. A chunk whose embedding has not been generated scores 0 and simply
@@ -573,22 +450,6 @@ namespace Attain.Module.Sources.Core.Utility
                 return CosineSimilarity(queryEmbedding, embedding);
 
             return 0.0;
-        }
-
-        private static double CosineSimilarity(float[] a, float[] b)
-        {
-            if (a == null || b == null || a.Length != b.Length) return 0.0;
-
-            double dotProduct = 0, magA = 0, magB = 0;
-            for (int i = 0; i < a.Length; i++)
-            {
-                dotProduct += a[i] * b[i];
-                magA += a[i] * a[i];
-                magB += b[i] * b[i];
-            }
-
-            var denom = Math.Sqrt(magA) * Math.Sqrt(magB);
-            return denom == 0 ? 0.0 : dotProduct / denom;
         }
 
         /// <summary>
@@ -614,17 +475,5 @@ namespace Attain.Module.Sources.Core.Utility
         }
 
         #endregion
-
-        private static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message)
-        {
-            if (progressHandler != null)
-                await progressHandler.ReportProgressAsync(level, message, null);
-        }
-
-        private static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message, object data)
-        {
-            if (progressHandler != null)
-                await progressHandler.ReportProgressAsync(level, message, data);
-        }
     }
 }

@@ -7,6 +7,7 @@ using Attain.Core.Contract.Configuration;
 using Attain.Module.AI.Contract.Services;
 using Attain.Module.Sources.Contract.Models;
 using Attain.Module.Sources.Converters.E2M;
+using Attain.Module.Sources.Storage;
 using Attain.Module.Sources.Storage.Entities;
 using Attain.Storage.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -20,7 +21,9 @@ namespace Attain.Module.Sources.Core.Utility
     /// Agentic relationship discovery between an achievement and accepted sources: narrow candidate
     /// sentences by embedding similarity, then let the Worker AI model judge genuine relevance and
     /// give the reason for each link. Also supports querying which sentences are linked, manual
-    /// linking, and rendering per-artifact sentence content with link state.
+    /// linking, and rendering per-artifact sentence content with link state. Holds the helpers
+    /// (achievement profile, judge prompt, JSON reply parsing, cosine similarity, progress reports)
+    /// that its chunk-level peer AchArtifactLinkUtilityService shares.
     /// </summary>
     [ServiceExport(typeof(IAchSentenceLinkUtilityService), typeof(ISourcesCoreUtilityService))]
     [ServiceFilter]
@@ -174,7 +177,7 @@ namespace Attain.Module.Sources.Core.Utility
             if (achId <= 0)
                 throw new ArgumentException("Achievement ID must be greater than zero.", nameof(achId));
 
-            var (achTitle, profile) = await BuildAchievementProfileAsync(achId, cancellationToken)
+            var (achTitle, profile) = await BuildAchievementProfileAsync(Db, achId, cancellationToken)
                 ?? throw new InvalidOperationException($"Achievement {achId} not found.");
 
             var scope = await ResolveScopeAsync(achId, sourceIds, progressHandler, cancellationToken);
@@ -342,9 +345,9 @@ namespace Attain.Module.Sources.Core.Utility
         /// deliverables, and notes — used as the retrieval query and as judge context (the claims a
         /// source must support). Returns null when the achievement does not exist.
         /// </summary>
-        private async Task<(string Title, string Profile)?> BuildAchievementProfileAsync(int achId, CancellationToken cancellationToken)
+        internal static async Task<(string Title, string Profile)?> BuildAchievementProfileAsync(SourcesDbContext db, int achId, CancellationToken cancellationToken)
         {
-            var ach = await Db.Set<CORAch>()
+            var ach = await db.Set<CORAch>()
                 .AsNoTracking()
                 .Include(a => a.AchToDeliverable).ThenInclude(d => d.Deliverable)
                 .Include(a => a.AchToIndicator).ThenInclude(ind => ind.Indicator)
@@ -403,7 +406,7 @@ namespace Attain.Module.Sources.Core.Utility
             return (ach.Title ?? $"Achievement {achId}", profile.ToString().Trim());
         }
 
-        private static string FormatIndividual(CORInd? ind)
+        internal static string FormatIndividual(CORInd? ind)
         {
             if (ind == null) return string.Empty;
             if (!string.IsNullOrWhiteSpace(ind.PreferredName)) return ind.PreferredName!;
@@ -427,7 +430,7 @@ namespace Attain.Module.Sources.Core.Utility
                 cancellationToken.ThrowIfCancellationRequested();
 
                 var batch = candidates.Skip(offset).Take(JudgeBatchSize).ToList();
-                var prompt = BuildJudgePrompt(achTitle, profile, batch);
+                var prompt = BuildJudgePrompt(achTitle, profile, batch.Select(c => c.Text).ToList(), "sentence", JudgeSnippetMaxChars);
                 var raw = await _workerAI.GenerateCompletionAsync(prompt, JudgeMaxTokens, cancellationToken);
 
                 foreach (var token in TryParseJsonArray(raw) ?? new JArray())
@@ -454,32 +457,36 @@ namespace Attain.Module.Sources.Core.Utility
             return verdicts;
         }
 
-        private static string BuildJudgePrompt(string achTitle, string profile, List<SentenceCandidate> candidates)
+        /// <summary>
+        /// The judge prompt over candidate texts of one unit ("sentence" here, "passage" for the
+        /// chunks of AchArtifactLinkUtilityService), each cut to snippetMaxChars.
+        /// </summary>
+        internal static string BuildJudgePrompt(string achTitle, string profile, List<string> candidates, string unit, int snippetMaxChars)
         {
             var sb = new StringBuilder();
-            sb.AppendLine("You determine which sentences from a source document substantively relate to a specific achievement (an organizational outcome or task).");
-            sb.AppendLine("A sentence relates if it provides evidence, context, a target, a commitment, a constraint, or an explicit reference connected to the achievement — not merely a shared keyword.");
-            sb.AppendLine("Your goal is coverage: include every sentence that genuinely contributes to understanding, defining, supporting, constraining, or explaining the achievement.");
+            sb.AppendLine($"You determine which {unit}s from a source document substantively relate to a specific achievement (an organizational outcome or task).");
+            sb.AppendLine($"A {unit} relates if it provides evidence, context, a target, a commitment, a constraint, or an explicit reference connected to the achievement — not merely a shared keyword.");
+            sb.AppendLine($"Your goal is coverage: include every {unit} that genuinely contributes to understanding, defining, supporting, constraining, or explaining the achievement.");
             sb.AppendLine();
             sb.AppendLine($"ACHIEVEMENT: {achTitle}");
             sb.AppendLine("ACHIEVEMENT DETAILS:");
             sb.AppendLine(profile);
             sb.AppendLine();
-            sb.AppendLine("CANDIDATE SENTENCES:");
+            sb.AppendLine($"CANDIDATE {unit.ToUpperInvariant()}S:");
             for (var i = 0; i < candidates.Count; i++)
             {
-                var snippet = candidates[i].Text ?? string.Empty;
-                if (snippet.Length > JudgeSnippetMaxChars) snippet = snippet.Substring(0, JudgeSnippetMaxChars);
+                var snippet = candidates[i] ?? string.Empty;
+                if (snippet.Length > snippetMaxChars) snippet = snippet.Substring(0, snippetMaxChars);
                 sb.AppendLine($"[{i}] {snippet.Replace("\r", " ").Replace("\n", " ")}");
             }
             sb.AppendLine();
             sb.AppendLine("Respond with ONLY a JSON array. For every candidate that relates, include an object:");
             sb.AppendLine("{ \"index\": <number>, \"related\": true, \"reason\": \"<one concise sentence on how it relates to the achievement>\", \"confidence\": <0..1> }");
-            sb.AppendLine("Omit sentences that do not relate. If none relate, return [].");
+            sb.AppendLine($"Omit {unit}s that do not relate. If none relate, return [].");
             return sb.ToString();
         }
 
-        private static JArray? TryParseJsonArray(string? raw)
+        internal static JArray? TryParseJsonArray(string? raw)
         {
             if (string.IsNullOrWhiteSpace(raw)) return null;
             var text = raw.Trim();
@@ -519,7 +526,7 @@ namespace Attain.Module.Sources.Core.Utility
             return 0.0;
         }
 
-        private static double CosineSimilarity(float[] a, float[] b)
+        internal static double CosineSimilarity(float[] a, float[] b)
         {
             if (a == null || b == null || a.Length != b.Length) return 0.0;
 
@@ -760,13 +767,13 @@ namespace Attain.Module.Sources.Core.Utility
 
         #endregion
 
-        private static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message)
+        internal static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message)
         {
             if (progressHandler != null)
                 await progressHandler.ReportProgressAsync(level, message, null);
         }
 
-        private static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message, object data)
+        internal static async Task ReportAsync(IProgressHandler? progressHandler, string level, string message, object data)
         {
             if (progressHandler != null)
                 await progressHandler.ReportProgressAsync(level, message, data);
