@@ -31,7 +31,7 @@ public class SharePointApiHelper
             var tenantId = SharePointSettings.TenantId;
             var clientToken = SharePointSettings.ClientToken;
 
-            httpClient.BaseAddress = new Uri($"https://login.microsoftonline.com/");
+            httpClient.BaseAddress = new Uri(SharePointSettings.LoginBaseUrl);
             httpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-hub", appVersion));
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/x-www-form-urlencoded"));
 
@@ -60,7 +60,7 @@ public class SharePointApiHelper
 
         using (var httpClient = new HttpClient())
         {
-            httpClient.BaseAddress = new Uri($"https://graph.microsoft.com/v1.0/");
+            httpClient.BaseAddress = new Uri(SharePointSettings.GraphBaseUrl);
             httpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-hub", appVersion));
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -136,7 +136,7 @@ public class SharePointApiHelper
                 {
                     requests = new[]
                     {
-                        new { id = "1", method = "GET", url = new Uri("https://graph.microsoft.com/v1.0/").MakeRelativeUri(new Uri(nextLink)).ToString() }
+                        new { id = "1", method = "GET", url = client.BaseAddress!.MakeRelativeUri(new Uri(nextLink)).ToString() }
                     }
                 }
             ), Encoding.UTF8, "application/json");

@@ -31,6 +31,11 @@ namespace Attain.Contract
         public string? RedirectUri { get; set; }
         public string? Authority { get; set; }
         public string? Audience { get; set; }
+        /// <summary>
+        /// Base address of the token issuer, followed by <see cref="TenantId"/>: the issuer the tokens must name, whose
+        /// discovery/keys sign them. Defaults to the public host; a local stand-in is reached by setting it.
+        /// </summary>
+        public string? LoginBaseUrl { get; set; } = "https://login.microsoftonline.com/";
     }
 
     public class AdfsSettings

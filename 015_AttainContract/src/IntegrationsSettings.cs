@@ -1,7 +1,7 @@
 /*
  * Connection settings for four external services, ServiceNow, DevOps, Teams and SharePoint. Each
  * has one plain section, all strings, and each stays null until configuration fills it, except the
- * base addresses of ServiceNow and DevOps, which default to the public hosts.
+ * base addresses of ServiceNow, DevOps and SharePoint, which default to the public hosts.
  */
 namespace Attain.Contract
 {
@@ -59,5 +59,12 @@ namespace Attain.Contract
         /// non-numeric value.
         /// </summary>
         public string SitesPageSize { get; set; }
+        /// <summary>
+        /// Microsoft Graph base address of the SharePoint sites and the avatars. Defaults to the public Graph host;
+        /// a local stand-in is reached by setting it.
+        /// </summary>
+        public string GraphBaseUrl { get; set; } = "https://graph.microsoft.com/v1.0/";
+        /// <summary>Token authority base address, followed by the tenant id. Defaults to the public host.</summary>
+        public string LoginBaseUrl { get; set; } = "https://login.microsoftonline.com/";
     }
 }

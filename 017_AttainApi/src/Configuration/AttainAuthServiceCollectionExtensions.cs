@@ -87,12 +87,13 @@ public static class AttainAuthServiceCollectionExtensions
             {
                 var azureAd = settings.Authentication.AzureAd!;
                 var tokenHandler = new JwtSecurityTokenHandler();
-                var validIssuer = $"https://login.microsoftonline.com/{azureAd?.TenantId}/";
+                var validIssuer = $"{azureAd?.LoginBaseUrl}{azureAd?.TenantId}/";
 
                 authBuilder.AddJwtBearer("azuread", options =>
                 {
                     options.Authority = azureAd?.Authority;
                     options.Audience = azureAd?.ClientId;
+                    options.RequireHttpsMetadata = !IsLoopback(azureAd?.Authority);
                     options.UseSecurityTokenValidators = true;
 
                     options.TokenValidationParameters = new TokenValidationParameters
@@ -165,6 +166,7 @@ public static class AttainAuthServiceCollectionExtensions
                 {
                     options.MetadataAddress = adfs?.MetadataUrl;
                     options.Wtrealm = adfs?.Realm;
+                    options.RequireHttpsMetadata = !IsLoopback(adfs?.MetadataUrl);
 
                     if (!string.IsNullOrEmpty(adfs?.ReplyUrl))
                         options.Wreply = adfs.ReplyUrl;
@@ -255,6 +257,11 @@ public static class AttainAuthServiceCollectionExtensions
 
         return services;
     }
+
+    /// <summary>
+    /// Whether the address names this machine (a local stand-in), whose metadata may then be read over plain HTTP.
+    /// </summary>
+    private static bool IsLoopback(string? address) => Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsLoopback;
 
     internal static JwksResponse GetJwks(string baseAddress, string? version = "2.0")
     {

@@ -13,6 +13,8 @@ namespace Attain.Core.Contract.Misc
 {
     public class AvatarHelper
     {
+        static string GraphBaseUrl => Sfx.Resolve<IAttainSettingsProvider>().GetIntegrations().SharePoint?.GraphBaseUrl ?? "https://graph.microsoft.com/v1.0/";
+
         static bool TryGetToken(out string token, out object fail)
         {
             token = null;
@@ -26,7 +28,7 @@ namespace Attain.Core.Contract.Misc
                 var tenantId = integrations.SharePoint?.TenantId ?? "";
                 var clientSecret = integrations.SharePoint?.ClientToken ?? "";
 
-                client.BaseAddress = new Uri("https://login.microsoftonline.com/");
+                client.BaseAddress = new Uri(integrations.SharePoint?.LoginBaseUrl ?? "https://login.microsoftonline.com/");
 
                 // Add headers to the client not much is really needed
                 client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", "7.0.5.126"));
@@ -72,7 +74,7 @@ namespace Attain.Core.Contract.Misc
             object result;
             using (var client = new HttpClient())
             {
-                client.BaseAddress = new Uri("https://graph.microsoft.com/v1.0/");
+                client.BaseAddress = new Uri(GraphBaseUrl);
 
                 // Add headers to the client not much is really needed
                 client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", "7.0.5.126"));
@@ -110,7 +112,7 @@ namespace Attain.Core.Contract.Misc
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                var uri = $"https://graph.microsoft.com/v1.0/users/{userId}/photos/{size}x{size}/$value";
+                var uri = $"{GraphBaseUrl}users/{userId}/photos/{size}x{size}/$value";
                 var response = client.GetAsync(uri).Result;
                 if (response.IsSuccessStatusCode)
                 {

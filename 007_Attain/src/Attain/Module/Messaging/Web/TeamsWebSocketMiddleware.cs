@@ -4,6 +4,9 @@ using Attain.Api.Configuration;
 using Attain.Contract.Models.Messaging;
 using Attain.Module.Messaging.Core;
 using Attain.Module.Messaging.Core.Services;
+using Attain.Module.Messaging.Storage;
+using Attain.Module.Messaging.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,6 +60,7 @@ public class TeamsWebSocketMiddleware(RequestDelegate next)
                         {
                             var chatId = (string?)msg["chatId"] ?? string.Empty;
                             var chatModel = E2MConverter.ChatToModel(msg);
+                            chatModel.TeamsChatId = await context.RequestServices.GetRequiredService<MessagingDbContext>().Set<MSGTeamsChat>().Where(c => c.ChatId == chatId).Select(c => c.Id).FirstOrDefaultAsync();
                             await chatService.CreateMessageAsync(chatModel);
                             await socketManager.SendToChatWithSyncAsync(chatId, chatModel);
                         }

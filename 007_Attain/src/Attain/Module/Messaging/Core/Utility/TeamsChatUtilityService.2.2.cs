@@ -92,7 +92,8 @@ public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITea
         msgChatMessage.Preview = message.Preview ?? string.Empty;
         msgChatMessage.Data = message.Data ?? string.Empty;
         msgChatMessage.Pinned = message.Pinned;
-        msgChatMessage.TeamsMessageId = message.TeamsMessageId ?? string.Empty;
+        // an id of its own when Graph gave none, as for the warn messages: (TeamsChatId, TeamsMessageId) is unique
+        msgChatMessage.TeamsMessageId = string.IsNullOrEmpty(message.TeamsMessageId) ? Guid.NewGuid().ToString("N") : message.TeamsMessageId;
         msgChatMessage.CreatedAt = message.CreatedAt;
         msgChatMessage.Deleted = message.Deleted;
 
