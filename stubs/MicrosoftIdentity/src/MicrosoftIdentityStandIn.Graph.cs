@@ -266,7 +266,7 @@ public partial class MicrosoftIdentityStandIn
                 using var content = new StringContent(notification.ToJsonString(), Encoding.UTF8, "application/json");
                 (await _notifier.PostAsync((string)subscription["notificationUrl"], content)).Dispose();
             }
-            catch (HttpRequestException)
+            catch (Exception)
             {
                 // as Graph does, a notification that can't be delivered is dropped
             }

@@ -62,9 +62,9 @@ namespace Attain.Module.Messaging.Core.Utility
 
             string topic = chat.topic;
 
-            // String inequality is ordinal, so a case-only change counts, and a null topic clears
-            // a non-null title.
-            if (msgTeamsChat.Title != topic)
+            // String inequality is ordinal, so a case-only change counts; a chat without a topic
+            // (one-on-one) keeps its title, as at creation (the title is required).
+            if (topic != null && msgTeamsChat.Title != topic)
             {
                 msgTeamsChat.Title = topic;
                 updateDb = true;

@@ -1,0 +1,183 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Attain.Stubs.MicrosoftIdentity;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Attain.Api.Tests;
+
+/// <summary>
+/// Teams chats (J77-J79) and SharePoint sites (J27), against the Microsoft Graph stand-in (stubs/MicrosoftIdentity) that
+/// the Integrations settings are pointed at; Graph's change notifications reach the program through its test server.
+/// </summary>
+[Collection(ProgramCollection.Name)]
+public class TeamsTests
+{
+    private readonly AttainApiFactory _factory;
+
+    public TeamsTests(AttainApiFactory factory) => _factory = factory;
+
+    [Fact]
+    public async Task A_chat_takes_two_messages_without_a_Graph_id()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, ann, _) = await ChatAsync(graph);
+
+        foreach (var text in new[] { "first note", "second note" })
+            await client.PostResultAsync("/api/messaging/v7/teams/CreateMessage", new
+            {
+                teamsChatId = (int)chat["id"], content = "{}", preview = text, createdAt = DateTime.UtcNow,
+                participant = new { userId = ann, displayName = "Ann Lee" }
+            });
+
+        Assert.Equal(new[] { "first note", "second note" }, await PreviewsAsync(client, chat));
+    }
+
+    [Fact]
+    public async Task A_message_posted_in_Teams_reaches_the_chat_through_the_change_notification()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, ann, _) = await ChatAsync(graph);
+        await graph.Subscribed.WaitAsync(TimeSpan.FromSeconds(10));
+
+        await graph.PostAsync($"v1.0/chats/{Uri.EscapeDataString((string)chat["chatId"])}/messages",
+            new { body = new { content = "Posted in Teams" }, from = new { user = new { id = ann } } });
+
+        Assert.Equal(new[] { "Posted in Teams" }, await PreviewsAsync(client, chat));
+    }
+
+    [Fact]
+    public async Task A_message_sent_on_the_chat_socket_is_stored_and_sent_back_to_the_chat()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, _, bo) = await ChatAsync(graph);
+        var chatId = (string)chat["chatId"];
+        using var socket = await _factory.Server.CreateWebSocketClient().ConnectAsync(new Uri("ws://localhost/ws/messaging/teams"), CancellationToken.None);
+
+        await SendAsync(socket, new { messageType = "join", chatId });
+        await ReceiveAsync(socket);
+        await SendAsync(socket, new
+        {
+            messageType = "message", chatId, id = "socket-1", createdDateTime = DateTime.UtcNow,
+            body = new { contentType = "text", content = "Over the socket" }, from = new { user = new { id = bo, displayName = "Bo Ek" } }
+        });
+
+        Assert.Equal("Over the socket", (string)(await ReceiveAsync(socket))["Preview"]);
+        Assert.Equal(new[] { "Over the socket" }, await PreviewsAsync(client, chat));
+    }
+
+    [Fact]
+    public async Task The_SharePoint_extension_lists_the_sites_page_by_page_and_the_subsites_of_a_site()
+    {
+        await using var graph = await GraphAsync();
+        var configuration = _factory.Services.GetRequiredService<IConfiguration>();
+        configuration["Integrations:SharePoint:SitesPageSize"] = "1";
+        var projects = await graph.PostAsync("v1.0/sites", new { displayName = "Projects", webUrl = "https://contoso.example/sites/Projects" });
+        await graph.PostAsync("v1.0/sites", new { displayName = "Archive", webUrl = "https://contoso.example/sites/Archive", parentId = "elsewhere" });
+        await graph.PostAsync("v1.0/sites", new { displayName = "Design", webUrl = "https://contoso.example/sites/Projects/Design", parentId = (string)projects["id"] });
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var sites = await client.PostResultAsync("/api/v7/attachment/extension?id=SharePointAttachments&select=sites", null);
+        var subsites = await client.PostResultAsync($"/api/v7/attachment/extension?id=SharePointAttachments&select={projects["id"]}", null);
+
+        Assert.Equal(new[] { "Archive", "Design", "Projects" }, sites["value"].AsArray().Select(s => (string)s["displayName"]).Distinct().Order());
+        Assert.Equal(new[] { "Design", "Projects" }, subsites["value"].AsArray().Select(s => (string)s["displayName"]).Order());
+    }
+
+    /// <summary>
+    /// The stand-in, with Teams and SharePoint pointed at it, and an app token of its own to post what Graph holds.
+    /// </summary>
+    private async Task<Graph> GraphAsync()
+    {
+        _factory.CreateClient().Dispose();
+        var watch = new SubscriptionWatch(_factory.Server.CreateHandler());
+        var app = await MicrosoftIdentityStandIn.StartAsync(0, watch);
+        var address = MicrosoftIdentityStandIn.Address(app);
+        var configuration = _factory.Services.GetRequiredService<IConfiguration>();
+        foreach (var part in new[] { "Teams", "SharePoint" })
+        {
+            configuration[$"Integrations:{part}:ClientId"] = "attain";
+            configuration[$"Integrations:{part}:ClientToken"] = "secret";
+            configuration[$"Integrations:{part}:TenantId"] = "contoso";
+            configuration[$"Integrations:{part}:GraphBaseUrl"] = address + "v1.0/";
+            configuration[$"Integrations:{part}:LoginBaseUrl"] = address;
+        }
+        configuration["Integrations:Teams:NotificationUrl"] = "http://localhost/api/messaging/v7/teams/ChatEvents";
+
+        var client = new HttpClient { BaseAddress = new Uri(address) };
+        var token = await client.PostAsync("contoso/oauth2/v2.0/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["client_id"] = "tests", ["client_secret"] = "secret", ["grant_type"] = "client_credentials"
+        }));
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JsonNode.Parse(await token.Content.ReadAsStringAsync())["access_token"]);
+        return new Graph(app, client, watch.Subscribed.Task);
+    }
+
+    /// <summary>A chat on a new achievement between two new Graph users (Ann Lee, Bo Ek); answers it with their ids.</summary>
+    private async Task<(HttpClient Client, JsonNode Chat, string Ann, string Bo)> ChatAsync(Graph graph)
+    {
+        var client = await _factory.CreateAdministratorClientAsync();
+        var ann = (string)(await graph.PostAsync("v1.0/users", new { displayName = "Ann Lee", userPrincipalName = $"ann-{Guid.NewGuid():N}@contoso.example" }))["id"];
+        var bo = (string)(await graph.PostAsync("v1.0/users", new { displayName = "Bo Ek", userPrincipalName = $"bo-{Guid.NewGuid():N}@contoso.example" }))["id"];
+        var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique("Chatted outcome")))["id"];
+
+        var created = await client.PostResultAsync("/api/messaging/v7/teams/CreateChat", new
+        {
+            achievementId = achId, title = "Plan review",
+            participants = new[] { new { userId = ann, displayName = "Ann Lee" }, new { userId = bo, displayName = "Bo Ek" } }
+        });
+        return (client, created["chat"], ann, bo);
+    }
+
+    private static async Task<string[]> PreviewsAsync(HttpClient client, JsonNode chat)
+    {
+        var read = await client.GetResultAsync($"/api/messaging/v7/teams/GetChat?chatId={Uri.EscapeDataString((string)chat["chatId"])}");
+        return read["messages"].AsArray().Select(m => (string)m["preview"]).ToArray();
+    }
+
+    private static Task SendAsync(WebSocket socket, object frame) =>
+        socket.SendAsync(JsonSerializer.SerializeToUtf8Bytes(frame), WebSocketMessageType.Text, true, CancellationToken.None);
+
+    private static async Task<JsonNode> ReceiveAsync(WebSocket socket)
+    {
+        var buffer = new byte[64 * 1024];
+        var received = await socket.ReceiveAsync(buffer, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+        return JsonNode.Parse(Encoding.UTF8.GetString(buffer, 0, received.Count));
+    }
+
+    private sealed record Graph(WebApplication App, HttpClient Client, Task Subscribed) : IAsyncDisposable
+    {
+        public async Task<JsonNode> PostAsync(string route, object body)
+        {
+            var response = await Client.PostAsJsonAsync(route, body);
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, $"POST {route}: {(int)response.StatusCode} {text}");
+            return JsonNode.Parse(text);
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            Client.Dispose();
+            await App.DisposeAsync();
+        }
+    }
+
+    /// <summary>Hands Graph's calls to the program, and tells when Graph has checked a notification URL to subscribe.</summary>
+    private sealed class SubscriptionWatch(HttpMessageHandler program) : DelegatingHandler(program)
+    {
+        public TaskCompletionSource Subscribed { get; } = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var response = await base.SendAsync(request, cancellationToken);
+            if (request.RequestUri.Query.Contains("validationToken"))
+                Subscribed.TrySetResult();
+            return response;
+        }
+    }
+}
