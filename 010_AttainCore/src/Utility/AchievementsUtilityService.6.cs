@@ -166,7 +166,7 @@ namespace Attain.Core.Utility {
                 throw new AttainException("Insufficient permissions to get the Achievement.");
             var a = Db.Set<CORAch>().Include(s => s.Status).Include(s => s.Image).Include(s => s.Status.Subject).Include(s => s.ItemType)
                 .Include(s => s.ItemType.Subject).Include(s => s.ReviewStatus).Include(s => s.ReviewStatus.Subject)
-                .Where(x => x.Id == id).Single() ?? throw new AttainException($"Achievement #{id} not found.");
+                .Where(x => x.Id == id).SingleOrDefault() ?? throw new AttainException($"Achievement #{id} not found.");
             var ach = a.ToModel(Db, null, 0);
             ach.AchType = a.ItemType?.InternalRef;
             if(AccountContext.Service.HasFeature((int)FeatureType.ReviewAchievements)) {

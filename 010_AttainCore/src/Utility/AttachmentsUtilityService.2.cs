@@ -165,7 +165,15 @@ namespace Attain.Core.Utility
         public HyperlinkModel CreateHyperlinkForIndividual(int indId, HyperlinkModel hyperlink)
         {
             hyperlink.Validate();
-            return SaveHyperlink(hyperlink);
+            var newHyperlink = SaveHyperlink(hyperlink);
+            Db.Set<CORIndToAttachment>().Add(new CORIndToAttachment
+            {
+                IndId = indId,
+                AttachmentId = newHyperlink.Id,
+                LinkTypeId = 1
+            });
+            Db.SaveChanges();
+            return newHyperlink;
         }
 
         private HyperlinkModel SaveHyperlink(HyperlinkModel hyperlink)
@@ -209,7 +217,7 @@ namespace Attain.Core.Utility
             var dataPieces = attachment.Data?.Split(new string[] { ";" }, 2, StringSplitOptions.None)
                 ?? throw new AttainException($"The image for achievement #{achId} is missing data.");
 
-            var achievement = Db.Set<CORAch>().SingleOrDefault(a => a.Id == achId) ?? throw new AttainException($"Achievement #{achId} not found.");
+            var achievement = Db.Set<CORAch>().Include(a => a.Image).SingleOrDefault(a => a.Id == achId) ?? throw new AttainException($"Achievement #{achId} not found.");
 
             if (achievement is not null)
             {

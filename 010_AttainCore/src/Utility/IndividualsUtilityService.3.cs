@@ -90,7 +90,14 @@ namespace Attain.Core.Utility
                         AccId = account.Id,
                         AccName = account.Login,
                         IndividualId = ind.Id,
-                        Active = account.Active
+                        Active = account.Active,
+                        RoleId = account.RoleId,
+                        PasswordTemporary = account.PasswordTemporary,
+                        IgnoreEtl = account.IgnoreEtl,
+                        ManualLockTime = account.ManualLockTime,
+                        LiveDate = account.LiveDate,
+                        LiveDateRequiresApproval = account.LiveDateRequiresApproval,
+                        Licenses = Db.Set<CORAccountToLicense>().Where(l => l.AccountId == account.Id).Include(l => l.License).ToList().Select(l => l.License.ToItemModel(Db)).ToList()
                     };
                 }
 #if false // another version (Account, AccountPresetGroups, REFPresetGroup, REFGroup, AccountRole and IndModel.Account exist nowhere): the account is mapped above onto IndItemModel.LinkedAccount
@@ -292,6 +299,9 @@ namespace Attain.Core.Utility
         {
             return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
             {
+                var indId = indModel.Id;
+                var links = Db.Set<CORIndToAttachment>().Where(x => x.IndId == indId && x.Attachment.TypeRef == Attain.Contract.Enums.AttachmentType.Uri).Include(x => x.Attachment).ToList();
+                indModel.Hyperlinks = links.Select(x => x.Attachment.ToHyperlinkItemModel(modifiedBy => E2M.GetIndNameByAccId(Db, modifiedBy))).ToList();
                 internalLogs += $"GetInd[Hyperlinks]: {swInternal.ElapsedMilliseconds} ms; ";
             });
         }

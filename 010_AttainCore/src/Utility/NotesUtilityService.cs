@@ -63,7 +63,7 @@ namespace Attain.Core.Utility
             foreach (var edit in NoteWithData)
             {
                 var data = edit.GetData(model);
-                if (data != null) return data;
+                if (data != null && data != model) return data;
             }
 
             return model;

@@ -31,7 +31,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
     public async Task<SignalItemModel?> GetSignalForAchievementAsync(int achId, CancellationToken cancellationToken = default)
     {
         var link = await Db.Set<CORAchToSignal>()
-            .AsNoTracking()
+            .AsNoTrackingWithIdentityResolution()
             .Include(l => l.Signal)
                 .ThenInclude(s => s.Type)
             .Include(l => l.Signal)
