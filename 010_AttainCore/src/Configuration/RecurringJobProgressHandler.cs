@@ -21,18 +21,19 @@ namespace Attain.Core.Configuration
 		private string JobId { get; set; } = "(unknown)";
 
 		private readonly Attain.Contract.Logging.ILog Log;
-		private readonly IConnectionMultiplexer _redis;
+		private readonly IConnectionMultiplexer? _redis;
 		private readonly IServiceProvider _serviceProvider;
 		private readonly string _keyPrefix;
 		private bool _ensured = false;
 
 		public IServiceProvider ServiceProvider => _serviceProvider;
 
-		public RecurringJobProgressHandler(Attain.Contract.Logging.ILog log, IConnectionMultiplexer redis, IServiceProvider serviceProvider
+		public RecurringJobProgressHandler(Attain.Contract.Logging.ILog log, IServiceProvider serviceProvider
 			, AttainSettings attainSettings)
 		{
 			Log = log;
-			_redis = redis;
+			//Redis is registered only with an Attain:Redis section; without it the progress is only logged.
+			_redis = serviceProvider.GetService<IConnectionMultiplexer>();
 			_serviceProvider = serviceProvider;
 			_keyPrefix = $"{attainSettings.Instance}:jobs:";
 		}
@@ -73,6 +74,7 @@ namespace Attain.Core.Configuration
 
 		public void Push(string key, RedisCacheProgressEntry item)
 		{
+			if (_redis == null) return;
 			var now = DateTime.UtcNow;
 			var db = _redis.GetDatabase();
 			var hashEntries = new HashEntry[]
@@ -89,6 +91,11 @@ namespace Attain.Core.Configuration
 
 		public bool TryGetCachedJobProgress(string key, out RedisCacheProgressEntry? entry)
 		{
+			if (_redis == null)
+			{
+				entry = null;
+				return false;
+			}
 			var db = _redis.GetDatabase();
 			var hashEntries = db.HashGetAll(GetPrefixedKey(key));
 			if (hashEntries.Length == 0)
