@@ -126,6 +126,9 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
     private void ConfigureServices(AttainCoreOptions options, AttainSettings settings)
     {
         var services = Builder.Services;
+        // Development would check every registration at build and each scope at run time, which Production
+        // does not: several services are resolved only where they are used; both environments start alike.
+        Builder.Host.UseDefaultServiceProvider(o => { o.ValidateScopes = false; o.ValidateOnBuild = false; });
         services.AddSingleton(settings);
         services.AddSingleton<IHostApplicationBuilder>(Builder);
         services.AddMemoryCache();

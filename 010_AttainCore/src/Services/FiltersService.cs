@@ -485,10 +485,11 @@ namespace Attain.Core.Services
                 Types = favorite.Types,
                 StartDate = favorite.DateRange?.StartDate ?? DateTime.MinValue,
                 EndDate = favorite.DateRange?.EndDate ?? DateTime.MaxValue,
-                Statuses = favorite.Statuses.Where(s => filterOptions.Statuses.Any(fos => s.Id == fos.Id)).ToList(),
+                // a favorite of this version names no statuses or range points (REFFavorite holds only its flags): none are selected
+                Statuses = (favorite.Statuses ?? []).Where(s => filterOptions.Statuses.Any(fos => s.Id == fos.Id)).ToList(),
                 RangePoints = filterOptions.RangePoints.Select(rp => {
-                    rp.Selected = favorite.RangePointIdsWithLevels.Any(r => r[0] == rp.Id);
-                    rp.Level = favorite.RangePointIdsWithLevels.Any(r => r[0] == rp.Id) ? favorite.RangePointIdsWithLevels.FirstOrDefault(r => r[0] == rp.Id)[1] : rp.Level;
+                    rp.Selected = favorite.RangePointIdsWithLevels?.Any(r => r[0] == rp.Id) ?? false;
+                    rp.Level = rp.Selected ? favorite.RangePointIdsWithLevels.FirstOrDefault(r => r[0] == rp.Id)[1] : rp.Level;
                     return rp;
                 }).ToList(),
                 SelectedSecondaryFiltersOptionIds = favorite.SecondaryFiltersOptionIds,

@@ -124,8 +124,9 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == proxyIndId && x.Reports == ProxyReportsMode.Auto))
         {
             var proxy = new IndProxy { IndId = indId, ProxyIndId = proxyIndId, Reports = ProxyReportsMode.Auto };
-            // first add the one-level relationship
-            await Db.Set<IndProxy>().AddAsync(proxy);
+            // first add the one-level relationship, unless the pair is held already (one row per pair, IX_IndProxy)
+            if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == proxyIndId))
+                await Db.Set<IndProxy>().AddAsync(proxy);
 
             // search for direct reports of this ind that are managed by someone else
             var reportsIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == indId && x.Role.Mask == Role.Manager).Select(x => x.ChildId);
@@ -135,7 +136,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
             {
                 foreach (var subReport in SubreportsIds)
                 {
-                    if (!Db.Set<IndProxy>().Any(x => x.IndId == subReport && x.ProxyIndId == proxyIndId && x.Reports == ProxyReportsMode.Auto))
+                    if (!Db.Set<IndProxy>().Any(x => x.IndId == subReport && x.ProxyIndId == proxyIndId))
                     {
                         var subProxy = new IndProxy { IndId = subReport, ProxyIndId = proxyIndId, Reports = ProxyReportsMode.Auto };
                         // add the multi-level relationship
@@ -151,7 +152,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
             {
                 foreach (var metric in metricsIds)
                 {
-                    if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == metric && x.Reports == ProxyReportsMode.Auto))
+                    if (!Db.Set<IndProxy>().Any(x => x.IndId == indId && x.ProxyIndId == metric))
                     {
                         var subProxy = new IndProxy { IndId = indId, ProxyIndId = metric, Reports = ProxyReportsMode.Auto };
                         // add the metric relationship
@@ -159,6 +160,8 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                     }
                 }
             }
+
+            await Db.SaveChangesAsync();
         }
     }
 

@@ -13274,6 +13274,76 @@ namespace Attain.Storage.Migrations
                     b.ToTable("SYSNotify");
                 });
 
+            modelBuilder.Entity("Attain.Storage.Entities.SYSNotifyHistory", b =>
+                {
+                    b.Property<int>("HistoryId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("int");
+
+                    SqlServerPropertyBuilderExtensions.UseIdentityColumn(b.Property<int>("HistoryId"));
+
+                    b.Property<int?>("AchId")
+                        .HasColumnType("int")
+                        .HasColumnName("AchId");
+
+                    b.Property<int>("ChangeType")
+                        .HasColumnType("int")
+                        .HasColumnName("ChangeType");
+
+                    b.Property<DateTime>("CreatedAt")
+                        .HasColumnType("datetime2")
+                        .HasColumnName("CreatedAt");
+
+                    b.Property<int>("CreatedBy")
+                        .HasColumnType("int")
+                        .HasColumnName("CreatedBy");
+
+                    b.Property<string>("Data")
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("Data");
+
+                    b.Property<bool>("Hidden")
+                        .HasColumnType("bit")
+                        .HasColumnName("Hidden");
+
+                    b.Property<int>("Id")
+                        .HasColumnType("int");
+
+                    b.Property<string>("InternalRef")
+                        .HasColumnType("nvarchar(max)")
+                        .HasColumnName("InternalRef");
+
+                    b.Property<DateTime>("ModifiedAt")
+                        .HasColumnType("datetime2")
+                        .HasColumnName("ModifiedAt");
+
+                    b.Property<int>("ModifiedBy")
+                        .HasColumnType("int")
+                        .HasColumnName("ModifiedBy");
+
+                    b.Property<DateTime>("OccurredAt")
+                        .HasColumnType("datetime2")
+                        .HasColumnName("OccurredAt");
+
+                    b.Property<int?>("ProxyId")
+                        .HasColumnType("int")
+                        .HasColumnName("ProxyId");
+
+                    b.Property<byte[]>("RowVersion")
+                        .IsConcurrencyToken()
+                        .ValueGeneratedOnAddOrUpdate()
+                        .HasColumnType("rowversion")
+                        .HasColumnName("RowVersion");
+
+                    b.Property<int>("Version")
+                        .HasColumnType("int")
+                        .HasColumnName("Version");
+
+                    b.HasKey("HistoryId");
+
+                    b.ToTable("SYSNotify_History", (string)null);
+                });
+
             modelBuilder.Entity("Attain.Storage.Entities.SYSPasswordReset", b =>
                 {
                     b.Property<int>("Id")

@@ -56,6 +56,7 @@ public class AttainControllerResultFilter : IAsyncResultFilter
                 ? JsonConvert.SerializeObject(result.Value, serializerSettings)
                 : JsonConvert.SerializeObject(AsAttainResponse(result.Value), serializerSettings);
 
+            context.HttpContext.Response.StatusCode = result.StatusCode ?? context.HttpContext.Response.StatusCode;
             context.HttpContext.Response.ContentType = "application/json";
             await context.HttpContext.Response.WriteAsync(jsonBody);
         }

@@ -8,6 +8,7 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 
 using Microsoft.Extensions.DependencyInjection;
 
@@ -31,7 +32,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("graphical")]
         [LogException("get achievements for graphical layout")]
-        public async Task<GraphicalModel> Graphical(FilterModel filter, int fav = 0, string? custom = null, int? level = null, int? sortBy = null, int? workspaceId = null)
+        public async Task<GraphicalModel> Graphical([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int fav = 0, string? custom = null, int? level = null, int? sortBy = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "graphical", "Achievements");
             if (sortBy.HasValue && model.SortOption?.InternalRef != sortBy.Value)
@@ -43,7 +44,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("grid")]
         [LogException("get achievements for grid layout")]
-        public async Task<GridModel> Grid(FilterModel filter, int fav = 0, string? custom = null, int parentId = 0, int skip = 0, int take = int.MaxValue, int? level = null, int? workspaceId = null)
+        public async Task<GridModel> Grid([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int fav = 0, string? custom = null, int parentId = 0, int skip = 0, int take = int.MaxValue, int? level = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "list", "Achievements");
             if (workspaceId.HasValue)
@@ -53,7 +54,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("list")]
         [LogException("get achievements for list layout")]
-        public async Task<PageableListModel<AchItemModel>> List(FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int? sortBy = null, int? workspaceId = null)
+        public async Task<PageableListModel<AchItemModel>> List([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int? sortBy = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "list", "Achievements");
             if (sortBy.HasValue && model.SortOption?.InternalRef != sortBy.Value)
@@ -65,7 +66,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("matrix")]
         [LogException("get achievements for matrix layout")]
-        public async Task<MatrixModel> Matrix(FilterModel filter, int fav = 0, string? custom = null, int? level = null, int? sortBy = null, int? workspaceId = null)
+        public async Task<MatrixModel> Matrix([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int fav = 0, string? custom = null, int? level = null, int? sortBy = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "matrix", "Achievements");
             if (sortBy.HasValue && model.SortOption?.InternalRef != sortBy.Value)
@@ -77,7 +78,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("nested")]
         [LogException("get achievements for nested layout")]
-        public async Task<NestedModel> Nested(FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int parentId = 0, int? level = null, int? sortBy = null, int? workspaceId = null)
+        public async Task<NestedModel> Nested([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int parentId = 0, int? level = null, int? sortBy = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "nested", "Achievements");
             if (sortBy.HasValue && model.SortOption?.InternalRef != sortBy.Value)
@@ -89,7 +90,7 @@ namespace Attain.Api.Controllers
 
         [HttpPost("preview")]
         [LogException("get achievements for preview layout")]
-        public async Task<PageableListModel<AchItemModel>> Preview(FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int? sortBy = null, int? workspaceId = null)
+        public async Task<PageableListModel<AchItemModel>> Preview([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int skip = 0, int take = int.MaxValue, int fav = 0, string? custom = null, int? sortBy = null, int? workspaceId = null)
         {
             var model = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "preview", "Achievements");
             if (sortBy.HasValue && model.SortOption?.InternalRef != sortBy.Value)

@@ -101,7 +101,7 @@ namespace Attain.Api.Controllers
         }
 
         [Obsolete("Not migrated to V8 front-end")]
-        [HttpGet("themes/default")]
+        [HttpGet("themes/default", Order = -1)] // GetDefaultTheme maps the same route; this fuller action answers it
         [LogException("get/set default theme (id=#'{id}')")]
         public async Task<ThemeItemModel> GetOrSetDefaultTheme(int id = 0)
         {

@@ -1,3 +1,4 @@
+using Attain.Api.Configuration.Filters;
 using Attain.Contract;
 using Attain.Contract.Logging;
 using Attain.Core.Contract;
@@ -10,6 +11,7 @@ namespace Attain.Api.Configuration
     /// Base of the controllers of the modules (hub, messaging, communication, AI...): the module's
     /// counterpart of the program's AttainController, built with <see cref="CoreModuleDependencies"/>.
     /// </summary>
+    [ServiceFilter(typeof(AttainControllerExceptionFilter))]
     public abstract class AttainModuleController : ControllerBase
     {
         protected ICoreServices Core => _coreServices.Value;

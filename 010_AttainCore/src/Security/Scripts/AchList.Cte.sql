@@ -94,13 +94,46 @@ AchBest (AchId, IndDirection, IndDegree, RangePointsCount) AS
     FROM AchScopedRanked r
     WHERE r.RouteRank = 1
 ),
--- one row per achievement and owner that passes the owners filter; IndRank = 1 on one row per achievement
-FilteredList (AchId, IndRank, OwnerId, IndDirection, IndDegree, RangePointsCount) AS
+-- one row per achievement and owner that passes the owners filter; IndRank = 1 on one row per achievement.
+-- The counts of the secondary filters (SecurityUtilityService.DynamicSecondaryFilters) read ManagerRank (= IndRank),
+-- OwnId (= OwnerId) and the achievement's measures: NoStartDate/NoEndDate (1 without the date), AchStatusId and
+-- AchEndDt (its status and end date), LinkCount/UpCount (its links below/above), ProjectFilter (0: no project scope
+-- in this version), CollStatusId (the status of its indicators, the lowest), MetPercentCount/MetPastCount/
+-- MetFutureCount (its indicators: all, due before now, due from now), DelCount (1 with a deliverable text),
+-- ApprovalCount (1 while its approval is pending), FirstApprovalAttempt (1 before its first approval),
+-- PriorityFilter (the bit of its priority, P1 = 0) and TypPortFilter (the bit of its type's mask)
+FilteredList (AchId, IndRank, OwnerId, IndDirection, IndDegree, RangePointsCount, ManagerRank, OwnId,
+              NoStartDate, NoEndDate, AchStatusId, AchEndDt, LinkCount, UpCount, ProjectFilter, CollStatusId,
+              MetPercentCount, MetPastCount, MetFutureCount, DelCount, ApprovalCount, FirstApprovalAttempt,
+              PriorityFilter, TypPortFilter) AS
 (
     SELECT b.AchId,
            ROW_NUMBER() OVER (PARTITION BY b.AchId ORDER BY CASE WHEN i.[Id] IS NULL THEN 1 ELSE 0 END, own.[Id]),
-           i.[Id], b.IndDirection, b.IndDegree, b.RangePointsCount
+           i.[Id], b.IndDirection, b.IndDegree, b.RangePointsCount,
+           ROW_NUMBER() OVER (PARTITION BY b.AchId ORDER BY CASE WHEN i.[Id] IS NULL THEN 1 ELSE 0 END, own.[Id]),
+           i.[Id],
+           CASE WHEN fa.[StartDate] IS NULL THEN 1 ELSE 0 END,
+           CASE WHEN fa.[EndDate] IS NULL THEN 1 ELSE 0 END,
+           fa.[StatusId], fa.[EndDate],
+           (SELECT COUNT(*) FROM CORAchToAch dn WHERE dn.[ParentId] = fa.[Id]),
+           (SELECT COUNT(*) FROM CORAchToAch up WHERE up.[ChildId] = fa.[Id]),
+           0,
+           (SELECT MIN(ind.[StatusId]) FROM CORAchToAchIndicator a2ind JOIN AchIndicator ind ON ind.[Id] = a2ind.[IndicatorId]
+            WHERE a2ind.[AchId] = fa.[Id]),
+           (SELECT COUNT(*) FROM CORAchToAchIndicator a2ind WHERE a2ind.[AchId] = fa.[Id]),
+           (SELECT COUNT(*) FROM CORAchToAchIndicator a2ind JOIN AchIndicator ind ON ind.[Id] = a2ind.[IndicatorId]
+            WHERE a2ind.[AchId] = fa.[Id] AND ind.[DueDate] < GETUTCDATE()),
+           (SELECT COUNT(*) FROM CORAchToAchIndicator a2ind JOIN AchIndicator ind ON ind.[Id] = a2ind.[IndicatorId]
+            WHERE a2ind.[AchId] = fa.[Id] AND ind.[DueDate] >= GETUTCDATE()),
+           CASE WHEN fa.[Description] IS NULL OR TRIM(fa.[Description]) = '' THEN 0 ELSE 1 END,
+           CASE WHEN fa.[Agree] = 0 AND fa.[HideApproval] = 0 THEN 1 ELSE 0 END,
+           CASE WHEN fa.[AgreeCount] = 0 THEN 1 ELSE 0 END,
+           CASE WHEN fa.[Priority] > 0 THEN fa.[Priority] - 1 END,
+           CASE ft.[Mask] WHEN 1 THEN 0 WHEN 2 THEN 1 WHEN 4 THEN 2 WHEN 8 THEN 3 WHEN 16 THEN 4 WHEN 32 THEN 5
+                          WHEN 64 THEN 6 WHEN 128 THEN 7 WHEN 256 THEN 8 WHEN 512 THEN 9 WHEN 1024 THEN 10 WHEN 2048 THEN 11 END
     FROM AchBest b
+    JOIN CORAch fa ON fa.[Id] = b.AchId
+    JOIN REFType ft ON ft.[Id] = fa.[TypeId]
     LEFT JOIN CORAchToInd own ON own.[AchId] = b.AchId AND own.[RoleId] = 3
     LEFT JOIN CORInd i ON i.[Id] = own.[IndId]
     LEFT JOIN REFStatus s ON s.[Id] = i.[StatusId]

@@ -1,6 +1,7 @@
 using Attain.Contract.Logging;
 using Attain.Contract.Models;
 using Attain.Core.Contract.Aspects;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
