@@ -29,8 +29,7 @@ namespace Attain.Module.AI.Core.Utility
 
         public async Task<DeliverableAnalysis> AdviseAsync(string endpoint, string key, string assistantId, string input, CancellationToken cancellationToken)
         {
-            var client = new Azure.AI.OpenAI.AzureOpenAIClient(new Uri(endpoint), new Azure.AzureKeyCredential(key));
-            AssistantClient assistants = client.GetAssistantClient();
+            AssistantClient assistants = new(new System.ClientModel.ApiKeyCredential(key), new OpenAI.OpenAIClientOptions { Endpoint = new Uri(endpoint) });
 
             var thread = new ThreadCreationOptions();
             thread.InitialMessages.Add(input);
