@@ -107,6 +107,8 @@ namespace Attain.Core.Utility
                         if (targetsByDeliverable.TryGetValue(r.DeliverableId, out var tupl))
                         {
                             model.Targets = tupl.Targets;
+                            model.TargetsTotal = tupl.Total;
+                            model.TargetsHasMore = tupl.Total > tupl.Targets.Count;
                         }
 
                         return model;

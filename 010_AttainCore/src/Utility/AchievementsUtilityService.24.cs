@@ -38,7 +38,7 @@ namespace Attain.Core.Utility
                 .SelectMany(a => a.AchToNote
                     .Where(l => l.Note != null && l.Note.ModifiedAt >= sinceValue)
                     .OrderByDescending(l => l.Note.ModifiedAt)
-                    .Take(skipPerAchievement + takePerAchievement)
+                    .Take(skipPerAchievement + takePerAchievement))
                     .Select(l => new
                     {
                         l.AchId,
@@ -51,7 +51,7 @@ namespace Attain.Core.Utility
                         l.Note.ModifiedBy,
                         l.Note.ProxyId,
                         l.Note.CreatedAt
-                    }))
+                    })
                 .ToListAsync();
 
             var authorNames = new Dictionary<(int ModifiedBy, int? ProxyId), string?>();

@@ -49,7 +49,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 			.SelectMany(d => d.TargetLinks
 				.Where(tl => tl.Target != null)
 				.OrderBy(tl => tl.TargetId)
-				.Take(takePerDeliverable)
+				.Take(takePerDeliverable))
 				.Select(tl => new
 				{
 					tl.DeliverableId,
@@ -58,7 +58,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 					Value = tl.Target.Value,
 					ConditionRef = tl.Target.ConditionRef,
 					Unit = tl.Target.Type != null ? tl.Target.Type.Title : null
-				}))
+				})
 			.ToListAsync();
 
 		foreach (var group in rows.GroupBy(r => r.DeliverableId))

@@ -2,7 +2,8 @@
 // The clause is taken out and each reference alias.Column in the statement becomes the column's
 // value: its expression when the subquery has no FROM (CROSS APPLY (SELECT p.[id] AS Id) a), else a
 // scalar subquery (OUTER APPLY (SELECT MIN(h.T) AS T FROM ... WHERE ...) cl, one row at most).
-// References inside derived tables of the FROM clause belong to those tables and are left alone.
+// References inside derived tables of the FROM clause, and inside the bodies of the WITH clause's common
+// table expressions (Name AS (...)), belong to those and are left alone.
 namespace SqlServer.StandIn;
 
 public static class TSqlApply
@@ -55,7 +56,7 @@ public static class TSqlApply
         {
             TSqlToken t = tokens[j];
             if (t.IsSymbol("(") && (tokens.ElementAtOrDefault(TSqlRewriter.Previous(tokens, j)) is { } before)
-                && (before.Is("FROM") || before.Is("JOIN") || before.Is("APPLY")))
+                && (before.Is("FROM") || before.Is("JOIN") || before.Is("APPLY") || before.Is("AS")))
             {
                 j = TSqlRewriter.Close(tokens, j);
                 continue;
