@@ -72,7 +72,7 @@ public class ChatTests
     /// <summary>
     /// The chat picks every active, non-preview chat deployment in turn: retire those, add one on the stand-in.
     /// </summary>
-    private static async Task PointTheChatAtAsync(HttpClient client, string host)
+    internal static async Task PointTheChatAtAsync(HttpClient client, string host)
     {
         foreach (var deployment in (await ResultAsync(client.GetAsync("/api/ai/v7/deployment/list"))).AsArray())
             if (!(bool)deployment["preview"] && (int)deployment["type"] is 5 or 6 or 7)

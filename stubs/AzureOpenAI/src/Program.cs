@@ -1,4 +1,4 @@
-// Stands in for the Azure OpenAI service: starts the plain chat-completions stand-in on 127.0.0.1:<--port>.
+// Stands in for the Azure OpenAI service: starts the plain chat-completions and Assistants stand-in on 127.0.0.1:<--port>.
 namespace Attain.Stubs.AzureOpenAI;
 
 public static class Program
