@@ -9,6 +9,7 @@ using Attain.Module.Hub.Core.Utility;
 using Attain.Module.Hub.Storage.Entities;
 using Attain.Storage.Contract;
 using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
@@ -222,7 +223,7 @@ namespace Attain.Module.Hub.Core.Utility
         [LogBefore($"link Hub action ID #'{{id}}' to Hub object ID #'{{itemId}}'")]
         public HubObjectActionModel LinkObjectToAction(int id, int itemId)
         {
-            var linked = Db.Set<ITGActToAtt>().FirstOrDefault(x => x.ActionId == id && x.AttachmentId == itemId);
+            var linked = Db.Set<ITGActToAtt>().Include(x => x.Action).FirstOrDefault(x => x.ActionId == id && x.AttachmentId == itemId);
 
             if (linked == null)
             {
