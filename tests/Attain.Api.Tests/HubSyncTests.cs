@@ -1,0 +1,93 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Attain.Stubs.ServiceNowDevOps;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Attain.Api.Tests;
+
+/// <summary>
+/// Hub objects kept in step with ServiceNow (J69 update and sync, J70 actions, J92 the hub sync job). The ServiceNow
+/// instance is the stand-in of stubs/ServiceNowDevOps, hosted here, that Integrations:ServiceNow:BaseUrl points at for
+/// the test's duration; its projects are made and changed through its own Table API routes.
+/// </summary>
+[Collection(ProgramCollection.Name)]
+public class HubSyncTests : IAsyncLifetime
+{
+    private readonly AttainApiFactory _factory;
+    private WebApplication _serviceNow;
+    private HttpClient _serviceNowClient;
+
+    public HubSyncTests(AttainApiFactory factory) => _factory = factory;
+
+    private IConfiguration Configuration => _factory.Services.GetRequiredService<IHostApplicationBuilder>().Configuration;
+
+    public async Task InitializeAsync()
+    {
+        _serviceNow = await ServiceNowDevOpsStandIn.StartAsync(0);
+        _serviceNowClient = new HttpClient { BaseAddress = new Uri(ServiceNowDevOpsStandIn.Address(_serviceNow)) };
+        Configuration["Integrations:ServiceNow:BaseUrl"] = ServiceNowDevOpsStandIn.Address(_serviceNow);
+    }
+
+    public async Task DisposeAsync()
+    {
+        Configuration["Integrations:ServiceNow:BaseUrl"] = null;
+        _serviceNowClient.Dispose();
+        await _serviceNow.DisposeAsync();
+    }
+
+    /// <summary>A project made at the ServiceNow stand-in; answers its sys_id.</summary>
+    private async Task<string> CreateProjectAsync(string title)
+    {
+        var response = await _serviceNowClient.PostAsJsonAsync("api/now/table/pm_project", new { short_description = title, status = "green" });
+        return (string)JsonNode.Parse(await response.Content.ReadAsStringAsync())["result"]["sys_id"];
+    }
+
+    private async Task ChangeProjectAsync(string sysId, object fields) =>
+        (await _serviceNowClient.PatchAsJsonAsync($"api/now/table/pm_project/{sysId}", fields)).EnsureSuccessStatusCode();
+
+    private static string ProjectUrl(string sysId) => $"https://acme.service-now.com/pm_project.do?sysparm_projid={sysId}";
+
+    /// <summary>An achievement with the project of the given title linked to it; answers both IDs and the project's sys_id.</summary>
+    private async Task<(int AchId, int Id, string SysId)> LinkProjectAsync(HttpClient client, string title)
+    {
+        var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique(title)))["id"];
+        var sysId = await CreateProjectAsync(title);
+        var created = await client.PostResultAsync("/api/hub/v7/object/Create", new { sourceRef = "ServiceNowProjects", achId, url = ProjectUrl(sysId) });
+        return (achId, (int)created["id"], sysId);
+    }
+
+    [Fact]
+    public async Task An_update_stores_the_other_project_and_a_sync_shows_a_change_made_in_ServiceNow()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var (achId, id, _) = await LinkProjectAsync(client, "Pave the yard");
+        var otherSysId = await CreateProjectAsync("Pave the yard and the drive");
+
+        var updated = await client.PostResultAsync("/api/hub/v7/object/Update", new { id, sourceRef = "ServiceNowProjects", achId, url = ProjectUrl(otherSysId) });
+        Assert.Equal("Pave the yard and the drive", (string)updated["title"]);
+        var stored = await client.GetResultAsync($"/api/hub/v7/object/Get?id={id}&sourceRef=ServiceNowProjects&achId={achId}");
+        Assert.Equal(ProjectUrl(otherSysId), (string)stored["url"]);
+
+        await ChangeProjectAsync(otherSysId, new { status = "red" });
+        var synchronized = await client.GetResultAsync($"/api/hub/v7/object/sync/{id}?sourceRef=ServiceNowProjects");
+        var change = Assert.Single(synchronized["changes"].AsArray());
+        Assert.Equal(("Status", "Green", "Red"), ((string)change["fieldName"], (string)change["oldValue"], (string)change["newValue"]));
+        var history = await client.GetResultAsync($"/api/hub/v7/object/history/{id}?sourceRef=ServiceNowProjects");
+        Assert.Contains(history.AsArray(), h => (string)h["fieldName"] == "Status" && (string)h["newValue"] == "Red");
+    }
+
+    [Fact]
+    public async Task Linking_an_action_that_is_already_linked_answers_the_link()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var (_, id, _) = await LinkProjectAsync(client, "Paint the fence");
+
+        var first = await client.GetResultAsync($"/api/hub/v7/action/link/1?itemId={id}");
+        var again = await client.GetResultAsync($"/api/hub/v7/action/link/1?itemId={id}");
+
+        Assert.Equal(first.ToJsonString(), again.ToJsonString());
+    }
+}
