@@ -90,4 +90,23 @@ public class HubSyncTests : IAsyncLifetime
 
         Assert.Equal(first.ToJsonString(), again.ToJsonString());
     }
+
+    [Fact]
+    public async Task The_hub_sync_job_run_from_the_jobs_screen_takes_a_change_made_in_ServiceNow()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var (achId, id, sysId) = await LinkProjectAsync(client, "Fix the roof");
+        await ChangeProjectAsync(sysId, new { short_description = "Fix the roof and the gutter" });
+
+        var job = (await client.GetResultAsync("/api/a7/jobs/list")).AsArray().Single(j => (string)j["internalRef"] == "job*integrated-systems-sync");
+        await client.PostResultAsync($"/api/a7/jobs/{(int)job["id"]}/run", new { });
+
+        string title = null;
+        for (var wait = 0; wait < 100 && title != "Fix the roof and the gutter"; wait++)
+        {
+            await Task.Delay(200);
+            title = (string)(await client.GetResultAsync($"/api/hub/v7/object/Get?id={id}&sourceRef=ServiceNowProjects&achId={achId}"))["title"];
+        }
+        Assert.Equal("Fix the roof and the gutter", title);
+    }
 }
