@@ -871,6 +871,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
     [LogBefore("update rule actions scheduler.")]
     public void UpdateRuleActionsScheduler()
     {
+        Jobs.ScheduleRuleActionsAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -1790,9 +1791,10 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             }
         }
 
+        SYSJob? job;
         try
         {
-            var job = predicate != null ? Db.Set<SYSJob>().FirstOrDefault(predicate) :
+            job = predicate != null ? Db.Set<SYSJob>().FirstOrDefault(predicate) :
                                         Db.Set<SYSJob>().FirstOrDefault(x => x.InternalRef == internalRef);
             if (job == null)
             {
@@ -1814,6 +1816,6 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             throw new AttainException("Cannot update the job associated with the '" + internalRef + "' setting.", e);
         }
 
-        _jobScheduler.RecurringJob(internalRef, internalRef, crontabValue, timeZone);
+        _jobScheduler.RecurringJob(job.InternalRef, job.InternalRef, crontabValue, timeZone);
     }
 }

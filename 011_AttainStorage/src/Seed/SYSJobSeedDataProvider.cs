@@ -78,6 +78,42 @@ namespace Attain.Storage.Seed
                 Active = true,
                 Type = JobType.System
             })
+            .New(new SYSJob
+            {
+                Id = 11,
+                InternalRef = "live-date-recalculation",
+                Title = "Recalculate Approvals for Reached Live Dates",
+                Schedule = "0 0 * * *", // At 00:00 every day
+                Active = false,
+                Type = JobType.System
+            })
+            .New(new SYSJob
+            {
+                Id = 12,
+                InternalRef = "rule-actions",
+                Title = "Execute Rule Actions",
+                Schedule = "0 * * * *", // At minute 0 of every hour
+                Active = false,
+                Type = JobType.System
+            })
+            .New(new SYSJob
+            {
+                Id = 13,
+                InternalRef = "security-inheritance-validation",
+                Title = "Validate Security Inheritance",
+                Schedule = "0 2 * * *", // At 02:00 every day
+                Active = false,
+                Type = JobType.System
+            })
+            .New(new SYSJob
+            {
+                Id = 14,
+                InternalRef = "approve-triggers-processing",
+                Title = "Process Approve Triggers",
+                Schedule = "0 3 * * *", // At 03:00 every day
+                Active = false,
+                Type = JobType.System
+            })
             .Update("job*ach-suggestions", s =>
             {
                 s.Active = false;
