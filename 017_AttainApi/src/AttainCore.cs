@@ -146,6 +146,7 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
             services.RemoveAll<IRemoteCache>();
             services.AddSingleton<IRemoteCache>(sp => sp.GetRequiredService<RemoteMemoryCache>());
         }
+        services.AddAttainLogging(settings.Logging);
         services.AddSingleton<IJwtKeyProvider, JwtKeyProvider>();
         services.AddAttainAuth(settings);
 

@@ -284,7 +284,18 @@ namespace Attain.Core.Utility
             //sql authentication
             if (tryAgainBySql)
             {
-                if (Authentication.Get("SQL").Authenticate(account.AccName, account.AccPassword, out message))
+                bool authenticated;
+                try
+                {
+                    authenticated = Authentication.Get("SQL").Authenticate(account.AccName, account.AccPassword, out message);
+                }
+                catch (AttainException e) when (e.Source == "wrongpass")
+                {
+                    // The provider answers a wrong password with its error: the attempt is counted first.
+                    UpdateLogonData(acc, false);
+                    throw;
+                }
+                if (authenticated)
                 {
                     acc = Db.Set<CORAccount>().SingleByAccName(account.AccName?.ToLower(), false);
                 }

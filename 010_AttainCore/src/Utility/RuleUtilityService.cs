@@ -94,7 +94,7 @@ namespace Attain.Core.Utility
                 CheckSupportTicketCreated(ev, eventData);
             }
 
-            else if (ev.EventType?.InternalRef == "password-reset-requested")
+            else if (ev.EventType?.InternalRef == "password-reset-requested" || ev.EventType?.InternalRef == "password-reset-confirmation")
             {
                 EvaluateRule(ev);
             }

@@ -21,6 +21,7 @@ public class TemplateUtilityService(CoreDependencies coreDependencies) : Utility
         if (eventType == "ach-summary-report") return "Ach-Summary-Report";
         if (eventType == "support-ticket-created") return "Support-Ticket-Created";
         if (eventType == "password-reset-requested") return "Password-Reset-Link";
+        if (eventType == "password-reset-confirmation") return "Password-Reset-Done";
 
         return "";
     }
@@ -35,6 +36,7 @@ public class TemplateUtilityService(CoreDependencies coreDependencies) : Utility
         if (eventType == "ach-summary-report") return "Ach-Summary-Report-Plain";
         if (eventType == "support-ticket-created") return "Support-Ticket-Created-Plain";
         if (eventType == "password-reset-requested") return "Password-Reset-Link-Plain";
+        if (eventType == "password-reset-confirmation") return "Password-Reset-Done-Plain";
 
         return "";
     }

@@ -135,7 +135,8 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
                     Id = 10,
                     EventTypeId = userPasswordResetRequestedEvent.Id,
                     Immediate = true,
-                    Active = true,
+                    // Repeats rule 8 (the same event, actions and recipients): active, every reset sent its mail twice.
+                    Active = false,
                     Type = RuleType.System
                 }
             )

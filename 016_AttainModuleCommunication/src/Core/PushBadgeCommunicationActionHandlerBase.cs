@@ -39,7 +39,7 @@ namespace Attain.Module.Communication.Core
             if (eventType == "support-ticket-created")
                 return GetActionDataForSupportTicketCreatedPush(eventJsonData, eventType, triggeredBy);
 
-            if (eventType == "password-reset-requested")
+            if (eventType == "password-reset-requested" || eventType == "password-reset-confirmation")
                 return GetActionDataForPasswordResetRequestedPush(eventJsonData, eventType, triggeredBy);
 
             Log.Warning($"Unhandled eventType: \"{eventType}\" in GetActionDataForPush.");

@@ -32,6 +32,7 @@ namespace Attain.Api.Configuration
                     {
                         _acs?.Set(AccountContextModel);
                         _acx?.Service.Set(AccountContextModel);
+                        _acs?.TrySetRemoteRequestMetadata();
                         context.Succeed(requirement);
                         return Task.CompletedTask;
                     }

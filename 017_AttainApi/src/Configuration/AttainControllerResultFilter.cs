@@ -23,12 +23,15 @@ public class AttainControllerResultFilter : IAsyncResultFilter
 
     private readonly ExportFactory<ICoreServices> _coreServicesFactory;
 
+    private readonly IAccountContext _accountContext;
+
     private ICoreServices Core => _coreServicesFactory.Value;
 
-    public AttainControllerResultFilter(ExportFactory<ICoreServices> coreServicesFactory)
+    public AttainControllerResultFilter(ExportFactory<ICoreServices> coreServicesFactory, IAccountContext accountContext)
     {
         // Do not resolve ICoreServices here — the account context is not available yet.
         _coreServicesFactory = coreServicesFactory;
+        _accountContext = accountContext;
     }
 
     public async Task OnResultExecutionAsync(ResultExecutingContext context, ResultExecutionDelegate next)
@@ -74,16 +77,18 @@ public class AttainControllerResultFilter : IAsyncResultFilter
             type.GetProperties().FirstOrDefault(p => p.Name == "Type" && p.PropertyType == typeof(string)) != null
             ? new { Id = (int)type.GetProperty("Id").GetValue(result), Type = (string)type.GetProperty("Type").GetValue(result) }
             : null;
+        // An answer to a request without a signed-in account carries none of the account's parts.
+        var signedIn = _accountContext.Current != null;
 
         var response = new AttainResponse<T>()
         {
             Success = true,
             Result = result,
             AttainVersion = _attainVersion,
-            Features = Core.Licenses.GetFeaturesForCurrentAccount(),
-            AccountSettings = Core.Accounts.GetSettings(),
+            Features = signedIn ? Core.Licenses.GetFeaturesForCurrentAccount() : null,
+            AccountSettings = signedIn ? Core.Accounts.GetSettings() : null,
             SiteSettings = Core.Settings.GetSiteSettings(true),
-            Security = subject != null
+            Security = signedIn && subject != null
                 ? Core.Security.GetSecuritySettingsAsync(subject.Id, subject.Type).GetAwaiter().GetResult()
                 : null
         };

@@ -102,7 +102,7 @@ public partial class EmailCommunicationActionHandler : CommunicationActionHandle
         {
             return GetActionDataForSupportTicketCreatedEmail(eventJsonData, eventType, replyTo, triggeredBy);
         }
-        else if (eventType == "password-reset-requested")
+        else if (eventType == "password-reset-requested" || eventType == "password-reset-confirmation")
         {
             return GetActionDataForPasswordResetEmail(eventJsonData, eventType, replyTo, triggeredBy);
         }

@@ -17,6 +17,6 @@ public class RULEvtToWhoSeedDataProvider : SeedDataProviderWithContextBase<RULEv
         var who = db.Set<REFWho>().FirstOrDefault(x => x.InternalRef == "anybody");
 
         return new List<SeedItem<RULEvtToWho>>()
-            .New(new RULEvtToWho { RuleId = 8, WhoId = who.Id });
+            .New(new RULEvtToWho { RuleId = 12, WhoId = who.Id });
     }
 }

@@ -17,6 +17,6 @@ public class SYSRulToActSeedDataProvider : SeedDataProviderWithContextBase<SYSRu
         var action = db.Set<REFAction>().FirstOrDefault(x => x.InternalRef == "integration-actions");
 
         return new List<SeedItem<SYSRulToAct>>()
-            .New(new SYSRulToAct { RuleId = 8, ActionId = action.Id });
+            .New(new SYSRulToAct { RuleId = 12, ActionId = action.Id });
     }
 }

@@ -19,6 +19,6 @@ public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, 
         var eventType = db.Set<REFEventType>().FirstOrDefault(x => x.InternalRef == "integrated-systems-synchronized");
 
         return new List<SeedItem<SYSRule>>()
-            .New(new SYSRule { Id = 8, EventTypeId = eventType.Id, Immediate = true, Active = true, EventCondition = "[{\"Key\":\"System\",\"Value\":\"svcnow\"}]" });
+            .New(new SYSRule { Id = 12, EventTypeId = eventType.Id, Immediate = true, Active = true, EventCondition = "[{\"Key\":\"System\",\"Value\":\"svcnow\"}]" });
     }
 }
