@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace Attain.Storage.Logging
 {
-    [Export(DependencyScope.Singleton)]
+    [Export(DependencyScope.Scoped)]
     public class LogsDbContext : StorageContext
     {
         /// <summary>

@@ -173,7 +173,8 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         {
             services.AddHangfire(c => c.UseInMemoryStorage());
             services.AddAttainFastQueues();
-            if (options.Workers) services.AddHangfireServer();
+            // The Hangfire log writer (Attain:Logging:Mode Hangfire) queues its entries on "usagelogs".
+            if (options.Workers) services.AddHangfireServer(o => o.Queues = new[] { "default", "usagelogs" });
         }
         if (options.Hosted)
         {
