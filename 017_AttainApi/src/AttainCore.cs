@@ -149,6 +149,7 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
             services.RemoveAll<IRemoteCache>();
             services.AddSingleton<IRemoteCache>(sp => sp.GetRequiredService<RemoteMemoryCache>());
         }
+        services.AddAttainLogging(settings.Logging);
         services.AddSingleton<IJwtKeyProvider, JwtKeyProvider>();
         services.AddAttainAuth(settings);
 
@@ -175,7 +176,8 @@ public class AttainCore<TMainService> where TMainService : class, IHostedService
         {
             services.AddHangfire(c => c.UseInMemoryStorage());
             services.AddAttainFastQueues();
-            if (options.Workers) services.AddHangfireServer();
+            // The Hangfire log writer (Attain:Logging:Mode Hangfire) queues its entries on "usagelogs".
+            if (options.Workers) services.AddHangfireServer(o => o.Queues = new[] { "default", "usagelogs" });
         }
         if (options.Hosted)
         {
