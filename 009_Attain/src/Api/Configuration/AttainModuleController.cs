@@ -3,6 +3,7 @@ using Attain.Contract;
 using Attain.Contract.Logging;
 using Attain.Core.Contract;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Api.Configuration
@@ -12,7 +13,7 @@ namespace Attain.Api.Configuration
     /// counterpart of the program's AttainController, built with <see cref="CoreModuleDependencies"/>.
     /// </summary>
     [ServiceFilter(typeof(AttainControllerExceptionFilter))]
-    public abstract class AttainModuleController : ControllerBase
+    public abstract class AttainModuleController : ControllerBase, IActionFilter
     {
         protected ICoreServices Core => _coreServices.Value;
         protected IUtilityServices Utility => _utilityServices.Value;
@@ -31,5 +32,12 @@ namespace Attain.Api.Configuration
             _logService = coreDependencies.AsyncLogFactory;
             AttainSettings = coreDependencies.AttainSettings;
         }
+
+        // The exception filter names the failed action with its arguments (as the program's scope filter keeps them).
+        [NonAction]
+        public void OnActionExecuting(ActionExecutingContext context) => context.HttpContext.Items["ActionArguments"] = context.ActionArguments;
+
+        [NonAction]
+        public void OnActionExecuted(ActionExecutedContext context) { }
     }
 }
