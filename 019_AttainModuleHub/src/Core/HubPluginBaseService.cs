@@ -6,6 +6,7 @@ using Attain.Contract.Models;
 using Attain.Core.Contract.Aspects;
 using Attain.Module.Hub.Storage.Entities;
 using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 
 namespace Attain.Module.Hub.Core
@@ -61,10 +62,32 @@ namespace Attain.Module.Hub.Core
             return UpdateObjectAsync(model).GetAwaiter().GetResult();
         }
 
-        public virtual Task<HubObjectItemModel> UpdateObjectAsync(HubObjectItemModel model)
+        /// <summary>
+        /// Update a HUB source object from its URL, stored as each plugin's creation stores it.
+        /// </summary>
+        public virtual async Task<HubObjectItemModel> UpdateObjectAsync(HubObjectItemModel model)
         {
-            return Task.FromResult(model); // override in concrete class
+            var corAtt = Db.Set<CORAttachment>().FirstOrDefault(a => a.Id == model.Id)
+                ?? throw new ArgumentException($"The ID={model.Id} of the HUB Source object is not valid.", nameof(model));
+            (model, string content) = await FetchAsync(model.Url);
+
+            Db.Set<CORAttachment>().Modify(corAtt);
+            corAtt.Link = model.Url;
+            corAtt.Title = model.Title;
+            corAtt.Size = content.Length;
+            corAtt.MimeType = content;
+            Db.SaveChanges();
+
+            model.Id = corAtt.Id;
+            model.CreatedAt = corAtt.CreatedAt;
+
+            return model;
         }
+
+        /// <summary>
+        /// Fetch the object at the URL: its model and the raw content stored with it.
+        /// </summary>
+        protected abstract Task<(HubObjectItemModel, string)> FetchAsync(string url);
 
         protected abstract IQueryable<CORAchToAttachment> ObjectItemsQuery(int achId = 0);
 

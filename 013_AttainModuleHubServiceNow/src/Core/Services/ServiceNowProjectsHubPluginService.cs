@@ -114,26 +114,6 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
         return model;
     }
 
-    [LogBefore("update ServiceNow Project object ID={model.Id} from URL '{model.Url}'")]
-    public override async Task<HubObjectItemModel> UpdateObjectAsync(HubObjectItemModel model)
-    {
-        var corAtt = Db.Set<CORAttachment>().FirstOrDefault(a => a.Id == model.Id)
-            ?? throw new ArgumentException($"The ID={model.Id} of the HUB Source object is not valid.", nameof(model));
-        (model, string content) = await FetchAsync(model.Url);
-
-        Db.Set<CORAttachment>().Modify(corAtt);
-        corAtt.Link = model.Url;
-        corAtt.Title = model.Title;
-        corAtt.Size = content.Length;
-        corAtt.MimeType = content;
-        Db.SaveChanges();
-
-        model.Id = corAtt.Id;
-        model.CreatedAt = corAtt.CreatedAt;
-
-        return model;
-    }
-
     [LogBefore("synchronize ServiceNow Project object ID={id}")]
     public override async Task<UpdateModel<HubObjectItemModel>> SynchronizeAsync(int id)
     {
@@ -172,7 +152,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
         return JsonStringToServiceNowProjectModel(corAttHistory.Link, corAttHistory.MimeType, corAttHistory.Id);
     }
 
-    private async Task<(HubObjectItemModel, string)> FetchAsync(string url)
+    protected override async Task<(HubObjectItemModel, string)> FetchAsync(string url)
     {
         string content = await ServiceNowLinkAnalyzer.FetchProjectAsync(ServiceNowLinkAnalyzer.GetProjectId(url));
         ServiceNowProjectModel m = JsonStringToServiceNowProjectModel(url, content);

@@ -182,30 +182,6 @@ public class DevOpsSprintsHubPluginService : HubPluginBaseService, IHubPluginSer
     }
 
     /// <summary>
-    /// Update a HUB source object from the provided URL, stored as its creation stores it.
-    /// </summary>
-    /// <param name="model">An instance of <see cref="HubObjectItemModel"/> with the ID of the object and its URL.</param>
-    /// <returns>An instance of <see cref="HubObjectItemModel"/> of source object updated.</returns>
-    [LogBefore("update DevOps Sprint object ID={model.Id} from URL '{model.Url}'")]
-    public override async Task<HubObjectItemModel> UpdateObjectAsync(HubObjectItemModel model)
-    {
-        var att = Db.Set<CORAttachment>().FirstOrDefault(a => a.Id == model.Id) ?? throw new ArgumentException($"The ID={model.Id} of the HUB Source object is not valid.", nameof(model));
-
-        (model, var responseBody) = await FetchAsync(model.Url);
-
-        Db.Set<CORAttachment>().Modify(att);
-        att.Link = model.Url;
-        att.Title = model.Title;
-        att.Size = responseBody.Length;
-        att.MimeType = responseBody;
-        Db.SaveChanges();
-
-        model.Id = att.Id;
-        model.CreatedAt = att.CreatedAt;
-        return model;
-    }
-
-    /// <summary>
     /// Synchronize HUB object propeties updating database and returning items with differences.
     /// </summary>
     /// <param name="id">Source object ID.</param>
@@ -264,7 +240,7 @@ public class DevOpsSprintsHubPluginService : HubPluginBaseService, IHubPluginSer
     /// <summary>
     /// Fetch url and returns HubObjectItemModel
     /// </summary>
-    private async Task<(HubObjectItemModel item, string responseBody)> FetchAsync(string url)
+    protected override async Task<(HubObjectItemModel, string)> FetchAsync(string url)
     {
         var responseBody = await DevOpsLinkAnalyzer.FetchSprintAsync(await DevOpsLinkAnalyzer.GetSprintIdAsync(url));
     

@@ -108,33 +108,6 @@ namespace Attain.Module.Hub.DevOps.Core.Services
         }
 
         /// <inheritdoc/>
-        [LogBefore("update DevOps Work Item object ID={model.Id} from URL '{model.Url}'")]
-        public override async Task<HubObjectItemModel> UpdateObjectAsync(HubObjectItemModel model)
-        {
-            var corAtt = Db.Set<CORAttachment>().FirstOrDefault(a => a.Id == model.Id);
-
-            if (corAtt == null)
-                throw new ArgumentException($"The ID={model.Id} of the HUB Source object is not valid.", nameof(model));
-
-            var (item, jsonContent) = await FetchAsync(model.Url);
-            model = item;
-
-            Db.Set<CORAttachment>().Modify(corAtt);
-
-            corAtt.Link = model.Url;
-            corAtt.Title = model.Title;
-            corAtt.Size = jsonContent.Length;
-            corAtt.MimeType = jsonContent;
-
-            Db.SaveChanges();
-
-            model.Id = corAtt.Id;
-            model.CreatedAt = corAtt.CreatedAt;
-
-            return model;
-        }
-
-        /// <inheritdoc/>
         [LogBefore("synchronize DevOps Work Item object ID={id}")]
         public override async Task<UpdateModel<HubObjectItemModel>> SynchronizeAsync(int id)
         {
@@ -237,7 +210,7 @@ namespace Attain.Module.Hub.DevOps.Core.Services
             return model;
         }
 
-        private async Task<(HubObjectItemModel, string)> FetchAsync(string url)
+        protected override async Task<(HubObjectItemModel, string)> FetchAsync(string url)
         {
             var jsonContent = await DevOpsLinkAnalyzer.FetchWorkItemAsync(DevOpsLinkAnalyzer.GetWorkItemId(url));
             dynamic dynamicWorkItem = JsonConvert.DeserializeObject(jsonContent);
