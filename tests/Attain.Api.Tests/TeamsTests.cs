@@ -29,11 +29,7 @@ public class TeamsTests
         var (client, chat, ann, _) = await ChatAsync(graph);
 
         foreach (var text in new[] { "first note", "second note" })
-            await client.PostResultAsync("/api/messaging/v7/teams/CreateMessage", new
-            {
-                teamsChatId = (int)chat["id"], content = "{}", preview = text, createdAt = DateTime.UtcNow,
-                participant = new { userId = ann, displayName = "Ann Lee" }
-            });
+            await CreateMessageAsync(client, chat, ann, "Ann Lee", text);
 
         Assert.Equal(new[] { "first note", "second note" }, await PreviewsAsync(client, chat));
     }
@@ -69,6 +65,42 @@ public class TeamsTests
 
         Assert.Equal("Over the socket", (string)(await ReceiveAsync(socket))["Preview"]);
         Assert.Equal(new[] { "Over the socket" }, await PreviewsAsync(client, chat));
+    }
+
+    [Fact]
+    public async Task Each_message_of_a_chat_reads_back_with_its_own_sender()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, ann, bo) = await ChatAsync(graph);
+        await graph.Subscribed.WaitAsync(TimeSpan.FromSeconds(10));
+
+        await graph.PostAsync($"v1.0/chats/{Uri.EscapeDataString((string)chat["chatId"])}/messages",
+            new { body = new { content = "From Ann" }, from = new { user = new { id = ann } } });
+        await CreateMessageAsync(client, chat, bo, "Bo Ek", "From Bo");
+
+        var read = await client.GetResultAsync($"/api/messaging/v7/teams/GetChat?chatId={Uri.EscapeDataString((string)chat["chatId"])}");
+        var people = read["participants"].AsArray().ToDictionary(p => (int)p["id"], p => (string)p["displayName"]);
+        Assert.Equal(new[] { "From Ann: Ann Lee", "From Bo: Bo Ek" },
+            read["messages"].AsArray().Select(m => $"{m["preview"]}: {people[(int)m["participant"]["id"]]}"));
+    }
+
+    [Fact]
+    public async Task A_message_created_in_the_program_reaches_the_sockets_joined_on_the_chat_Graph_id()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, ann, _) = await ChatAsync(graph);
+        var sockets = new List<WebSocket>();
+        foreach (var route in new[] { "ws/messaging/teams", "api/messaging/v7/teams/Chat" })
+        {
+            sockets.Add(await _factory.Server.CreateWebSocketClient().ConnectAsync(new Uri("ws://localhost/" + route), CancellationToken.None));
+            await SendAsync(sockets[^1], new { messageType = "join", chatId = (string)chat["chatId"] });
+            await ReceiveAsync(sockets[^1]);
+        }
+
+        await CreateMessageAsync(client, chat, ann, "Ann Lee", "Made in Attain");
+
+        foreach (var socket in sockets)
+            Assert.Equal("Made in Attain", (string)(await ReceiveAsync(socket))["Preview"]);
     }
 
     [Fact]
@@ -133,6 +165,13 @@ public class TeamsTests
         });
         return (client, created["chat"], ann, bo);
     }
+
+    private static Task<JsonNode> CreateMessageAsync(HttpClient client, JsonNode chat, string userId, string displayName, string preview) =>
+        client.PostResultAsync("/api/messaging/v7/teams/CreateMessage", new
+        {
+            teamsChatId = (int)chat["id"], content = "{}", preview, createdAt = DateTime.UtcNow,
+            participant = new { userId, displayName }
+        });
 
     private static async Task<string[]> PreviewsAsync(HttpClient client, JsonNode chat)
     {

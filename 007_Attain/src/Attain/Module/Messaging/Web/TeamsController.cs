@@ -7,8 +7,12 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Attain.Module.Messaging.Core;
 using Attain.Module.Messaging.Core.Services;
+using Attain.Module.Messaging.Storage;
+using Attain.Module.Messaging.Storage.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -54,7 +58,8 @@ public class TeamsController(
     public async Task<TeamsChatMessageModel> CreateMessage(TeamsChatMessageModel message)
     {
         var created = await _teamsChatService.CreateMessageAsync(message);
-        await _socketManager.SendToChatWithSyncAsync(created.TeamsChatId.ToString(), created);
+        var chatId = await HttpContext.RequestServices.GetRequiredService<MessagingDbContext>().Set<MSGTeamsChat>().Where(c => c.Id == created.TeamsChatId).Select(c => c.ChatId).FirstOrDefaultAsync();
+        await _socketManager.SendToChatWithSyncAsync(chatId, created);
         return created;
     }
 

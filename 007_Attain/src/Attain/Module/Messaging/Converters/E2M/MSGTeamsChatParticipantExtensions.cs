@@ -8,7 +8,7 @@ public static class MSGTeamsChatParticipantExtensions
   public static TeamsChatParticipantModel ToModel(this MSGTeamsChatParticipant msgTeamsChatParticipant)
     => new()
     {
-      Id = msgTeamsChatParticipant.Account?.IndId ?? 0,
+      Id = msgTeamsChatParticipant.Id,
       AccountId = msgTeamsChatParticipant.AccountId,
       Data = msgTeamsChatParticipant.Data,
       DisplayName = msgTeamsChatParticipant.DisplayName,
