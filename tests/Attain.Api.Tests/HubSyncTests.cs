@@ -109,4 +109,24 @@ public class HubSyncTests : IAsyncLifetime
         }
         Assert.Equal("Fix the roof and the gutter", title);
     }
+
+    [Fact]
+    public async Task An_action_linked_to_a_project_makes_its_note_when_the_hub_sync_job_takes_the_change()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var (achId, id, sysId) = await LinkProjectAsync(client, "Mend the chimney");
+        await client.GetResultAsync($"/api/hub/v7/action/link/2?itemId={id}");
+        await ChangeProjectAsync(sysId, new { status = "red" });
+
+        var job = (await client.GetResultAsync("/api/a7/jobs/list")).AsArray().Single(j => (string)j["internalRef"] == "job*integrated-systems-sync");
+        await client.PostResultAsync($"/api/a7/jobs/{(int)job["id"]}/run", new { });
+
+        JsonArray notes = [];
+        for (var wait = 0; wait < 100 && notes.Count == 0; wait++)
+        {
+            await Task.Delay(200);
+            notes = (await client.GetResultAsync($"/api/v7/coreitem/achnotes/{achId}")).AsArray();
+        }
+        Assert.Equal("Status of a linked ServiceNow Project has changed to 'Red'.", (string)Assert.Single(notes)["text"]);
+    }
 }

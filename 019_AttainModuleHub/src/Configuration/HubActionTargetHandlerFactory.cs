@@ -13,7 +13,7 @@ public class HubActionTargetHandlerFactory
     public IEnumerable<IHubActionTargetHandler> HubActionTargetHandlers =>
         _lazyHubActionTargetHandlers.Select(x => x.Value.Value);
 
-    public HubActionTargetHandlerFactory(IEnumerable<Lazy<IHubActionTargetHandler, IHubActionTargetExport>> lazySecurityServices)
+    public HubActionTargetHandlerFactory(IEnumerable<LazyWithMeta<IHubActionTargetHandler, IHubActionTargetExport>> lazySecurityServices)
     {
         _lazyHubActionTargetHandlers = new Dictionary<string, Lazy<IHubActionTargetHandler, IHubActionTargetExport>>();
         foreach (var lazyHandler in lazySecurityServices)

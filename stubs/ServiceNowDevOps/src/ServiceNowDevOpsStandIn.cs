@@ -58,13 +58,13 @@ public static class ServiceNowDevOpsStandIn
         app.MapMethods("/{org}/{project}/_apis/wit/classificationnodes/iterations/{name}", ["PATCH"], UpdateIterationAsync);
         app.MapGet("/{org}/{project}/_apis/work/teamsettings/iterations", (HttpContext context, string org, string project, Records records) =>
         {
-            var value = new JsonArray(records.Iterations.Values.Where(n => (string)n["project"] == project)
+            var value = new JsonArray(records.Iterations.Values.Where(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase))
                 .Select(n => (JsonNode)TeamIteration(context, org, project, n)).ToArray());
             return Results.Json(new JsonObject { ["count"] = value.Count, ["value"] = value });
         });
         app.MapGet("/{org}/{project}/_apis/work/teamsettings/iterations/{id}", (HttpContext context, string org, string project, string id, Records records) =>
         {
-            var node = records.Iterations.Values.FirstOrDefault(n => (string)n["project"] == project && (string)n["identifier"] == id);
+            var node = records.Iterations.Values.FirstOrDefault(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase) && (string)n["identifier"] == id);
             return node is null ? Results.NotFound(Message($"The iteration {id} does not exist.")) : Results.Json(TeamIteration(context, org, project, node));
         });
 

@@ -24,6 +24,7 @@ public class CORNoteHubActionTargetHandler : HubActionTargetHandlerBase, IHubAct
             {
                 var note = new CORNote
                 {
+                    Title = string.Empty,
                     CreatedAt = DateTime.UtcNow,
                     ModifiedAt = DateTime.UtcNow,
                     CreatedBy = 1,
