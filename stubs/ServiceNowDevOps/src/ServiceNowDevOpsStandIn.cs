@@ -217,7 +217,7 @@ public static class ServiceNowDevOpsStandIn
         var name = (string)body?["name"];
         if (string.IsNullOrWhiteSpace(name))
             return Results.BadRequest(Message("The iteration has no name."));
-        if (records.Iterations.Values.Any(n => (string)n["project"] == project && string.Equals((string)n["name"], name, StringComparison.OrdinalIgnoreCase)))
+        if (records.Iterations.Values.Any(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase) && string.Equals((string)n["name"], name, StringComparison.OrdinalIgnoreCase)))
             return Results.Conflict(Message($"The iteration '{name}' already exists."));
         var node = new JsonObject
         {
@@ -235,7 +235,7 @@ public static class ServiceNowDevOpsStandIn
 
     private static async Task<IResult> UpdateIterationAsync(HttpContext context, string org, string project, string name, Records records)
     {
-        var node = records.Iterations.Values.FirstOrDefault(n => (string)n["project"] == project && string.Equals((string)n["name"], name, StringComparison.OrdinalIgnoreCase));
+        var node = records.Iterations.Values.FirstOrDefault(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase) && string.Equals((string)n["name"], name, StringComparison.OrdinalIgnoreCase));
         if (node is null)
             return Results.NotFound(Message($"The iteration '{name}' does not exist."));
         var body = await JsonNode.ParseAsync(context.Request.Body);
