@@ -38,10 +38,13 @@ public class RouteAnswerTests
     {
         using var client = await _factory.CreateAdministratorClientAsync();
 
-        var (status, body) = await client.CallAsync(HttpMethod.Post, "/api/v7/ach/list?skip=0&take=5");
+        foreach (var route in new[] { "ach/list", "ind/list", "ind/nested" })
+        {
+            var (status, body) = await client.CallAsync(HttpMethod.Post, $"/api/v7/{route}?skip=0&take=5");
 
-        Assert.True(status == 200, body?.ToJsonString());
-        Assert.NotNull(body["result"]["items"]);
+            Assert.True(status == 200, body?.ToJsonString());
+            Assert.NotNull(body["result"]["items"]);
+        }
     }
 
     [Fact]

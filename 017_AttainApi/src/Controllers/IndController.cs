@@ -8,6 +8,7 @@ using Attain.Core.Contract.Aspects;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Api.Controllers
@@ -33,7 +34,7 @@ namespace Attain.Api.Controllers
 
 		[HttpPost("list")]
 		[LogException("get list of individuals")]
-		public async Task<PageableListModel<IndItemModel>> List(FilterModel filter, int skip = 0, int take = int.MaxValue,
+		public async Task<PageableListModel<IndItemModel>> List([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int skip = 0, int take = int.MaxValue,
 			int fav = 0, string? custom = null, int? workspaceId = null)
 		{
 			filter ??= Core.Filters.GetFilterForFavoriteOrOptions(fav, custom, "list", "Individuals");
@@ -45,7 +46,7 @@ namespace Attain.Api.Controllers
 
 		[HttpPost("nested")]
 		[LogException("get nested individuals data")]
-		public async Task<NestedModel> Nested(FilterModel filter, int fav = 0, string? custom = null, int parentId = 0,
+		public async Task<NestedModel> Nested([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int fav = 0, string? custom = null, int parentId = 0,
 			int skip = 0, int take = int.MaxValue, int? level = null, int? workspaceId = null)
 		{
 			filter ??= Core.Filters.GetFilterForFavoriteOrOptions(fav, custom, "list", "Individuals");

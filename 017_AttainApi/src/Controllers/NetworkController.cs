@@ -6,6 +6,7 @@ using Attain.Core.Contract;
 using Attain.Core.Contract.Aspects;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -97,7 +98,7 @@ public class NetworkController(ExportFactory<ICoreServices> coreServices, CoreDe
 
     [HttpPost("{id}/linked/{type}/{itemId}")]
     [LogException("get linked items for network canvas")]
-    public async Task<NetworkLinkedItemsModel> Linked(int id, string type, int itemId, [FromBody] FilterModel filter, int fav = 0, string custom = null, int? workspaceId = null)
+    public async Task<NetworkLinkedItemsModel> Linked(int id, string type, int itemId, [FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] FilterModel filter, int fav = 0, string custom = null, int? workspaceId = null)
     {
         var settings = filter ?? await Core.Filters.GetFilterForFavoriteOrOptionsAsync(fav, custom, "network", "Achievements");
         if(workspaceId.HasValue)
