@@ -76,7 +76,7 @@ public class HubSyncTests : IAsyncLifetime
         var change = Assert.Single(synchronized["changes"].AsArray());
         Assert.Equal(("Status", "Green", "Red"), ((string)change["fieldName"], (string)change["oldValue"], (string)change["newValue"]));
         var history = await client.GetResultAsync($"/api/hub/v7/object/history/{id}?sourceRef=ServiceNowProjects");
-        Assert.Contains(history.AsArray(), h => (string)h["fieldName"] == "Status" && (string)h["newValue"] == "Red");
+        Assert.Contains(history.AsArray(), h => (string)h["fieldName"] == "Status" && (string)h["oldValue"] == "Green" && (string)h["newValue"] == "Red");
     }
 
     [Fact]

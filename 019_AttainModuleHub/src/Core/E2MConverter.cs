@@ -71,7 +71,7 @@ namespace Attain.Module.Hub.Core
                 }
                 if (shouldAdd)
                 {
-                    models.Add(GenerateHubObjectHistoryItem(att, prevAtt, field, val, individualName));
+                    models.Add(GenerateHubObjectHistoryItem(att, prevAtt, field, val, GetPropertyValue(prevAtt, field), individualName));
                 }
             }
 
@@ -104,7 +104,7 @@ namespace Attain.Module.Hub.Core
                     }
                     if (shouldAdd)
                     {
-                        models.Add(GenerateHubObjectHistoryItem(att, prevAtt, field, val, individualName));
+                        models.Add(GenerateHubObjectHistoryItem(att, prevAtt, field, val, GetPropertyValue(prevHubObjectItem, field), individualName));
                     }
                 }
                 
@@ -125,6 +125,7 @@ namespace Attain.Module.Hub.Core
                         foreach (var field in syncedFields)
                         {
                             bool shouldAdd = true;
+                            string prevVal = null;
                             var val = GetPropertyValue(field, "Value")?.ToString();
                             var fieldName = GetPropertyValue(field, "Name")?.ToString();
                             
@@ -134,14 +135,14 @@ namespace Attain.Module.Hub.Core
                                 var prevField = prevSyncedFields.FirstOrDefault(x => GetPropertyValue(x, "Name")?.ToString() == fieldName);
                                 if (prevField != null)
                                 {
-                                    var prevVal = GetPropertyValue(prevField, "Value")?.ToString();
+                                    prevVal = GetPropertyValue(prevField, "Value")?.ToString();
                                     shouldAdd = (!string.IsNullOrEmpty(prevVal) && !string.IsNullOrEmpty(val) && !val.Equals(prevVal)) || (!string.IsNullOrEmpty(prevVal) && string.IsNullOrEmpty(val)) || (string.IsNullOrEmpty(prevVal) && !string.IsNullOrEmpty(val));
                                 }
                             }
 
                             if (shouldAdd && !string.IsNullOrEmpty(fieldName))
                             {
-                                models.Add(GenerateHubObjectHistoryItem(att, prevAtt, fieldName, val, individualName));
+                                models.Add(GenerateHubObjectHistoryItem(att, prevAtt, fieldName, val, prevVal, individualName));
                             }
                         }
                     }
@@ -183,9 +184,8 @@ namespace Attain.Module.Hub.Core
             }
         }
 
-        private static HubObjectHistoryModel GenerateHubObjectHistoryItem(CORAttachmentHistory current, CORAttachmentHistory previous, string fieldName, object currentValue, string individualName)
+        private static HubObjectHistoryModel GenerateHubObjectHistoryItem(CORAttachmentHistory current, CORAttachmentHistory previous, string fieldName, object currentValue, object prevVal, string individualName)
         {
-            object prevVal = previous != null ? GetPropertyValue(previous, fieldName) : null;
             var fieldHistory = new HubObjectHistoryModel
             {
                 TableName = nameof(CORAttachmentHistory),
