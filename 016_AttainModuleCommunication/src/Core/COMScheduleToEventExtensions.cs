@@ -2,6 +2,7 @@ using Attain.Contract.Models;
 using Attain.Module.Communication.Storage;
 using Attain.Module.Communication.Storage.Entities;
 using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
 
 namespace Attain.Module.Communication.Core;
 
@@ -14,7 +15,7 @@ public static class COMScheduleToEventExtensions
         var model = new ScheduledEventModel { Handled = comScheduleToEvent.Handled };
 
         var existingSchedule = Db.Set<COMSchedule>().FirstOrDefault(x => x.Id == comScheduleToEvent.ScheduleId);
-        var existingEvent = Db.Set<SYSEvent>().FirstOrDefault(x => x.Id == comScheduleToEvent.EventId);
+        var existingEvent = Db.Set<SYSEvent>().Include(x => x.EventType).FirstOrDefault(x => x.Id == comScheduleToEvent.EventId);
 
         if (existingSchedule != null)
         {
