@@ -1,6 +1,10 @@
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json.Nodes;
+using Attain.Storage.Logging;
+using Attain.Storage.Logging.Entities;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Api.Tests;
 
@@ -65,5 +69,31 @@ public class RecurringJobTests
         Assert.True((bool)job["active"]);
         Assert.True((bool)job["scheduled"]);
         Assert.Equal("0 0 1 1 *", (string)job["schedule"]);
+    }
+
+    [Fact]
+    public async Task A_communication_scheduled_by_the_account_is_sent_by_the_scheduled_communication_job()
+    {
+        using var administrator = await _factory.CreateAdministratorClientAsync();
+        var login = $"{Guid.NewGuid():N}@schedule.example";
+        var indId = (int)(await administrator.CreateIndividualAsync("Sami", "Schedule", login, "Xy7!kLm9#pQr2w"))["id"];
+        using var account = _factory.CreateClient();
+        var signedIn = await account.PostAsJsonAsync("/api/v1.2/SignIn", new { username = login, password = "Xy7!kLm9#pQr2w" });
+        account.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JsonNode.Parse(await signedIn.Content.ReadAsStringAsync())["result"]["token"]);
+        // the digest's e-mail (rule 4, action 1) on the schedule "Immediately": kept for the job, not sent at once
+        await account.PostResultAsync("/api/communication/v7/setting/save", new { scope = 3, ruleId = 4, actionId = 1, scheduleId = 1, timeframeId = 1 });
+        await administrator.PostAsync($"/api/v7/event/email/weekly/{indId}", null);
+
+        var id = (int)(await FindJobAsync(administrator, "job*communication-actions-scheduled-execute"))["id"];
+        var sent = false;
+        for (var run = 0; run < 20 && !sent; run++)
+        {
+            await administrator.PostResultAsync($"/api/a7/jobs/{id}/run", null);
+            await Task.Delay(500);
+            using var scope = _factory.Services.CreateScope();
+            sent = scope.ServiceProvider.GetRequiredService<LogsDbContext>().Set<SYSApiLog>()
+                .Any(l => l.Message.StartsWith("Requested to send email") && l.Message.Contains($"to='{login}'"));
+        }
+        Assert.True(sent);
     }
 }
