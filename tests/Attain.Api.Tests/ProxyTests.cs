@@ -2,7 +2,7 @@ namespace Attain.Api.Tests;
 
 /// <summary>
 /// J37: recreating the proxies adds the automatic ones: a manager's proxy also stands for the reports who gave their
-/// manager a proxy.
+/// manager a proxy. J08: the administrator finds an individual among the accessible proxies and acts on their behalf.
 /// </summary>
 [Collection(ProgramCollection.Name)]
 public class ProxyTests
@@ -30,5 +30,23 @@ public class ProxyTests
         foreach (var id in Enumerable.Range(lastId + 1, 5))
             added.Add(await client.GetResultAsync($"/api/v7/settings/proxies/{id}"));
         Assert.Contains(added, p => p != null && (int)p["ind"]["id"] == report && (int)p["proxyInd"]["id"] == proxy && (int)p["reports"] == 3);
+    }
+
+    [Fact]
+    public async Task The_administrator_acts_on_behalf_of_an_individual_with_the_proxy_token()
+    {
+        using var admin = await _factory.CreateAdministratorClientAsync();
+        var lastName = JobApi.Unique("Behalf").Replace(" ", "");
+        var ind = (int)(await admin.CreateIndividualAsync("Bea", lastName, $"{lastName}@proxy.example", "Xy7!kLm9#pQr2w"))["id"];
+
+        var proxies = await admin.GetResultAsync($"/api/v7/account/proxies?keyword={lastName}");
+        var token = (string)await admin.PostResultAsync($"/api/v7/account/proxy/{ind}", null);
+
+        Assert.Equal(ind, (int)proxies.AsArray().Single()["id"]);
+        using var proxied = _factory.CreateClient();
+        proxied.DefaultRequestHeaders.Authorization = new("Bearer", token);
+        var context = await proxied.GetResultAsync("/api/v7/account/context");
+        Assert.True((bool)context["isProxy"]);
+        Assert.Equal(ind, (int)context["individualId"]);
     }
 }

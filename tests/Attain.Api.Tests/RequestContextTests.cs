@@ -1,3 +1,5 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Attain.Storage;
@@ -11,8 +13,8 @@ namespace Attain.Api.Tests;
 
 /// <summary>
 /// What rests on the request context and the log writer: telemetry and logs of signed-in calls (J43, J46), the alert
-/// pipeline (J48), answers to anonymous requests (J06, J96, J78), lock-outs after wrong passwords (J01, J39) and the
-/// password reset mails (J04). Mail is not sent here (the site's e-mail notifications are off): the send-email action
+/// pipeline (J48), answers to anonymous requests (J06, J96, J78), lock-outs after wrong passwords (J01, J39), the
+/// multi-factor sign-in (J03) and the password reset mails (J04). Mail is not sent here (the site's e-mail notifications are off): the send-email action
 /// logs each mail it composes ("Requested to send email ... to='...', sub='...'") before it ends as EmailOff.
 /// </summary>
 [Collection(ProgramCollection.Name)]
@@ -144,6 +146,37 @@ public class RequestContextTests
             Assert.Equal(new[] { "password-reset-confirmation", "password-reset-requested" }, ruleEvents.Order());
         }
         Assert.Equal(new[] { "SP Attain Password Reset Confirmation", "SP Attain Password Reset Request" }, await MailSubjectsAsync(login, 2));
+    }
+
+    [Fact]
+    public async Task With_multi_factor_authentication_on_the_authenticator_code_completes_the_sign_in()
+    {
+        using var admin = await _factory.CreateAdministratorClientAsync();
+        using var client = _factory.CreateClient();
+        var login = $"mfa-{Guid.NewGuid():N}@mfa.example";
+        await admin.CreateIndividualAsync("Mona", "Mfa", login, "Right-Passw0rd!");
+        await SetAuthSettingAsync(admin, "auth*mfa-enabled", "true");
+        try
+        {
+            using var signIn = await client.PostAsync("/api/v7/account/signin", JsonContent.Create(new { accName = login, accPassword = "Right-Passw0rd!" }));
+            Assert.Contains("require2fa", await signIn.Content.ReadAsStringAsync());
+            client.DefaultRequestHeaders.Authorization = AuthenticationHeaderValue.Parse(signIn.Headers.GetValues("Authorization").Single());
+            Assert.Equal("image/png", (await client.GetAsync("/api/v7/account/mfa/qrcode")).Content.Headers.ContentType.MediaType);
+            string secret;
+            using (var db = _factory.Services.GetRequiredService<IDbContextFactory<AttainDbContext>>().CreateDbContext())
+                secret = db.Set<CORAccount>().Where(a => a.Login == login).Select(a => a.MfaSecret).Single();
+
+            var wrong = await client.CallAsync(HttpMethod.Post, "/api/v7/account/mfa/verify?code=000000");
+            var right = await client.CallAsync(HttpMethod.Post, $"/api/v7/account/mfa/verify?code={new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(secret)).ComputeTotp()}");
+
+            Assert.False((bool)wrong.Body["success"]);
+            Assert.True((bool)right.Body["success"]);
+            Assert.Equal(login, (string)right.Body["result"]["accName"]);
+        }
+        finally
+        {
+            await SetAuthSettingAsync(admin, "auth*mfa-enabled", "false");
+        }
     }
 
     private static Task<(int Status, JsonNode Body)> SignInAsync(HttpClient client, string login, string password) =>
