@@ -166,12 +166,14 @@ public class RequestContextTests
             using (var db = _factory.Services.GetRequiredService<IDbContextFactory<AttainDbContext>>().CreateDbContext())
                 secret = db.Set<CORAccount>().Where(a => a.Login == login).Select(a => a.MfaSecret).Single();
 
+            Assert.Equal(204, (int)(await client.GetAsync("/api/v7/account/mfa/amail")).StatusCode);
             var wrong = await client.CallAsync(HttpMethod.Post, "/api/v7/account/mfa/verify?code=000000");
             var right = await client.CallAsync(HttpMethod.Post, $"/api/v7/account/mfa/verify?code={new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(secret)).ComputeTotp()}");
 
             Assert.False((bool)wrong.Body["success"]);
             Assert.True((bool)right.Body["success"]);
             Assert.Equal(login, (string)right.Body["result"]["accName"]);
+            Assert.EndsWith("is your SP Attain authentication code", Assert.Single(await MailSubjectsAsync($"Mona Mfa <{login}>", 1)));
         }
         finally
         {

@@ -1111,7 +1111,7 @@ namespace Attain.Core.Utility
         public void SendMfaAuthCodeEmail(string token, string requestorIp)
         {
             var tokenData = DecodeTokenData(token);
-            var acc = Db.Set<CORAccount>().FirstOrDefault(a => a.Id == tokenData.Id)
+            var acc = Db.Set<CORAccount>().Include(a => a.Ind).FirstOrDefault(a => a.Id == tokenData.Id)
                     ?? throw new AttainException("Account not found.");
             var timeNow = DateTime.UtcNow;
             acc.MfaAttemptTime = timeNow;
@@ -1122,7 +1122,7 @@ namespace Attain.Core.Utility
         [LogBefore("send MFA verification code email for account #{accountId}")]
         public void SendMfaVerificationCodeEmail(int accountId)
         {
-            var acc = Db.Set<CORAccount>().FirstOrDefault(a => a.Id == accountId)
+            var acc = Db.Set<CORAccount>().Include(a => a.Ind).FirstOrDefault(a => a.Id == accountId)
                     ?? throw new AttainException("Account not found.");
             var timeNow = DateTime.UtcNow;
             acc.MfaAttemptTime = timeNow;
