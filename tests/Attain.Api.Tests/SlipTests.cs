@@ -49,7 +49,7 @@ public class SlipTests
     }
 
     [Fact]
-    public async Task A_note_made_with_a_file_is_read_with_its_file()
+    public async Task A_note_made_with_a_file_is_read_with_its_file_and_deleted_with_it()
     {
         using var client = await _factory.CreateAdministratorClientAsync();
         var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique("Filed note outcome")))["id"];
@@ -62,5 +62,7 @@ public class SlipTests
         var noteId = (int)Assert.Single((await client.GetResultAsync($"/api/v7/coreitem/achnotes/{achId}")).AsArray())["id"];
 
         Assert.Equal("agenda.txt", (string)(await client.GetResultAsync($"/api/v7/note/get/{noteId}"))["attachment"]["title"]);
+        Assert.True((bool)await client.GetResultAsync($"/api/v7/note/delete/{noteId}?achId={achId}&checksum={JobApi.Checksum($"{noteId}")}"));
+        Assert.Equal(500, (await client.CallAsync(HttpMethod.Get, $"/api/v7/note/get/{noteId}")).Status);
     }
 }

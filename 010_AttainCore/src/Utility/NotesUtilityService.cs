@@ -238,7 +238,8 @@ namespace Attain.Core.Utility
 
             if ((indicatorId == null || count == 1) && countAch == 1)
             {
-                Db.Set<CORNote>().RemoveIfExists(x => x.Id == id);
+                Db.Set<CORNoteToAttachment>().RemoveMany(x => x.NoteId == id);
+                Db.Set<CORNote>().RemoveMany(x => x.Id == id);
             }
             else Log.Info($"Note {id} was not removed because it is linked to more indicators or achievements. It was only unlinked from Indicator {indicatorId?.ToString() ?? "(null)"} and Ach {achId}.");
 
