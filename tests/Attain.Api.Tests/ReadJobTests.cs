@@ -17,6 +17,7 @@ public class ReadJobTests
     [InlineData("/api/v7/coreitem/types?types=ach", "\"internalId\":\"out\"")]
     [InlineData("/api/v7/coreitem/statuses?types=ach", "\"title\":\"Open - Critical\"")]
     [InlineData("/api/v7/filter/options?types=ach&layoutRef=list", "\"internalId\":\"achAllThisFY\"")]
+    [InlineData("/api/v7/filter/options?layoutRef=list", "\"internalId\":\"achAllThisFY\"")]
     [InlineData("/api/a7/jobs/list", "\"internalRef\":\"job*ach-overdue\"")]
     [InlineData("/api/a7/sitesettings/info", "\"organizationTitle\":\"Attain\"")]
     [InlineData("/api/ai/v7/chatsetting/list", "\"title\":\"Default Chat Settings\"")]

@@ -28,7 +28,7 @@ namespace Attain.Api.Controllers
 		public async Task<FilterOptionsModel> Options(string types, string layoutRef = "list")
 		{
 			var names = new[] { "Achievements", "Individuals", "Organizations" };
-			var name = names.FirstOrDefault(x => x.ToLower()[..3] == types) ?? "ach";
+			var name = names.FirstOrDefault(x => x.ToLower()[..3] == types) ?? "Achievements";
 			return await Core.Filters.GetFilterOptionsAsync(name, layoutRef);
 		}
 
