@@ -1,5 +1,9 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Attain.Storage;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Api.Tests;
 
@@ -25,6 +29,9 @@ public class IndividualTests
         await client.PostResultAsync("/api/v7/inditem/update", individual);
 
         Assert.Equal("Ivana", (string)(await client.GetResultAsync($"/api/v7/inditem/get/{id}"))["firstName"]);
+        using var scope = _factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDbContextFactory<AttainDbContext>>().CreateDbContext();
+        Assert.Equal(Attain.Contract.Enums.Direction.Self, db.Set<CORIndToIndInheritance>().Single(x => x.Ind1Id == id && x.Ind2Id == id).Direction);
     }
 
     [Fact]

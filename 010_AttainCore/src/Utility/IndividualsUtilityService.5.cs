@@ -325,7 +325,7 @@ namespace Attain.Core.Utility
 					{
 						Ind1Id = corInd.Id,
 						Ind2Id = corInd.Id,
-						Direction = Attain.Contract.Enums.Direction.Above,
+						Direction = Attain.Contract.Enums.Direction.Self,
 						Degree = 0,
 						Path = $"-{corInd.Id}-",
 					});
