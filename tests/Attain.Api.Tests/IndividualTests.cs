@@ -57,6 +57,17 @@ public class IndividualTests
     }
 
     [Fact]
+    public async Task The_pick_lists_find_an_individual_by_a_keyword_in_another_case()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var lastName = JobApi.Unique("Picked").Replace(" ", "");
+        var id = (int)(await client.CreateIndividualAsync("Pia", lastName, lastName.ToLowerInvariant(), Password))["id"];
+
+        foreach (var list in new[] { "active", "activeaccounts" })
+            Assert.Equal(id, (int)Assert.Single((await client.GetResultAsync($"/api/v7/inditem/list/{list}?keyword={lastName.ToUpperInvariant()}")).AsArray())["id"]);
+    }
+
+    [Fact]
     public async Task A_deactivated_account_cannot_sign_in_until_it_is_activated_again()
     {
         using var client = await _factory.CreateAdministratorClientAsync();

@@ -51,9 +51,11 @@ public class SsoTests
             var user = await (await graph.PostAsJsonAsync("v1.0/users", new { displayName = "Ann Lee", userPrincipalName = "ann@contoso.example" })).Content.ReadFromJsonAsync<JsonObject>();
             await graph.PutAsync($"v1.0/users/{user["id"]}/photo/$value", new ByteArrayContent("a photo"u8.ToArray()) { Headers = { ContentType = new("image/jpeg") } });
             var photo = await admin.GetAsync($"/api/v7/account/photo/{individualId}");
+            var wizard = await (await adfs.Client.PostAsJsonAsync("/api/v7/account/uri", new { name = "phone", token = "device-token", deviceType = 1 })).Content.ReadFromJsonAsync<JsonObject>();
 
             Assert.Equal("ann", (string)(await ContextAsync(adfs.Client, token))["name"]);
             Assert.Equal("a photo", await photo.Content.ReadAsStringAsync());
+            Assert.StartsWith(address + "adfs/ls/", (string)wizard["ssoUrl"]);
         }
 
         using var azureAd = await ProgramProcess.StartAsync(data, new()

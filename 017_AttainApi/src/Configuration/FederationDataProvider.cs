@@ -14,7 +14,8 @@ public class FederationDataProvider
 		var metadataUrl = attainSettings.Authentication.Adfs.MetadataUrl;
 		var realm = attainSettings.Authentication.Adfs.Realm;
 
-		var configurationManager = new ConfigurationManager<WsFederationConfiguration>(metadataUrl, new WsFederationConfigurationRetriever());
+		var configurationManager = new ConfigurationManager<WsFederationConfiguration>(metadataUrl, new WsFederationConfigurationRetriever(),
+			new HttpDocumentRetriever { RequireHttps = !new Uri(metadataUrl).IsLoopback });
 
 		var configuration = await configurationManager.GetConfigurationAsync();
 		var loginEndpoint = configuration.TokenEndpoint ?? throw new InvalidOperationException("No WS-Federation passive endpoint found.");

@@ -15,6 +15,8 @@ public static class TSqlFunctions
     {
         connection.CreateFunction<string?, string?, long?>("CHARINDEX", (find, text) => CharIndex(find, text, 1), isDeterministic: true);
         connection.CreateFunction<string?, string?, long?, long?>("CHARINDEX", CharIndex, isDeterministic: true);
+        // EF Core's SQLite provider turns string.Contains into instr, which SQLite compares case-sensitively.
+        connection.CreateFunction<string?, string?, long?>("instr", (text, find) => text is null || find is null ? null : text.IndexOf(find, StringComparison.OrdinalIgnoreCase) + 1, isDeterministic: true);
         connection.CreateFunction("GETUTCDATE", () => Format(DateTime.UtcNow));
         connection.CreateFunction("SYSUTCDATETIME", () => Format(DateTime.UtcNow));
         connection.CreateFunction("GETDATE", () => Format(DateTime.Now));
