@@ -261,7 +261,7 @@ public static class AttainAuthServiceCollectionExtensions
     /// <summary>
     /// Whether the address names this machine (a local stand-in), whose metadata may then be read over plain HTTP.
     /// </summary>
-    private static bool IsLoopback(string? address) => Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsLoopback;
+    internal static bool IsLoopback(string? address) => Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsLoopback;
 
     internal static JwksResponse GetJwks(string baseAddress, string? version = "2.0")
     {

@@ -15,7 +15,7 @@ public class FederationDataProvider
 		var realm = attainSettings.Authentication.Adfs.Realm;
 
 		var configurationManager = new ConfigurationManager<WsFederationConfiguration>(metadataUrl, new WsFederationConfigurationRetriever(),
-			new HttpDocumentRetriever { RequireHttps = !new Uri(metadataUrl).IsLoopback });
+			new HttpDocumentRetriever { RequireHttps = !AttainAuthServiceCollectionExtensions.IsLoopback(metadataUrl) });
 
 		var configuration = await configurationManager.GetConfigurationAsync();
 		var loginEndpoint = configuration.TokenEndpoint ?? throw new InvalidOperationException("No WS-Federation passive endpoint found.");
