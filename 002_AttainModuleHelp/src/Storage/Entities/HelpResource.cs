@@ -33,7 +33,7 @@ public static class HelpResourceExtensions
             mimeType = entity.MimeType,
             type = entity.Type,
             dataId = entity.DataId,
-            data = $"data:{entity.MimeType};base64,{Convert.ToBase64String(entity.ResourceData?.Data)}",
+            data = $"data:{entity.MimeType};base64,{Convert.ToBase64String(entity.ResourceData?.Data ?? Array.Empty<byte>())}",
             category = entity.CategoryId == null ? null : entity.Category?.ToModel()
         };
     }
