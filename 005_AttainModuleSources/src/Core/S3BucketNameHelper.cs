@@ -50,7 +50,7 @@ public static class S3BucketNameHelper
 
         foreach (var c in bucketName)
         {
-            if (!char.IsLetterOrDigit(c) && c != '.' && c != '-')
+            if (!((c >= 'a' && c <= 'z') || (c >= '0' && c <= '9')) && c != '.' && c != '-')
             {
                 return false;
             }
