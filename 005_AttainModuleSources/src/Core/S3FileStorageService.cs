@@ -47,7 +47,7 @@ public class S3FileStorageService : IS3FileStorageService
     public async Task<string> UploadArtifactAsync(int artifactId, string fileName, string contentType, Stream fileStream, CancellationToken cancellationToken = default)
     {
         await EnsureBucketExistsAsync(cancellationToken);
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var objectKey = BuildStoragePath(artifactId, fileName);
         var bucketName = GetBucketName();
 
@@ -67,7 +67,7 @@ public class S3FileStorageService : IS3FileStorageService
     /// <inheritdoc />
     public async Task<Stream> DownloadArtifactAsync(string storagePath, CancellationToken cancellationToken = default)
     {
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
 
         var request = new GetObjectRequest
@@ -86,7 +86,7 @@ public class S3FileStorageService : IS3FileStorageService
     /// <inheritdoc />
     public async Task DeleteArtifactAsync(string storagePath, CancellationToken cancellationToken = default)
     {
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
 
         var request = new DeleteObjectRequest
@@ -101,7 +101,7 @@ public class S3FileStorageService : IS3FileStorageService
     /// <inheritdoc />
     public async Task<bool> ArtifactExistsAsync(string storagePath, CancellationToken cancellationToken = default)
     {
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
 
         try
@@ -120,7 +120,7 @@ public class S3FileStorageService : IS3FileStorageService
     {
         try
         {
-            var client = _clientFactory.CreateClient();
+            using var client = _clientFactory.CreateClient();
             var bucketName = GetBucketName();
 
             // Reachability check; the bucket itself is created on demand before upload.
@@ -150,7 +150,7 @@ public class S3FileStorageService : IS3FileStorageService
         ArgumentException.ThrowIfNullOrWhiteSpace(contentType, nameof(contentType));
 
         var config = _configProvider.GetConfiguration();
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
         var objectKey = BuildStoragePath(artifactId, fileName);
         var expiresAt = DateTime.UtcNow.AddMinutes(expirationMinutes ?? config.PreSignedUrlExpirationMinutes);
@@ -174,7 +174,7 @@ public class S3FileStorageService : IS3FileStorageService
         System.ArgumentException.ThrowIfNullOrWhiteSpace(storagePath, nameof(storagePath));
 
         var config = _configProvider.GetConfiguration();
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
         var expiresAt = DateTime.UtcNow.AddMinutes(expirationMinutes ?? config.PreSignedUrlExpirationMinutes);
 
@@ -195,7 +195,7 @@ public class S3FileStorageService : IS3FileStorageService
     {
         System.ArgumentException.ThrowIfNullOrWhiteSpace(storagePath, nameof(storagePath));
 
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
 
         var response = await client.GetObjectMetadataAsync(bucketName, storagePath, cancellationToken);
@@ -214,7 +214,7 @@ public class S3FileStorageService : IS3FileStorageService
     /// </summary>
     private async Task EnsureBucketExistsAsync(CancellationToken cancellationToken)
     {
-        var client = _clientFactory.CreateClient();
+        using var client = _clientFactory.CreateClient();
         var bucketName = GetBucketName();
 
         try
