@@ -433,7 +433,10 @@ namespace Attain.Module.Sources.Core.Utility
                 var prompt = BuildJudgePrompt(achTitle, profile, batch.Select(c => c.Text).ToList(), "sentence", JudgeSnippetMaxChars);
                 var raw = await _workerAI.GenerateCompletionAsync(prompt, JudgeMaxTokens, cancellationToken);
 
-                foreach (var token in TryParseJsonArray(raw) ?? new JArray())
+                var parsed = TryParseJsonArray(raw);
+                if (parsed == null)
+                    await ReportAsync(progressHandler, "warn", $"Model reply for candidates {offset + 1}-{offset + batch.Count} could not be parsed as a JSON array; those candidates were not linked.");
+                foreach (var token in parsed ?? new JArray())
                 {
                     if (token is not JObject obj) continue;
                     var index = obj["index"]?.Value<int?>();
@@ -729,7 +732,7 @@ namespace Attain.Module.Sources.Core.Utility
                     ArtifactSentenceId = sentenceId,
                     SourceId = artifact.SourceId,
                     ArtifactId = artifactId,
-                    Reason = linkType == "Manual" ? "Manually linked by user." : "Confirmed by user.",
+                    Reason = linkType == "Manual" ? "Manually linked by user." : confirmed ? "Confirmed by user." : "Linked by user.",
                     MatchScore = null,
                     LinkType = linkType,
                     Confirmed = confirmed,
