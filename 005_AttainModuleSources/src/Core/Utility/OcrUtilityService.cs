@@ -181,7 +181,8 @@ namespace Attain.Module.Sources.Core.Utility
             var extractedText = await _workerAI.GenerateImageDescriptionAsync(
                 imageData,
                 prompt,
-                maxTokens: 4000);
+                maxTokens: 4000,
+                cancellationToken: cancellationToken);
 
             return extractedText;
         }
