@@ -23,7 +23,7 @@ namespace Attain.Module.Messaging.Converters.M2E
             if (message.Participant != null) {
                 // Find the participant by user id 
                 var messageParticipant = await dbContext.Set<MSGTeamsChatParticipant>()
-                    .FirstOrDefaultAsync(x => x.UserId == message.Participant.UserId);
+                    .FirstOrDefaultAsync(x => x.UserId == message.Participant.UserId && x.TeamsChatId == message.TeamsChatId);
 
                 if (messageParticipant != null) {
                     result.ParticipantId = messageParticipant.Id;
