@@ -45,7 +45,7 @@ public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITea
                 if (payload.createdDateTime != null || payload.CreatedDateTime != null)
                 {
                     dynamic createdDateTime = payload.createdDateTime ?? payload.CreatedDateTime;
-                    message.CreatedAt = DateTime.Parse(createdDateTime.ToString());
+                    message.CreatedAt = (DateTime)createdDateTime;
                 }
 
                 message.Data = JsonConvert.SerializeObject(payload, Formatting.Indented);
@@ -61,6 +61,7 @@ public partial class TeamsChatUtilityService : MessagingCoreUtilityService, ITea
         if (existingParticipant != null)
         {
             participantId = existingParticipant.Id;
+            message.Participant.Id = participantId;
         }
         else
         {
