@@ -28,7 +28,7 @@ namespace Attain.Module.Messaging.Core.Utility
             JObject msgContent = new JObject
             {
                 ["contentType"] = "html",
-                ["content"] = $"<p>Participant <strong>{msgParticipant.DisplayName}</strong> deleted outside Attain has been restored automatically.</p>"
+                ["content"] = $"<p>Participant <strong>{System.Net.WebUtility.HtmlEncode(msgParticipant.DisplayName)}</strong> deleted outside Attain has been restored automatically.</p>"
             };
 
             JObject data = new JObject
@@ -59,7 +59,7 @@ namespace Attain.Module.Messaging.Core.Utility
                 CreatedAt = DateTime.UtcNow,
                 CreatedBy = 0,
                 Content = JsonConvert.SerializeObject(msgContent),
-                Preview = $"<p>Participant <strong>{msgParticipant.DisplayName}</strong> deleted outside Attain has been restored automatically.</p>",
+                Preview = $"<p>Participant <strong>{System.Net.WebUtility.HtmlEncode(msgParticipant.DisplayName)}</strong> deleted outside Attain has been restored automatically.</p>",
                 Data = JsonConvert.SerializeObject(data),
             };
             await Db.AddAsync(eventMessage);
