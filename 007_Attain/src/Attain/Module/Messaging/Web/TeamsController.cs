@@ -197,7 +197,7 @@ public class TeamsController(
                 // Cleanup and graceful disconnect
                 _socketManager.Remove(socketId);
 
-                if (webSocket.State == WebSocketState.Open)
+                if (webSocket.State == WebSocketState.Open || webSocket.State == WebSocketState.CloseReceived)
                 {
                     await webSocket.CloseAsync(
                         result.CloseStatus.Value,
