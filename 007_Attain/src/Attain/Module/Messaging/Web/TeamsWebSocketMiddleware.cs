@@ -27,9 +27,9 @@ public class TeamsWebSocketMiddleware(RequestDelegate next)
         }
 
         var socket = await context.WebSockets.AcceptWebSocketAsync();
+        var socketId = socketManager.Register(socket);
         try
         {
-            var socketId = socketManager.Register(socket);
 
             var buffer = new byte[1024 * 2048];
             var messageBuilder = new StringBuilder();
@@ -75,11 +75,11 @@ public class TeamsWebSocketMiddleware(RequestDelegate next)
                 result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
             }
 
-            socketManager.Remove(socketId);
             await socket.CloseAsync(result.CloseStatus.Value, result.CloseStatusDescription, CancellationToken.None);
         }
         finally
         {
+            socketManager.Remove(socketId);
             socket?.Dispose();
         }
     }
