@@ -29,6 +29,7 @@ namespace Attain.Module.Messaging.Core.Utility
                 catch (Exception ex)
                 {
                     Log.Error(ex, ex.Message);
+                    return;
                 }
 
             switch (category)
