@@ -25,7 +25,7 @@ public class SeedDataProviderFactory
             {
                 var lazyProviderInterface = l.GetType().GetGenericArguments();
                 var genericArgument = lazyProviderInterface.First();
-                return genericArgument.IsAssignableFrom(typeof(ISeedDataProvider<TEntity>));
+                return l.Value is ISeedDataProvider<TEntity>;
             })
             .ToList()
             .Select(p =>
@@ -80,7 +80,7 @@ public class SeedDataProviderFactory
         WriteConsole.Info($">>>> SeedDataProviderFactory.GetModules <<<<");
 
         var modules = _seedModules
-            .Where(l => type is not null ? l.GetType().GetGenericArguments().First().IsAssignableFrom(type) : true)
+            .Where(l => type is not null ? type.IsInstanceOfType(l.Value) : true)
             .ToList()
             .Select(m => m.Value)
             .Where(m => m is not null)
