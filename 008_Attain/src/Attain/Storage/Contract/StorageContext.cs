@@ -78,7 +78,7 @@ public abstract class StorageContext : DbContext
     public override Task<int> SaveChangesAsync(
         CancellationToken cancellationToken = new CancellationToken())
     {
-        return SaveChangesInternalAsync();
+        return SaveChangesInternalAsync(cancellationToken);
     }
 
     internal int SaveChangesFast()
@@ -129,7 +129,12 @@ public abstract class StorageContext : DbContext
         return result;
     }
 
-    internal async Task<int> SaveChangesInternalAsync()
+    internal Task<int> SaveChangesInternalAsync()
+    {
+        return SaveChangesInternalAsync(CancellationToken.None);
+    }
+
+    private async Task<int> SaveChangesInternalAsync(CancellationToken cancellationToken)
     {
         DateTime saveTime = DateTime.UtcNow;
         //versionable
@@ -148,7 +153,7 @@ public abstract class StorageContext : DbContext
         var historical2 = EnumerateVersionablesWithHistory2().ToDictionary(e => e.Key, e => e.Value);
         var sharedHistorical = EnumerateSharedVersionablesWithHistory().ToDictionary(e => e.Key, e => e.Value);
 
-        var result = await base.SaveChangesAsync();
+        var result = await base.SaveChangesAsync(cancellationToken);
 
         if (historical.Count > 0)
         {
