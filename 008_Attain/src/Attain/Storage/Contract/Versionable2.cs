@@ -7,9 +7,15 @@ namespace Attain.Storage.Contract
     {
         [DisplayFormat(DataFormatString = "{0:yyyy-MM-dd HH:mm:ss}", ApplyFormatInEditMode = true)]
         [Display(Name = "Created At")]
-        public DateTime CreatedAt { get; set; } = new DateTime(1753, 1, 1);
+        public new DateTime CreatedAt { get => base.CreatedAt; set => base.CreatedAt = value; }
         [DisplayFormat(DataFormatString = "{0:yyyy-MM-dd HH:mm:ss}", ApplyFormatInEditMode = true)]
         [Display(Name = "Modified At")]
-        public DateTime ModifiedAt { get; set; } = new DateTime(1753, 1, 1);
+        public new DateTime ModifiedAt { get => base.ModifiedAt; set => base.ModifiedAt = value; }
+
+        protected Versionable2()
+        {
+            CreatedAt = new DateTime(1753, 1, 1);
+            ModifiedAt = new DateTime(1753, 1, 1);
+        }
     }
 }
