@@ -31,6 +31,8 @@ namespace Microsoft.EntityFrameworkCore
             if (take != null)
                 found = found.Take(take.Value);
 
+            found = found.ToList();
+
             set.RemoveRange(found);
 
             return found;
