@@ -16,10 +16,15 @@ namespace System.Collections.Generic
         public static bool ScrambledEquals<T>(this IEnumerable<T> list1, IEnumerable<T> list2)
         {
             var cnt = new Dictionary<T, int>();
+            int nullCount = 0;
 
             foreach (var s in list1)
             {
-                if (cnt.ContainsKey(s))
+                if (s == null)
+                {
+                    nullCount++;
+                }
+                else if (cnt.ContainsKey(s))
                 {
                     cnt[s]++;
                 }
@@ -31,7 +36,11 @@ namespace System.Collections.Generic
 
             foreach (var s in list2)
             {
-                if (cnt.ContainsKey(s))
+                if (s == null)
+                {
+                    nullCount--;
+                }
+                else if (cnt.ContainsKey(s))
                 {
                     cnt[s]--;
                 }
@@ -41,7 +50,7 @@ namespace System.Collections.Generic
                 }
             }
 
-            return System.Linq.Enumerable.All(cnt.Values, c => c == 0);
+            return nullCount == 0 && System.Linq.Enumerable.All(cnt.Values, c => c == 0);
         }
     }
 }
