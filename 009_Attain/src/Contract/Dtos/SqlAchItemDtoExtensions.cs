@@ -296,6 +296,7 @@ namespace Attain.Contract.Dtos
                 }
                 catch
                 {
+                    throw;
                 }
             }
             return list.DistinctBy(x => new { x.Id, x.Level }).ToList();
