@@ -8,7 +8,7 @@ namespace Attain.Core.Contract.Cache {
     public DateTime ModifiedAt { get; set; } = DateTime.UtcNow;
     private AttainCacheKey(string key) { this.Key = key; }
     public static AttainCacheKey For(string key) { return new AttainCacheKey(key); }
-    public override bool Equals(object obj) { return Key.Equals(obj); }
+    public override bool Equals(object obj) { return obj is AttainCacheKey other ? Key.Equals(other.Key) : Key.Equals(obj); }
     public override int GetHashCode() { return Key.GetHashCode(); }
   }
 }
