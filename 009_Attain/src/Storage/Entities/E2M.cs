@@ -83,6 +83,7 @@ namespace Attain.Storage.Entities
 			{
 				var model = NotificationToTileModel(n.Notification?.InternalRef, n.Notification?.OccuredAt, newSecurity, n.Notification?.Data ?? string.Empty, n.Read, n.Dismissed, n.Flagged);
 				model.Id = n.NotificationId;
+				model.AchId = n.Notification?.AchId;
 				result.Add(model);
 			}
 			return result;
