@@ -16,7 +16,7 @@ namespace Attain.Storage.Entities
         LinkedTitle2 = refLinkType.LinkedTitle2,
         Default = refLinkType.Default,
         Active = refLinkType.Active,
-        Subject1 = sourceSubjectId == refLinkType.Subject1.Id ? refLinkType.Subject2.InternalRef : refLinkType.Subject1.InternalRef,
+        Subject1 = sourceSubjectId == refLinkType.Subject1.Id ? refLinkType.Subject1.InternalRef : refLinkType.Subject2.InternalRef,
         Subject2 = sourceSubjectId == refLinkType.Subject1.Id ? refLinkType.Subject2.InternalRef : refLinkType.Subject1.InternalRef
       };
     }
