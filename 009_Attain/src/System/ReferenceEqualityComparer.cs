@@ -1,9 +1,10 @@
 /*
  * Compares objects by identity only: == on two object operands is a reference comparison. Hashing
- * uses the object's own GetHashCode, which agrees with this because the same reference always
+ * uses the runtime identity hash, which agrees with this because the same reference always
  * gives the same hash.
  */
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace System
 {
@@ -18,7 +19,7 @@ namespace System
         public override int GetHashCode(object obj)
         {
             if (obj == null) return 0;
-            return obj.GetHashCode();
+            return RuntimeHelpers.GetHashCode(obj);
         }
     }
 }
