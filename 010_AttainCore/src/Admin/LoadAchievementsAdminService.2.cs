@@ -78,7 +78,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
     public async Task<EtlAchResultModel> LoadFromCsvAsync(byte[] data, string uri, IProgressHandler progress = null)
     {
         // Decode the data as UTF-8
-        var content = Encoding.UTF8.GetString(data);
+        var content = Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
 
 
         if (content == null || content.Length == 0)
@@ -87,7 +87,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
             return new EtlAchResultModel { Success = false, ErrorMessage = "The file is empty." };
         }
 
-        var csvLines = content.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        var csvLines = content.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
         if (csvLines.Length == 0 || csvLines.Length == 1)
         {
             Log.Warning("Error when loading achievements from csv: file is empty.");
@@ -240,7 +240,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
                 level == 5 ? line.L5 :
                 "";
 
-            var owner = Db.Set<CORInd>().FirstOrDefault(x => x.FirstName.ToLower() == line.FirstName.ToLower() && x.LastName.ToLower() == line.LastName.ToLower());
+            var owner = line.FirstName == null || line.LastName == null ? null : Db.Set<CORInd>().FirstOrDefault(x => x.FirstName.ToLower() == line.FirstName.ToLower() && x.LastName.ToLower() == line.LastName.ToLower());
             DateTime endDate = DateTime.Now;
             var isEndDateSet = DateTime.TryParse(line.EndDate, out endDate);
             var achExists = line.AchId == null ? null : Db.Set<CORAch>().Select(x => (int?)x.Id).FirstOrDefault(x => x == line.AchId);
@@ -278,7 +278,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
                 EndDate = isEndDateSet ? endDate : null,
                 OwnerId = owner != null ? owner.Id : 0,
                 OwnerName = owner != null ? owner.FirstName + " " + owner.LastName : $"[{line.FirstName} {line.LastName}]",
-                ParentAchRowIndex = etlAchItems.LastOrDefault(x => x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
+                ParentAchRowIndex = etlAchItems.LastOrDefault(x => x.Level > 0 && x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
                 AchId = line.AchId
             };
 
@@ -363,6 +363,10 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
             {
                 var dueDate = DateTime.Now;
                 var isDueDateSet = DateTime.TryParse(line.IndicatorDate, out dueDate);
+                if (!isDueDateSet)
+                {
+                    achItem.Issues.Add("Indicator due date not recognized.");
+                }
                 achItem.Indicators.Add(new EtlIndicatorItemModel { Title = line.Indicator, DueDate = dueDate });
             }
         }

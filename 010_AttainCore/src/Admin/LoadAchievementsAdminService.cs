@@ -120,7 +120,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
         }
 
         // Strip UTF-8 BOM from the first line if present (Excel-saved CSVs)
-        var csvLines = fileData.TrimStart('\uFEFF').Split(["\r\n", "\n"], StringSplitOptions.RemoveEmptyEntries);
+        var csvLines = fileData.TrimStart('\uFEFF').Split(["\r\n", "\n", "\r"], StringSplitOptions.RemoveEmptyEntries);
 
         // The split drops blank lines, so a header alone, or a header followed only by blank
         // lines, counts as empty. Because blank lines vanish, RowIndex values below count
@@ -348,7 +348,7 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
                 EndDate = (DateTime.TryParse(line.EndDate, out DateTime endDate) == true ? endDate : null),
                 OwnerId = owner?.Id ?? 0,
                 OwnerName = owner != null ? (owner.FirstName + " " + owner.LastName) : $"[{line.FirstName} {line.LastName}]",
-                ParentAchRowIndex = etlAchItems.LastOrDefault(x => x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
+                ParentAchRowIndex = etlAchItems.LastOrDefault(x => x.Level > 0 && x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
                 AchId = line.AchId,
                 Order = (int.TryParse(line.Order, out var lineOrder) ? lineOrder : default(int?))
             };
@@ -687,7 +687,8 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
             }
 
             DateTime dueDate = DateTime.Now;
-            DateTime.TryParse(line.IndicatorDate, out dueDate);
+            if (!DateTime.TryParse(line.IndicatorDate, out dueDate))
+                achItem.Issues.Add("Indicator due date not recognized.");
             achItem.Indicators.Add(new EtlIndicatorItemModel { Title = line.Indicator, DueDate = dueDate });
             return;
         }
