@@ -273,7 +273,7 @@ namespace Attain.Core.Admin
                     PreferredName = line.PreferredName,
                     Email = line.Email,
                     Department = line.Department,
-                    ParentIndRowIndex = etlIndItems.LastOrDefault(x => x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
+                    ParentIndRowIndex = etlIndItems.LastOrDefault(x => x.Level > 0 && x.Level == level - 1 && x.RowIndex < line.RowIndex)?.RowIndex ?? -1,
                     IndId = line.IndId ?? existingBySourceId?.Id
                 };
 
