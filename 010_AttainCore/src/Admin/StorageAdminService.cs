@@ -44,13 +44,12 @@ namespace Attain.Core.Admin
 				return;
 			}
 
-			var originalOut = Console.Out;
-			var originalError = Console.Error;
+			EnsureConsoleRouted();
+			var previousCapture = CurrentCapture.Value;
 			using var capture = new ProgressTextWriter(progress);
 			try
 			{
-				Console.SetOut(capture);
-				Console.SetError(capture);
+				CurrentCapture.Value = capture;
 
 				await Task.Run(() =>
 				{
@@ -85,9 +84,49 @@ namespace Attain.Core.Admin
 			}
 			finally
 			{
-				Console.SetOut(originalOut);
-				Console.SetError(originalError);
+				CurrentCapture.Value = previousCapture;
 			}
+		}
+
+		private static readonly AsyncLocal<TextWriter> CurrentCapture = new AsyncLocal<TextWriter>();
+		private static readonly object ConsoleRouteSync = new object();
+		private static bool _consoleRouted;
+
+		private static void EnsureConsoleRouted()
+		{
+			lock (ConsoleRouteSync)
+			{
+				if (_consoleRouted)
+				{
+					return;
+				}
+
+				Console.SetOut(new RoutingTextWriter(Console.Out));
+				Console.SetError(new RoutingTextWriter(Console.Error));
+				_consoleRouted = true;
+			}
+		}
+
+		private sealed class RoutingTextWriter : TextWriter
+		{
+			private readonly TextWriter _fallback;
+
+			public RoutingTextWriter(TextWriter fallback)
+			{
+				_fallback = fallback;
+			}
+
+			private TextWriter Target => CurrentCapture.Value ?? _fallback;
+
+			public override Encoding Encoding => _fallback.Encoding;
+
+			public override void Write(char value) => Target.Write(value);
+
+			public override void Write(string value) => Target.Write(value);
+
+			public override void WriteLine(string value) => Target.WriteLine(value);
+
+			public override void Flush() => Target.Flush();
 		}
 
 		private sealed class ProgressTextWriter : TextWriter
