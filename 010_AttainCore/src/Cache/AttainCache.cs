@@ -151,7 +151,7 @@ namespace Attain.Core.Cache
         {
             // Matches any account id: key menu removes AccountPfx-7:menu and AccountPfx-12:menu.
             // Only AttainCacheKey entries in memory are examined.
-            var regexKeyMask = new Regex($"{AccountPfx}-(\\d+):{key}", RegexOptions.Singleline | RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            var regexKeyMask = new Regex($"^{AccountPfx}-(\\d+):{Regex.Escape(key)}$", RegexOptions.Singleline | RegexOptions.Compiled);
             var cacheKeys = _memoryCache.GetAllCachedKeys().Where(k => k is AttainCacheKey).Select(k => ((AttainCacheKey) k).Key).ToList();
             foreach (var cacheKey in cacheKeys.Where(k => regexKeyMask.IsMatch(k)))
             {
