@@ -80,6 +80,11 @@ namespace Attain.Core.Cache
         {
             if (TryGetItem(key, out var item))
             {
+                if (item?.Item is RedisValue value)
+                {
+                    return JsonConvert.DeserializeObject<TResult>(value);
+                }
+
                 // A stored null also throws, because IsAssignableFrom(null) returns false.
                 if (!typeof(TResult).IsAssignableFrom(item?.Item?.GetType()))
                 {
