@@ -46,7 +46,7 @@ namespace Attain.Core.Configuration.AuthenticationProviders
 
             _dbContext = new ThreadLocal<AttainDbContext>(() => {
                 return _asyncDbFactory.CreateDbContext();
-            });
+            }, true);
         }
 
         bool _disposed = false;
@@ -66,6 +66,11 @@ namespace Attain.Core.Configuration.AuthenticationProviders
             if (disposing)
             {
                 OnDisposing();
+                foreach (var db in _dbContext.Values)
+                {
+                    db?.Dispose();
+                }
+                _dbContext.Dispose();
             }
             _disposed = true;
         }
