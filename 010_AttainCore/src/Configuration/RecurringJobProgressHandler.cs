@@ -46,7 +46,7 @@ namespace Attain.Core.Configuration
 		public void UpdateProgress(int progress)
 		{
 			Log.Info($"Recurring job progress: {progress}% ({JobId})");
-			string key = GetPrefixedKey(JobId);
+			string key = JobId;
 			if (!TryGetCachedJobProgress(key, out RedisCacheProgressEntry? entry)) entry = new RedisCacheProgressEntry();
 
 			entry!.Progress = progress;
@@ -62,7 +62,7 @@ namespace Attain.Core.Configuration
 			}
 
 			Log.Info($"Recurring job update - ID: {JobId}, Type: {type}, Message: {message}, Data: {data}");
-			string key = GetPrefixedKey(JobId);
+			string key = JobId;
 			if (!TryGetCachedJobProgress(key, out RedisCacheProgressEntry? entry)) { entry = new RedisCacheProgressEntry(); }
 
 			entry!.Type = type;
@@ -83,10 +83,10 @@ namespace Attain.Core.Configuration
 				new HashEntry("Type", item.Type ?? "(null)"),
 				new HashEntry("Message", item.Message ?? "(null)"),
 				new HashEntry("Data", JsonConvert.SerializeObject(item.Data)),
-				new HashEntry("UpdatedAt", now.ToString("yyyy-MM-ddTHH:mm:ssZ")),
-				new HashEntry("StartedAt", now.ToString("yyyy-MM-ddTHH:mm:ssZ"))
+				new HashEntry("UpdatedAt", now.ToString("yyyy-MM-ddTHH:mm:ssZ"))
 			};
 			db.HashSet(GetPrefixedKey(key), hashEntries);
+			db.HashSet(GetPrefixedKey(key), "StartedAt", now.ToString("yyyy-MM-ddTHH:mm:ssZ"), When.NotExists);
 		}
 
 		public bool TryGetCachedJobProgress(string key, out RedisCacheProgressEntry? entry)
