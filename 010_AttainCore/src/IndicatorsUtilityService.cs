@@ -133,7 +133,12 @@ namespace Attain.Core
 
 				// Permission is checked before the null check, so a missing id still goes through
 				// the security lookup first.
+				AccountContext.Service.ValidateFeature();
+
 				if (!Utility.Security.GetSecuritySettings(id, "indicator").CanEditAchievement)
+					throw new AttainException("Missing permission to remove the indicator.");
+
+				if (achId != 0 && !Utility.Security.GetSecuritySettings(achId, "ach").CanEditAchievement)
 					throw new AttainException("Missing permission to remove the indicator.");
 
 				if (ind == null)
@@ -157,16 +162,17 @@ namespace Attain.Core
 				Db.Set<CORAchToAchIndicator>().RemoveMany(x => x.IndicatorId == id && x.AchId == achId);
 				foreach (var noteId in Db.Set<AchIndicatorToNote>().Where(x => x.IndicatorId == id).Select(x => x.NoteId).ToList())
 				{
-					// Both counts are taken before unlinking. A note is deleted only when it had
-					// exactly one indicator link and one achievement link. A note with one
-					// indicator link and two achievement links is only unlinked.
+					// Both counts are taken before unlinking. A note is deleted only when the
+					// indicator is removed and the note had exactly one indicator link and one
+					// achievement link, to this achievement. Other notes are only unlinked.
 					var notesCount = Db.Set<AchIndicatorToNote>().Count(x => x.NoteId == noteId);
-					Db.Set<AchIndicatorToNote>().RemoveMany(x => x.NoteId == noteId && x.IndicatorId == id);
+					if (indicatorCount == 1)
+						Db.Set<AchIndicatorToNote>().RemoveMany(x => x.NoteId == noteId && x.IndicatorId == id);
 
 					var achNotesCount = Db.Set<CORAchToNote>().Count(x => x.NoteId == noteId);
 					Db.Set<CORAchToNote>().RemoveMany(x => x.NoteId == noteId && x.AchId == achId);
 
-					if (notesCount == 1 && achNotesCount == 1)
+					if (indicatorCount == 1 && notesCount == 1 && achNotesCount == 1 && !Db.Set<CORAchToNote>().Any(x => x.NoteId == noteId && x.AchId != achId))
 					{
 						Db.Set<CORNote>().RemoveMany(x => x.Id == noteId);
 						noteIds.Add(noteId);

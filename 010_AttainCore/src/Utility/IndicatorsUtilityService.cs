@@ -152,12 +152,13 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
                                      .Select(x => x.NoteId).ToList())
             {
                 int checkForSecondNote = Db.Set<AchIndicatorToNote>().Count(x => x.NoteId == noteId);
-                Db.Set<AchIndicatorToNote>().RemoveMany(x => x.NoteId == noteId && x.IndicatorId == id);
+                if (checkForSecondIndicator == 1)
+                    Db.Set<AchIndicatorToNote>().RemoveMany(x => x.NoteId == noteId && x.IndicatorId == id);
 
                 int checkForSecondAchWithNotes = Db.Set<CORAchToNote>().Count(x => x.NoteId == noteId);
                 Db.Set<CORAchToNote>().RemoveMany(x => x.NoteId == noteId && x.AchId == achId);
 
-                if (checkForSecondNote == 1 && checkForSecondAchWithNotes == 1)
+                if (checkForSecondIndicator == 1 && checkForSecondNote == 1 && checkForSecondAchWithNotes == 1 && !Db.Set<CORAchToNote>().Any(x => x.NoteId == noteId && x.AchId != achId))
                 {
                     Db.Set<CORNote>().RemoveMany(x => x.Id == noteId);
                     removedNotesIds.Add(noteId);
