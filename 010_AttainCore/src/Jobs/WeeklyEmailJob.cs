@@ -49,6 +49,14 @@ namespace Attain.Core.Jobs
 					{
 						progress.Update("info", $"Content for account #{acc.AccId} / individual #{acc.IndividualId} generated. Length: {content.Length}.", acc);
 						int? eventId = await _coreServices.Events.AchSummaryGeneratedAsync(acc, content);
+						if (!eventId.HasValue)
+						{
+							row.Status = "Failed";
+							row.Error = "Weekly email event type is missing or inactive on this site.";
+							report.Failed++;
+							progress.Update("warning", $"Weekly email event for account #{acc.AccId} / individual #{acc.IndividualId} not created: the event type is missing or inactive on this site.", acc);
+							continue;
+						}
 						progress.Update("info", $"Weekly email event #{eventId} for account #{acc.AccId} / individual #{acc.IndividualId} generated.", eventId);
 						await _coreServices.Rules.CheckEventAsync(eventId);
 						progress.Update("info", $"Send process for account #{acc.AccId} / individual #{acc.IndividualId} complete.", eventId);
