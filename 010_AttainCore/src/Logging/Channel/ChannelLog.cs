@@ -72,6 +72,7 @@ namespace Attain.Core.Logging.Channel
 					await CollectBatchAsync(reader, batch, stoppingToken);
 					if (batch.Count > 0)
 						await FlushWithRetryAsync(batch, stoppingToken);
+					batch.Clear();
 				}
 				catch (OperationCanceledException) when (stoppingToken.IsCancellationRequested)
 				{
