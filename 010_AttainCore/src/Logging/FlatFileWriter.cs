@@ -41,7 +41,7 @@ public class FlatFileWriter
     {
         lock (AquireLock(logFile))
         {
-            var stream = new StreamWriter(new FileStream(logFile, FileMode.OpenOrCreate, FileAccess.Write));
+            using var stream = new StreamWriter(new FileStream(logFile, FileMode.OpenOrCreate, FileAccess.Write));
             stream.BaseStream.Seek(0, SeekOrigin.End);
 
             var line = new StringBuilder("[");
