@@ -39,7 +39,7 @@ namespace Attain.Core.Services
     }
 
     /// <inheritdoc/>
-    [LogBefore("send weekly email for individual ${indId} (optionally redirected to {mailTo})")]
+    [LogBefore("send weekly email for individual ${indId} (optionally redirected to {sendTo})")]
     public async Task SendAchSummaryAsync(int indId, string? sendTo = null)
     {
       var acc = Db.Set<CORAccount>().AsNoTracking()
