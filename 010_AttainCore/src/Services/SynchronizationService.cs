@@ -178,7 +178,7 @@ namespace Attain.Core.Services
 			var updated = await Db.Set<REFType>()
 				.Include(x => x.TypToSta)
 				.AsNoTracking()
-				.Where(x => ((x.ModifiedAt > date) && (x.CreatedAt <= date)) || modifiedTypeToStatusTypeIdsSet.Contains(x.Id))
+				.Where(x => (x.CreatedAt <= date) && ((x.ModifiedAt > date) || modifiedTypeToStatusTypeIdsSet.Contains(x.Id)))
 				.ToListAsync(cancellationToken);
 
 			var updatedItems = updated.Select(x => new SyncItemModel<REFTypeModel>
@@ -755,6 +755,21 @@ namespace Attain.Core.Services
 				Model = x.ToModel(),
 				SyncDataMode = SyncMode.Update
 			}).ToList();
+
+			var defaultUpdatedIds = defaultUpdated.Select(x => x.Id).ToList();
+			var accOverrides = await Db.Set<AccountSetting>()
+				.AsNoTracking()
+				.Where(x => x.AccountId == accContext.Id && defaultUpdatedIds.Contains(x.DefaultId))
+				.ToListAsync(cancellationToken);
+
+			foreach (var accOverride in accOverrides)
+			{
+				var overridden = defaultUpdatedItems.FirstOrDefault(x => x.Id == accOverride.DefaultId);
+				if (overridden?.Model != null)
+				{
+					overridden.Model.Value = accOverride.Value;
+				}
+			}
 
 			var defaultDeleted = await Db.Set<AccountDefaultSettingHistory>()
 				.AsNoTracking()
