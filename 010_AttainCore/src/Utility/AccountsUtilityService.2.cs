@@ -207,9 +207,9 @@ namespace Attain.Core.Utility
                             accIdentity = Db.Set<AccountIdentity>()
                                 .Include(i => i.Account.Ind)
                                 .FirstOrDefault(i => i.Account.Login.ToLower() == upn.ToLower());
-                            acc = accIdentity?.Account;
-                            accName = accIdentity?.Account?.Login;
                         }
+                        acc = accIdentity?.Account;
+                        accName = accIdentity?.Account?.Login;
                     }
                     return accName ?? upn;
                 })();
@@ -461,7 +461,7 @@ namespace Attain.Core.Utility
             HttpResponseMessage retVal = GetAvatarInternal(id, ix, size);
             if (retVal == null)
             {
-                retVal = AvatarHelper.GenerateDefaultAvatarResponse(ix, 48);
+                retVal = AvatarHelper.GenerateDefaultAvatarResponse(ix, size ?? 48);
             }
             return retVal;
         }
@@ -525,7 +525,7 @@ namespace Attain.Core.Utility
             }
             var canProxyNoAcc = AccountContext.Service.OriginalAccountHasFeature(Attain.Contract.Enums.FeatureType.ProxyRossumAccounts);
             var proxyWithReports = Db.Set<IndProxy>().Where(x => x.IndId == indId && x.Reports == Attain.Contract.Enums.ProxyReportsAccess.Further).Select(x => x.ProxyIndId).ToList();
-            var allProxies = Db.Set<IndProxy>().Where(x => x.IndId == indId && x.Reports == Attain.Contract.Enums.ProxyReportsAccess.True).Select(x => x.ProxyInd)
+            var allProxies = Db.Set<IndProxy>().Where(x => x.IndId == indId).Select(x => x.ProxyInd)
                 .Union(Db.Set<CORIndToIndInheritance>().Where(x => proxyWithReports.Contains(x.Ind1Id) && (x.Direction == CORIndToIndInheritance.LinkDirections.Child || x.Direction == CORIndToIndInheritance.LinkDirections.Both)).Select(x => x.Ind2));
             return allProxies.GroupJoin(Db.Set<CORAccount>(), ind => (int?)ind.Id, a => a.IndId, (ind, accounts) => new { ind, accounts })
                 .Where(x => x.ind.Id != indId && x.ind.Status.Open && (canProxyNoAcc || x.accounts.Any()))
@@ -562,6 +562,10 @@ namespace Attain.Core.Utility
                 if (!ind.Status.Open)
                 {
                     throw new AttainException("Cannot proxy an inactive individual.");
+                }
+                if (!AccessibleProxiesQuery().Any(x => x.Id == id))
+                {
+                    throw new AttainException("You cannot proxy this individual.");
                 }
                 var newBaseAccount = new AccountContextModel();
                 newBaseAccount.CopyProperties(baseAccount);

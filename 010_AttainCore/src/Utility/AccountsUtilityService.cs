@@ -518,7 +518,7 @@ namespace Attain.Core.Utility
             var ret = GetAvatarInternal(id, ix, size);
             if (ret == null)
             {
-                ret = AvatarHelper.GenerateDefaultAvatarResponse(ix);
+                ret = AvatarHelper.GenerateDefaultAvatarResponse(ix, size ?? 48);
             }
             return ret;
         }
