@@ -212,6 +212,7 @@ namespace Attain.Core.Utility
                     {
                         accIdentity = Db.Set<AccountIdentity>().Include(i => i.Account.Ind).FirstOrDefault(i => i.Identity.ToLower() == upn
                         );
+                        acc = accIdentity?.Account;
                         if (accIdentity == null)
                         {
                             accIdentity = Db.Set<AccountIdentity>().Include(i => i.Account.Ind).FirstOrDefault(i => i.Account.Login.ToLower() == upn.ToLower()
@@ -1075,7 +1076,12 @@ namespace Attain.Core.Utility
             var acc = Db.Set<CORAccount>().Include(a => a.Ind).ThenInclude(i => i.Status).FirstOrDefault(a => a.Id == tokenData.Id)
                     ?? throw new AttainException("Account not found.");
 
-            var secret = OtpNet.Base32Encoding.ToBytes(acc.MfaSecret ?? "PLACEHOLDER");
+            if (string.IsNullOrEmpty(acc.MfaSecret))
+            {
+                acc.MfaSecret = OtpNet.Base32Encoding.ToString(OtpNet.KeyGeneration.GenerateRandomKey(20));
+                Db.SaveChanges();
+            }
+            var secret = OtpNet.Base32Encoding.ToBytes(acc.MfaSecret);
             var tokenAlgorithm = Db.Set<REFSetting>().GetSetting<int>(x => x.AuthMfaAlgorithm);
             var tokenTimeout = Db.Set<REFSetting>().GetSetting<int>(x => x.AuthMfaAppCodeTimeout);
             var mfaAppToken = new OtpNet.Totp(secret, tokenTimeout, (OtpNet.OtpHashMode)tokenAlgorithm, 6)
@@ -1134,7 +1140,12 @@ namespace Attain.Core.Utility
         {
             var tokenAlgorithm = Db.Set<REFSetting>().GetSetting<int>(x => x.AuthMfaAlgorithm);
             var tokenTimeout = Db.Set<REFSetting>().GetSetting<int>(x => x.AuthMfaEmailCodeTimeout);
-            var secret = OtpNet.Base32Encoding.ToBytes(acc.MfaSecret ?? "PLACEHOLDER");
+            if (string.IsNullOrEmpty(acc.MfaSecret))
+            {
+                acc.MfaSecret = OtpNet.Base32Encoding.ToString(OtpNet.KeyGeneration.GenerateRandomKey(20));
+                Db.SaveChanges();
+            }
+            var secret = OtpNet.Base32Encoding.ToBytes(acc.MfaSecret);
             var authCode = new OtpNet.Hotp(secret, (OtpNet.OtpHashMode)tokenAlgorithm, 6).ComputeHOTP(counter);
 
             string validTimeSpan = (tokenTimeout < 60) ? $"{tokenTimeout} second(s)" : $"{tokenTimeout / 60} minute(s)";
