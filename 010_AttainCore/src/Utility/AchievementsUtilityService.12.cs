@@ -34,7 +34,7 @@ namespace Attain.Core.Utility
                 .Select(x => new TypItemModel() { Id = x.Id, Title = x.Title })
                 .ToList();
             CORAchHistory? prevItem = null;
-            foreach (var achHistory in Db.Set<CORAchHistory>().Where(a => !a.Hidden && a.Id == achId).ToList())
+            foreach (var achHistory in Db.Set<CORAchHistory>().Where(a => !a.Hidden && a.Id == achId).OrderBy(a => a.Version).ToList())
             {
                 var values = E2M.AchHistoryToModelCollection(Db, achHistory, prevItem, status, type, modifiedBy => 
                         E2M.GetIndNameByAccId(Db, modifiedBy), fields);
