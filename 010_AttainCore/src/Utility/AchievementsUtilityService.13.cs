@@ -49,7 +49,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             foreach (var field in missingFields)
             {
                 // Only add if it really has no create entry
-                if (history.Any(i => i.FieldName == field && i.Created))
+                if (history.Any(i => string.Equals(i.FieldName, field, StringComparison.OrdinalIgnoreCase) && i.Created))
                     continue;
 
                 history.Add(new CoreItemHistoryModel()
