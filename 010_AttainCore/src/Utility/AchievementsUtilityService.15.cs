@@ -65,6 +65,7 @@ namespace Attain.Core.Utility
                 if (item.Id == 0)
                 {
                     isNew = true;
+                    if (!allowed) throw new Exception("Unauthorized to create the achievement");
                     item.CreatedBy = ContextModel.AccountId;
                 }
                 else
@@ -118,8 +119,8 @@ namespace Attain.Core.Utility
                 item.Organizationid = (item.Id == 0 ? ContextModel.SelectedOrganizationId : item.Organizationid);
 
                 var fileNameHasChanged = false;
-                string mgrStatName = status.StatNameManager;
-                switch (status.PerfType)
+                string mgrStatName = status?.StatNameManager;
+                switch (status?.PerfType)
                 {
                     case REFStatus.PERFORMANCE.REGULAR:
                     case REFStatus.PERFORMANCE.SHOWN:
@@ -249,9 +250,9 @@ namespace Attain.Core.Utility
                         var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
                         if (achievement?.PublishedToAchieveAt != null && achievement?.PublishedToAchieveAt != new DateTime(0))
                         {
-                            eventType = (isNew ? LogConstants.EVENT_PUBLISH_OP : LogConstants.EVENT_UPDATE_PUBLISH_OP);
+                            var achEventType = (isNew ? LogConstants.EVENT_PUBLISH_OP : LogConstants.EVENT_UPDATE_PUBLISH_OP);
 
-                            await GenerateNotificationEventProcess(achievement, eventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, achEventType, achdbContext);
                         }
                     });
                 }
@@ -265,9 +266,9 @@ namespace Attain.Core.Utility
                         var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
                         if (achievement?.PublishedToOpsAt != null && achievement?.PublishedToOpsAt != new DateTime(0))
                         {
-                            eventType = (isNew ? LogConstants.EVENT_PUBLISH_OPS : LogConstants.EVENT_UPDATE_PUBLISH_OPS);
+                            var opsEventType = (isNew ? LogConstants.EVENT_PUBLISH_OPS : LogConstants.EVENT_UPDATE_PUBLISH_OPS);
 
-                            await GenerateNotificationEventProcess(achievement, eventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, opsEventType, achdbContext);
                         }
                     });
                 }
@@ -281,10 +282,10 @@ namespace Attain.Core.Utility
                         var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
                         if (achievement?.PublishedToMISAt != null && achievement?.PublishedToMISAt != new DateTime(0))
                         {
-                            eventType = (isNew ? LogConstants.EVENT_PUBLISH_MIS : LogConstants.EVENT_UPDATE_PUBLISH_MIS);
+                            var misEventType = (isNew ? LogConstants.EVENT_PUBLISH_MIS : LogConstants.EVENT_UPDATE_PUBLISH_MIS);
 
                             var timer2 = new Stopwatch("Publish to mis ::::::: " + item.Id + " ???? " + item.IsMissionMandatory);
-                            await GenerateNotificationEventProcess(achievement, eventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, misEventType, achdbContext);
                             timer2.Stop();
                         }
                     });
