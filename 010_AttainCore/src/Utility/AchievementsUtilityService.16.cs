@@ -63,7 +63,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 		//find status OPEN
 		var statusOpen = db.Set<REFStatus>().AsNoTracking().Include(s => s.ItemType).Include(s => s.Subject).SingleOrDefault(s => s.Open && s.Id == item.Status.Id)
 			//default if not found
-			?? db.Set<REFStatus>().AsNoTracking().Include(s => s.ItemType).Include(s => s.Subject).FirstOrDefault(s => s.Active);
+			?? db.Set<REFStatus>().AsNoTracking().Include(s => s.ItemType).Include(s => s.Subject).FirstOrDefault(s => s.Active && s.Open);
 
 		//find type user selected
 		var type = db.Set<REFType>().AsNoTracking().Include(t => t.Subject).SingleOrDefault(t => t.Id == item.ItemType.Id)
