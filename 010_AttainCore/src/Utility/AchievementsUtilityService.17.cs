@@ -144,11 +144,11 @@ namespace Attain.Core.Utility
             }
 
             var utcNow = DateTime.UtcNow;
-            var areUsesInvalid = usesToEval.All(o => (o.Item1 != null && o.Item1.Value > utcNow));
+            var areUsesInvalid = usesToEval.Count > 0 && usesToEval.All(o => (o.Item1 != null && o.Item1.Value > utcNow));
 
             if (areUsesInvalid)
             {
-                var firstDate = usesToEval.FirstOrDefault()?.Item1 ?? DateTime.UtcNow;
+                var firstDate = usesToEval.Min(o => o.Item1) ?? DateTime.UtcNow;
                 var difToValidate = firstDate - utcNow;
 
                 serverResp.SetCode(true, 200, $"User cannot repeat achievement. Necessary {difToValidate.GetReadableTime(this.Settings.CalendarId)} to do this achievement.");
@@ -184,6 +184,9 @@ namespace Attain.Core.Utility
                 .Select(o => new StaItemModel(o)).ToList();
 
             var currentStatus = staItemData.FirstOrDefault(o => o.IsActiveStatus);
+
+            if (currentStatus == null)
+                return new List<CoreItemHistoryModel>();
 
             var pastTriggersExecuted = await this.dbContext.CORAchHistory
                 .Include(o => o.COREvent)
@@ -267,7 +270,14 @@ namespace Attain.Core.Utility
                                 if (short.TryParse(progressDynValue.GetValue(currentStatus.Model).ToString(), out intValue))
                                 {
                                     var itemType = f.GetEnumName<ItemTypeEnumModel>();
-                                    var achItem = this.dbContext.CORAchievementItem.First(o => o.RefAchievementId == achId && o.Type == itemType);
+                                    var achItem = this.dbContext.CORAchievementItem.FirstOrDefault(o => o.RefAchievementId == achId && o.Type == itemType
+                                        && o.RefEntityId == CoreEntityIdEnumModel.Achievement
+                                        && o.UserCreate == Username
+                                        && o.RefUserId == this.Settings.UserId
+                                        && o.ReferenceId == lastReference);
+
+                                    if (achItem == null)
+                                        break;
 
                                     toEval = achItem.GetHistory();
 
