@@ -31,7 +31,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
         #region CORAchHistory
         CORAchHistory? previous = null;
-        var achs = await Db.Set<CORAchHistory>().Where(a => a.Hidden == false && a.Id == achId).ToListAsync();
+        var achs = await Db.Set<CORAchHistory>().Where(a => a.Hidden == false && a.Id == achId).OrderBy(a => a.ModifiedAt).ToListAsync();
         foreach (var ach in achs)
         {
             var current = ach;
