@@ -119,11 +119,15 @@ public partial class AchievementsUtilityService :
          */
         var grouped = await Db.Set<CORAchToAchDeliverable>()
             .AsNoTracking()
+            .Include(l => l.Deliverable)
             .Where(l => achIds.Contains(l.AchId) && l.Deliverable != null)
             .GroupBy(l => l.AchId)
             .ToListAsync();
 
-        var links = grouped.SelectMany(l => l.Skip(skipPerAchievement).Take(takePerAchievement));
+        var links = grouped.SelectMany(l => l.OrderBy(x => x.Level ?? 0)
+                                             .ThenBy(x => x.SortOrder ?? 0)
+                                             .Skip(skipPerAchievement)
+                                             .Take(takePerAchievement));
 
         if (!links.Any())
             return result;
