@@ -65,8 +65,8 @@ namespace Attain.Core.Utility
                 .Select(g => new
                 {
                     AchId = g.Key,
-                    Page = g.OrderBy(x => x.DeliverableId)
-                            .ThenBy(x => x.LinkedAt)
+                    Page = g.OrderBy(x => x.LinkedAt)
+                            .ThenBy(x => x.DeliverableId)
                             .Skip(skipPerAchievement)
                             .Take(takePerAchievement)
                             .ToList()
