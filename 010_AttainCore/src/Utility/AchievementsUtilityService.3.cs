@@ -310,7 +310,7 @@ namespace Attain.Core.Utility
 
             var achId = item.Id;
             // attempts to find the approval modification of the item, the latest one before pending approval
-            var approveWithNote = Db.Set<CORAchHistory>().OrderByDescending( x => x.HistoryId ).Skip( 1 ).Where( x => x.Id == achId && x.Agree ).FirstOrDefault();
+            var approveWithNote = Db.Set<CORAchHistory>().Where( x => x.Id == achId ).OrderByDescending( x => x.HistoryId ).Skip( 1 ).Where( x => x.Agree ).FirstOrDefault();
 
             if ( item.Agreement.HideApproval )
             {
@@ -327,7 +327,7 @@ namespace Attain.Core.Utility
 
             var achId = item.Id;
             // attempts to find the approval modification of the item, the latest one before pending approval
-            var approveWithNote = Db.Set<CORAchHistory>().OrderByDescending( x => x.HistoryId ).Skip( 1 ).Where( x => x.Id == achId && x.Agree ).FirstOrDefault();
+            var approveWithNote = Db.Set<CORAchHistory>().Where( x => x.Id == achId ).OrderByDescending( x => x.HistoryId ).Skip( 1 ).Where( x => x.Agree ).FirstOrDefault();
 
             if ( item.Agreement.HideApproval )
             {

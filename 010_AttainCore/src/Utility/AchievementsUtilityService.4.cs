@@ -153,15 +153,13 @@ namespace Attain.Core.Utility
             var pendingAgreeCount = agree ? 0 : countActions;
             toUpdate.Agree = agree;
             toUpdate.Approve = status;
-            if (!agree)
-                toUpdate.PendingAgreeCount = pendingAgreeCount;
+            toUpdate.PendingAgreeCount = pendingAgreeCount;
 
             if (!ReferenceEquals(toUpdate, corAch))
             {
                 corAch.Agree = agree;
                 corAch.Approve = status;
-                if (!agree)
-                    corAch.PendingAgreeCount = pendingAgreeCount;
+                corAch.PendingAgreeCount = pendingAgreeCount;
             }
             if (currentAchHistory != null)
             {
@@ -176,9 +174,10 @@ namespace Attain.Core.Utility
         public bool IsAgreementNoteRequired(int achId, int statusId, int typeId)
         {
             var lastApproved = Db.Set<CORAchHistory>()
+                .Where(x => x.Id == achId)
                 .OrderByDescending(x => x.HistoryId)
                 .Skip(1)
-                .Where(x => x.Id == achId && x.Agree)
+                .Where(x => x.Agree)
                 .FirstOrDefault();
 
             if (lastApproved != null)
