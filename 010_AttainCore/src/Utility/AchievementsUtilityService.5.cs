@@ -85,18 +85,18 @@ namespace Attain.Core.Utility
 
                         if (achHistIsLatest)
                         {
-                            CORAch.RevertFieldFromHistory(propInfo.Name, prevAchHistRec, ach);
+                            CORAch.RevertFieldFromHistory(isDescription ? nameof(CORAch.Description) : fieldDbName, prevAchHistRec, ach);
                         }
                         else if (achApproveIsLatest)
                         {
                             try
                             {
-                                CORAch.RevertFieldFromApprovalTable(propInfo.Name, prevAchApproveRecP1.FieldValue, ach);
+                                CORAch.RevertFieldFromApprovalTable(isDescription ? nameof(CORAch.Description) : fieldDbName, prevAchApproveRecP1.FieldValue, ach);
                             }
                             catch (Exception ex)
                             {
-                                Log.Error($"Something went wrong while reverting the {propInfo.Name}. Exception: {ex.Message} {ex.InnerException?.Message ?? ""}. StackTrace: {ex.StackTrace}.");
-                                throw new AttainException($"Something went wrong while reverting the {propInfo.Name}.");
+                                Log.Error($"Something went wrong while reverting the {fieldDbName}. Exception: {ex.Message} {ex.InnerException?.Message ?? ""}. StackTrace: {ex.StackTrace}.");
+                                throw new AttainException($"Something went wrong while reverting the {fieldDbName}.");
                             }
                         }
                         else
