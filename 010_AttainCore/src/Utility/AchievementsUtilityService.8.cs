@@ -71,8 +71,8 @@ namespace Attain.Core.Utility
 
 			if ((corAch.EndDate ?? new DateTime(9999, 12, 31)) >= DateTime.Now && (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now
 				|| (corAch.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && (ach.EndDate ?? new DateTime(9999, 12, 31)) >= DateTime.Now
-				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && !corAch.Status.Open && ach.Status.Active
-				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && corAch.Status.Open && !ach.Status.Active)
+				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && !corAch.Status.Open && ach.Status?.Active == true
+				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && corAch.Status.Open && ach.Status?.Active == false)
 				resetAgree = true; // #9950
 			
 			corAch.EndDate = ach.EndDate;
@@ -202,7 +202,7 @@ namespace Attain.Core.Utility
 				//Update inds
 				foreach (var a2i in Db.Set<CORAchToInd>().Where(x => x.AchId == ach.Id))
 				{
-					if (!indLinkTypeIds.Contains(a2i.LinkTypeId))
+					if (indDefaultLinkType != null && !indLinkTypeIds.Contains(a2i.LinkTypeId))
 					{
                         Log.Warning($"Changing Link Type to {indDefaultLinkType.Id} in a2i.Id={a2i.Id}.");
                         a2i.LinkTypeId = indDefaultLinkType.Id;
@@ -245,7 +245,7 @@ namespace Attain.Core.Utility
 				.Select(x => x.NoteId)
 				.ToList();
 
-			var notesToRemove = notes.Except(ach.StickyNotes.Select(x => x.Id)).ToList();
+			var notesToRemove = ach.StickyNotes == null ? new List<int>() : notes.Except(ach.StickyNotes.Select(x => x.Id)).ToList();
 
 			//Ideal deletion order:
 			//1. Note store
@@ -276,7 +276,7 @@ namespace Attain.Core.Utility
 				.Select(x => x.IndicatorId)
 				.ToList();
 
-			var indicatorsToRemove = indicators.Except(ach.Indicators.Select(x => x.Id)).ToList();
+			var indicatorsToRemove = ach.Indicators == null ? new List<int>() : indicators.Except(ach.Indicators.Select(x => x.Id)).ToList();
 
 			var indicatorsNotesToRemove = Db.Set<AchIndicatorToNote>()
 				.Where(x => indicatorsToRemove.Contains(x.IndicatorId))
@@ -293,7 +293,7 @@ namespace Attain.Core.Utility
 			Db.Set<AchIndicator>().RemoveMany(x => indicatorsToRemove.Contains(x.Id));
 
 			//Sticky notes which we removed due to indicators don't appear in the returned value
-			ach.StickyNotes = ach.StickyNotes.Where(x => !indicatorsNotesToRemove.Contains(x.Id)).ToList();
+			ach.StickyNotes = ach.StickyNotes?.Where(x => !indicatorsNotesToRemove.Contains(x.Id)).ToList();
 			Db.SaveChanges();
 
 			if (ach.Indicators != null && AccountContext.Service.HasFeature((int)FeatureType.IndicatorsEnabled))
