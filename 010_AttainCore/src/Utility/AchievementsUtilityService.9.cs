@@ -203,7 +203,7 @@ namespace Attain.Core.Utility
                 foreach (var jToken in fieldsFull)
                 {
                     item.Field = jToken.Key;
-                    if (jToken.Value != System.DBNull.Value)
+                    if (jToken.Value != null && jToken.Value != System.DBNull.Value)
                         item.Value = $"{jToken.Value}";
                     else
                         item.Value = null;
@@ -604,8 +604,7 @@ namespace Attain.Core.Utility
                 int total = 0;
                 foreach (var row in grp)
                 {
-                    if (deliverableTargetCounts.TryGetValue(row.Id, out var count))
-                        total += count;
+                    total += 1;
                 }
 
                 result[grp.Key] = total;
