@@ -98,7 +98,8 @@ namespace Attain.Core.Utility
         [LogBefore("update hyperlink #{link.Id}")]
         public HyperlinkItemModel UpdateHyperlinkItem(HyperlinkItemModel link, bool autoSave = true)
         {
-            var oldLink = Db.Set<CORAttachment>().SingleOrDefault(l => l.Id == link.Id);
+            var oldLink = Db.Set<CORAttachment>().SingleOrDefault(l => l.Id == link.Id)
+                ?? throw new AttainException($"Hyperlink #{link.Id} not found.");
             if (oldLink != null)
             {
                 oldLink.Title = link.Title;
@@ -210,7 +211,7 @@ namespace Attain.Core.Utility
         /// <param name="achId">Achievement Identifier</param>
         /// <param name="attachment">Input image</param>
         /// <returns>Updated attachment model of the achievement image</returns>
-        [LogBefore("upload an image for achievement #{achiId}")]
+        [LogBefore("upload an image for achievement #{achId}")]
         public AttachmentModel CreateImageForAchievement(int achId, AttachmentModel attachment)
         {
             ArgumentNullException.ThrowIfNull(attachment, nameof(attachment));

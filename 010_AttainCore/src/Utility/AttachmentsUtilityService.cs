@@ -124,7 +124,7 @@ namespace Attain.Core.Utility
         public async Task<AttachmentModel> CreateImageForAchievementAsync(int achId, AttachmentModel attachment)
         { return await Task.FromResult(CreateImageForAchievement(achId, attachment)); }
 
-        [LogBefore("upload an image for achievement #{achiId}")]
+        [LogBefore("upload an image for achievement #{achId}")]
         public AttachmentModel CreateImageForAchievement(int achId, AttachmentModel attachment)
         {
             ArgumentNullException.ThrowIfNull(attachment);
