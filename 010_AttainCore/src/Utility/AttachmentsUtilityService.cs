@@ -557,7 +557,7 @@ namespace Attain.Core.Utility
 
             if (joined.Count == 0)
             {
-                foreach (var id in ids) result[id] = new AttachmentsPageResultModel { Total = 0, Items = new List<AttachmentInfoItemModel>() };
+                foreach (var id in ids) result[id] = new AttachmentsPageResultModel { Enabled = true, Total = 0, Items = new List<AttachmentInfoItemModel>() };
                 return result;
             }
 
