@@ -195,7 +195,7 @@ namespace Attain.Core.Utility
             var sw = new Stopwatch();
             sw.Start();
 
-            foreach (var eventId in eventIds)
+            foreach (var eventId in eventIds ?? Enumerable.Empty<int>())
             {
                 try
                 {
@@ -277,9 +277,9 @@ namespace Attain.Core.Utility
                         emailServerPasswordValue = emailServerPassword;
                     }
 
-                    var smtpMessage = new MailMessage(sender, recepient);
+                    using var smtpMessage = new MailMessage(sender, recepient);
 
-                    var smtpClient = new SmtpClient
+                    using var smtpClient = new SmtpClient
                     {
                         Port = Db.Set<D.REFSetting>().GetSetting<int?>(x => x.EmailServerPort) ?? 25,
                         DeliveryMethod = SmtpDeliveryMethod.Network,
@@ -610,7 +610,17 @@ namespace Attain.Core.Utility
 
                 if (deviceType == DeviceType.iOS || deviceType == DeviceType.Android || deviceType == DeviceType.WebBrowser)
                 {
-                    var task = new Task(async () => await Utility.FirebaseNotifications.PushSilentData(deviceToken, title, content, newsId, count, accountUniqueId, deviceType, data));
+                    var task = new Task(async () =>
+                    {
+                        try
+                        {
+                            await Utility.FirebaseNotifications.PushSilentData(deviceToken, title, content, newsId, count, accountUniqueId, deviceType, data);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log?.Error(ex, "Error on async thread when trying to send a silent notification to device token: " + deviceToken + ".");
+                        }
+                    });
                     task.Start();
                 }
                 else if (deviceType == DeviceType.Windows)
@@ -933,7 +943,17 @@ namespace Attain.Core.Utility
                 var accountUniqueId = AccountContext?.Service?.Get()?.UniqueId ?? Guid.Empty;
 
                 // Send test messages
-                var task = new Task(async () => await Utility.FirebaseNotifications.PushSilentBadge(token, count, accountUniqueId, deviceType));
+                var task = new Task(async () =>
+                {
+                    try
+                    {
+                        await Utility.FirebaseNotifications.PushSilentBadge(token, count, accountUniqueId, deviceType);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log?.Error(ex, "Error SendMobileBadgeAlertsTest.");
+                    }
+                });
                 task.Start();
             }
             catch (Exception ex)
@@ -1014,7 +1034,17 @@ namespace Attain.Core.Utility
                 }
 
                 var accountUniqueId = AccountContext?.Current?.UniqueId ?? Guid.Empty;
-                var task = new Task(async () => await Utility.FirebaseNotifications.Push(to, notification, unreadCount, accountUniqueId));
+                var task = new Task(async () =>
+                {
+                    try
+                    {
+                        await Utility.FirebaseNotifications.Push(to, notification, unreadCount, accountUniqueId);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log?.Error(ex, "Error SendMobileNotificationTest.");
+                    }
+                });
                 task.Start();
                 sw.Stop();
                 Log.TraceApi(GetType().Name, Utils.GetMethodName(), sw.Elapsed);
