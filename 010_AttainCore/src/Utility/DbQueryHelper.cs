@@ -221,6 +221,9 @@ static class DbQueryHelper
     // Row filters are added as sub-queries, so the statement itself cannot lift them.
     const string NotAnAlias = "ON|WHERE|JOIN|LEFT|RIGHT|INNER|OUTER|CROSS|FULL|GROUP|ORDER|HAVING|UNION|EXCEPT|INTERSECT|WITH|AS|SELECT|PIVOT|UNPIVOT|TABLESAMPLE|FOR|OPTION";
 
+    // Whitespace or comments (block comments may nest) between FROM/JOIN and the table name.
+    const string Gap = @"(?:\s|--[^\r\n]*|/\*(?>/\*(?<c>)|\*/(?<-c>)|(?!/\*|\*/)[\s\S])*\*/(?(c)(?!)))+";
+
     internal static string ApplyRowFilters(string sqlQuery)
     {
         var tables = AiDatabasePolicy.RowFilters.Keys.ToList();
@@ -242,7 +245,7 @@ static class DbQueryHelper
 
     static string ReferencePattern(string table)
     {
-        return $@"\b(?<keyword>FROM|JOIN)\s+(?:\[?dbo\]?\.)?\[?{Regex.Escape(table)}\]?(?![\w\]])" +
+        return $@"\b(?<keyword>FROM|JOIN){Gap}(?:\[?dbo\]?\.)?\[?{Regex.Escape(table)}\]?(?![\w\]])" +
                $@"(?:\s+(?:AS\s+)?(?!(?:{NotAnAlias})\b)(?<alias>[A-Za-z_]\w*))?";
     }
 
