@@ -76,6 +76,7 @@ namespace Attain.Core.Utility
             {
                 en.Description = deliverable.Description?.Trim();
                 en.Conjunction = deliverable.Conjunction;
+                en.Order = deliverable.Order;
 
                 if (AccountContext.Service.HasFeature(FeaturesEnum.ITargets))
                 {

@@ -79,6 +79,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
         {
             deliverableEntity.Description = deliverable.Description?.Trim();
             deliverableEntity.Conjunction = deliverable.Conjunction;
+            deliverableEntity.Order = deliverable.Order;
 
             if (AccountContext.Service.HasFeature((int)FeatureType.DeliverableTargetsEnabled))
             {
