@@ -135,6 +135,7 @@ namespace Attain.Core.Utility
                     }
                 }
                 db.Set<AchDeliverable>().Update(en);
+                res++;
             }
 
             return res;

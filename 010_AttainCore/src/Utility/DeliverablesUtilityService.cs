@@ -148,6 +148,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
             }
 
             db.Set<AchDeliverable>().Update(deliverableEntity);
+            count++;
         }
 
         return count;
