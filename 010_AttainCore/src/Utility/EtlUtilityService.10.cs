@@ -218,6 +218,7 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                     else
                     {
                         ExtLog("update-info", $"Updated user {acc.Ind?.FirstName} {acc.Ind?.LastName} with associate_id: {item.InternalId ?? "[not set]"}.", extractId, item.RowId);
+                    }
 
                         if (achToCancel.Count > 0)
                         {
@@ -239,17 +240,18 @@ public partial class EtlUtilityService : UtilityService, IEtlUtilityService
                             var moveAch = achToMove.Item1;
                             ExtLog("transfer-achievements", $"Transferred achievements of user {acc.Login} to the manager {moveAch.ManagerName} ({moveAch.ManagerId}): {string.Join(", ", achToMove.Item2)}", extractId, item.RowId);
                         }
-                    }
                 }
 
             }
             catch (ValidationException ex)
             {
+                foreach (var entry in Db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList()) entry.State = EntityState.Detached;
                 try { LogInternalValidationError(ex, item, extractId, item.Mode == EtlMode.Reactivate ? "reactivate-error" : "update-error"); Log.Error(ex, ""); } catch { }
                 item.Status = EtlStatus.Error;
             }
             catch (Exception ex)
             {
+                foreach (var entry in Db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList()) entry.State = EntityState.Detached;
                 try { LogInternalError(ex, item, extractId, item.Mode == EtlMode.Reactivate ? "reactivate-error" : "update-error"); Log.Error(ex, ""); } catch { }
                 item.Status = EtlStatus.Error;
             }
