@@ -50,7 +50,7 @@ namespace Attain.Core.Utility
                         .ToList();
 
                     List<string> usersAuthorized = extUsers.Where(x => xusersInAttain.Contains(x.Email))
-                        .Where(x => !stepManagers.Contains(x.Email))
+                        .Where(x => !usersAuthorizedByHierarchy.Contains(x.Email))
                         .Select(x => x.Email).ToList();
 
                     usersAuthorizedByHierarchy.AddRange(usersAuthorized);
