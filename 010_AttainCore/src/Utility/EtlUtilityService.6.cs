@@ -50,7 +50,7 @@ namespace Attain.Core.Utility
                     .FirstOrDefault(x => x.ExtractId == correctEtls.t.ExtractId && x.FieldName.Name == "manager_id" &&
                         x.RowNumber == correctEtls.t.RowNumber);
 
-                return correctManager.FieldValue != item.ManagerInternalId;
+                return correctManager?.FieldValue != item.ManagerInternalId;
             }
 
             return true;
