@@ -311,7 +311,7 @@ namespace Attain.Core.Utility
                         var countMana = Db.Set<CORAchToInd>()
                             .Include(x => x.Ind)
                             .Include(x => x.Ind.Status)
-                            .Where(x => x.AchId == a2i.AchId && x.IndId != extUser.IndId && x.Ind.Status.Open)
+                            .Where(x => x.AchId == a2i.AchId && x.IndId != extUser.IndId && x.Ind.Status.Open && x.Role.Mask == Role.Owner)
                             .Count();
 
                         if (countMana == 0 && !legacyRelationshipExists)
