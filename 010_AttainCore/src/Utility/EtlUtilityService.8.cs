@@ -83,7 +83,7 @@ namespace Attain.Core.Utility
                 }
 
                 var extUserAccId = Db.Set<EXTUserToAccount>().FirstOrDefault(x => x.InternalId == extUser.InternalId)?.AccountId;
-                var extists = Db.Set<AccountIdentity>().Include(x => x.Authenticator).Include(x => x.Identity).Count(x => x.Authenticator.Id == _authenticator.Id && x.Identity.Equals(extUser.Login) && x.AccountId != extUserAccId);
+                var extists = Db.Set<AccountIdentity>().Include(x => x.Authenticator).Count(x => x.Authenticator.Id == _authenticator.Id && x.Identity.Equals(extUser.Login) && x.AccountId != extUserAccId);
                 if (extists > 0)
                 {
                     errors.Add(EtlErrorType.LoginDuplicate);
@@ -120,7 +120,7 @@ namespace Attain.Core.Utility
             {
                 if (extUser.InternalId.Equals(extUser.ManagerInternalId, StringComparison.OrdinalIgnoreCase))
                 {
-                    if (GetHierarchyFilters().Contains(extUser.Email.Trim().ToLower()))
+                    if (!string.IsNullOrWhiteSpace(extUser.Email) && GetHierarchyFilters().Contains(extUser.Email.Trim().ToLower()))
                     {
                         extUser.Status = EtlStatus.None;
                     }
