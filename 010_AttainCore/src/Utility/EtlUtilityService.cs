@@ -213,7 +213,7 @@ namespace Attain.Core.Utility
 
                             // Cache the fieldNames DB entities so we don't have to query for these repeatedly in the import loop.
                             // Match the fieldnames in the CSV file against the database field names
-                            List<EXTFieldName> fieldNameItems = Db.Set<EXTFieldName>().ToList().Where(fn => fieldNames.Contains(fn.Name)).ToList();
+                            List<EXTFieldName> fieldNameItems = Db.Set<EXTFieldName>().ToList().Where(fn => fieldNames.Contains(fn.Name.ToLower())).ToList();
 
                             // Create a mapping between the fieldnames and the method used to resolve the field value (from the record model).
                             ClassMap recordMap = csv.Context.Maps.Find<EtlRecord>();
@@ -256,7 +256,7 @@ namespace Attain.Core.Utility
                                 {
                                     // Report error, skip record.
                                     ExtLog("line-error",
-                                        $"Line {lineNumber} is not valid: {csvLines[lineNumber - 1]}. {ex.GetType().Name}] {ex.Message.Split(new[] { "\r\n" }, StringSplitOptions.None)[0]}",
+                                        $"Line {lineNumber} is not valid: {csv.Parser.RawRecord?.TrimEnd()}. {ex.GetType().Name}] {ex.Message.Split(new[] { "\r\n" }, StringSplitOptions.None)[0]}",
                                         extractId,
                                         lineNumber);
                                 }
@@ -264,7 +264,7 @@ namespace Attain.Core.Utility
                                 {
                                     // Report error, skip record.
                                     ExtLog("line-error",
-                                        $"Line {lineNumber} is not valid: {csvLines[lineNumber - 1]}. {ex.GetType().Name}] {ex.Message}",
+                                        $"Line {lineNumber} is not valid: {csv.Parser.RawRecord?.TrimEnd()}. {ex.GetType().Name}] {ex.Message}",
                                         extractId,
                                         lineNumber);
                                 }
@@ -283,7 +283,7 @@ namespace Attain.Core.Utility
                         }
                         await Db.SaveChangesAsync();
 
-                        totalRecords = lineNumber;
+                        totalRecords = lineNumber - 1;
                     }
                 }
             }
