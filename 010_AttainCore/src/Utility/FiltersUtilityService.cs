@@ -158,14 +158,14 @@ namespace Attain.Core.Utility
             var endFY = achRange[1];
 
             var startLastMonth = startThisMonth.AddMonths(-1);
-            var endLastMonth = endThisMonth.AddMonths(-1);
+            var endLastMonth = startThisMonth.AddDays(-1);
             var startLastQuarter = startThisQuarter.AddMonths(-3);
             var endLastQuarter = startLastQuarter.AddMonths(3).AddDays(-1);
             var startLastFY = startFY.AddYears(-1);
             var endLastFY = endFY.AddYears(-1);
 
             var startNextMonth = startThisMonth.AddMonths(1);
-            var endNextMonth = endThisMonth.AddMonths(1);
+            var endNextMonth = startNextMonth.AddMonths(1).AddDays(-1);
             var startNextQuarter = startThisQuarter.AddMonths(3);
             var endNextQuarter = startNextQuarter.AddMonths(3).AddDays(-1);
             var startNextFY = startFY.AddYears(1);
