@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Attain.Contract;
 using Attain.Storage.Entities;
@@ -47,7 +48,7 @@ namespace Attain.Core.Utility
                     Log.Error(e, "Error trying to instantiate Firebase App: " + e.Message); 
                     throw e;
                 }
-            });
+            }, LazyThreadSafetyMode.PublicationOnly);
         }
         
         private static readonly AndroidConfig androidDefault = new AndroidConfig()
