@@ -116,7 +116,8 @@ namespace Attain.Core.Utility
         {
             return Db.Set<SYSHighlight>()
                 .Where(h => h.Active)
-                .Select(h => h.ProductVersion).Distinct().OrderByDescending(x => x).ToArray();
+                .Select(h => h.ProductVersion).Distinct().AsEnumerable()
+                .OrderByDescending(x => Version.TryParse(x, out var v) ? v : null).ToArray();
         }
 
         [LogBefore("marking highlights as read, so they are not displayed again.")]
