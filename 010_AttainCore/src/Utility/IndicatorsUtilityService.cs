@@ -104,6 +104,9 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
                 throw new AttainException("Missing permission to remove the indicator.");
         }
 
+        if (Utility.Security.GetSecuritySettings(indicatorId, "indicator").CanEditAchievement is false)
+            throw new AttainException("Missing permission to remove the indicator.");
+
         Db.Set<CORAchToAchIndicator>().RemoveMany(x => x.IndicatorId == indicatorId);
         Db.Set<AchIndicatorToNote>().RemoveMany(x => x.IndicatorId == indicatorId);
         Db.Set<AchIndicator>().RemoveMany(x => x.Id == indicatorId);
@@ -225,6 +228,9 @@ public class IndicatorsUtilityService : UtilityService, IIndicatorsUtilityServic
             Db.Set<AchIndicator>().Update(achIndicator);
             Db.SaveChanges();
         }
+
+        if (achIndicator is null)
+            throw new AttainException("No indicator found in the database.");
 
         var result = achIndicator.ToModel(Db);
         if (indicator is IndicatorModel model)
