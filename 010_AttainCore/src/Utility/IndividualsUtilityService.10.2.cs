@@ -113,7 +113,7 @@ namespace Attain.Core.Utility
         var modelWithId = await this.PostAsync(model.Child);
 
         var entity = model.ToEntity();
-        entity.ParentId = modelWithId.Model.Id;
+        entity.ParentId = model.Parent.Id;
         entity.ChildId = modelWithId.Model.Id;
 
         await this.Db.AddAsync(entity);
