@@ -52,7 +52,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         if (ind.Status != null) corInd.Status = Db.Set<REFStatus>().SingleOrDefault(s => s.Id == ind.Status.Id);
         ind.Title = corInd.GetIndTitle();
         if (ind.Department.Id == 0 && corInd.IndToDepartment.Any()) Db.Set<CORIndToDepartment>().RemoveMany(l => l.IndId == corInd.Id);
-        if (ind.Department.Id > 0 && corInd.IndToDepartment.FirstOrDefault()?.Id != ind.Department.Id)
+        if (ind.Department.Id > 0 && corInd.IndToDepartment.FirstOrDefault()?.DepartmentId != ind.Department.Id)
         {
             Db.Set<CORIndToDepartment>().RemoveMany(l => l.IndId == corInd.Id);
             Db.Set<CORIndToDepartment>().Add(new CORIndToDepartment
