@@ -105,7 +105,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 
         //query history by individual to avoid a large table scan
         CORIndHistory prevItem = null;
-        foreach (CORIndHistory entity in await Db.Set<CORIndHistory>().Where(i => (i.Hidden == false || showHidden) && i.Id == indId).ToListAsync())
+        foreach (CORIndHistory entity in await Db.Set<CORIndHistory>().Where(i => (i.Hidden == false || showHidden) && i.Id == indId).OrderBy(i => i.Version).ToListAsync())
         {
             IEnumerable<CoreItemHistoryModel> historyModel = entity.ToModel(prevItem, statuses, types, (int modifiedBy) => Db.GetIndNameByAccId(modifiedBy));
             if (historyModel != null)
