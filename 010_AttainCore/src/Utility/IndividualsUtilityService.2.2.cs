@@ -257,10 +257,11 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
     {
         // 1. Get direct reports for the current manager
         var directReports = await GetDirectReportIdsAsync(managerId);
-        allReportsIds.AddRange(directReports);
+        var newReports = directReports.Where(id => !allReportsIds.Contains(id)).ToList();
+        allReportsIds.AddRange(newReports);
 
         // 2. Loop through each direct report to see if they are also leads over someone else
-        foreach (var reportId in directReports)
+        foreach (var reportId in newReports)
         {
             // RECURSIVE CALL: This "calls itself" until no new reports are found
             await GetReportsRecursivelyAsync(reportId, allReportsIds);
