@@ -138,13 +138,17 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
     public async Task CreateAutoProxiesAsync(int indId, int proxyIndId)
     {
 
+        // Individuals whose rows are copied to proxyIndId below; only those auto rows are cleared.
+        var rebuiltReportsIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == indId && (x.Role.Mask & Mask.Reports) != 0).Select(x => x.ChildId).ToList().SelectMany(c => GetAllReportsIds(c)).Distinct().ToList();
+        var rebuiltIndIds = Db.Set<IndProxy>().Where(x => rebuiltReportsIds.Contains(x.ProxyIndId)).Select(x => x.IndId).Distinct().ToList();
+
         // Counts passes; each pass deletes at most 100 matching rows and saves, so one call
         // removes at most 500 × 100 = 50,000 rows before moving on.
         int stop = 0;
 
         do
         {
-            var tobeProcessed = Db.Set<IndProxy>().Where(x => (x.Reports & Mask.All) != 0).Where(x => x.ProxyIndId == proxyIndId).Take(100).ToList();
+            var tobeProcessed = Db.Set<IndProxy>().Where(x => (x.Reports & Mask.Through) != 0 && (x.Reports & Mask.Direct) == 0 && rebuiltIndIds.Contains(x.IndId)).Where(x => x.ProxyIndId == proxyIndId).Take(100).ToList();
             if (tobeProcessed.Count > 0)
             {
                 Db.Set<IndProxy>().RemoveRange(tobeProcessed);
