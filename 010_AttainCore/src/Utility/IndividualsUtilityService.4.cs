@@ -43,6 +43,11 @@ namespace Attain.Core.Utility
 
             IndModel indModel = ObjectMapper.Map<IndModel>(ind);
 
+            if (ind == null)
+            {
+                return indModel;
+            }
+
             await Task.Run(() =>
             {
                 #region Get Ind Account    
@@ -502,8 +507,8 @@ namespace Attain.Core.Utility
                 .ToDictionary(x => x.Id);
 
             // Build DTOs
-            var dtos = links.Select(l => (l.ParentId, l.ChildId, l.LinkTypeId, linkTypes.TryGetValue(l.LinkTypeId, out var t) ? t.LinkedTitle1 : null))
-            .Concat(links.Select(l => (l.ChildId, l.ParentId, l.LinkTypeId, linkTypes.TryGetValue(l.LinkTypeId, out var t) ? t.LinkedTitle2 : null))) // Parent
+            var dtos = links.Where(l => ids.Contains(l.ParentId)).Select(l => (l.ParentId, l.ChildId, l.LinkTypeId, linkTypes.TryGetValue(l.LinkTypeId, out var t) ? t.LinkedTitle1 : null))
+            .Concat(links.Where(l => ids.Contains(l.ChildId)).Select(l => (l.ChildId, l.ParentId, l.LinkTypeId, linkTypes.TryGetValue(l.LinkTypeId, out var t) ? t.LinkedTitle2 : null))) // Parent
                     .Select(l => new IndLinkedAchievementItemModel
                     {
                         AchId = l.Item2,
@@ -597,7 +602,10 @@ namespace Attain.Core.Utility
                     IndId = corInd.Id,
                     DepartmentId = requestedDepartmentId,
                 };
-                Db.Set<CORIndToDepartment>().Add(newCORIndToDepartment);
+                if (!currCORIndToDepartments.Any(l => l.DepartmentId == requestedDepartmentId))
+                {
+                    Db.Set<CORIndToDepartment>().Add(newCORIndToDepartment);
+                }
             }
 
             #endregion
@@ -760,6 +768,7 @@ namespace Attain.Core.Utility
                     IndId = corInd.Id
                 };
                 Db.Set<CORAccount>().Add(corAcc);
+                await Db.SaveChangesAsync();
 
                 var accs = new List<CORAccountToLicense>();
                 //default User license
