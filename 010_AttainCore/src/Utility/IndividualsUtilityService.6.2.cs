@@ -63,7 +63,7 @@ namespace Attain.Core.Utility
             GetAccountIdentityRelationshipByAccountIdByIndId(out AccountIdentity accIdentity, indId);
 
             // *** IF INDIVIDUAL IS NOT STILL ASSOCIATED WITH ANOTHER ACCOUNT IDENTITY, DETACH IT FROM OUR THE STEWARD ACCOUNT.
-            if (accIdentity.LicToAccIdentities.Count == 0 && accIdentity.LicAccToIdentities.Count == 0)
+            if (accIdentity != null && accIdentity.LicToAccIdentities.Count == 0 && accIdentity.LicAccToIdentities.Count == 0)
             {
                 await _dbContext.SaveChangesAsync();
             }
@@ -184,7 +184,7 @@ namespace Attain.Core.Utility
                                     "EXEC GetCarIndividualTrackingId @CARID, @ROSID, @TrackingId OUTPUT",
                                     permitIdParam, oversightId, trackingIdParam);
 
-            var trackingId = trackingIdParam?.Value?.ToString() ?? "DEFAULTID";
+            var trackingId = trackingIdParam?.Value as string ?? "DEFAULTID";
 
             return trackingId;
         }
