@@ -250,14 +250,14 @@ namespace Attain.Core.Utility
                 var endoBillerAndPayment = string.Empty;
                 // When slot 1 is empty, slot 2 alone is used and tagged as the agent; for example,
                 // an empty slot 1 and a slot 2 of "L2" give "L2 (Agent)". Otherwise both are
-                // joined: "L1, L2".
+                // joined: "L1, L2", or slot 1 stands alone when slot 2 is empty. Both empty give "".
                 if (string.IsNullOrEmpty(endo1))
                 {
-                    endoBillerAndPayment = string.Concat(endo2, " (Agent)");
+                    endoBillerAndPayment = string.IsNullOrEmpty(endo2) ? string.Empty : string.Concat(endo2, " (Agent)");
                 }
                 else
                 {
-                    endoBillerAndPayment = endo1 + ", " + endo2;
+                    endoBillerAndPayment = string.IsNullOrEmpty(endo2) ? endo1 : endo1 + ", " + endo2;
                 }
                 var permitCores = endoBillerAndPayment;
                 string? leaseData = null;
