@@ -67,7 +67,7 @@ public class IndividualsUtilityService(IBSAdminService adminUtil, ISecurityServi
         }
 
         // Verify the relationship loop won't cause a problem
-        if (ind.IndLinks != null && await Utility.Links.RelationLoopExistsAsync<IndItemLinkedModel>(0, 0, "ind", ind.IndLinks)) { };
+        if (ind.IndLinks != null && await Utility.Links.RelationLoopExistsAsync<IndItemLinkedModel>(0, 0, "ind", ind.IndLinks)) throw new AttainException("The given relationship links would create a loop.");
 
         CORInd? corInd = null;
         CORAccount? corAcc = null;
