@@ -2,7 +2,7 @@
  * Looks up links between individuals for a set of individual ids and returns the results keyed by
  * individual id. GetAllTheSchoolLinks runs one employee-role query and groups the ordered parent
  * ids per individual. GetIndividualsLinkedTo builds two deferred queries: individual-to-individual
- * links and ACH records. It runs both at once and waits for both before reading their results. It
+ * links and ACH records. It runs them one after the other on the same context before reading them. It
  * then adds EIR staff links and maps everything into one IndLinksResultModel per individual.
  */
 using Attain.Contract.Models;
@@ -70,20 +70,15 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
                                   link => link.ToDate,
                                   sy => sy.ToDate,
                                   (link, sy) => link);
-        // Both dictionaries start empty and are replaced by the continuations below.
+        // Both dictionaries start empty and are replaced by the query results below.
         IReadOnlyDictionary<int, Ach[]> achResult = new Dictionary<int, Ach[]>();
         IReadOnlyDictionary<int, Ind> indResult = new Dictionary<int, Ind>();
-        // Both queries start together. The calling thread then blocks until both continuations
-        // have assigned their dictionaries, so the code below reads complete results.
-        Parallel.Invoke(
-            () => Task.WhenAll([
-                  GetInds(indToInds.Where(l => indIds.Contains(l.ChildId)).Distinct())
-                            .ContinueWith(r => indResult = r.GetAwaiter().GetResult()),
-                  ach.AsNoTracking().Where(a => indIds.Contains(a.ChildId)).ToArrayAsync()
-                     .ContinueWith(r => achResult = r.GetAwaiter().GetResult().GroupBy(a => a.ChildId)
-                                                     .ToDictionary(g => g.Key, g => g.ToArray()))
-            ]
-        ).GetAwaiter().GetResult());
+        // The queries share one context, so they run one after the other and each is awaited
+        // before the next starts, so the code below reads complete results.
+        indResult = await GetInds(indToInds.Where(l => indIds.Contains(l.ChildId)).Distinct());
+        achResult = (await ach.AsNoTracking().Where(a => indIds.Contains(a.ChildId)).ToArrayAsync())
+                        .GroupBy(a => a.ChildId)
+                        .ToDictionary(g => g.Key, g => g.ToArray());
         var eirIndLinks = await GetEirStaffLinks(indResult.Values.ToList());
         // Keys come only from indResult. Individuals without ACH or EIR entries get empty arrays.
         return indResult.ToDictionary(m => m.Key, m => new IndLinksResultModel()
