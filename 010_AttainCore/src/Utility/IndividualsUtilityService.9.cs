@@ -68,8 +68,8 @@ namespace Attain.Core.Utility
         {
             var reportsIds = new List<int>();
 
-            // reportsIds holds every id in the chain below the manager; only the scope filter
-            // reads it.
+            // reportsIds holds every id in the chain below the manager; the Indirect choice and
+            // the scope filter read it.
             await GetReportsRecursivelyAsync(managerId, reportsIds);
 
             // Build the query
@@ -97,10 +97,10 @@ namespace Attain.Core.Utility
             
             if (filter.Organizations.Length > 0) individuals = individuals.Where(ind => filter.Organizations.Contains(ind.OrganizationId));
             // Direct keeps those linked straight to the manager by a LegacyRefUser link; Indirect
-            // keeps every other individual in the base set without consulting reportsIds. Any
-            // other value adds no condition.
+            // keeps the chain members in reportsIds that are not linked straight to the manager.
+            // Any other value adds no condition.
             if (filter.ReportsTo == ReportingToSelection.Direct) individuals = individuals.Where(ind => query.Contains(ind.IndId));
-            else if (filter.ReportsTo == ReportingToSelection.Indirect) individuals = individuals.Where(ind => !query.Contains(ind.IndId));
+            else if (filter.ReportsTo == ReportingToSelection.Indirect) individuals = individuals.Where(ind => reportsIds.Contains(ind.IndId) && !query.Contains(ind.IndId));
             // Roles needs a link to the manager with a listed role id, whatever ReportsTo is.
             if (filter.Roles.Length > 0) individuals = individuals.Where(ind => Db.CORIndToInd.Any(link => link.ChildId == ind.IndId && link.ParentId == managerId && filter.Roles.Contains(link.RoleId)));
             if (filter.Scope.Length > 0) individuals = ApplyScopeFilter(managerId, reportsIds, individuals, filter);
@@ -174,7 +174,7 @@ namespace Attain.Core.Utility
         }
         /// <summary>
         /// Depth-first walk: each level's direct reports are appended, then each one is searched in
-        /// turn. An id reached through two parents is added once per path.
+        /// turn. An id reached through two parents is added and searched only once.
         /// </summary>
         private async Task GetReportsRecursivelyAsync(int managerId, List<int> allReportsIds)
         {
@@ -187,6 +187,7 @@ namespace Attain.Core.Utility
                                && link.Child.Status.Open)
                 .Select(link => link.ChildId)
                 .ToListAsync();
+            directReports = directReports.Except(allReportsIds).ToList();
 
             // An empty result ends that branch of the recursion.
             if (directReports.Any())
