@@ -133,7 +133,7 @@ namespace Attain.Core.Utility
 
             CORIndHistory? prevItem = null;
             // When showHidden is true, the Hidden filter passes every row.
-            foreach (var item in await Db.Set<CORIndHistory>().Where(i => (i.Hidden == false || showHidden) && i.Id == indId).ToListAsync())
+            foreach (var item in await Db.Set<CORIndHistory>().Where(i => (i.Hidden == false || showHidden) && i.Id == indId).OrderBy(i => i.Version).ToListAsync())
             {
                 // Each row is mapped together with the row before it (prevItem), so a change is
                 // found by comparing consecutive rows; the first row gets null.
