@@ -221,6 +221,7 @@ namespace Attain.Core.Utility
 
             if (coreItemLink.ChildType.ToLower() == "ach" && coreItemLink.ParentType.ToLower() == "ach")
             {
+                ValidateAchToAchPermissions(coreItemLink, "create");
                 await CreateAchToAchLink(coreItemLink);
             }
             else if (coreItemLink.ChildType.ToLower() == "ach" && coreItemLink.ParentType.ToLower() == "ind"
@@ -519,7 +520,7 @@ namespace Attain.Core.Utility
                 Db.Set<CORAchToAch>().Remove(existingAchToAch);
                 await Db.SaveChangesAsync();
 
-                await Utility.Security.UnlinkAchToAchInheritanceUpdateAsync(coreItemLink.ParentId, coreItemLink.ChildId);
+                await Utility.Security.UnlinkAchToAchInheritanceUpdateAsync(parentId, childId);
 
                 Utility.Achievements.GenerateSuggestionsForAch(parentId);
                 Utility.Achievements.GenerateSuggestionsForAch(childId);
@@ -535,7 +536,7 @@ namespace Attain.Core.Utility
                     .Include(x => x.Role)
                     .Include(x => x.Ach).ThenInclude(x => x.Status)
                     .Include(x => x.Ach).ThenInclude(x => x.ItemType).ThenInclude(x => x.Subject)
-                    .SingleOrDefaultAsync(l => l.AchId == achId && l.IndId == indId);
+                    .FirstOrDefaultAsync(l => l.AchId == achId && l.IndId == indId);
 
                 if (existingAchToInd is null)
                 {
@@ -778,6 +779,7 @@ namespace Attain.Core.Utility
                 var updatedIndToInd = Db.Set<CORIndToInd>().Update(existingIndToInd);
                 updatedIndToInd.Entity.ParentId = coreItemLink.ParentId;
                 updatedIndToInd.Entity.ChildId = coreItemLink.ChildId;
+                updatedIndToInd.Entity.LinkTypeId = coreItemLink.LinkTypeId;
 
                 await Db.SaveChangesAsync();
 
@@ -863,8 +865,7 @@ namespace Attain.Core.Utility
 
             var existingAchToAch = Db.Set<CORAchToAch>()
                 .SingleOrDefault(l => l.ChildId == coreItemLink.ChildId
-                        && l.ParentId == coreItemLink.ParentId
-                        && l.LinkTypeId == coreItemLink.LinkTypeId);
+                        && l.ParentId == coreItemLink.ParentId);
 
 
             if (existingAchToAch is not null)
@@ -916,11 +917,11 @@ namespace Attain.Core.Utility
             }
             else if (coreItemLink.ParentType == "ind")
             {
-                var achToIndResult = await Db.Set<CORAchToInd>().SingleOrDefaultAsync(lnk => lnk.IndId == coreItemLink.ChildId && lnk.AchId == coreItemLink.ParentId);
+                var achToIndResult = await Db.Set<CORAchToInd>().FirstOrDefaultAsync(lnk => lnk.IndId == coreItemLink.ChildId && lnk.AchId == coreItemLink.ParentId);
 
                 if (achToIndResult == null)
                 {
-                    achToIndResult = await Db.Set<CORAchToInd>().SingleOrDefaultAsync(lnk => lnk.IndId == coreItemLink.ParentId && lnk.AchId == coreItemLink.ChildId);
+                    achToIndResult = await Db.Set<CORAchToInd>().FirstOrDefaultAsync(lnk => lnk.IndId == coreItemLink.ParentId && lnk.AchId == coreItemLink.ChildId);
                 }
 
                 if (achToIndResult != null)
