@@ -553,6 +553,7 @@ public class NetworksUtilityService(CoreDependencies coreDependencies)
             var exists = item.AchId > 0 && await context.Set<AchNetworkNode>().AnyAsync(n => n.NetworkId == network.Id && n.AchId == item.AchId);
             exists = exists || (item.IndId > 0 && await context.Set<AchNetworkNode>().AnyAsync(n => n.NetworkId == network.Id && n.IndId == item.IndId));
             exists = exists || (item.OrgId > 0 && await context.Set<AchNetworkNode>().AnyAsync(n => n.NetworkId == network.Id && n.OrgId == item.OrgId));
+            exists = exists || added.Any(n => (item.AchId > 0 && n.AchId == item.AchId) || (item.IndId > 0 && n.IndId == item.IndId) || (item.OrgId > 0 && n.OrgId == item.OrgId));
 
             if (exists)
                 continue;
