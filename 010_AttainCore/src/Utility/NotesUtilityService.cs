@@ -209,6 +209,12 @@ namespace Attain.Core.Utility
                 throw new AttainException("No note found in the database.");
             }
 
+            if (!Db.Set<CORAchToNote>().Any(x => x.NoteId == id && x.AchId == achId))
+            {
+                Log.Warning($"Missing permission to remove note (Id: {id}) in ach (Id: {achId}).");
+                throw new AttainException("Missing permission to remove note.");
+            }
+
             var model = $"{id}";
             var checksumNow = Crc32.For(model);
 
@@ -219,7 +225,7 @@ namespace Attain.Core.Utility
             if (indicatorId != null)
             {
                 // instant case (deleting note from specific indicator)
-                count = Db.Set<AchIndicatorToNote>().Count(x => x.NoteId == id);
+                count = Db.Set<AchIndicatorToNote>().Count(x => x.NoteId == id && x.IndicatorId != indicatorId);
                 Db.Set<AchIndicatorToNote>().RemoveMany(x => x.NoteId == id && x.IndicatorId == indicatorId);
             }
             else
@@ -236,7 +242,7 @@ namespace Attain.Core.Utility
             var countAch = Db.Set<CORAchToNote>().Count(x => x.NoteId == id);
             Db.Set<CORAchToNote>().RemoveMany(x => x.NoteId == id && x.AchId == achId);
 
-            if ((indicatorId == null || count == 1) && countAch == 1)
+            if ((indicatorId == null || count == 0) && countAch == 1)
             {
                 Db.Set<CORNoteToAttachment>().RemoveMany(x => x.NoteId == id);
                 Db.Set<CORNote>().RemoveMany(x => x.Id == id);
