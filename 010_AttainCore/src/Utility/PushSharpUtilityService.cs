@@ -62,6 +62,14 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
         };
 
         var config = new ApnsConfiguration(environment, data, certificatePassword, false);
+        if (Initialized && Broker != null) {
+          Initialized = false;
+          try {
+            Broker.Stop();
+          } catch (Exception stopEx) {
+            Log.Error("[Broker.RegisterNotificationsService] Stop Exception: " + stopEx);
+          }
+        }
         Broker = new ApnsServiceBroker(config);
 
         Broker.OnNotificationFailed += Broker_OnNotificationFailed;
@@ -88,11 +96,12 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
   /// <param name="notification">Notification.</param>
   /// <param name="exception">Exception.</param>
   private void Broker_OnNotificationFailed(ApnsNotification notification, AggregateException exception) {
-    AppleNotificationToLogString(notification);
+    var logString = AppleNotificationToLogString(notification);
     exception.Handle(ex => {
-      _ = ex is ApnsNotificationException nex
+      var error = ex is ApnsNotificationException nex
           ? $"code: {nex.ErrorStatusCode}, msg: {nex.Message}"
           : ex.Message + ", inner: " + ex.InnerException?.Message;
+      Log.Error($"[Broker.OnNotificationFailed] {error}, notification: {logString}");
       return true;
     });
   }
@@ -117,7 +126,7 @@ public class PushSharpUtilityService : UtilityService, IPushSharpUtilityService 
   public virtual void PushNotifications(ICollection<KeyValuePair<string, DeviceType>> deviceTokens, string action, string message, int badge) {
     foreach (var deviceToken in deviceTokens) {
       if (!EnsureInitialized(deviceToken.Value)) {
-        return;
+        continue;
       }
 
       PushNotificationImpl(deviceToken.Key, action, message);
