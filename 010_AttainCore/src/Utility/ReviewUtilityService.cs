@@ -223,7 +223,7 @@ namespace Attain.Core.Utility
                 Db.Set<CORAch>().Update(dbAch);
                 Db.SaveChanges();
             }
-            return JsonConvert.DeserializeObject<ReviewItemModel[]>(dbAch.Review);
+            return dbAch?.Review == null ? new ReviewItemModel[0] : JsonConvert.DeserializeObject<ReviewItemModel[]>(dbAch.Review);
         }
 
         [LogBefore("set a value for field '{fieldInternalRef}' on achievement ID={achId}.")]
@@ -267,7 +267,7 @@ namespace Attain.Core.Utility
                     Db.SaveChanges();
                 }
             }
-            return JsonConvert.DeserializeObject<ReviewItemModel[]>(dbAch.Review);
+            return dbAch?.Review == null ? new ReviewItemModel[0] : JsonConvert.DeserializeObject<ReviewItemModel[]>(dbAch.Review);
         }
 
         [LogBefore("set a new '{field}' field value for Status #{id}.")]
