@@ -262,7 +262,7 @@ namespace Attain.Core.Utility
 
         private bool ConditionsMatch(SYSRule rule, string key, Func<string, bool> predicate)
         {
-            ArgumentException.ThrowIfNullOrEmpty(rule.EventCondition);
+            if (string.IsNullOrEmpty(rule.EventCondition)) { return false; }
             ArgumentException.ThrowIfNullOrEmpty(key, nameof(key));
             ArgumentNullException.ThrowIfNull(predicate, nameof(predicate));
 
