@@ -93,6 +93,8 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
         if (string.IsNullOrEmpty(keywords))
             return result;
 
+        tab = result.SearchTab;
+
         var rangePoints = Utility.Filters.GetRangePoints(true).ToList();
         var statuses = Utility.Filters.GetCachedStatuses().ToList();
         var allItems = new List<SearchEngineResultModel>();
@@ -109,7 +111,7 @@ public class SearchUtilityService : UtilityService, ISearchUtilityService, IUtil
         if (tab == "all" || tab == "not")
             allItems.AddRange(FindNotes(keywords, statuses, rangePoints));
 
-        result.Items = allItems.OrderByDescending(x => x.ModifiedAt).ToList();
+        result.Items = allItems.OrderByDescending(x => x.ModifiedAt).Skip(skip).ToList();
         return result;
     }
 
