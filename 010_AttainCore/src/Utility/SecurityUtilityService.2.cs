@@ -115,7 +115,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
     SELECT COUNT(*) FROM
     CORAchToInd noaA2i
     LEFT JOIN CORAch a ON a.Id = noaA2i.AchId
-    LEFT JOIN REFStatus achStatusOpen ON achStatusOpen.Id = a.StatusId AND achStatusOpen.[Open] = 1
+    JOIN REFStatus achStatusOpen ON achStatusOpen.Id = a.StatusId AND achStatusOpen.[Open] = 1
     WHERE noaA2i.IndId = i2i.IndId AND noaA2i.RoleId = 3) = 0");
         }
 
@@ -431,6 +431,8 @@ WHERE n.Id IN
             internalLogs += $"AchNotesQuery[List]: {swResult.ElapsedMilliseconds} ms; ";
             swResult.Stop();
         });
+
+        taskResult.Wait();
 
         int count = 0;
         Task taskCount = Task.Run(() =>

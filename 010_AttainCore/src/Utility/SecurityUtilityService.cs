@@ -157,6 +157,7 @@ WHERE IndRank = 1";
                 stopwatch.Stop();
             });
 
+            taskList.Wait();
             var count = 0;
             var taskCount = Task.Run(() =>
             {
@@ -205,6 +206,7 @@ WHERE IndRank = 1";
                 stopwatch.Stop();
             });
 
+            taskList.Wait();
             var count = 0;
             var taskCount = Task.Run(() =>
             {
@@ -260,6 +262,7 @@ WHERE IndRank = 1";
                 stopwatch.Stop();
             });
 
+            taskList.Wait();
             var count = 0;
             var taskCount = Task.Run(() =>
             {
@@ -412,6 +415,7 @@ WHERE IndRank = 1";
                 stopwatch.Stop();
             });
 
+            taskList.Wait();
             var count = 0;
             var taskCount = Task.Run(() =>
             {
