@@ -113,7 +113,7 @@ ORDER BY t.TABLE_NAME, c.ORDINAL_POSITION;";
                 sb.Append(col.DATA_TYPE);
                 if (col.CHARACTER_MAXIMUM_LENGTH != null)
                 {
-                    sb.Append(col.CHARACTER_MAXIMUM_LENGTH);
+                    sb.Append(col.CHARACTER_MAXIMUM_LENGTH == -1 ? "MAX" : col.CHARACTER_MAXIMUM_LENGTH.ToString());
                 }
                 if (col.IS_PRIMARY_KEY == 1)
                 {
@@ -135,12 +135,12 @@ ORDER BY t.TABLE_NAME, c.ORDINAL_POSITION;";
 
         if (tablesWithNoStandardCols.Any())
         {
-            output.Append("### TABLES WITH NO STANDARD COLUMNS").AppendLine(string.Join(",", tablesWithNoStandardCols));
+            output.AppendLine("### TABLES WITH NO STANDARD COLUMNS").AppendLine(string.Join(",", tablesWithNoStandardCols));
         }
 
         if (tablesWithNoHistory.Any())
         {
-            output.Append("### TABLES WITH NO HISTORY").AppendLine(string.Join(",", tablesWithNoHistory));
+            output.AppendLine("### TABLES WITH NO HISTORY").AppendLine(string.Join(",", tablesWithNoHistory));
         }
 
         if (tablesWithNoStandardCols.Any() || tablesWithNoHistory.Any())
