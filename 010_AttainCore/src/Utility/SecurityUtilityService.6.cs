@@ -97,6 +97,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 filteredPrioritiesAndProjects.AddRange(secondaries.PrioritiesAndProjects.FilterAchievementsByPriorities(filter));
             }
             Tick(mootiStopwatch, "[1.0] " + $"filteredPrioritiesAndProjects={filteredPrioritiesAndProjects.Count}", watchFull);
+            mootiStopwatch.Start();
             
             // STEP 2 of 3: Populating achievement priorities.
             List<SecurityFilterPriorityDto>? stepTwoPriorities = filteredPrioritiesAndProjects;
@@ -197,7 +198,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                                         join ac in Db.CORAchToInd on new { Ind1Id = peer.PeerId, AchId = peer.Ind1Id } equals new { Ind1Id = ac.IndId, ac.AchId }
                                         select new { Peer = peer, Parental = peering, Networks = network, Ac = ac });
             var _achPeersGROUP2 = await _achPeersGROUP
-                .Where(x => achIds.Contains(x.Ac.AchId) && x.Parental != null || (x.Networks != null || (x.Peer.Direction == Direction.Decendant || x.Peer.Direction == Direction.Both))).ToListAsync();
+                .Where(x => achIds.Contains(x.Ac.AchId) && (x.Parental != null || x.Networks != null || x.Peer.Direction == Direction.Decendant || x.Peer.Direction == Direction.Both)).ToListAsync();
 
             var _achPeers = _achPeersGROUP2.Select(x => x.Peer.Ind1Id).Distinct().ToList();
 
@@ -258,6 +259,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         if (user == null)
         {
             var ind = await Db.CORInd.Where(x => x.Id == indId).FirstOrDefaultAsync();
+            if (ind == null)
+                return new List<IndBasicModel>();
             return new List<IndBasicModel>() {
                 new IndBasicModel { Id = ind.Id, Title = ind.PreferredName, FirstName = ind.FirstName, LastName = ind.LastName }
             };
@@ -331,28 +334,30 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             indBasicModelGroup1.Add(indBasicModel);
         }
 
-        SecurityFilterAchievementModel? indBasicModelGroup3 =
+        List<SecurityFilterAchievementModel> indBasicModelGroup3 =
             indBasicModelGroup1
                 .Select(mbox1 =>
                         new SecurityFilterAchievementModel
                         {
                             AchievementId = mbox1.AchievementId,
                             Status = mbox1.Status,
-                            Ind = new IndBasicModel { Id = mbox1.Ind.Id, AssistantId = mbox1.Ind.AssistantId, FirstName = mbox1.Ind.FirstName, LastName = mbox1.Ind.LastName }
+                            Ind = new IndBasicModel { Id = mbox1.Ind.Id, Title = mbox1.Ind.Title, AssistantId = mbox1.Ind.AssistantId, FirstName = mbox1.Ind.FirstName, LastName = mbox1.Ind.LastName }
                         })
-                .FirstOrDefault();
-        foreach (var thing in indBasicModelGroup2)
+                .ToList();
+        foreach (var thing in archs2)
         {
             SecurityFilterAchievementModel securityFilterAchievementModelToAccess = new SecurityFilterAchievementModel()
             {
-                AchievementId = thing.AchievementId,
-                Status = thing.Status,
-                Ind = new IndBasicModel { Id = thing.Ind.Id, Title = thing.Ind.Title, FirstName = thing.Ind.FirstName, LastName = thing.Ind.LastName, AssistantId = thing.Ind.AssistantId }
+                AchievementId = thing.Id,
+                Status = thing.StatusId == (int)AchStatuses.Expected ? "expected" : "created",
+                Ind = new IndBasicModel { Id = thing.Id, Title = thing.Title, FirstName = thing.Title, LastName = "", AssistantId = !String.IsNullOrWhiteSpace(thing.Ind2000sAssistantOtherIds)
+                        ? thing.Ind2000sAssistantAssignedId.ToString() + ", " + thing.Ind2000sAssistantOtherIds
+                        : thing.Ind2000sAssistantAssignedId.ToString() }
             };
             indBasicModelGroup2.Add(securityFilterAchievementModelToAccess);
         }
 
-        List<SecurityFilterAchievementModel> combinedItems = indBasicModelGroup2.Concat(indBasicModelGroup3 != null ? new[] { indBasicModelGroup3 } : Array.Empty<SecurityFilterAchievementModel>()).ToList();
+        List<SecurityFilterAchievementModel> combinedItems = indBasicModelGroup2.Concat(indBasicModelGroup3).ToList();
         var secinsFound = combinedItems.Select(x => x.Ind.Title);
         var indIds = await self.Db.CORInd.Where(x => secinsFound.Contains(x.FirstName + " " + x.LastName))
             .Select(x => x.Id).ToListAsync();
