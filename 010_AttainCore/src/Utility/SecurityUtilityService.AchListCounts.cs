@@ -85,8 +85,8 @@ namespace Attain.Core.Utility
                 prioritiesAndTypes = DoQueryFilter<SqlAchSecondaryTypesDto>(baseQuery3,
                 @"SQL+
                 SELECT 
-                    200 & 1023 & 1024 & Sum(CASE WHEN list.PriorityFilter IS NULL THEN 1024 ELSE 1 << list.PriorityFilter END) AS PriorityMask,
-                    200 & 1 & 2 & 4 & Sum(1 Sum(CASE WHEN list.TypPortFilter IS NULL THEN 0 ELSE 1 << list.TypPortFilter END)) AS TypeMask
+                    Sum(DISTINCT CASE WHEN list.PriorityFilter IS NULL THEN 1024 ELSE 1 << list.PriorityFilter END) AS PriorityMask,
+                    Sum(DISTINCT CASE WHEN list.TypPortFilter IS NULL THEN 0 ELSE 1 << list.TypPortFilter END) AS TypeMask
                 FROM FilteredList list
                 JOIN CORInd owner ON owner.Id = list.OwnId
                 @joins
