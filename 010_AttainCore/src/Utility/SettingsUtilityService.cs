@@ -241,7 +241,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
             }
 
             // Reinitialize system jobs
-            Jobs.ScheduleSystemJobsAsync();
+            Jobs.ScheduleSystemJobsAsync().GetAwaiter().GetResult();
         }
 
         // Update passwords expire
@@ -260,9 +260,9 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
                 Db.SaveChanges();
             }
         }
-        catch
+        catch (Exception e)
         {
-            // ignored
+            throw new AttainException("Cannot update the password expiration dates of the accounts.", e);
         }
     }
 
@@ -349,7 +349,7 @@ public class SettingsUtilityService : UtilityService, ISettingsUtilityService
         var autoLinkVM = new AccountSettingsOptionModel
         {
             InternalName = autoLink.Value,
-            Title = linkTypes.FirstOrDefault(t => t.InternalRef == int.Parse(autoLink.Value)).Title2,
+            Title = linkTypes.FirstOrDefault(t => t.InternalRef == int.Parse(autoLink.Value))?.Title2,
             Options = linkTypes.Select(t => new AccountSettingsOptionModel
             {
                 InternalName = t.InternalRef.ToString(),
