@@ -301,6 +301,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
                     s.StatusId = activeStatusId;
                     s.ResolvedAt = null;
                     s.Explanation = explanation;
+                    s.Confidence = CalculateDependencyFragilityConfidence(evidenceItems);
 
                     string addedViolations = string.Join(", ", currentViolationTypeRefs.Except(existingViolationTypeRefs));
                     string removedViolations = string.Join(", ", existingViolationTypeRefs.Except(currentViolationTypeRefs));
