@@ -300,6 +300,11 @@ namespace Attain.Core.Utility
                 .Select(s => s.Signal)
                 .FirstOrDefaultAsync(cancellationToken);
 
+            if (existingSignal != null)
+            {
+                await Db.Entry(existingSignal).Collection(s => s.Evidence).Query().Include(e => e.Type).LoadAsync(cancellationToken);
+            }
+
             if (violations.Count > 0)
             {
                 // Build explanation with commitment coverage summary
@@ -409,6 +414,7 @@ namespace Attain.Core.Utility
             var missingCoverageTypeId = await GetSignalTypeIdByInternalRefAsync("missing-coverage", cancellationToken);
             var activeStatusId = await GetStatusIdByInternalRefAsync(SignalStatusActiveRef, cancellationToken);
             var resolvedStatusId = await GetStatusIdByInternalRefAsync(SignalStatusResolvedRef, cancellationToken);
+            var acknowledgedStatusId = await GetStatusIdByInternalRefAsync(SignalStatusAcknowledgedRef, cancellationToken);
 
             var existingSignal = await Db.Set<CORSignalToSource>()
                 .Include(x => x.Signal)
@@ -416,7 +422,7 @@ namespace Attain.Core.Utility
                 .Select(s => s.Signal)
                 .FirstOrDefaultAsync(cancellationToken);
 
-            if (existingSignal != null && existingSignal.StatusId == activeStatusId)
+            if (existingSignal != null && (existingSignal.StatusId == activeStatusId || existingSignal.StatusId == acknowledgedStatusId))
             {
                 existingSignal.StatusId = resolvedStatusId;
                 existingSignal.ResolvedAt = now;
@@ -485,7 +491,7 @@ namespace Attain.Core.Utility
                     logBuffer.Add($"Source {sourceId}: AI returned no commitments");
                     return new List<CommitmentDto>();
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
                 {
                     logBuffer.Add($"Source {sourceId}: AI extraction failed ({ex.Message}), trying keyword fallback");
                 }
