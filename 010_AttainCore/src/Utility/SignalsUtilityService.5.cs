@@ -6,6 +6,7 @@ using Attain.Storage;
 using Attain.Storage.Entities;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using static Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions;
 
 namespace Attain.Core.Utility
@@ -105,7 +106,8 @@ namespace Attain.Core.Utility
 			static bool ContainsAny(string text, string[] candidates) =>
 				candidates.Any(c => text.Contains(c, StringComparison.OrdinalIgnoreCase));
 
-			if (ContainsAny(statement, new[] { "must", "required", "shall", "mandatory" }))
+			if (ContainsAny(statement, new[] { "must", "required", "shall", "mandatory" })
+				&& !ContainsAny(statement, new[] { "is required to" }))
 			{
 				commitmentType = "Mandatory";
 				return true;
@@ -129,7 +131,8 @@ namespace Attain.Core.Utility
 				return true;
 			}
 
-			if (ContainsAny(statement, new[] { "response time", "availability", "sla", "uptime" }))
+			if (ContainsAny(statement, new[] { "response time", "availability", "uptime" })
+				|| Regex.IsMatch(statement, @"\bsla\b", RegexOptions.IgnoreCase))
 			{
 				commitmentType = "ServiceLevel";
 				return true;
@@ -407,7 +410,7 @@ namespace Attain.Core.Utility
 			catch (Exception ex)
 			{
 				Log.Warning($"MissingCoverage: AI embedding comparison failed, falling back to keyword: {ex.Message}");
-				return (CalculateKeywordSimilarityWithBestMatch(commitmentText, achievements).Score, null);
+				return CalculateKeywordSimilarityWithBestMatch(commitmentText, achievements);
 			}
 		}
 
