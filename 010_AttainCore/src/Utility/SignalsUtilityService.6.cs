@@ -268,7 +268,7 @@ namespace Attain.Core.Utility
 
             var existingSignal = existingLink?.Signal;
 
-            if (existingSignal != null && existingSignal.StatusId == activeStatusId)
+            if (existingSignal != null && existingSignal.StatusId != resolvedStatusId)
             {
                 existingSignal.StatusId = resolvedStatusId;
                 existingSignal.ResolvedAt = now;

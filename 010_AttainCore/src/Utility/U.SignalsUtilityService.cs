@@ -126,7 +126,7 @@ namespace Attain.Core.Utility
                 .Include(l => l.Signal)
                 .FirstOrDefaultAsync(l => l.AchId == achId && l.Signal != null && l.Signal.TypeId == ownershipTypeId, cancellationToken))?.Signal;
 
-            if (existingSignal != null && existingSignal.StatusId == activeStatusId)
+            if (existingSignal != null && existingSignal.StatusId != resolvedStatusId)
             {
                 existingSignal.StatusId = resolvedStatusId;
                 existingSignal.ResolvedAt = now;
