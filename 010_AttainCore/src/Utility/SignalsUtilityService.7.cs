@@ -56,7 +56,7 @@ namespace Attain.Core.Utility
                 {
                     foreach (var childId in children)
                     {
-                        if (visited.Add(childId)) // Prevents infinite loops if hierarchy has cycles
+                        if (!current.Path.Split(new[] { "->" }, StringSplitOptions.None).Contains(childId.ToString())) // Prevents infinite loops if hierarchy has cycles
                         {
                             queue.Enqueue((childId, current.CurrentDepth + 1, $"{current.Path}->{childId}"));
                         }
