@@ -161,7 +161,7 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 	[LogBefore("ticket with Id '#{id}' for account '#{acc.Id}'.")]
 	public SupportTicketItemModel GetTicket(int id)
 	{
-		AccountContext.Service.Get();
+		var acc = AccountContext.Service.Get();
 
 		var ticket = Db.Set<CORSupport>()
 			.Include(x => x.Account).ThenInclude(a => a.Ind)
@@ -172,6 +172,11 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 		if (ticket == null)
 		{
 			return new SupportTicketItemModel();
+		}
+
+		if (ticket.AccountId != acc.Id)
+		{
+			AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 		}
 
 		return ticket.ToModel();
@@ -214,7 +219,7 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 	public ICollection<StaItemModel> GetStatuses()
 	{
 		return Db.Set<REFStatus>()
-			.Where(x => x.InternalRef == "tic")
+			.Where(x => x.Subject.InternalRef == "tic")
 			.ToList()
 			.Select(x =>
 			{
@@ -226,10 +231,15 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 	[LogBefore("update support ticket id '#{ticket.Id}' for account '#{acc.Id}'.")]
 	public SupportTicketItemModel Update(SupportTicketItemModel ticket)
 	{
+		var acc = AccountContext.Service.Get();
 		var enti = Db.Set<CORSupport>().Include(x => x.Status).SingleOrDefault(x => x.Id == ticket.Id);
 
 		if (enti != null)
 		{
+			if (enti.AccountId != acc.Id)
+			{
+				AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
+			}
 			if (enti.StatusId != ticket.StatusData.Id)
 			{
 				//status updated
@@ -263,6 +273,12 @@ public class SupportUtilityService : UtilityService, ISupportUtilityService
 			Log.Error($"Not found in the database while deleting support request with Id = {id}");
 
 			throw new AttainException("Support request not found in the database.");
+		}
+
+		var acc = AccountContext.Service.Get();
+		if (enti.AccountId != acc.Id)
+		{
+			AccountContext.Service.ValidateFeature((int)FeatureType.SiteManagementEnabled);
 		}
 
 		var calculatedCs = Crc32.For($"{id}");
