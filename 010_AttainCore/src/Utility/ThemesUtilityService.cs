@@ -244,7 +244,12 @@ public class ThemesUtilityService : UtilityService, IThemesUtilityService
             if (tintImageLine != null)
             {
                 tintImage = Regex.Match(tintImageLine, @"background-image:\s*url\('([^']+)'\);").Groups[1].Value;
-                tintOpacity = Regex.Match(tintImageLine, @"opacity:\s*([^;]+);").Groups[1].Value;
+            }
+
+            var tintOpacityLine = lines.FirstOrDefault(l => l.Contains(".loginMasterBackground::after") && l.Contains("opacity"));
+            if (tintOpacityLine != null)
+            {
+                tintOpacity = Regex.Match(tintOpacityLine, @"opacity:\s*([^;]+);").Groups[1].Value;
             }
         }
         catch { }
@@ -351,7 +356,7 @@ public class ThemesUtilityService : UtilityService, IThemesUtilityService
                     lines[i] = Regex.Replace(
                         lines[i],
                         @"background-image:\s*url\('([^']+)'\);",
-                        $"background-image: url('/theme/{t.InternalRef}/images/{theme.BackgroundImage}');",
+                        $"background-image: url('/theme/{t.InternalRef}/images/{theme.BackgroundImage}');".Replace("$", "$$"),
                         regexOptions);
 
                     styleImage = true;
@@ -380,7 +385,7 @@ public class ThemesUtilityService : UtilityService, IThemesUtilityService
 
             if (!styleImage && !String.IsNullOrEmpty(theme?.BackgroundData))
             {
-                var newClass = styleTheme ?
+                var newClass = styleOpacity ?
                     $".loginMasterBackground::after, .loginMasterBackgroundPreview {{ background-image: url('/theme/{t.InternalRef}/images/{theme.BackgroundImage}'); }}" :
                     $".loginMasterBackground::after, .loginMasterBackgroundPreview {{ background-image: url('/theme/{t.InternalRef}/images/{theme.BackgroundImage}'); opacity: {theme.BackgroundTintOpacity}; }}";
                 lines = lines.Concat(new[] { newClass }).ToArray();
