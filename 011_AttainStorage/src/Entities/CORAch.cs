@@ -154,13 +154,13 @@ namespace Attain.Storage.Entities {
 					corAch.Title = fieldValue;
 					break;
 				case "StartDate":
-					corAch.StartDate = DateTime.Parse(fieldValue);
+					corAch.StartDate = !string.IsNullOrEmpty(fieldValue) ? DateTime.Parse(fieldValue) : null;
 					break;
 				case "EndDate":
-					corAch.EndDate = DateTime.Parse(fieldValue);
+					corAch.EndDate = !string.IsNullOrEmpty(fieldValue) ? DateTime.Parse(fieldValue) : null;
 					break;
 				case "NextDate":
-					corAch.NextDate = DateTime.Parse(fieldValue);
+					corAch.NextDate = !string.IsNullOrEmpty(fieldValue) ? DateTime.Parse(fieldValue) : null;
 					break;
 				case "StatusId":
 					corAch.StatusId = int.Parse(fieldValue);
@@ -184,22 +184,22 @@ namespace Attain.Storage.Entities {
 					corAch.Complete = int.Parse(fieldValue);
 					break;
 				case "Priority":
-					corAch.Priority = int.Parse(fieldValue);
+					corAch.Priority = !string.IsNullOrEmpty(fieldValue) ? int.Parse(fieldValue) : null;
 					break;
 				case "Level":
 					corAch.Level = int.Parse(fieldValue);
 					break;
 				case "WorkspaceId":
-					corAch.WorkspaceId = int.Parse(fieldValue);
+					corAch.WorkspaceId = !string.IsNullOrEmpty(fieldValue) ? int.Parse(fieldValue) : null;
 					break;
 				case "OriginId":
 					corAch.OriginId = !string.IsNullOrEmpty(fieldValue) ? int.Parse(fieldValue) : null;
 					break;
 				case "ImageId":
-					corAch.ImageId = int.Parse(fieldValue);
+					corAch.ImageId = !string.IsNullOrEmpty(fieldValue) ? int.Parse(fieldValue) : null;
 					break;
 				case "ReviewStatusId":
-					corAch.ReviewStatusId = int.Parse(fieldValue);
+					corAch.ReviewStatusId = !string.IsNullOrEmpty(fieldValue) ? int.Parse(fieldValue) : null;
 					break;
 				case "InReview":
 					corAch.InReview = bool.Parse(fieldValue);
