@@ -17,6 +17,7 @@ namespace Attain.Storage.Entities {
 		protected override void OnCreateLinkHistory(CORAchToObjectHistory history) {
 			history.AchId = AchId;
 			history.ObjectId = ObjectId;
+			history.Guid = Guid;
 		}
 	}
 	//DATABASE HISTORY TABLE
