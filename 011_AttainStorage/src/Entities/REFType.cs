@@ -37,6 +37,7 @@ public class REFType : VersionableWithHistory<REFTypeHistory>
 	{
 		history.InternalRef = InternalRef;
 		history.Title = Title;
+		history.SubjectId = SubjectId;
 		history.BuiltIn = BuiltIn;
 		history.Active = Active;
 		history.Default = Default;
