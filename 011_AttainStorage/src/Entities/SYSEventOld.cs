@@ -30,6 +30,7 @@ namespace Attain.Storage.Entities
         override protected void OnCreateHistory(SYSEventOldHistory history)
         {
             history.Id = Id;
+            history.CorrelId = CorrelId;
             history.TypeRef = TypeRef;
             history.StatusRef = StatusRef;
             history.ErrorCode = ErrorCode;
