@@ -82,6 +82,23 @@ namespace Attain.Storage.Migrations {
                 DropMeta, "IX_PropertyValue_OwningInstanceUid", "PropertyValue"));
             migrationBuilder.Sql(string.Format(
                 DropMeta, "IX_ReferenceValue_OwningInstanceUid", "ReferenceValue"));
+
+            // Restore the narrow indexes on the owning column.
+            migrationBuilder.CreateIndex(
+                name: "IX_InstancePropertyValue_OwningInstanceUid",
+                schema: "dbo",
+                table: "InstancePropertyValue",
+                column: "OwningInstanceUid");
+            migrationBuilder.CreateIndex(
+                name: "IX_PropertyValue_OwningInstanceUid",
+                schema: "dbo",
+                table: "PropertyValue",
+                column: "OwningInstanceUid");
+            migrationBuilder.CreateIndex(
+                name: "IX_ReferenceValue_OwningInstanceUid",
+                schema: "dbo",
+                table: "ReferenceValue",
+                column: "OwningInstanceUid");
         }
     }
 }
