@@ -16,7 +16,7 @@ namespace Attain.Storage.Migrations
     /// </summary>
     [DbContext(typeof(AttainDbContext))]
     [Migration("20261007120000_NestedLayoutModeL1")]
-    public class NestedLayoutModeL1 : Migration
+    public partial class NestedLayoutModeL1 : Migration
     {
         /// <summary>
         /// History rows are found only by joining to AccountSetting on Id, so they must be deleted
