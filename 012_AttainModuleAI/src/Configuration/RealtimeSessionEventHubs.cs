@@ -32,8 +32,12 @@ public class RealtimeSessionEventHub : IRealtimeSessionEventHub
         var subId = Guid.NewGuid();
         var channel = Channel.CreateUnbounded<RealtimeSessionEvent>();
 
-        var subs = _subscribers.GetOrAdd(sessionId, _ => new ConcurrentDictionary<Guid, Channel<RealtimeSessionEvent>>());
-        subs.TryAdd(subId, channel);
+        ConcurrentDictionary<Guid, Channel<RealtimeSessionEvent>> subs;
+        lock (_subscribers)
+        {
+            subs = _subscribers.GetOrAdd(sessionId, _ => new ConcurrentDictionary<Guid, Channel<RealtimeSessionEvent>>());
+            subs.TryAdd(subId, channel);
+        }
 
         try
         {
@@ -42,9 +46,12 @@ public class RealtimeSessionEventHub : IRealtimeSessionEventHub
         }
         finally
         {
-            subs.TryRemove(subId, out _);
-            if (subs.IsEmpty)
-                _subscribers.TryRemove(sessionId, out _);
+            lock (_subscribers)
+            {
+                subs.TryRemove(subId, out _);
+                if (subs.IsEmpty)
+                    _subscribers.TryRemove(sessionId, out _);
+            }
         }
     }
 }
