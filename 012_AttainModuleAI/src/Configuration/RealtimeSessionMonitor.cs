@@ -440,15 +440,25 @@ public class RealtimeSessionMonitor : IRealtimeSessionMonitor, IDisposable
 
         // The session's persisted grounding filters the shared retrieval tools, and the call's session id pins their
         // attachment lookups to this session.
-        await using (AiAttainDbContext db = await dbFactory.CreateDbContextAsync())
+        try
         {
-            string? optionsJson = await db.Set<GAIChatSession>().AsNoTracking().Where(s => s.Id == sessionId).Select(s => s.Options).FirstOrDefaultAsync();
-            if (!string.IsNullOrEmpty(optionsJson))
+            await using (AiAttainDbContext db = await dbFactory.CreateDbContextAsync())
             {
-                ChatSessionOptionsModel? options = JsonConvert.DeserializeObject<ChatSessionOptionsModel>(optionsJson);
-                groundingSourceIds = options?.SourcesGrounding?.SourceIds is { Length: > 0 } ids ? options.SourcesGrounding.SourceIds : null;
-                groundingWorkspaceId = options?.WorkspacesGrounding?.WorkspaceId is > 0 ? options.WorkspacesGrounding.WorkspaceId : null;
+                string? optionsJson = await db.Set<GAIChatSession>().AsNoTracking().Where(s => s.Id == sessionId).Select(s => s.Options).FirstOrDefaultAsync();
+                if (!string.IsNullOrEmpty(optionsJson))
+                {
+                    ChatSessionOptionsModel? options = JsonConvert.DeserializeObject<ChatSessionOptionsModel>(optionsJson);
+                    groundingSourceIds = options?.SourcesGrounding?.SourceIds is { Length: > 0 } ids ? options.SourcesGrounding.SourceIds : null;
+                    groundingWorkspaceId = options?.WorkspacesGrounding?.WorkspaceId is > 0 ? options.WorkspacesGrounding.WorkspaceId : null;
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            log.Warning($"[realtime:{callId}] control WS pump failed: {ex.Message}");
+            _eventHub.Publish(sessionId, "session.state", new { state = "ended", callId });
+            Detach(callId);
+            return;
         }
 
         foreach (IChatTool tool in tools)
@@ -478,6 +488,8 @@ public class RealtimeSessionMonitor : IRealtimeSessionMonitor, IDisposable
 
             byte[] buffer = new byte[65536];
             StringBuilder message = new();
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
             try
             {
@@ -490,7 +502,8 @@ public class RealtimeSessionMonitor : IRealtimeSessionMonitor, IDisposable
                         break;
                     }
 
-                    message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                    int charCount = decoder.GetChars(buffer, 0, result.Count, chars, 0, result.EndOfMessage);
+                    message.Append(chars, 0, charCount);
                     if (!result.EndOfMessage)
                     {
                         continue;
