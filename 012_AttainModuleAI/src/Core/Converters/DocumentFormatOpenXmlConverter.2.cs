@@ -73,9 +73,19 @@ namespace Attain.Module.AI.Core.Converters
             foreach (var img in images)
             {
                 var imgData = new BinaryData(img);
-                parts.Add(ChatMessageContentPart.CreateImagePart(imgData, "image/png", ChatImageDetailLevel.Auto));
+                parts.Add(ChatMessageContentPart.CreateImagePart(imgData, GetImageMediaType(img), ChatImageDetailLevel.Auto));
             }
             return parts;
+        }
+
+        private static string GetImageMediaType(byte[] img)
+        {
+            if (img.Length >= 3 && img[0] == 0xFF && img[1] == 0xD8 && img[2] == 0xFF) return "image/jpeg";
+            if (img.Length >= 4 && img[0] == (byte)'G' && img[1] == (byte)'I' && img[2] == (byte)'F' && img[3] == (byte)'8') return "image/gif";
+            if (img.Length >= 44 && img[0] == 0x01 && img[1] == 0 && img[2] == 0 && img[3] == 0
+                && img[40] == 0x20 && img[41] == 0x45 && img[42] == 0x4D && img[43] == 0x46) return "image/emf";
+            if (img.Length >= 2 && img[0] == (byte)'B' && img[1] == (byte)'M') return "image/bmp";
+            return "image/png";
         }
 
         public static async Task<string> ExtractWordMarkdownWithImages(byte[] docBytes, List<byte[]> images)
