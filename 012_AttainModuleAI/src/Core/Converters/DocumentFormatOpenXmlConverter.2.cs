@@ -221,7 +221,7 @@ namespace Attain.Module.AI.Core.Converters
         private static string GetCellValue(DocumentFormat.OpenXml.Spreadsheet.Cell cell, WorkbookPart wbPart)
         {
             if (cell.CellValue == null)
-                return string.Empty;
+                return cell.DataType != null && cell.DataType == CellValues.InlineString ? cell.InlineString?.InnerText ?? string.Empty : string.Empty;
             string value = cell.CellValue.InnerText;
             if (cell.DataType != null && cell.DataType == CellValues.SharedString)
             {

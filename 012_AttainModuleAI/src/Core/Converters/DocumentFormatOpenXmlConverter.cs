@@ -98,15 +98,30 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
                 + string.Join(", ", images.Select((img, n) => $"Image{n + 1} - size: {img.Length}"))
                 + "]")
         ];
-        // Each image is sent as a separate part with the image/png media type and automatic
-        // detail, in extraction order.
+        // Each image is sent as a separate part with a media type read from its leading bytes
+        // (image/png when unrecognised) and automatic detail, in extraction order.
         foreach (var image in images)
         {
             var binaryImg = new BinaryData(image);
-            parts.Add(ChatMessageContentPart.CreateImagePart(binaryImg, "image/png", ChatImageDetailLevel.Auto));
+            parts.Add(ChatMessageContentPart.CreateImagePart(binaryImg, GetImageMediaType(image), ChatImageDetailLevel.Auto));
         }
 
         return parts;
+    }
+
+    private static string GetImageMediaType(byte[] image)
+    {
+        if (image.Length >= 3 && image[0] == 0xFF && image[1] == 0xD8 && image[2] == 0xFF)
+        {
+            return "image/jpeg";
+        }
+
+        if (image.Length >= 4 && image[0] == 0x47 && image[1] == 0x49 && image[2] == 0x46 && image[3] == 0x38)
+        {
+            return "image/gif";
+        }
+
+        return "image/png";
     }
     /// <summary>Extracts Markdown text and embedded raster images from Word document bytes.</summary>
     /// <param name="docBytes">Raw <c>.doc</c> or <c>.docx</c> bytes.</param>
@@ -286,7 +301,7 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
         return ProcessMarkdownTable(builder.ToString());
     }
     /// <summary>
-    /// A cell with no stored value yields an empty string. A shared-string cell holds an index into
+    /// A cell with no stored value yields its inline string text, or an empty string. A shared-string cell holds an index into
     /// the workbook's string table, so a value of "3" returns the fourth item's text. Other cells
     /// return their stored text as it is, so numbers and dates keep their stored form, not the
     /// displayed format.
@@ -295,7 +310,9 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
     {
         if (cell.CellValue == null)
         {
-            return string.Empty;
+            return cell.DataType != null && cell.DataType == CellValues.InlineString
+                ? cell.InlineString?.InnerText ?? string.Empty
+                : string.Empty;
         }
 
         var value = cell.CellValue.InnerText;
