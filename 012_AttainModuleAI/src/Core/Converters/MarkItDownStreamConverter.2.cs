@@ -115,21 +115,28 @@ namespace Attain.Module.AI.Core.Converters
             psi.ArgumentList.Add(inputFilePath);
             psi.ArgumentList.Add("-o");
             psi.ArgumentList.Add(outputFilePath);
-            using (System.Diagnostics.Process process = Process.Start(psi)!)
+            try
             {
-                process.WaitForExit();
-                process.StandardOutput.ReadToEnd();
-                var err = process.StandardError.ReadToEnd();
-                if (process.ExitCode != 0)
+                using (System.Diagnostics.Process process = Process.Start(psi)!)
                 {
-                    throw new Exception("MarkItDown failed: " + err);
+                    var errTask = process.StandardError.ReadToEndAsync();
+                    await process.StandardOutput.ReadToEndAsync();
+                    var err = await errTask;
+                    process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        throw new Exception("MarkItDown failed: " + err);
+                    }
                 }
-            }
-            string markdown = File.ReadAllText(outputFilePath, Encoding.UTF8);
-            File.Delete(inputFilePath);
-            File.Delete(outputFilePath);
+                string markdown = File.ReadAllText(outputFilePath, Encoding.UTF8);
 
-            return markdown;
+                return markdown;
+            }
+            finally
+            {
+                File.Delete(inputFilePath);
+                File.Delete(outputFilePath);
+            }
         }
 
         // Helper method for writing document bytes to a file
