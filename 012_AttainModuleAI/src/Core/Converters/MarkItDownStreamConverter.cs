@@ -154,19 +154,28 @@ public class MarkItDownStreamConverter : ChatMessageContentPartConverterBase
         startInfo.ArgumentList.Add(inputFilePath);
         startInfo.ArgumentList.Add("-o");
         startInfo.ArgumentList.Add(outputFilePath);
-        using var process = Process.Start(startInfo);
-        process.WaitForExit();
+        string text;
+        try
+        {
+            using var process = Process.Start(startInfo);
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
+            process.WaitForExit();
 
-        string output = process.StandardOutput.ReadToEnd();
-        string error = process.StandardError.ReadToEnd();
+            string output = await outputTask;
+            string error = await errorTask;
 
-        if (process.ExitCode != 0)
-            throw new Exception("MarkItDown failed: " + error);
+            if (process.ExitCode != 0)
+                throw new Exception("MarkItDown failed: " + error);
 
-        // Read as UTF-8; both temporary files are deleted only after this read succeeds.
-        string text = File.ReadAllText(outputFilePath, System.Text.Encoding.UTF8);
-        File.Delete(inputFilePath);
-        File.Delete(outputFilePath);
+            // Read as UTF-8; both temporary files are deleted whether or not the conversion succeeds.
+            text = File.ReadAllText(outputFilePath, System.Text.Encoding.UTF8);
+        }
+        finally
+        {
+            File.Delete(inputFilePath);
+            File.Delete(outputFilePath);
+        }
         return text;
     }
 
