@@ -37,7 +37,7 @@ public static class HelpMarkdown
     /// </summary>
     private static readonly Regex LocalLink = new(@"(?<!!)\[([^\]]*)\]\(\./(?!help/|ach/|ind/)([^)\s#]+)(#[^)\s]*)?\)", RegexOptions.Compiled);
     private static readonly Regex HtmlTag = new(@"</?[a-zA-Z][^>]*>", RegexOptions.Compiled);
-    private static readonly Regex BlockQuote = new(@"^\s*>\s?", RegexOptions.Multiline | RegexOptions.Compiled);
+    private static readonly Regex BlockQuote = new(@"^[ \t]*>[ \t]?", RegexOptions.Multiline | RegexOptions.Compiled);
     private static readonly Regex ManyBlankLines = new(@"\n{3,}", RegexOptions.Compiled);
     private static readonly Regex QuotePrefix = new(@"^\s*(>\s?)+", RegexOptions.Compiled);
     /// <summary>
