@@ -264,22 +264,22 @@ public static class QueryCompiler
                     sb.Append(" AND ").Append(Negate(op, IndividualPredicate(dimension, filter.Value!, context.CurrentIndividualId, bag)));
                     break;
                 case QueryDimensionKind.Status:
-                    sb.Append(" AND ").Append(StatusPredicate(dimension, op, filter.Value!, root, context, bag));
+                    sb.Append(" AND ").Append(Negate(op, StatusPredicate(dimension, op, filter.Value!, root, context, bag)));
                     break;
                 case QueryDimensionKind.Workspace:
                 case QueryDimensionKind.Range:
                     break; // The workspace and the ownership range narrow the security scope, not the rows (contract §6.3).
                 default:
-                    // Any other kind compares integer ids; in expects a JSON array, and every
-                    // other operator is treated as a plain equality on one integer.
-                    if (op == "in")
+                    // Any other kind compares integer ids; in and notin expect a JSON array, every
+                    // other operator is an equality on one integer, and ne and notin are negated.
+                    if (op is "in" or "notin")
                     {
                         IEnumerable<object?> values = ((JArray)filter.Value!).Select(t => (object?)t.Value<int>());
-                        sb.Append($" AND {dimension.ColumnSql} IN ({string.Join(", ", values.Select(bag.Add))})");
+                        sb.Append(" AND ").Append(Negate(op, $"{dimension.ColumnSql} IN ({string.Join(", ", values.Select(bag.Add))})"));
                     }
                     else
                     {
-                        sb.Append($" AND {dimension.ColumnSql} = {bag.Add(((JToken)filter.Value!).Value<int>())}");
+                        sb.Append(" AND ").Append(Negate(op, $"{dimension.ColumnSql} = {bag.Add(((JToken)filter.Value!).Value<int>())}"));
                     }
 
                     break;
