@@ -140,8 +140,8 @@ namespace Attain.Module.AI.Core.Query
                     // the proxied person) while the PROVENANCE sentence summarizes
                     // the account-level author — group identity and sentence scope
                     // are deliberately different expressions.
-                    GroupIdSql: "n.ProxyId",
-                    AccountIdSql: "COALESCE(n.ProxyId, na.IndId)"),
+                    GroupIdSql: "COALESCE(n.ProxyId, na.IndId)",
+                    AccountIdSql: "n.ModifiedBy"),
                 new QueryDimension("type", QueryDimensionKind.Type, "n.TypeId",
                     IsGroup: true, GroupLabelSql: "nt.Title"),
                 new QueryDimension("achievement", QueryDimensionKind.Record, "a2n.AchId",
