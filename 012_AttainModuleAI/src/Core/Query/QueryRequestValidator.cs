@@ -295,7 +295,8 @@ public static class QueryRequestValidator
                     if (filter.Value is not JObject range
                         || !IsIsoDateOrAbsent(range["from"])
                         || !IsIsoDateOrAbsent(range["to"])
-                        || (range["from"] == null && range["to"] == null))
+                        || ((range["from"] is null or { Type: JTokenType.Null })
+                            && (range["to"] is null or { Type: JTokenType.Null })))
                     {
                         errors.Add($"Filter on '{dimension.Name}': range value must be {{\"from\":\"YYYY-MM-DD\",\"to\":\"YYYY-MM-DD\"}} with at least one bound.");
                     }
