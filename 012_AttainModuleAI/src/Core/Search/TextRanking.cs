@@ -88,18 +88,22 @@ namespace Attain.Module.AI.Core.Search
 
                 var stem = Stem(raw);
 
-                // Longest common prefix of the raw token and its stem (at least 3
-                // characters where the token allows it).
+                // A stem of three or more letters ending in a consonant and y also covers the ies
+                // spelling, so that final y is left out of the comparison.
+                var shared = stem.Length >= 3 && stem.EndsWith('y') && !"aeiou".Contains(stem[^2]) ? stem[..^1] : stem;
+
+                // Longest common prefix of the raw token and its stem, so the fragment is a prefix
+                // of every spelling that shares the stem.
                 var common = 0;
 
                 // Example: "policies" stems to "policy"; the two share "polic", so the fragment is
                 // "polic", which matches both spellings as a prefix.
-                while (common < raw.Length && common < stem.Length && raw[common] == stem[common])
+                while (common < raw.Length && common < shared.Length && raw[common] == shared[common])
                     common++;
 
-                // Example: "flies" stems to "fly" and shares only "fl", so the floor lengthens the
-                // fragment to "fli"; a two-letter token such as "go" stays "go".
-                var fragment = raw[..Math.Max(common, Math.Min(3, raw.Length))];
+                // Example: "flies" stems to "fly" and shares only "fl", so the fragment is "fl",
+                // which matches "fly" too; a two-letter token such as "go" stays "go".
+                var fragment = raw[..common];
 
                 if (!fragments.Contains(fragment))
                     fragments.Add(fragment);
