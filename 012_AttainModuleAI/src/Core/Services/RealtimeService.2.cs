@@ -72,14 +72,19 @@ public class RealtimeService : AiCoreService, IRealtimeService
     {
         //Scoped per call: a singleton holding its own db context would be unsafe, and the resolution is one
         //cheap indexed read off the call-setup critical path.
+#if DEBUG
+        var isDebug = true;
+#else
+        var isDebug = false;
+#endif
         await using var db = _asyncDbFactory.CreateDbContext();
         var deployment = await db.Set<GAIChatDeployment>()
             .AsNoTracking()
-            .Where(x => x.Active && x.Preview == false && x.Type == type)
+            .Where(x => x.Active && x.Preview == isDebug && x.Type == type)
             .OrderBy(x => x.Id)
             .FirstOrDefaultAsync(cancellationToken);
 
-        return deployment ?? throw new RealtimeDeploymentMissingException(type, false);
+        return deployment ?? throw new RealtimeDeploymentMissingException(type, isDebug);
     }
 
     public async Task<RealtimeClientSecretModel> MintClientSecretAsync(CancellationToken cancellationToken = default)
