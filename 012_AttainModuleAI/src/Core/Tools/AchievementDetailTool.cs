@@ -228,6 +228,7 @@ public class AchievementDetailTool : DetailToolBase
 
         // The ids beyond the cap are dropped before the accessibility check and are never looked
         // up.
+        var idsBeyondCap = Math.Max(0, ids.Length - MaxIds);
         if (ids.Length > MaxIds) ids = ids.Take(MaxIds).ToArray();
 
         // Null and blank entries are dropped, and " Notes " and "NOTES" both become "notes", so
@@ -610,9 +611,10 @@ public class AchievementDetailTool : DetailToolBase
         // alerts, attachments. Null parts are skipped.
         var message = BuildMessage(notesMessage, indicatorsMessage, deliverablesMessage, approvalsMessage, linksMessage, alertsMessage, attachmentsMessage);
 
-        // The count passed is the number of accessible achievements, so ids dropped by the access
-        // check or the 20-id cap are not counted here.
-        return SerializeEnvelope(items, "AchievementDetail", accessible.Count, 0, message);
+        // The count passed is the number of accessible achievements plus the ids dropped by the
+        // 20-id cap, so those remaining ids mark the result as truncated. Ids dropped by the access
+        // check are not counted here.
+        return SerializeEnvelope(items, "AchievementDetail", accessible.Count + idsBeyondCap, 0, message);
     }
 
     /// <summary>
