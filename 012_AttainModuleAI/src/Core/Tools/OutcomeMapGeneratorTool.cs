@@ -93,8 +93,8 @@ public class OutcomeMapGeneratorTool : ChatToolBase
                 return JsonConvert.SerializeObject(new { error = "Validation failed", errors = validationErrors });
             }
 
-            // Get output format from parameters, default to CSV (or use value that was passed in the dto)
-            var outputFormat = string.IsNullOrEmpty(parameters.OutputFormat) ? "csv" : parameters.OutputFormat.ToLower();
+            // Get output format from parameters, default to JSON (or use value that was passed in the dto)
+            var outputFormat = string.IsNullOrEmpty(parameters.OutputFormat) ? "json" : parameters.OutputFormat.ToLower();
 
             // Simulate some processing time
             await Task.Delay(50);
