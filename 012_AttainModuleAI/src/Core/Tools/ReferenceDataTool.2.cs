@@ -136,7 +136,7 @@ namespace Attain.Module.AI.Core.Tools
                 return Error($"Unknown or missing domain '{parameters.Domain}'. Pass one of: {string.Join(", ", DomainWireNames.Values)}.");
 
             var subjectName = string.IsNullOrWhiteSpace(parameters.Subject) ? "achievement" : parameters.Subject.Trim().ToLowerInvariant();
-            if (!Subjects.TryGetValue(subjectName, out var subjectRef))
+            if (!Subjects.TryGetValue(subjectName, out var subjectRef) && SubjectAwareDomains.Contains(domain))
                 return Error($"Unknown subject '{parameters.Subject}'. Pass one of: {string.Join(", ", Subjects.Keys)} (default achievement).");
 
             var includeInactive = parameters.IncludeInactive || domain == ReferenceDomain.SortOptions;
@@ -265,7 +265,7 @@ namespace Attain.Module.AI.Core.Tools
                 ? listedCount
                 : (await _utilityServices.Departments.GetDepartmentsAsync(includeInactive)).Count;
             var summary = $"Tenant shape: {organizations} organization{(organizations == 1 ? String.Empty : "s")} and {departments} department{(departments == 1 ? String.Empty : "s")}{(includeInactive ? String.Empty : " (active)")}.";
-            var guidance = organizations > 1 && departments == 0
+            var guidance = organizations > 0 && departments == 0
                 ? "This tenant lists its units as organizations — a 'department' the user names is an organization here; use the organization dimension in query_records."
                 : organizations <= 1 && departments > 0
                     ? "This tenant lists its units as departments under one organization; use the department dimension in query_records."
