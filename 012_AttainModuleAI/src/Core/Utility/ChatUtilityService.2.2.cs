@@ -181,9 +181,17 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
     [LogBefore("build realtime instructions for session #{sessionId}")]
     public async Task<string> BuildRealtimeInstructionsAsync(int sessionId, UiContextModel? uiContext = null, CancellationToken cancellationToken = default)
     {
+        var acc = AccountContext.Current ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
         var session = await Db.Set<GAIChatSession>()
             .FirstOrDefaultAsync(s => s.Id == sessionId, cancellationToken)
             ?? throw new InvalidOperationException("Chat session not found.");
+        await GetRoleInSessionAsync(session, acc, cancellationToken);
+
+        if (session.Role != Role.Procurer && session.Role != Role.Super)
+        {
+            Log.Warning($"Unauthorized access attempt to chat session #{session.Id}.");
+            throw new UnauthorizedAccessException("Unauthorized access.");
+        }
 
         var settings = await Db.Set<GAIChatSetting>()
             .AsNoTracking()
