@@ -111,8 +111,11 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
         StringBuilder memory = new("This is your memory with instructions you created for yourself and you maintain for better user experience in all conversations. Please adhere to these guidelines:");
 
+        var acc = AccountContext.Current
+            ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
+
         var userReminders = await Db.Set<GAIChatUserSetting>().AsNoTracking()
-            .Where(s => s.AccountId == session.ParticipantId)
+            .Where(s => s.AccountId == acc.Id)
             .Select(s => s.Memory)
             .FirstOrDefaultAsync(cancellationToken);
 
@@ -124,9 +127,6 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         {
             memory.AppendLine(userReminders);
         }
-
-        var acc = AccountContext.Current
-            ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
 
         var fyStart = fyRange.Length != 0 ? fyRange[0].ToString("yyyy-MM-dd") : string.Empty;
         var fyEnd = fyRange.Length > 1 ? fyRange[1].ToString("yyyy-MM-dd") : string.Empty;
