@@ -318,7 +318,10 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         var indId = ChatSessionAccess.IndividualOf(acc);
 
         // Owner has full control
-        if (session.ParticipantId == acc.Id)
+        var ownerId = acc.Id > 0 ? acc.Id
+            : acc.IsProxy && (acc.NonProxyAccount?.IndividualId > 0) ? acc.NonProxyAccount.Id
+            : 0;
+        if (ownerId > 0 && session.ParticipantId == ownerId)
         {
             // Ownership is checked before any participation row, so an owner always resolves to
             // List.
