@@ -202,11 +202,11 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
         int totalMessages = allMessages.Length;
 
-        for (int i = 0; i < totalMessages; i++) {
+        for (int i = totalMessages - 1; i >= 0; i--) {
             var message = allMessages[i];
 
             // Calculate tokens for this message
-            var messageData = await CalculateMessageTokensAsync(message, i, totalMessages, remainingBudget, groundedChatAttachmentIds);
+            var messageData = await CalculateMessageTokensAsync(message, totalMessages - 1 - i, totalMessages, remainingBudget, groundedChatAttachmentIds);
 
             // Check if this message fits in the remaining budget
             if (messageData.Tokens > remainingBudget) {
@@ -215,7 +215,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             }
 
             // Add message to conversation
-            conversationMessages.Add(messageData.Message);
+            conversationMessages.Insert(1, messageData.Message);
             remainingBudget -= messageData.Tokens;
         }
 
@@ -414,7 +414,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
                     break;
 
                 case AttachmentFidelityLevel.Summary:
-                    contentToInclude = attachment.ContentSummary!;
+                    contentToInclude = attachment.ContentSummary
+                        ?? $"[Attachment content not included due to token limits: {attachment.FileName} (ID={attachment.Id}), {attachment.TokenCount} tokens]";
                     var summaryTokens = EstimateTextTokens(contentToInclude);
                     Log.Info($"Attachment {attachment.Id} ({attachment.FileName}): Using SUMMARY ({summaryTokens} tokens, original: {attachment.TokenCount})");
                     break;
