@@ -31,6 +31,8 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
             .Include(s => s.Messages)
             .Where(s => !s.IsDeleted)
             .OrderByDescending(s => s.ModifiedAt) // Order by most recent activity
+            .Skip(start ?? 0)
+            .Take(end.HasValue ? Math.Max(0, end.Value - (start ?? 0)) : int.MaxValue)
             .Select(s => new { Session = s, LastMessageAt = s.Messages.Select(m => (DateTime?)m.Timestamp).Max() })
             .ToListAsync(cancellationToken);
 
