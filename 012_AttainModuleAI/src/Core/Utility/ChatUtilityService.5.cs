@@ -175,7 +175,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
                     {
                         // The raw bytes are decoded as UTF-8 and sent as plain text; the metadata
                         // line is used instead if decoding throws.
-                        var text = System.Text.Encoding.UTF8.GetString(attachment.Data);
+                        var text = new System.Text.UTF8Encoding(false, true).GetString(attachment.Data);
                         parts.Add(ChatMessageContentPart.CreateTextPart(text));
                         tokens += EstimateTextTokens(text);
                     }
