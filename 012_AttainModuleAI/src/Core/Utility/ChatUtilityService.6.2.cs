@@ -177,16 +177,17 @@ namespace Attain.Module.AI.Core.Utility
                 throw new ApplicationException("Unable to authorize access to AI administration.");
             }
 
+            var authorizedChannelGroupIds = accountChannelGroups.Select(g => g.ChannelGroupID).ToList();
+
             var rows = await
                 (from session in Db.Set<Storage.GAIChatSession>()
                  join channelGroup in Db.Set<Storage.GAIChatSessionTypeChannelGroup>()
                      on session.SessionType.Id equals channelGroup.SessionType.Id
-                 join authorizedGroup in accountChannelGroups
-                     on channelGroup.ChannelGroupId equals authorizedGroup.ChannelGroupID
                  join payloadItem in Db.Set<Storage.GAIChatToInd>()
-                     on session.Id equals payloadItem.Session.Id
-                 where session.Id == sessionId
-                 select new GetChatSessionResult { SessionId = session.Id, Title = session.Title, PayloadOrdinal = payloadItem.Ordinal, PayloadValue = payloadItem.Value })
+                     on session.Id equals payloadItem.Session.Id into payloadItems
+                 from payloadItem in payloadItems.DefaultIfEmpty()
+                 where session.Id == sessionId && authorizedChannelGroupIds.Contains(channelGroup.ChannelGroupId)
+                 select new GetChatSessionResult { SessionId = session.Id, Title = session.Title, PayloadOrdinal = payloadItem == null ? 0 : payloadItem.Ordinal, PayloadValue = payloadItem == null ? null : payloadItem.Value })
                 .Distinct()
                 .ToListAsync(cancellationToken);
 
@@ -197,16 +198,17 @@ namespace Attain.Module.AI.Core.Utility
             }
 
             List<(int sessionId, int ordinal, string value)> sanitized = rows
+                .Where(r => r.PayloadValue != null)
                 .OrderBy(r => r.PayloadOrdinal)
                 .Select(r => (r.SessionId, r.PayloadOrdinal, ChatContentSanitizer.RemovePayload(r.PayloadValue)))
                 .ToList();
 
-            var first = sanitized.First();
+            var first = rows.First();
 
             return new ChatSessionModel
             {
-                Id = first.sessionId,
-                Title = first.value,
+                Id = first.SessionId,
+                Title = first.Title,
                 Payload = sanitized.Select(r => new ChatSessionPayloadItemModel
                 {
                     Ordinal = r.ordinal,
