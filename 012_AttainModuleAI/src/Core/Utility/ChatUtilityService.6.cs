@@ -347,6 +347,7 @@ public partial class ChatUtilityService
                     // error response for the model and lets the loop proceed.
                     Attain.Module.AI.Contract.Models.GSToolResponse genericResponse;
                     var toolSw = Stopwatch.StartNew();
+                    string? toolPathIndicator = null;
                     try
                     {
                         cancellationToken.ThrowIfCancellationRequested();
@@ -367,6 +368,7 @@ public partial class ChatUtilityService
                             // there is no hint but an expected schema is present, the synthesised
                             // hint points the model to the catalog call for that action.
                             var trc = functionResponse.ToolCallResult;
+                            toolPathIndicator = trc.PathIndicator;
                             genericResponse = new Attain.Module.AI.Contract.Models.GSToolResponse
                             {
                                 Action              = trc.ActionName,
@@ -463,7 +465,7 @@ public partial class ChatUtilityService
                     // the tool trace always gets a non-null name.
                     var actionForLog = genericResponse.Action ?? toolCall.FunctionName ?? "";
                     // Responses that carry no ToolCallResult path are traced as NATIVE.
-                    var pathIndicator = genericResponse.ToolCallResult?.PathIndicator ?? "NATIVE";
+                    var pathIndicator = genericResponse.ToolCallResult?.PathIndicator ?? toolPathIndicator ?? "NATIVE";
                     Log.TraceTool(actionForLog, toolSw.Elapsed, pathIndicator);
                     
                     // Serialize GSToolResponse to JSON
