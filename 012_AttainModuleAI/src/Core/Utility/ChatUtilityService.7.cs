@@ -113,15 +113,25 @@ namespace Attain.Module.AI.Core.Utility
             }
 
             // This is reached when the tenth round still asked for tools. For example, after ten
-            // rounds of tool calls, an eleventh request is sent with the same options.
+            // rounds of tool calls, an eleventh request is sent with tool use turned off.
             if (completion is null || (completion.Value.ToolCalls is not null && completion.Value.ToolCalls.Any()))
             {
-                var finalResponse = await AzureOpenAIChatBalancer.Current.CompleteChatWithDeploymentAsync(
-                    chatClient,
-                    initialDeployment,
-                    messages,
-                    chatCompletionOptions,
-                    cancellationToken);
+                var previousToolChoice = chatCompletionOptions.ToolChoice;
+                chatCompletionOptions.ToolChoice = ChatToolChoice.CreateNoneChoice();
+                ChatBalancerCompletionResult finalResponse;
+                try
+                {
+                    finalResponse = await AzureOpenAIChatBalancer.Current.CompleteChatWithDeploymentAsync(
+                        chatClient,
+                        initialDeployment,
+                        messages,
+                        chatCompletionOptions,
+                        cancellationToken);
+                }
+                finally
+                {
+                    chatCompletionOptions.ToolChoice = previousToolChoice;
+                }
 
                 completion = finalResponse.Completion;
                 initialDeployment = finalResponse.Deployment;
