@@ -120,6 +120,20 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
                 request.MessageId = replayTarget.Id;
                 request.Message = replayTarget.Content ?? string.Empty;
 
+                // Later turns that are not already dropped are dropped too, so the replayed turn
+                // becomes the end of the live history.
+                var laterMessages = await Db.Set<GAIChatMessage>()
+                    .Where(m => m.SessionId == session.Id &&
+                                m.Id > droppedMsgId &&
+                                !m.Role.Contains("/"))
+                    .ToListAsync(cancellationToken);
+
+                foreach (var laterMsg in laterMessages)
+                {
+                    laterMsg.Role = $"dropped/{laterMsg.Role}";
+                    Db.Set<GAIChatMessage>().Update(laterMsg);
+                }
+
                 Db.Set<GAIChatMessage>().Update(droppedTarget);
                 // The role change is saved before the history is built, so the history load
                 // already sees the target as dropped.
