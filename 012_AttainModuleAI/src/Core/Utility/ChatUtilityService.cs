@@ -198,7 +198,15 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
     [LogBefore("submit feedback on chat message #{messageId}")]
     public async Task<ChatMessageFeedbackModel> SubmitFeedbackAsync(int messageId, ChatFeedbackRequest request, CancellationToken cancellationToken = default)
     {
+        var acc = AccountContext.Current ?? throw new UnauthorizedAccessException("User not authenticated or the context expired. Please reload the page.");
         var message = await Db.Set<GAIChatMessage>().FirstOrDefaultAsync(m => m.Id == messageId, cancellationToken) ?? throw new InvalidOperationException("Chat message not found.");
+        var session = await Db.Set<GAIChatSession>().FirstOrDefaultAsync(s => s.Id == message.SessionId, cancellationToken) ?? throw new InvalidOperationException("Chat session not found.");
+        var role = await GetRoleInSessionAsync(session, acc, cancellationToken);
+        if (role != Role.Owner && role != Role.Administrator)
+        {
+            Log.Warning($"Unauthorized attempt to submit feedback on chat message #{messageId}.");
+            throw new UnauthorizedAccessException("Unauthorized access.");
+        }
         message.Feedback = request.Value ? 1 : 0;
         long fid;
         if (!string.IsNullOrWhiteSpace(request.Comment) &&
@@ -222,7 +230,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         return new ChatMessageFeedbackModel
         {
             Id = fid,
-            Date = message.CreatedAt,
+            Date = TryParseFeedbackContent(message.Content)?.Date ?? message.CreatedAt,
             Value = message.Feedback == 1,
             Comment = TryParseFeedbackContent(message.Content)?.Comment
         };
