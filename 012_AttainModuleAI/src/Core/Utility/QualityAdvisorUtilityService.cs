@@ -109,7 +109,10 @@ public class QualityAdvisorUtilityService(AiCoreDependencies coreDependencies, I
 
             AchQualityModel? result = await AdviseAsync(achId, factor, cancellationToken);
 
-            yield return result!;
+            if (result is not null)
+            {
+                yield return result;
+            }
         }
     }
 
