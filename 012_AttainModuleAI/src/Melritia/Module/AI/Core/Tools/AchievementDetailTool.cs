@@ -161,6 +161,7 @@ namespace Attain.Module.AI.Core.Tools
             }
 
             // Hard cap: never hydrate more than MaxIds achievements. metadata.truncated signals the caller to page.
+            var droppedIds = ids.Length > MaxIds ? ids.Length - MaxIds : 0;
             if (ids.Length > MaxIds)
             {
                 ids = ids.Take(MaxIds).ToArray();
@@ -234,7 +235,7 @@ namespace Attain.Module.AI.Core.Tools
             }
             if (accessible.Count == 0)
             {
-                return SerializeEnvelope(Array.Empty<object>(), recordTypeName: "AchievementDetail", totalAvailable: 0, skip: 0,
+                return SerializeEnvelope(Array.Empty<object>(), recordTypeName: "AchievementDetail", totalAvailable: droppedIds, skip: 0,
                     message: "No matching achievements were found. The ids may not exist or may not be accessible to this user.");
             }
 
@@ -355,7 +356,7 @@ namespace Attain.Module.AI.Core.Tools
                     item["approvalsTotal"] = approvals.Count;
                     item["pendingChanges"] = hideApproval ? 0 : agreement?.ChangesCount ?? 0;
                     item["firstTimeApproval"] = agreement != null && !hideApproval && agreement.Pending && agreement.FirstTime;
-                    item["approvalStatus"] = agreement?.Approve.ToString();
+                    item["approvalStatus"] = hideApproval ? null : agreement?.Approve.ToString();
                     item["awaitingMyApproval"] = agreement != null && !hideApproval && agreement.Pending && agreement.CanAgree;
                 }
 
@@ -377,7 +378,7 @@ namespace Attain.Module.AI.Core.Tools
                 : null;
             var message = BuildMessage(notesMessage, indicatorsMessage, deliverablesMessage, approvalsMessage);
 
-            return SerializeEnvelope(items, recordTypeName: "AchievementDetail", totalAvailable: accessible.Count, skip: 0, message: message);
+            return SerializeEnvelope(items, recordTypeName: "AchievementDetail", totalAvailable: accessible.Count + droppedIds, skip: 0, message: message);
         }
 
         private static string BuildMessage(string notesMessage, string indicatorsMessage, string deliverablesMessage, string approvalsMessage = null)
