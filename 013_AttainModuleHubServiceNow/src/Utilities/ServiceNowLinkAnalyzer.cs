@@ -39,7 +39,7 @@ namespace Attain.Module.Hub.ServiceNow.Utilities
                     return pid(internalQuery["sys_id"].ToString());
             }
 
-            var m = _projectRegex.Match(uri.AbsolutePath);
+            var m = _projectRegex.Match(uri.PathAndQuery);
 
             if (m.Success) return pid(m.Groups[2].Value);
 
