@@ -109,6 +109,7 @@ public class ServiceNowProjectsHubPluginService : HubPluginBaseService, IHubPlug
         }
 
         model.Id = itm.Id;
+        model.AchId = achId;
         model.CreatedAt = itm.CreatedAt;
 
         return model;

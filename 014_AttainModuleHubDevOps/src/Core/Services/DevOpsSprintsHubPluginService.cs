@@ -177,6 +177,7 @@ public class DevOpsSprintsHubPluginService : HubPluginBaseService, IHubPluginSer
         }
 
         model.Id = att.Id;
+        model.AchId = achId;
         model.CreatedAt = att.CreatedAt;
         return model;
     }
