@@ -57,6 +57,7 @@ namespace Attain.Contract
             if (tableName.StartsWith('_')
                 || tableName.EndsWith("_Security", StringComparison.OrdinalIgnoreCase)
                 || tableName.EndsWith("_Security_Old", StringComparison.OrdinalIgnoreCase)
+                || tableName.EndsWith("_SecurityHistory", StringComparison.OrdinalIgnoreCase)
                 || tableName.EndsWith("_SecurityHistory_Old", StringComparison.OrdinalIgnoreCase))
                 return true;
 
