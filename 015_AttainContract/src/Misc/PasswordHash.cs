@@ -22,7 +22,7 @@ namespace Attain.Contract.Misc
 
         public const int SALT_BYTE_SIZE = 24;
         public const int HASH_BYTE_SIZE = 24;
-        public const int PBKDF2_ITERATIONS = 1000;
+        public const int PBKDF2_ITERATIONS = 100000;
 
         /// <summary>
         /// Positions of the three fields in the colon-separated stored string.
@@ -51,8 +51,8 @@ namespace Attain.Contract.Misc
 
             // Hash the password and encode the parameters
             byte[] hash = PBKDF2(password, salt, PBKDF2_ITERATIONS, HASH_BYTE_SIZE);
-            // 24 bytes encode to 32 base64 characters with no padding, so a result is "1000:"
-            // followed by 32 characters, a colon and 32 more.
+            // 24 bytes encode to 32 base64 characters with no padding, so a result is the
+            // iteration count and a colon, followed by 32 characters, a colon and 32 more.
             return PBKDF2_ITERATIONS + ":" +
                 Convert.ToBase64String(salt) + ":" +
                 Convert.ToBase64String(hash);
