@@ -114,8 +114,8 @@ namespace Attain.Core.Services
   {
     public static MemberMap<EtlRecord, string> ValidateMaxLength(this MemberMap<EtlRecord, string> source, int maxLength)
     {
-      return source.Validate(a => RequiredValidator(a), a => RequiredInvalidMessage(a))
-          .Validate(a => MaxLengthValidator(a, maxLength), a => MaxLengthInvalidMessage(a, maxLength));
+      return source.Validate(a => RequiredValidator(a) && MaxLengthValidator(a, maxLength),
+          a => !RequiredValidator(a) ? RequiredInvalidMessage(a) : MaxLengthInvalidMessage(a, maxLength));
     }
     public static MemberMap<EtlRecord, string> ValidateMaxLengthOptional(this MemberMap<EtlRecord, string> source, int maxLength)
     {

@@ -8,8 +8,7 @@ namespace Attain.Contract.Models
         public static MemberMap<EtlRecord, string> ValidateMaxLength(this MemberMap<EtlRecord, string> source, int maxLength)
         {
             return source.
-                Validate(args => RequiredValidator(args)).
-                Validate(args => MaxLengthValidator(args, maxLength));
+                Validate(args => RequiredValidator(args) && MaxLengthValidator(args, maxLength));
         }
 
         public static MemberMap<EtlRecord, string> ValidateMaxLengthOptional(this MemberMap<EtlRecord, string> source, int maxLength)
