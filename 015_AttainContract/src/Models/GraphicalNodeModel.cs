@@ -31,8 +31,9 @@ public class GraphicalNodeModel
 
     public override bool Equals(object obj)
     {
-        string _id = (obj as GraphicalNodeModel)?.id;
-        return id?.Equals(_id) ?? string.Empty.Equals(_id);
+        GraphicalNodeModel other = obj as GraphicalNodeModel;
+        if (other == null) return false;
+        return (id ?? string.Empty).Equals(other.id ?? string.Empty);
     }
 
     public override int GetHashCode()
