@@ -20,7 +20,7 @@ public static class IModelWithPasswordValidationExtensions
             });
         }
 
-        if (minPasswordLength > 0 && source.Password!.Length < minPasswordLength)
+        if (minPasswordLength > 0 && (source.Password?.Length ?? 0) < minPasswordLength)
         {
             validationErrors.Add(new ValidationErrorModel
             {
@@ -32,12 +32,12 @@ public static class IModelWithPasswordValidationExtensions
         if (enforcePasswordComplexity)
         {
             int match = 0;
-            var value = source.Password!;
+            var value = source.Password ?? string.Empty;
 
             if (Regex.Match(value, @"(\d+)").Success) match++;
             if (Regex.Match(value, @"([a-z])").Success &&
                 Regex.Match(value, @"([A-Z])").Success) match++;
-            if (Regex.Match(value, @"([!,@,#,$,%,^,&,*,?,_,~,-,£,(,)])").Success) match++;
+            if (Regex.Match(value, @"([!,@,#,$,%,^,&,*,?,_,~,\-,£,(,)])").Success) match++;
             if (match < 3)
                 validationErrors.Add(new ValidationErrorModel
                 {
