@@ -50,7 +50,7 @@ public static class IndItemModelValidationExtensions
                     });
                 }
 
-                if (model.LinkedAccount!.AccId == 0 && string.IsNullOrEmpty(model.LinkedAccount.Identity) && string.IsNullOrWhiteSpace(model.LinkedAccount.AccPassword))
+                if (model.LinkedAccount != null && model.LinkedAccount.AccId == 0 && string.IsNullOrEmpty(model.LinkedAccount.Identity) && string.IsNullOrWhiteSpace(model.LinkedAccount.AccPassword))
                 {
                     validationErrors.Add(new ValidationErrorModel
                     {
@@ -58,7 +58,7 @@ public static class IndItemModelValidationExtensions
                         Message = "Password cannot be empty."
                     });
                 }
-                if (!string.IsNullOrWhiteSpace(model.LinkedAccount.AccPassword))
+                if (!string.IsNullOrWhiteSpace(model.LinkedAccount?.AccPassword))
                 {
                     try
                     {
@@ -72,7 +72,7 @@ public static class IndItemModelValidationExtensions
 
                 if (model.HasLinkedIdentity)
                 {
-                    if (string.IsNullOrEmpty(model.LinkedAccount!.Identity?.Trim()))
+                    if (string.IsNullOrEmpty(model.LinkedAccount?.Identity?.Trim()))
                     {
                         validationErrors.Add(new ValidationErrorModel
                         {
@@ -81,7 +81,7 @@ public static class IndItemModelValidationExtensions
                         });
                     }
 
-                    if (!string.IsNullOrEmpty(model.LinkedAccount!.Identity) && model.LinkedAccount!.Identity.Length > 400)
+                    if (!string.IsNullOrEmpty(model.LinkedAccount?.Identity) && model.LinkedAccount!.Identity.Length > 400)
                     {
                         validationErrors.Add(new ValidationErrorModel
                         {
@@ -128,7 +128,14 @@ public static class IndItemModelValidationExtensions
                 }
             }
         }
-        catch { }
+        catch
+        {
+            validationErrors.Add(new ValidationErrorModel
+            {
+                Source = nameof(source.Type),
+                Message = "The item could not be validated."
+            });
+        }
 
         if (validationErrors.Count > 0)
         {
