@@ -361,7 +361,7 @@ public partial class EmailCommunicationActionHandler : CommunicationActionHandle
                 {
                     var acc = Db.Set<CORAccount>().FirstOrDefault(x => x.Id == item.AccountId);
                     string identityLogin = "";
-                    if (authenticator != null)
+                    if (authenticator != null && acc != null)
                     {
                         identityLogin = Db.Set<AccountIdentity>().FirstOrDefault(x => x.AccountId == acc.Id && x.AuthenticatorId == authenticator.Id)?.Identity;
                     }
