@@ -149,11 +149,11 @@ namespace Attain.Module.Communication.Core
                 List<AccountWithSettings> accountsWithSettings = new List<AccountWithSettings>();
                 foreach (CORAccount account in accounts)
                 {
-                    accountsWithSettings.Add(new AccountWithSettings { Account = account });
+                    accountsWithSettings.Add(new AccountWithSettings { Account = account, ActionId = action.Id });
                 }
                 if (externalRecipients?.Count > 0)
                 {
-                    accountsWithSettings.Add(new AccountWithSettings { ExternalRecipients = externalRecipients });
+                    accountsWithSettings.Add(new AccountWithSettings { ExternalRecipients = externalRecipients, ActionId = action.Id });
                 }
 
                 bool hasSettings = false;
@@ -236,9 +236,10 @@ namespace Attain.Module.Communication.Core
                                             }
                                         }
                                         CrontabSchedule startSchedule = CrontabSchedule.Parse(startCron);
+                                        CrontabSchedule? endSchedule = null;
                                         if (!string.IsNullOrEmpty(endCron))
                                         {
-                                            CrontabSchedule.Parse(endCron);
+                                            endSchedule = CrontabSchedule.Parse(endCron);
                                         }
                                         DateTime nextOccurrence = startSchedule.GetNextOccurrence(now);
                                         bool inTimeframe = false;
@@ -246,6 +247,10 @@ namespace Attain.Module.Communication.Core
                                         if (untilNext.Days == 0 && untilNext.Hours == 0 && untilNext.Minutes <= 15)
                                         {
                                             inTimeframe = true;
+                                        }
+                                        if (endSchedule != null)
+                                        {
+                                            inTimeframe = inTimeframe || endSchedule.GetNextOccurrence(now) < nextOccurrence;
                                         }
                                         if (!inTimeframe)
                                         {
@@ -323,7 +328,7 @@ namespace Attain.Module.Communication.Core
                     }
                     List<CORAccount> accounts = grouping.Where(x => x.Account != null).Select(x => x.Account).ToList();
 
-                    if (accounts?.Count > 0)
+                    if (accounts?.Count > 0 || exts.Count > 0)
                     {
                         int actId = grouping.Key;
                         REFAction action = Db.Set<REFAction>().FirstOrDefault(x => x.Id == actId);
