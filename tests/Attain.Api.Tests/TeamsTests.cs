@@ -85,6 +85,18 @@ public class TeamsTests
     }
 
     [Fact]
+    public async Task A_message_created_for_a_member_of_the_chat_answers_with_the_member_participant_id()
+    {
+        await using var graph = await GraphAsync();
+        var (client, chat, ann, _) = await ChatAsync(graph);
+
+        var created = await CreateMessageAsync(client, chat, ann, "Ann Lee", "Hello");
+
+        var read = await client.GetResultAsync($"/api/messaging/v7/teams/GetChat?chatId={Uri.EscapeDataString((string)chat["chatId"])}");
+        Assert.Equal(read["participants"].AsArray().Where(p => (string)p["displayName"] == "Ann Lee").Select(p => (int)p["id"]).Single(), (int)created["participant"]["id"]);
+    }
+
+    [Fact]
     public async Task A_message_created_in_the_program_reaches_the_sockets_joined_on_the_chat_Graph_id()
     {
         await using var graph = await GraphAsync();
