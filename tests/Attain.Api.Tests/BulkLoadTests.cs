@@ -103,4 +103,36 @@ public class BulkLoadTests
         Assert.False((bool)artifacts["hasLinks"]);
         Assert.Empty(artifacts["linkedSources"].AsArray());
     }
+
+    [Fact]
+    public async Task A_top_level_achievement_after_a_row_without_level_is_not_given_that_row_as_parent()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var last = await PostCsvAsync(client, "/api/a7/achadmin/load", """
+            L1,L2,L3,L4,L5,Description,EndDate,FirstName,LastName
+            ,,,,,Untitled row,2027-06-30,Vera,Knox
+            Goal after the untitled row,,,,,Goal,2027-06-30,Vera,Knox
+            """);
+
+        var items = last["data"]["model"]["Items"].AsArray();
+        Assert.Equal(-1, (int)items[1]["ParentAchRowIndex"]);
+        Assert.DoesNotContain("Parent has issues", items[1]["Issues"].ToJsonString());
+    }
+
+    [Fact]
+    public async Task A_top_level_individual_after_a_row_without_level_is_not_given_that_row_as_parent()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var last = await PostCsvAsync(client, "/api/a7/indadmin/load", """
+            L1,L2,FirstName,LastName,Email
+            ,,Lev,Less,lev.less@bulk.example
+            X,,Topa,Level,topa.level@bulk.example
+            """);
+
+        var items = last["data"]["result"]["Items"].AsArray();
+        Assert.Equal(-1, (int)items[1]["ParentIndRowIndex"]);
+        Assert.DoesNotContain("Parent has issues", items[1]["Issues"].ToJsonString());
+    }
 }
