@@ -62,4 +62,20 @@ public class AchievementEditTests
         Assert.Equal(3, (int)applied["priority"]);
         Assert.Equal((string)field["internalRef"], (string)Assert.Single(applied["review"].AsArray())["internalRef"]);
     }
+
+    [Fact]
+    public async Task An_achievement_updated_without_sticky_notes_or_indicators_saves_its_new_title()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Bare outcome")))["id"];
+        var achievement = await client.GetResultAsync($"/api/v7/achitem/get/{id}");
+        var title = JobApi.Unique("Bare outcome edited");
+        achievement["title"] = title;
+        achievement["stickyNotes"] = null;
+        achievement["indicators"] = null;
+
+        await client.PostResultAsync("/api/v7/achitem/update", achievement);
+
+        Assert.Equal(title, (string)(await client.GetResultAsync($"/api/v7/achitem/get/{id}"))["title"]);
+    }
 }
