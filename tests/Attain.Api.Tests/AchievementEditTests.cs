@@ -25,6 +25,26 @@ public class AchievementEditTests
     }
 
     [Fact]
+    public async Task Reordered_deliverables_keep_their_new_order_after_an_update()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var achievement = await client.GetResultAsync("/api/v7/achitem/default");
+        achievement["title"] = JobApi.Unique("Ordered outcome");
+        achievement["deliverables"][0]["description"] = "First step";
+        achievement["deliverables"].AsArray().Add(new JsonObject { ["description"] = "Second step", ["conjunction"] = 1, ["uniqueId"] = Guid.NewGuid() });
+        var id = (int)(await client.PostResultAsync("/api/v7/achitem/create", achievement))["id"];
+        var stored = await client.GetResultAsync($"/api/v7/achitem/get/{id}");
+        var deliverables = stored["deliverables"].AsArray().Select(d => d.DeepClone()).Reverse().ToArray();
+        stored["deliverables"] = new JsonArray(deliverables);
+
+        await client.PostResultAsync("/api/v7/achitem/update", stored);
+
+        var read = (await client.GetResultAsync($"/api/v7/achitem/get/{id}"))["deliverables"].AsArray();
+        Assert.Equal(1, (int)read.Single(d => (string)d["description"] == "First step")["order"]);
+        Assert.Equal(0, (int)read.Single(d => (string)d["description"] == "Second step")["order"]);
+    }
+
+    [Fact]
     public async Task Confirming_and_setting_a_review_status_show_on_the_achievement_and_an_unknown_review_status_is_refused()
     {
         using var client = await _factory.CreateAdministratorClientAsync();
