@@ -98,4 +98,15 @@ public class AchievementEditTests
 
         Assert.Equal(title, (string)(await client.GetResultAsync($"/api/v7/achitem/get/{id}"))["title"]);
     }
+
+    [Fact]
+    public async Task Applying_a_review_field_to_an_achievement_without_review_values_keeps_the_achievement()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var id = (int)(await client.CreateAchievementAsync(JobApi.Unique("Unreviewed outcome")))["id"];
+
+        var applied = await client.GetResultAsync($"/api/v7/achitem/apply/{id}?field=static-priority");
+
+        Assert.Equal(id, (int)applied["id"]);
+    }
 }
