@@ -23,4 +23,20 @@ public class SearchTests
         Assert.Equal(id, (int)item["id"]);
         Assert.Equal("ach", (string)item["type"]);
     }
+
+    [Fact]
+    public async Task A_later_search_page_skips_the_results_of_the_earlier_page()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var title = JobApi.Unique("Paged outcome");
+        var keyword = title.Split(' ').Last();
+        await client.CreateAchievementAsync(title);
+        await client.CreateAchievementAsync(title + " again");
+
+        var first = await client.GetResultAsync($"/api/v7/search/find?keywords={keyword}&tab=ach&skip=0");
+        var second = await client.GetResultAsync($"/api/v7/search/find?keywords={keyword}&tab=ach&skip=1");
+
+        Assert.Equal(2, first["items"].AsArray().Count);
+        Assert.Equal((int)first["items"][1]["id"], (int)Assert.Single(second["items"].AsArray())["id"]);
+    }
 }
