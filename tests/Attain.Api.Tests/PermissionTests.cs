@@ -37,6 +37,24 @@ public class PermissionTests
         Assert.Equal("Missing permission to create notes for this achievement.", (string)otherNote.Body["message"]);
     }
 
+    [Fact]
+    public async Task A_user_without_site_management_does_not_read_another_accounts_ticket()
+    {
+        using var admin = await _factory.CreateAdministratorClientAsync();
+        var ticket = await admin.GetResultAsync("/api/v7/support/default");
+        ticket["description"] = JobApi.Unique("The report is wrong");
+        ticket["platform"] = "Firefox";
+        ticket["applicationLog"] = "-";
+        var id = (int)(await admin.PostResultAsync("/api/v7/support/create", ticket))["id"];
+        var login = JobApi.Unique("sam").Replace(' ', '.');
+        await admin.CreateIndividualAsync("Sam", "User", login, Password);
+        using var user = await SignInAsync(login);
+
+        var (_, body) = await user.CallAsync(HttpMethod.Get, $"/api/v7/support/get?id={id}");
+
+        Assert.NotEqual((string)ticket["description"], (string)body?["result"]?["description"]);
+    }
+
     private async Task<HttpClient> SignInAsync(string login)
     {
         var client = _factory.CreateClient();

@@ -129,12 +129,7 @@ public abstract class StorageContext : DbContext
         return result;
     }
 
-    internal Task<int> SaveChangesInternalAsync()
-    {
-        return SaveChangesInternalAsync(CancellationToken.None);
-    }
-
-    private async Task<int> SaveChangesInternalAsync(CancellationToken cancellationToken)
+    internal async Task<int> SaveChangesInternalAsync(CancellationToken cancellationToken = default)
     {
         DateTime saveTime = DateTime.UtcNow;
         //versionable
