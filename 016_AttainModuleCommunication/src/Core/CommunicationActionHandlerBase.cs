@@ -44,7 +44,7 @@ namespace Attain.Module.Communication.Core
             List<int> other = new() { extract.Id };
             try
             {
-                var query = Db.Set<EXTExtract>().Where(x=> x.Uri == extract.Uri && x.Size == extract.Size && x.Source==extract.Source && x.TotalTime==0).Select(x=>x.Id).OrderByDescending(x=>x).ToArray();
+                var query = Db.Set<EXTExtract>().Where(x=> x.Uri == extract.Uri && x.Size == extract.Size && x.Source==extract.Source && x.TotalTime==0 && x.Id < extract.Id).Select(x=>x.Id).OrderByDescending(x=>x).ToArray();
                 if (query.Count() > 0)
                 {
                     var x = extract.Id;
@@ -54,6 +54,10 @@ namespace Attain.Module.Communication.Core
                         if (query[i] == x)
                         {
                             other.Add(x);
+                        }
+                        else
+                        {
+                            break;
                         }
                     }
                 }
