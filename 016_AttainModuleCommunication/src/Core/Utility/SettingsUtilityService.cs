@@ -592,7 +592,7 @@ namespace Attain.Module.Communication.Core.Utility
                 return new KeyValuePair<string, int[][]?>("Any", null);
             }
             int[][] value = accPoints.Select(x => new int[] { x.PointId!.Value, x.Level != null ? x.Level.Value : 0 }).Where(x => points.Any(p => p.Id == x[0])).ToArray();
-            var label = accPoints.Count == 1 ? points.First(p => p.Id == accPoints.First().PointId).Title : $"{value.Length} selected";
+            var label = accPoints.Count == 1 ? points.FirstOrDefault(p => p.Id == accPoints.First().PointId)?.Title ?? $"{value.Length} selected" : $"{value.Length} selected";
             return new KeyValuePair<string, int[][]?>(label, value);
         }
 
@@ -626,13 +626,13 @@ namespace Attain.Module.Communication.Core.Utility
                 Category = "Send Communication",
                 Title = "Method",
                 Order = 3,
-                Label = selected.Title,
-                Value = $"{selected.Id}",
+                Label = selected?.Title,
+                Value = selected != null ? $"{selected.Id}" : null,
                 Options = actions.Select(s => new AccountSettingsOptionModel
                 {
                     Title = s.Title,
                     InternalName = $"{s.Id}",
-                    Selected = s.Id == selected.Id
+                    Selected = s.Id == selected?.Id
                 }).ToList()
             };
         }
