@@ -127,12 +127,12 @@ public static class AttainAuthServiceCollectionExtensions
                                 Exponent = Base64UrlEncoder.DecodeBytes(jwk.E)
                             };
 
-                            var rsa = RSA.Create(rsaParams);
+                            using var rsa = RSA.Create(rsaParams);
                             rsa.ImportParameters(rsaParams);
                             var key = new RsaSecurityKey(rsa) { KeyId = keyId };
 
                             var crypto = new CryptoProviderFactory { CacheSignatureProviders = false };
-                            var signatureProvider = crypto.CreateForVerifying(key, jwt.SignatureAlgorithm);
+                            using var signatureProvider = crypto.CreateForVerifying(key, jwt.SignatureAlgorithm);
                             var signingInput = Encoding.ASCII.GetBytes(jwt.EncodedHeader + "." + jwt.EncodedPayload);
                             var signatureBytes = Base64UrlEncoder.DecodeBytes(jwt.RawSignature);
                             var isValid = signatureProvider.Verify(signingInput, signatureBytes);
@@ -275,8 +275,10 @@ public static class AttainAuthServiceCollectionExtensions
             : $"discovery/v{version ?? "2.0"}/keys";
 
         var response = httpClient.GetAsync(requestUrl).Result;
+        if (!response.IsSuccessStatusCode) throw new AuthenticationFailureException("Authentication failed. Unable to retrieve the Single-Sign On signing keys.");
         var responseString = response.Content.ReadAsStringAsync().Result;
         var jwks = JsonConvert.DeserializeObject<JwksResponse>(responseString);
+        if (jwks?.Keys == null) throw new AuthenticationFailureException("Authentication failed. Unable to retrieve the Single-Sign On signing keys.");
 
         return jwks!;
     }
