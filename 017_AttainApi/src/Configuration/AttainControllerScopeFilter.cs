@@ -74,7 +74,7 @@ namespace Attain.Api.Configuration
 
                     var dynamicJson = JsonSerializer.Serialize(objectResult.Value, options);
                     context.HttpContext.Response.ContentType = "application/json";
-                    context.HttpContext.Response.Body.WriteAsync(Encoding.UTF8.GetBytes(dynamicJson));
+                    context.HttpContext.Response.Body.WriteAsync(Encoding.UTF8.GetBytes(dynamicJson)).AsTask().GetAwaiter().GetResult();
                     context.Cancel = true;
                 }
             }
