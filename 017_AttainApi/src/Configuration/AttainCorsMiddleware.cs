@@ -18,9 +18,8 @@ public class AttainCorsMiddleware
         var request = context.Request;
         var origin = request.Headers["Origin"].ToString();
 
-        if (!string.IsNullOrEmpty(origin))
+        if (!string.IsNullOrEmpty(origin) && Uri.TryCreate(origin, UriKind.Absolute, out var uri))
         {
-            var uri = new Uri(origin);
             var attainHost = request.Host.Host;
             var attainPort = request.Host.Port ?? (request.IsHttps ? 443 : 80);
             bool isCrossDomain = uri.Host == attainHost && uri.Port != attainPort;
