@@ -42,7 +42,11 @@ public class HangfireJobScheduler : IJobScheduler
         // Wait for background task to succeed, checking status every 500 milliseconds.
         while (stopwatch.Elapsed < time)
         {
-            string state = JobStorage.Current.GetConnection().GetStateData(jobId)?.Name;
+            string state;
+            using (IStorageConnection connection = JobStorage.Current.GetConnection())
+            {
+                state = connection.GetStateData(jobId)?.Name;
+            }
 
             if (string.IsNullOrEmpty(state)
                 || state == SucceededState.StateName
@@ -102,8 +106,12 @@ public class HangfireJobScheduler : IJobScheduler
             for (int i = 0; i < Math.Ceiling(queue.Length / 1000d) || i < 1; i++)
             {
                 exists |= api.EnqueuedJobs(queue.Name, 1000 * i, 1000).Any(dto => methodCall.Method == dto.Value.Job.Method);
-                exists |= api.ScheduledJobs(1000 * i, 1000).Any(dto => methodCall.Method == dto.Value.Job.Method);
             }
+        }
+
+        for (int i = 0; i < Math.Ceiling(api.ScheduledCount() / 1000d) || i < 1; i++)
+        {
+            exists |= api.ScheduledJobs(1000 * i, 1000).Any(dto => methodCall.Method == dto.Value.Job.Method);
         }
 
         if (exists)
