@@ -54,7 +54,7 @@ public class JwtKeyProvider : IJwtKeyProvider
 
         var utf8 = Encoding.UTF8.GetBytes(value);
 
-        // Prefer the longest interpretation.
-        return new[] { hex, base64, utf8 }.Where(b => b != null).OrderByDescending(b => b.Length).First();
+        // Prefer hex, then base64, then the raw text.
+        return hex ?? base64 ?? utf8;
     }
 }
