@@ -1,3 +1,4 @@
+using System.Globalization;
 using Asp.Versioning;
 
 namespace Attain.Api.Configuration.Routing;
@@ -7,5 +8,5 @@ namespace Attain.Api.Configuration.Routing;
 /// </summary>
 public class AttainApiVersionAttribute : ApiVersion
 {
-    public AttainApiVersionAttribute(string version = "7") : base(DateOnly.Parse(version), null) { }
+    public AttainApiVersionAttribute(string version = "7") : base(DateOnly.ParseExact(version, "yyyyMMdd", CultureInfo.InvariantCulture), null) { }
 }
