@@ -38,7 +38,11 @@ namespace Attain.Api.Controllers
         [LogException("test sign in for user '{request.Username}'")]
         public IActionResult Test([FromBody] SignInRequest request)
         {
-            if (request.Username == "string" && request.Password == "string")
+            var testSignInEnabled = false;
+#if DEBUG
+            testSignInEnabled = true;
+#endif
+            if (testSignInEnabled && request.Username == "string" && request.Password == "string")
             {
                 var context = new AccountContextModel
                 {
