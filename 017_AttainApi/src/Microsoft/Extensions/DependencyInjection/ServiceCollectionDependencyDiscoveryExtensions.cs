@@ -260,9 +260,9 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
         {
             n++;
             // GetService(t) yields the wrapped instance, from the t registration above or, when
-            // the contract is t, from the contract one, and resolves it when the Lazy is built,
-            // not on first access.
-            object result = Activator.CreateInstance(lazyContractType, ip.GetService(t)) ?? throw new NullReferenceException();
+            // the contract is t, from the contract one, and resolves it on first access of Value.
+            object func = Expression.Lambda(typeof(Func<>).MakeGenericType(contractType), Expression.Convert(Expression.Call(Expression.Constant(ip, typeof(IServiceProvider)), ServiceProviderGetMethod, Expression.Constant(t)), contractType)).Compile();
+            object result = Activator.CreateInstance(lazyContractType, func) ?? throw new NullReferenceException();
             return result;
         }, lifetime));
 
@@ -272,7 +272,8 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
         {
             n++;
             LambdaExpression f1 = CreateServiceFactory(t);
-            object v = Activator.CreateInstance(lazyInterfacedType, contractType, ip.GetService(t)) ?? throw new NullReferenceException();
+            // the expression is compiled by LazyWithMeta, and resolves the instance on first access of Value
+            object v = Activator.CreateInstance(lazyInterfacedType, contractType, Expression.Lambda(typeof(Func<>).MakeGenericType(abstractType), Expression.Convert(Expression.Call(Expression.Constant(ip, typeof(IServiceProvider)), ServiceProviderGetMethod, Expression.Constant(t)), abstractType))) ?? throw new NullReferenceException();
             return v;
         }, lifetime));
     }
