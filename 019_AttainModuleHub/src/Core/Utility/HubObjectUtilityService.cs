@@ -197,6 +197,8 @@ namespace Attain.Module.Hub.Core.Utility
         {
             HubObjectActionDictionaryModel res = null;
             var corAtt = Db.Set<CORAttachment>().FirstOrDefault(x => x.Id == id);
+            if (corAtt == null)
+                return res;
 
             var plugin = _pluginServices.FirstOrDefault(p => p.Value.Value.CanHandle(corAtt.Link)).Value?.Value;
             if (plugin != null)
