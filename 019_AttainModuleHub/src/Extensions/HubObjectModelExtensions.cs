@@ -123,6 +123,19 @@ namespace Attain.Module.Hub.Extensions
                         });
                     }
                 }
+
+                if (source.SynchronizedFields != null)
+                {
+                    foreach (var field in source.SynchronizedFields.Where(x => !updatedItem.SynchronizedFields.Any(y => y.Name == x.Name) && x.Value != ""))
+                    {
+                        changes.Add(new UpdateChangeModel
+                        {
+                            FieldName = field.Name,
+                            OldValue = field.Value,
+                            NewValue = ""
+                        });
+                    }
+                }
             }
             else
             {
