@@ -30,7 +30,7 @@ public class ScimProvisioningService : IScimProvisioningService
   private const long NotificationIdentifierCreationStarting = 1000;
   private const long NotificationIdentifierDeletionStarting = 1001;
   private const long NotificationIdentifierQueryFilterCount = 1002;
-  private const long NotificationIdentifierRetrievalStarting = 1005;
+  private const long NotificationIdentifierRetrievalStarting = 1004;
   private const long NotificationIdentifierUpdateStarting = 1005;
   private const long NotificationIdentifierCreationEnding = 1006;
   private const long NotificationIdentifierDeletionEnding = 1007;
