@@ -259,17 +259,29 @@ namespace Attain.Module.Scim.Core
             if (emailMatch.Success)
             {
                 string emailValue = remove ? null : ScalarValue(value);
-                scimUser.ElectronicMailAddresses = emailValue == null
-                    ? null
-                    : JsonConvert.SerializeObject(new[]
+                string emailType = emailMatch.Groups["type"].Value;
+                JArray emails = DeserializeEmails(scimUser.ElectronicMailAddresses) ?? new JArray();
+                List<JObject> sameType = emails.OfType<JObject>()
+                    .Where(e => string.Equals(Str(Get(e, "type")), emailType, StringComparison.OrdinalIgnoreCase))
+                    .ToList();
+                if (emailValue == null)
+                {
+                    sameType.ForEach(e => e.Remove());
+                }
+                else if (sameType.Count > 0)
+                {
+                    sameType[0]["value"] = emailValue;
+                }
+                else
+                {
+                    emails.Add(new JObject
                     {
-                        new JObject
-                        {
-                            ["type"] = emailMatch.Groups["type"].Value,
-                            ["primary"] = true,
-                            ["value"] = emailValue
-                        }
+                        ["type"] = emailType,
+                        ["primary"] = !emails.OfType<JObject>().Any(e => Bool(Get(e, "primary")) == true),
+                        ["value"] = emailValue
                     });
+                }
+                scimUser.ElectronicMailAddresses = emails.Count == 0 ? null : emails.ToString(Formatting.None);
                 return true;
             }
 
