@@ -63,6 +63,23 @@ public class ScimTests
     }
 
     [Fact]
+    public async Task Patching_an_email_of_another_type_keeps_the_work_email()
+    {
+        using var administrator = await _factory.CreateAdministratorClientAsync();
+        using var scim = await CreateScimClientAsync(administrator);
+        var id = await CreateUserAsync(scim, "ida.marsh@scim.example", "ext-ida-marsh", "Ida", "Marsh");
+
+        var patch = await scim.PatchAsync($"/scim/v2/Users/{id}", Scim("""
+            {"schemas":["urn:ietf:params:scim:api:messages:2.0:PatchOp"],"Operations":[
+             {"op":"add","path":"emails[type eq \"home\"].value","value":"ida@home.example"}]}
+            """));
+        Assert.Equal(204, (int)patch.StatusCode);
+
+        var emails = JsonNode.Parse(await scim.GetStringAsync($"/scim/v2/Users/{id}"))["emails"].AsArray();
+        Assert.Equal(["ida.marsh@scim.example", "ida@home.example"], emails.Select(e => (string)e["value"]));
+    }
+
+    [Fact]
     public async Task Discovery_describes_the_service_and_its_user_resource()
     {
         using var administrator = await _factory.CreateAdministratorClientAsync();
