@@ -54,6 +54,18 @@ public class CommunicationSettingTests
     }
 
     [Fact]
+    public async Task The_rule_settings_for_an_action_that_is_not_an_active_communication_action_have_no_method()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var settings = (await ResultAsync(await client.GetAsync("/api/communication/v7/setting/rule/1?actionId=999"))).AsArray();
+
+        var method = settings.Single(s => (string)s["internalRef"] == "com-acc*method");
+        Assert.Null(method["value"]);
+        Assert.DoesNotContain(method["options"].AsArray(), o => (bool)o["selected"]);
+    }
+
+    [Fact]
     public async Task Every_notification_rule_is_titled_by_its_condition_or_its_event_type()
     {
         using var client = await _factory.CreateAdministratorClientAsync();
