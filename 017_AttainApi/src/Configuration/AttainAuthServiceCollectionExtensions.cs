@@ -275,9 +275,8 @@ public static class AttainAuthServiceCollectionExtensions
             : $"discovery/v{version ?? "2.0"}/keys";
 
         var response = httpClient.GetAsync(requestUrl).Result;
-        if (!response.IsSuccessStatusCode) throw new AuthenticationFailureException("Authentication failed. Unable to retrieve the Single-Sign On signing keys.");
         var responseString = response.Content.ReadAsStringAsync().Result;
-        var jwks = JsonConvert.DeserializeObject<JwksResponse>(responseString);
+        var jwks = response.IsSuccessStatusCode ? JsonConvert.DeserializeObject<JwksResponse>(responseString) : null;
         if (jwks?.Keys == null) throw new AuthenticationFailureException("Authentication failed. Unable to retrieve the Single-Sign On signing keys.");
 
         return jwks!;

@@ -139,8 +139,17 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
         return result;
     }
 
+    /// <summary>A Func of <paramref name="resultType"/> that resolves <paramref name="t"/> when it is called.</summary>
+    private static object CreateInstanceFactory(IServiceProvider ip, Type t, Type resultType)
+    {
+        var createMethod = typeof(ServiceProviderFuncFactory).GetMethod("CreateAs", BindingFlags.Static | BindingFlags.Public);
+        return createMethod.MakeGenericMethod(resultType).Invoke(null, new object[] { ip, t });
+    }
+
     private static class ServiceProviderFuncFactory
     {
+        public static Func<T> CreateAs<T>(IServiceProvider ip, Type t) => () => (T)ip.GetService(t);
+
         public static Func<T> Create<T>(IServiceProvider ip)
         {
             // Resolution is deferred until the Func is called and uses the provider passed to the
@@ -261,8 +270,7 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
             n++;
             // GetService(t) yields the wrapped instance, from the t registration above or, when
             // the contract is t, from the contract one, and resolves it on first access of Value.
-            object func = Expression.Lambda(typeof(Func<>).MakeGenericType(contractType), Expression.Convert(Expression.Call(Expression.Constant(ip, typeof(IServiceProvider)), ServiceProviderGetMethod, Expression.Constant(t)), contractType)).Compile();
-            object result = Activator.CreateInstance(lazyContractType, func) ?? throw new NullReferenceException();
+            object result = Activator.CreateInstance(lazyContractType, CreateInstanceFactory(ip, t, contractType)) ?? throw new NullReferenceException();
             return result;
         }, lifetime));
 
@@ -272,8 +280,8 @@ public static class ServiceCollectionDependencyDiscoveryExtensions
         {
             n++;
             LambdaExpression f1 = CreateServiceFactory(t);
-            // the expression is compiled by LazyWithMeta, and resolves the instance on first access of Value
-            object v = Activator.CreateInstance(lazyInterfacedType, contractType, Expression.Lambda(typeof(Func<>).MakeGenericType(abstractType), Expression.Convert(Expression.Call(Expression.Constant(ip, typeof(IServiceProvider)), ServiceProviderGetMethod, Expression.Constant(t)), abstractType))) ?? throw new NullReferenceException();
+            // as the Lazy above, resolved on first access of Value
+            object v = Activator.CreateInstance(lazyInterfacedType, contractType, CreateInstanceFactory(ip, t, abstractType)) ?? throw new NullReferenceException();
             return v;
         }, lifetime));
     }
