@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 
-[assembly: WebApplicationFactoryContentRoot("Attain.Api, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "../../017_AttainApi", "appsettings.json", "1")]
+[assembly: WebApplicationFactoryContentRoot("Attain.Api, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null", "../../Attain.Api", "appsettings.json", "1")]
 
 namespace Attain.Api.Tests;
 

@@ -140,7 +140,7 @@ public class SsoTests
                 root = root.Parent;
             var start = new ProcessStartInfo("dotnet", $"{Path.Combine(AppContext.BaseDirectory, "Attain.Api.dll")} --port={port}")
             {
-                WorkingDirectory = Path.Combine(root.FullName, "017_AttainApi"),
+                WorkingDirectory = Path.Combine(root.FullName, "Attain.Api"),
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };

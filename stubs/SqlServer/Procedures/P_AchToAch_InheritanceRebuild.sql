@@ -1,6 +1,6 @@
 -- parameters:
 -- Stand-in for the SQL Server procedure dbo.P_AchToAch_InheritanceRebuild (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_AchToAch_InheritanceRebuild.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_AchToAch_InheritanceRebuild.sql): the same work in SQLite.
 -- Rebuilds CORAchToAch_Inheritance from the CORAchToAch links (ParentId above ChildId): a Self row
 -- (X, X, 0, 0, '-X-') per achievement, and per simple path of n links from A down to D a Below row
 -- (A, D, 2, n, '-A-...-D-') and an Above row (D, A, 1, n, '-D-...-A-'). Right rows are kept; wrong,

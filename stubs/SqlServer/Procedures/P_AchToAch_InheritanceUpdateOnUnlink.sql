@@ -1,6 +1,6 @@
 -- parameters: @parentAchId, @childAchId
 -- Stand-in for the SQL Server procedure dbo.P_AchToAch_InheritanceUpdateOnUnlink (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_AchToAch_InheritanceUpdateOnUnlink.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_AchToAch_InheritanceUpdateOnUnlink.sql): the same work in SQLite.
 -- After the link between @parentAchId and @childAchId was removed from CORAchToAch, deletes every path
 -- over it from CORAchToAch_Inheritance (a Below row holding '-parent-child-', an Above row holding
 -- '-child-parent-'). The ids are taken in either order; a path goes only when its link is really gone.

@@ -1,6 +1,6 @@
 -- parameters:
 -- Stand-in for the SQL Server procedure dbo.P_IndToInd_InheritanceRebuild (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceRebuild.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceRebuild.sql): the same work in SQLite.
 -- Rebuilds CORIndToInd_Inheritance from the CORIndToInd Manager links (RoleId 5, ParentId manages ChildId): a Self row
 -- (X, X, 0, 0, '-X-') per individual, and per simple path of n links from A down to D a Below row
 -- (A, D, 2, n, '-A-...-D-') and an Above row (D, A, 1, n, '-D-...-A-'). Right rows are kept; wrong,

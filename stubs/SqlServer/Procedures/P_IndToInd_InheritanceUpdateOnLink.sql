@@ -1,6 +1,6 @@
 -- parameters: @parentIndId, @childIndId
 -- Stand-in for the SQL Server procedure dbo.P_IndToInd_InheritanceUpdateOnLink (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceUpdateOnLink.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceUpdateOnLink.sql): the same work in SQLite.
 -- After the link @parentIndId -> @childIndId was added to CORIndToInd (Manager links, RoleId 5), adds every path over it to
 -- CORIndToInd_Inheritance: (ancestor of the parent, or the parent) down to (descendant of the child, or
 -- the child) as a Below row, and read upwards as an Above row. Rows already there are not repeated, no

@@ -1,6 +1,6 @@
 -- parameters: @parentIndId, @childIndId
 -- Stand-in for the SQL Server procedure dbo.P_IndToInd_InheritanceUpdateOnUnlink (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceUpdateOnUnlink.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_IndToInd_InheritanceUpdateOnUnlink.sql): the same work in SQLite.
 -- After the link between @parentIndId and @childIndId was removed from CORIndToInd (Manager links, RoleId 5), deletes every path
 -- over it from CORIndToInd_Inheritance (a Below row holding '-parent-child-', an Above row holding
 -- '-child-parent-'). The ids are taken in either order; a path goes only when its link is really gone.

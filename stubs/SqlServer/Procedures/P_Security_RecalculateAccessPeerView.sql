@@ -1,6 +1,6 @@
 -- parameters: @peerId
 -- Stand-in for the SQL Server procedure dbo.P_Security_RecalculateAccessPeerView (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_Security_RecalculateAccessPeerView.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_Security_RecalculateAccessPeerView.sql): the same work in SQLite.
 -- Sets Degree of the peer-view rows of CORIndToInd_Access (Reason = 1) that @peerId takes part in (as the
 -- team's manager, as the one seen, or above the one seen) to the depth of Ind2Id's hierarchy in
 -- CORIndToInd_Inheritance (the longest Below path from Ind2Id, 0 when nobody is under Ind2Id); a row

@@ -1,6 +1,6 @@
 -- parameters: @managerId
 -- Stand-in for the SQL Server procedure dbo.P_Security_SynchronizePeers (the T-SQL is
--- 011_AttainStorage/src/Migrations/Seed/dbo.P_Security_SynchronizePeers.sql): the same work in SQLite.
+-- Attain.Storage/src/Migrations/Seed/dbo.P_Security_SynchronizePeers.sql): the same work in SQLite.
 -- Keeps the peer-view rows of the team of @managerId in CORIndToInd_Access: when the manager's account
 -- has security*peer-view-access = '1', the individuals the manager directly manages (CORIndToInd, RoleId 5)
 -- are peers (only those in security*peer-view-access-includes when it lists any, less those in
