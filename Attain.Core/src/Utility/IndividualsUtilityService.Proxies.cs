@@ -18,7 +18,7 @@ namespace Attain.Core.Utility;
 
 public partial class IndividualsUtilityService : UtilityService, IIndividualsUtilityService
 {
-#if false // repeats IndividualsUtilityService.2.cs (only the proxy members below are built from this copy)
+#if false // repeats IndividualsUtilityService.Reports.cs (only the proxy members below are built from this copy)
     public async Task<ICollection<IndWithInfoModel>> GetActiveIndividualsPagedAsync(int skip = 0, int take = 50, string keyword = null)
     {
         if (skip < 0) skip = 0;
@@ -199,7 +199,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         RecreateEntireProxyAsync(checkPoint).GetAwaiter().GetResult();
     }
 
-#if false // repeats IndividualsUtilityService.2.cs
+#if false // repeats IndividualsUtilityService.Reports.cs
     [LogBefore("get all reports ids for IndId=#{indId}")]
     public async Task<ICollection<int>> GetAllReportsIdsAsync(int indId)
     {

@@ -75,7 +75,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         return allFromDb.Select(x => x.ToItemWithColor()).ToList();
     }
 
-#if false // another version (Affiliations, SysDefaults, OwnerTypeEnumeration exist nowhere): GetPrintDataAsync is built from IndividualsUtilityService.cs.cs
+#if false // another version (Affiliations, SysDefaults, OwnerTypeEnumeration exist nowhere): GetPrintDataAsync is built from IndividualsUtilityService.PrintData.cs
     public async Task<IndPrintModel> GetPrintDataAsync(int indId)
     {
         // Accounts is included twice so that both their Status and their Intends are loaded.
@@ -133,7 +133,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
         return ind == null ? "Unknown" : ind.GetIndTitle();
     }
 
-#if false // another version (Mask flags exist nowhere; IndProxy.Reports is a ProxyReportsMode): the proxy members are built from IndividualsUtilityService.2.2.cs
+#if false // another version (Mask flags exist nowhere; IndProxy.Reports is a ProxyReportsMode): the proxy members are built from IndividualsUtilityService.Proxies.cs
     [LogBefore("create auto-proxy entries for IndId=#'{indId}', ProxyIndId=#'{proxyIndId}'.")]
     public async Task CreateAutoProxiesAsync(int indId, int proxyIndId)
     {
