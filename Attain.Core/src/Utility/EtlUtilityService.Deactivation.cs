@@ -207,15 +207,13 @@ namespace Attain.Core.Utility
 
                 if (hasMoreAch == 0)
                 {
-                    int _decision = etlActionToDeactivatedUserAchievements;
-
-                    if (_decision == (int)DeactivateAchievementMode.TransferToManager) //Move to Manager
+                    if (etlActionToDeactivatedUserAchievements == (int)DeactivateAchievementMode.TransferToManager) //Move to Manager
                     {
                         if (deactUsrManager is not null)
                         {
                             var ach = Db.Set<CORAch>().FirstOrDefault(x => x.Id == a2i.AchId) ?? throw new Exception($"Achievement with ID {a2i.AchId} was not found.");
                             int tp = ApiConst.LinkType.Owner;
-                            var roleId = E2M.LinkTypeIdToRoleId((int)tp);
+                            var roleId = E2M.LinkTypeIdToRoleId(tp);
                             var pl = Db.Set<SECRoleToItemTypeToPermissionLevel>().FirstOrDefault(x => x.RoleId == roleId && x.InheritanceRoleId == roleId && x.ItemType.Id == ach.TypeId);
                             int plId = pl?.PermissionLevelId ?? 4;
                             var plMk = pl?.PermissionLevel?.Mask ?? PermissionLevel.Full;
@@ -223,7 +221,7 @@ namespace Attain.Core.Utility
 
                             a2i.IndId = deactUsrManager.ParentId;
                             a2i.RoleId = roleId;
-                            a2i.LinkTypeId = (int)tp;
+                            a2i.LinkTypeId = tp;
                             a2i.PermissionLevelId = plId;
                             a2i.PermissionLevelMask = plMk;
                             a2i.PermissionMask = plPer;
@@ -235,7 +233,7 @@ namespace Attain.Core.Utility
                             throw new Exception("No manager to move the achievements to.");
                         }
                     }
-                    else if (_decision == (int)DeactivateAchievementMode.ChangeToUnknown) //Unknown
+                    else if (etlActionToDeactivatedUserAchievements == (int)DeactivateAchievementMode.ChangeToUnknown) //Unknown
                     {
                         if (stUnknownCert is null)
                         {

@@ -52,7 +52,6 @@ namespace Attain.Core.Utility
         }
         private void ValidateLogin(EtlIndividualModel extUser, ICollection<EtlIndividualModel> allExtUsers, ref List<EtlErrorType> errors)
         {
-            var mode = extUser.Mode;
             if (string.IsNullOrWhiteSpace(extUser.Login))
             {
                 errors.Add(EtlErrorType.LoginInvalid);

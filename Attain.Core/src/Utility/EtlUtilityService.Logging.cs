@@ -86,9 +86,7 @@ namespace Attain.Core.Utility
 
         private void LogInternalError(Exception ex, EtlIndividualModel item, int extractId, string errorKind)
         {
-            string errorKindLocal = errorKind;
-
-            ExtLog(errorKindLocal, $"[{"associate_id"} {item.InternalId}]: {ex.Message}{("; " + ex.InnerException?.Message)}{("; " + ex.InnerException?.InnerException?.Message)}",
+            ExtLog(errorKind, $"[{"associate_id"} {item.InternalId}]: {ex.Message}{("; " + ex.InnerException?.Message)}{("; " + ex.InnerException?.InnerException?.Message)}",
                 extractId, item.RowId, EtlErrorType.Internal);
         }
 
