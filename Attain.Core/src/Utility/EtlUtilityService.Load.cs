@@ -32,7 +32,7 @@ namespace Attain.Core.Utility
     public partial class EtlUtilityService : UtilityService, IEtlUtilityService
     {
         public async Task<DateTime> LoadAsync(int extractId) {
-            var p = DateTime.UtcNow;
+            var startTime = DateTime.UtcNow;
             
             var ignoredAccounts = Db.Set<REFSetting>().GetSetting<string>(x => x.EtlIgnoredAccounts)?
                 .Split(',')
@@ -76,7 +76,7 @@ namespace Attain.Core.Utility
 
             await Db.SaveChangesAsync();
 
-            return p;
+            return startTime;
         }
 
         private async Task<bool> LoadCreatesAsync(ICollection<EtlIndividualModel> creates, int extractId, bool process) {

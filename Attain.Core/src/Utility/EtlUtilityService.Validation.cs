@@ -275,10 +275,10 @@ namespace Attain.Core.Utility
 
         private bool CheckActiveManager(EtlIndividualModel extUser, ref List<EtlErrorType> errors)
         {
-            var manaDeactivating = Db.Set<REFSetting>().GetSetting<int>(x => x.EtlActiveAchDeactivating);
+            var deactivatedUserAchievementsAction = Db.Set<REFSetting>().GetSetting<int>(x => x.EtlActiveAchDeactivating);
 
             //No need to continue if we are ignoring
-            if (extUser.IndId == null || manaDeactivating != (int)DeactivateAchievementMode.TransferToManager)
+            if (extUser.IndId == null || deactivatedUserAchievementsAction != (int)DeactivateAchievementMode.TransferToManager)
             {
                 return true;
             }
