@@ -27,9 +27,7 @@ namespace Attain.Core.Utility
 
             var logT = await Db.Set<EXTLog>().Where(x => x.ExtractId == lastExtractId).ToListAsync();
 
-            var logResults = logT.Select(x => x.ToModel()).ToList();
-
-            return logResults;
+            return logT.Select(x => x.ToModel()).ToList();
         }
         #endregion
 
