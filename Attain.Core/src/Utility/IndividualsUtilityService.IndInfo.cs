@@ -59,7 +59,7 @@ namespace Attain.Core.Utility
                     internalLogs += $"GetInd[IndAcc]: {swInternal.ElapsedMilliseconds} ms; ";
                     swInternal.Restart();
 
-                    var recentAddedLic = Db.Set<REFLicense>().FirstOrDefault(l => l.InternalRef == "20"); //SR-138 - Get recent added AGI license
+                    var recentAddedLic = Db.Set<REFLicense>().FirstOrDefault(l => l.InternalRef == "20"); // Get recent added AGI license
                     LicenseItemModel? recentlyAddedLic = recentAddedLic?.ToItemModel(Db);
 
                     // Default fav will be referred to license
@@ -630,7 +630,7 @@ namespace Attain.Core.Utility
 
                     if (!ind.LinkedAccount.Licenses.HasItems())
                     {
-                        // SR-138 - get newly created licenses instead
+                        // get newly created licenses instead
                         var recentlyAddedLic = Db.Set<REFLicense>().FirstOrDefault(l => l.InternalRef == RefModel.InternalRefConstants.AchievementGenericInput);
                         if (recentlyAddedLic != null) ind.LinkedAccount.Licenses.Add(recentlyAddedLic.ToItemModel(Db));
                     }
