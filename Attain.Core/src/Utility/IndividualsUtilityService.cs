@@ -68,7 +68,7 @@ namespace Attain.Core.Utility
             var sw = new Stopwatch();
             sw.Start();
             var output = "";
-            var acc = AccountContext.Current; var perms = acc.RoleId;
+            var acc = AccountContext.Current;
             output += $"GetInd[AccContext]: {sw.ElapsedMilliseconds} ms; ";
             sw.Restart();
 
