@@ -251,7 +251,6 @@ namespace Attain.Core.Utility
                     internalLogs += $"GetInd[indLinksIds]: {swInternal.ElapsedMilliseconds} ms; ";
                     swInternal.Restart();
 
-                    var statuses = Utility.Filters.GetCachedStatuses();
                     var indFilters = new FilterModel
                     {
                         Statuses = Utility.Filters.GetCachedStatuses().Where(x => x.SubjectTitle == "Individual").ToList(),
@@ -261,12 +260,12 @@ namespace Attain.Core.Utility
 
                     // The list query keeps only visible individuals among the linked ids that have
                     // Individual statuses. Linked people it filters out do not appear in IndLinks.
-                    var db = Utility.Security.IndListQuery(out _, indFilters).ToList().Select(i => i.ToItemModel(Db)).ToList();
+                    var linkedIndividuals = Utility.Security.IndListQuery(out _, indFilters).ToList().Select(i => i.ToItemModel(Db)).ToList();
 
                     internalLogs += $"GetInd[indModels]: {swInternal.ElapsedMilliseconds} ms; ";
                     swInternal.Restart();
 
-                    var indInds = db.Select(x =>
+                    var indInds = linkedIndividuals.Select(x =>
                     {
                         // Child-side links come before parent-side ones in indLinks. So for
                         // someone linked both ways, First picks the child-side link. First throws
@@ -311,9 +310,9 @@ namespace Attain.Core.Utility
             return Utils.WithInternalLogs(ref sw, (swInternal, internalLogs) =>
             {
                 var indId = indModel.Id;
-                // Only attachments whose TypeRef is 1 or 4 are kept. Include loads each Attachment
+                // Only File and Sharepoint attachments are kept. Include loads each Attachment
                 // so the mapping below needs no extra query.
-                var attachs = Db.Set<CORIndToAttachment>().Where(x => x.IndId == indId && ((int)x.Attachment.TypeRef == 1 || (int)x.Attachment.TypeRef == 4)).Include(x=> x.Attachment).ToList();
+                var attachs = Db.Set<CORIndToAttachment>().Where(x => x.IndId == indId && (x.Attachment.TypeRef == Attain.Contract.Enums.AttachmentType.File || x.Attachment.TypeRef == Attain.Contract.Enums.AttachmentType.Sharepoint)).Include(x=> x.Attachment).ToList();
 
                 // The callback turns each modifying account id into a person's name through
                 // GetIndNameByAccId, and it runs once per attachment.
