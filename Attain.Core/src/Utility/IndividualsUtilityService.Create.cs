@@ -67,7 +67,6 @@ namespace Attain.Core.Utility
 
 			Contract.Misc.Utils.GenerateCidWithSpace();
 
-			var item = ind;
 			// When inactive, the status with InternalRef "13" is used. When active, the default
 			// "ind" status is used, or else the first "ind" status; if nothing is found, Status
 			// stays null.
@@ -92,42 +91,42 @@ namespace Attain.Core.Utility
 				// ItemType falls back from the default type of subject 2 to any type of subject 2.
 				corInd = Db.Set<CORInd>().Add(new CORInd
 				{
-					FirstName = item.FirstName,
-					MiddleName = item.MiddleName.NullIfEmpty(),
-					LastName = item.LastName,
-					PreferredName = item.PreferredName.NullIfEmpty(),
-					Prefix = item.Prefix.NullIfEmpty(),
-					Suffix = item.Suffix.NullIfEmpty(),
+					FirstName = ind.FirstName,
+					MiddleName = ind.MiddleName.NullIfEmpty(),
+					LastName = ind.LastName,
+					PreferredName = ind.PreferredName.NullIfEmpty(),
+					Prefix = ind.Prefix.NullIfEmpty(),
+					Suffix = ind.Suffix.NullIfEmpty(),
 					Status = status,
 					ItemType = Db.Set<REFType>().FirstOrDefault(t => t.SubjectId == 2 && t.Default) ?? Db.Set<REFType>().FirstOrDefault(t => t.SubjectId == 2),
 				}).Entity;
 
-				// Uses whatever organization comes back first and the role with mask 2; if either
+				// Uses whatever organization comes back first and the Viewer role; if either
 				// is missing, FirstOrDefault().Id throws and the catch clears the tracker.
 				_ = Db.Set<CORIndToOrg>().Add(new CORIndToOrg()
 				{
 					Ind = corInd,
 					OrgId = Db.Set<COROrg>().FirstOrDefault().Id,
-					RoleId = Db.Set<SECRole>().FirstOrDefault(r => (int)r.Mask == 2).Id,
+					RoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == Role.Viewer).Id,
 				}).Entity;
 
                 // A null department and a department with Id 0 both skip this link.
-                if (item.Department?.Id > 0)
+                if (ind.Department?.Id > 0)
                 {
 					_ = Db.Set<CORIndToDepartment>().Add(new CORIndToDepartment()
 					{
 						Ind = corInd,
-						DepartmentId = item.Department.Id,
-						RoleId = Db.Set<SECRole>().FirstOrDefault(r => (int)r.Mask == 2).Id
+						DepartmentId = ind.Department.Id,
+						RoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == Role.Viewer).Id
 					}).Entity;
 				}
 
-				if (item.HasLinkedAccount && item.LinkedAccount != null)
+				if (ind.HasLinkedAccount && ind.LinkedAccount != null)
                 {
                     var uniqueId = Guid.Empty;
-                    if (!string.IsNullOrWhiteSpace(item.LinkedAccount.InternalId))
+                    if (!string.IsNullOrWhiteSpace(ind.LinkedAccount.InternalId))
                     {
-                        Guid.TryParse(item.LinkedAccount.InternalId, out uniqueId);
+                        Guid.TryParse(ind.LinkedAccount.InternalId, out uniqueId);
                     }
 
                     // This setting only matters when the caller gave no LiveDate: it gives the
@@ -135,38 +134,38 @@ namespace Attain.Core.Utility
                     var liveDateAuto = Db.Set<REFSetting>().GetSetting<bool>(x => x.SetAccLiveDateAuto);
                     // With no password, the stored hash is an empty string, there is no expiry,
                     // and the temporary flag is forced to false.
-                    var hasPassword = !string.IsNullOrWhiteSpace(item.LinkedAccount.AccPassword);
+                    var hasPassword = !string.IsNullOrWhiteSpace(ind.LinkedAccount.AccPassword);
 
 					// The MFA secret is 20 random bytes in Base32, which is 160 bits / 5 = 32
 					// characters.
 					corAcc = Db.Set<CORAccount>().Add(new CORAccount
 					{
-						Login = item.LinkedAccount.AccName?.Trim(),
-						Password = hasPassword ? Attain.Contract.Misc.PasswordHash.CreateHash(item.LinkedAccount.AccPassword) : "",
+						Login = ind.LinkedAccount.AccName?.Trim(),
+						Password = hasPassword ? Attain.Contract.Misc.PasswordHash.CreateHash(ind.LinkedAccount.AccPassword) : "",
 						PasswordExpire = hasPassword ? Utility.AuthSettings.GetNextPasswordExpireDate() : null,
-						PasswordTemporary = hasPassword ? item.LinkedAccount.PasswordTemporary : false,
+						PasswordTemporary = hasPassword ? ind.LinkedAccount.PasswordTemporary : false,
 						Ind = corInd,
-						RoleId = 3,
-						Active = item.LinkedAccount.Active,
-						IgnoreEtl = item.LinkedAccount.IgnoreEtl,
+						RoleId = RegularAccountRoleId,
+						Active = ind.LinkedAccount.Active,
+						IgnoreEtl = ind.LinkedAccount.IgnoreEtl,
 						MfaSecret = Base32Encoding.ToString(KeyGeneration.GenerateRandomKey(20)),
 						UniqueId = uniqueId == Guid.Empty ? Guid.NewGuid() : uniqueId,
-						ManualLockTime = item.LinkedAccount.ManualLockTime,
-						LiveDate = item.LinkedAccount.LiveDate ?? (liveDateAuto ? DateTime.UtcNow : default(DateTime?)),
-						LiveDateRequiresApproval = item.LinkedAccount.LiveDateRequiresApproval
+						ManualLockTime = ind.LinkedAccount.ManualLockTime,
+						LiveDate = ind.LinkedAccount.LiveDate ?? (liveDateAuto ? DateTime.UtcNow : default(DateTime?)),
+						LiveDateRequiresApproval = ind.LinkedAccount.LiveDateRequiresApproval
 					}).Entity;
 
                     // add licenses
-                    if (item.LinkedAccount?.Licenses?.Count > 0)
+                    if (ind.LinkedAccount?.Licenses?.Count > 0)
                     {
                         // One row is added per list entry, so a license listed twice yields two
                         // rows.
-                        foreach (var card in item.LinkedAccount.Licenses)
+                        foreach (var license in ind.LinkedAccount.Licenses)
                         {
 							_ = Db.Set<CORAccountToLicense>().Add(new CORAccountToLicense
 							{
 								Account = corAcc,
-								LicenseId = card.LicenseId,
+								LicenseId = license.LicenseId,
 							}).Entity;
 						}
                     }
@@ -174,12 +173,12 @@ namespace Attain.Core.Utility
 					// This and the two layout-mode blocks below follow one pattern: find this
 					// account's setting by key and update it, otherwise add a new one that points
 					// at the matching AccountDefaultSetting.
-					if (item.LinkedAccount.Licenses.Any(l => l.FeatureIds.Contains(29)) && item.DefaultAchFavorite != null && item.DefaultAchFavorite.Id > 0)
+					if (ind.LinkedAccount.Licenses.Any(l => l.FeatureIds.Contains(29)) && ind.DefaultAchFavorite != null && ind.DefaultAchFavorite.Id > 0)
 					{
 						var defAchSetting = Db.Set<AccountSetting>().FirstOrDefault(s => s.InternalRef == "general*default-ach-favorite" && s.AccountId == corAcc.Id);
 						if (defAchSetting != null)
 						{
-							var fave = Db.Set<REFFavorite>().FirstOrDefault(f => f.Id == item.DefaultAchFavorite.Id);
+							var fave = Db.Set<REFFavorite>().FirstOrDefault(f => f.Id == ind.DefaultAchFavorite.Id);
 							if (fave != null)
 							{
 								defAchSetting.Value = fave.InternalRef;
@@ -193,18 +192,18 @@ namespace Attain.Core.Utility
 							{
 								Account = corAcc,
 								InternalRef = "general*default-ach-favorite",
-								Value = item.DefaultAchFavorite.InternalId,
+								Value = ind.DefaultAchFavorite.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "general*default-ach-favorite"),
 							}).Entity;
 						}
 					}
 
-					if (item.NestedLayoutMode != null && item.NestedLayoutMode.Id > 0)
+					if (ind.NestedLayoutMode != null && ind.NestedLayoutMode.Id > 0)
 					{
 						var nestedLayoutModeSetting = Db.Set<AccountSetting>().FirstOrDefault(s => s.InternalRef == "nested*layout-mode" && s.AccountId == corAcc.Id);
 						if (nestedLayoutModeSetting != null)
 						{
-							nestedLayoutModeSetting.Value = item.NestedLayoutMode.InternalId;
+							nestedLayoutModeSetting.Value = ind.NestedLayoutMode.InternalId;
 							Db.Set<AccountSetting>().Update(nestedLayoutModeSetting);
 						}
 						// no existing account setting, just create one with the selected value
@@ -214,18 +213,18 @@ namespace Attain.Core.Utility
 							{
 								Account = corAcc,
 								InternalRef = "nested*layout-mode",
-								Value = item.NestedLayoutMode.InternalId,
+								Value = ind.NestedLayoutMode.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "nested*layout-mode"),
 							}).Entity;
 						}
 					}
 
-					if (item.RgraphLayoutMode != null && item.RgraphLayoutMode.Id > 0)
+					if (ind.RgraphLayoutMode != null && ind.RgraphLayoutMode.Id > 0)
 					{
 						var rgraphLayoutModeSetting = Db.Set<AccountSetting>().FirstOrDefault(s => s.InternalRef == "rgraph*layout-mode" && s.AccountId == corAcc.Id);
 						if (rgraphLayoutModeSetting != null)
 						{
-							rgraphLayoutModeSetting.Value = item.RgraphLayoutMode.InternalId;
+							rgraphLayoutModeSetting.Value = ind.RgraphLayoutMode.InternalId;
 							Db.Set<AccountSetting>().Update(rgraphLayoutModeSetting);
 						}
 						// no existing account setting, just create one with the selected value
@@ -235,19 +234,19 @@ namespace Attain.Core.Utility
 							{
 								Account = corAcc,
 								InternalRef = "rgraph*layout-mode",
-								Value = item.RgraphLayoutMode.InternalId,
+								Value = ind.RgraphLayoutMode.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "rgraph*layout-mode"),
 							}).Entity;
 						}
 					}
 
 					// An SSO identity is created only if it is non-blank, has no inner space after
-					// trimming, HasLinkedIdentity is true, an authenticator with value 1 exists,
+					// trimming, HasLinkedIdentity is true, an ADFS authenticator exists,
 					// and both SingleSignOn and UseAdfs are on; otherwise it is skipped without an
 					// error.
-					if (!string.IsNullOrWhiteSpace(item.LinkedAccount.Identity) && !item.LinkedAccount.Identity.Trim().Contains(" ") && item.HasLinkedIdentity)
+					if (!string.IsNullOrWhiteSpace(ind.LinkedAccount.Identity) && !ind.LinkedAccount.Identity.Trim().Contains(" ") && ind.HasLinkedIdentity)
 					{
-						var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => (int)x.Authentication == 1);
+						var authenticator = Db.Set<AccountAuthenticator>().FirstOrDefault(x => x.Authentication == AuthType.ADFS);
 						// AD identity
 						if (authenticator != null)
 						{
@@ -255,23 +254,23 @@ namespace Attain.Core.Utility
 							{
 								if (AttainSettings.Authentication?.UseAdfs ?? false)
 								{
-									item.LinkedAccount.Identity = item.LinkedAccount.Identity.Trim();
+									ind.LinkedAccount.Identity = ind.LinkedAccount.Identity.Trim();
 									// An exact match scoped to this authenticator; the throw
 									// passes through the catch, which discards everything staged
 									// so far.
-									if (Db.Set<AccountIdentity>().FirstOrDefault(x => x.Identity.Equals(item.LinkedAccount.Identity) && x.AuthenticatorId == authenticator.Id) == null)
+									if (Db.Set<AccountIdentity>().FirstOrDefault(x => x.Identity.Equals(ind.LinkedAccount.Identity) && x.AuthenticatorId == authenticator.Id) == null)
 									{
 										_ = Db.Set<AccountIdentity>().Add(new AccountIdentity
 										{
 											Account = corAcc,
 											AuthenticatorId = authenticator.Id,
-											Identity = item.LinkedAccount.Identity,
-											Active = item.LinkedAccount.IdentityActive && item.HasLinkedIdentity,
-											Exclusive = item.LinkedAccount.IdentityExclusive && item.HasLinkedIdentity
+											Identity = ind.LinkedAccount.Identity,
+											Active = ind.LinkedAccount.IdentityActive && ind.HasLinkedIdentity,
+											Exclusive = ind.LinkedAccount.IdentityExclusive && ind.HasLinkedIdentity
 										}).Entity;
 									}
 									else
-										throw new AttainException($"'{item.LinkedAccount.Identity}' is already in use by another account.");
+										throw new AttainException($"'{ind.LinkedAccount.Identity}' is already in use by another account.");
 								}
 							}
 						}
@@ -279,18 +278,18 @@ namespace Attain.Core.Utility
 
 					// Stores InternalId untrimmed, even though the space test above uses the
 					// trimmed value.
-					if (!string.IsNullOrWhiteSpace(item.LinkedAccount.InternalId) && !item.LinkedAccount.InternalId.Trim().Contains(" "))
+					if (!string.IsNullOrWhiteSpace(ind.LinkedAccount.InternalId) && !ind.LinkedAccount.InternalId.Trim().Contains(" "))
 					{
 						_ = Db.Set<EXTUserToAccount>().Add(new EXTUserToAccount
 						{
 							Account = corAcc,
-							InternalId = item.LinkedAccount.InternalId
+							InternalId = ind.LinkedAccount.InternalId
 						}).Entity;
 					}
 				}
 
 
-				foreach (var link in item.IndLinks)
+				foreach (var link in ind.IndLinks)
 				{
 					// A LinkSide of "parent" (in any case) makes the linked person the parent and
 					// the new person the child; any other value reverses them. An unknown id
@@ -310,11 +309,11 @@ namespace Attain.Core.Utility
 				// need.
 				await Db.SaveChangesAsync();
 
-				if (item.HasLinkedAccount && item.LinkedAccount != null)
+				if (ind.HasLinkedAccount && ind.LinkedAccount != null)
 				{
 					// Copies the generated account id and UniqueId back onto the caller's model.
-					item.LinkedAccount.AccId = corAcc?.Id ?? 0;
-					item.LinkedAccount.RemoteAccountUID = corAcc?.UniqueId ?? Guid.Empty;
+					ind.LinkedAccount.AccId = corAcc?.Id ?? 0;
+					ind.LinkedAccount.RemoteAccountUID = corAcc?.UniqueId ?? Guid.Empty;
 				}
 
 				if (recalcSecurity)
@@ -337,14 +336,14 @@ namespace Attain.Core.Utility
 					var recalcGuid = Guid.NewGuid().ToString("D");
 					// Only links whose RoleId equals the Member role are used. Parent ids are
 					// passed as (parent, new person) and child ids as (new person, child).
-					int[] ipids = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ParentId).ToArray();
-					int[] icids = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ChildId).ToArray();
-					foreach (var id in ipids)
+					int[] parentIds = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ParentId).ToArray();
+					int[] childIds = corIndLinks.Where(x => x.RoleId == 5).Select(x => x.ChildId).ToArray();
+					foreach (var id in parentIds)
 					{
 						await Utility.Security.LinkIndToIndInheritanceUpdateAsync(id, corInd.Id, recalcGuid);
 					}
 
-					foreach (var id in icids)
+					foreach (var id in childIds)
 					{
 						await Utility.Security.LinkIndToIndInheritanceUpdateAsync(corInd.Id, id, recalcGuid);
 					}
@@ -360,10 +359,10 @@ namespace Attain.Core.Utility
 
 			// Returns the same model instance it was given, now carrying the new id, title and
 			// version.
-			item.Title = corInd.GetIndTitle();
-			item.Id = corInd.Id;
-			item.Version = corInd.Version;
-			return item;
+			ind.Title = corInd.GetIndTitle();
+			ind.Id = corInd.Id;
+			ind.Version = corInd.Version;
+			return ind;
 		}
 	}
 }
