@@ -103,22 +103,22 @@ namespace Attain.Core.Utility
 
 				// Uses whatever organization comes back first and the Viewer role; if either
 				// is missing, FirstOrDefault().Id throws and the catch clears the tracker.
-				_ = Db.Set<CORIndToOrg>().Add(new CORIndToOrg()
+				Db.Set<CORIndToOrg>().Add(new CORIndToOrg()
 				{
 					Ind = corInd,
 					OrgId = Db.Set<COROrg>().FirstOrDefault().Id,
 					RoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == Role.Viewer).Id,
-				}).Entity;
+				});
 
                 // A null department and a department with Id 0 both skip this link.
                 if (ind.Department?.Id > 0)
                 {
-					_ = Db.Set<CORIndToDepartment>().Add(new CORIndToDepartment()
+					Db.Set<CORIndToDepartment>().Add(new CORIndToDepartment()
 					{
 						Ind = corInd,
 						DepartmentId = ind.Department.Id,
 						RoleId = Db.Set<SECRole>().FirstOrDefault(r => r.Mask == Role.Viewer).Id
-					}).Entity;
+					});
 				}
 
 				if (ind.HasLinkedAccount && ind.LinkedAccount != null)
@@ -162,11 +162,11 @@ namespace Attain.Core.Utility
                         // rows.
                         foreach (var license in ind.LinkedAccount.Licenses)
                         {
-							_ = Db.Set<CORAccountToLicense>().Add(new CORAccountToLicense
+							Db.Set<CORAccountToLicense>().Add(new CORAccountToLicense
 							{
 								Account = corAcc,
 								LicenseId = license.LicenseId,
-							}).Entity;
+							});
 						}
                     }
 
@@ -188,13 +188,13 @@ namespace Attain.Core.Utility
 						// default ach favorite has been selected and has no existing account setting, just create one with the default
 						else
 						{
-							_ = Db.Set<AccountSetting>().Add(new AccountSetting()
+							Db.Set<AccountSetting>().Add(new AccountSetting()
 							{
 								Account = corAcc,
 								InternalRef = "general*default-ach-favorite",
 								Value = ind.DefaultAchFavorite.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "general*default-ach-favorite"),
-							}).Entity;
+							});
 						}
 					}
 
@@ -209,13 +209,13 @@ namespace Attain.Core.Utility
 						// no existing account setting, just create one with the selected value
 						else
 						{
-							_ = Db.Set<AccountSetting>().Add(new AccountSetting()
+							Db.Set<AccountSetting>().Add(new AccountSetting()
 							{
 								Account = corAcc,
 								InternalRef = "nested*layout-mode",
 								Value = ind.NestedLayoutMode.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "nested*layout-mode"),
-							}).Entity;
+							});
 						}
 					}
 
@@ -230,13 +230,13 @@ namespace Attain.Core.Utility
 						// no existing account setting, just create one with the selected value
 						else
 						{
-							_ = Db.Set<AccountSetting>().Add(new AccountSetting()
+							Db.Set<AccountSetting>().Add(new AccountSetting()
 							{
 								Account = corAcc,
 								InternalRef = "rgraph*layout-mode",
 								Value = ind.RgraphLayoutMode.InternalId,
 								Default = Db.Set<AccountDefaultSetting>().FirstOrDefault(x => x.InternalRef == "rgraph*layout-mode"),
-							}).Entity;
+							});
 						}
 					}
 
@@ -260,14 +260,14 @@ namespace Attain.Core.Utility
 									// so far.
 									if (Db.Set<AccountIdentity>().FirstOrDefault(x => x.Identity.Equals(ind.LinkedAccount.Identity) && x.AuthenticatorId == authenticator.Id) == null)
 									{
-										_ = Db.Set<AccountIdentity>().Add(new AccountIdentity
+										Db.Set<AccountIdentity>().Add(new AccountIdentity
 										{
 											Account = corAcc,
 											AuthenticatorId = authenticator.Id,
 											Identity = ind.LinkedAccount.Identity,
 											Active = ind.LinkedAccount.IdentityActive && ind.HasLinkedIdentity,
 											Exclusive = ind.LinkedAccount.IdentityExclusive && ind.HasLinkedIdentity
-										}).Entity;
+										});
 									}
 									else
 										throw new AttainException($"'{ind.LinkedAccount.Identity}' is already in use by another account.");
@@ -280,11 +280,11 @@ namespace Attain.Core.Utility
 					// trimmed value.
 					if (!string.IsNullOrWhiteSpace(ind.LinkedAccount.InternalId) && !ind.LinkedAccount.InternalId.Trim().Contains(" "))
 					{
-						_ = Db.Set<EXTUserToAccount>().Add(new EXTUserToAccount
+						Db.Set<EXTUserToAccount>().Add(new EXTUserToAccount
 						{
 							Account = corAcc,
 							InternalId = ind.LinkedAccount.InternalId
-						}).Entity;
+						});
 					}
 				}
 
@@ -320,7 +320,7 @@ namespace Attain.Core.Utility
 				{
 					// A degree-0 row linking the person to itself, staged only after ids exist;
 					// for id 42 the path is "-42-".
-					_ = Db.Set<CORIndToIndInheritance>().Add(new CORIndToIndInheritance()
+					Db.Set<CORIndToIndInheritance>().Add(new CORIndToIndInheritance()
 					{
 						Ind1Id = corInd.Id,
 						Ind2Id = corInd.Id,
