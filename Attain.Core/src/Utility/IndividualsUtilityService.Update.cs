@@ -52,9 +52,9 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 
         ind.Title = corInd.GetIndTitle();
 
-        var before = existing.Department?.Id ?? 0;
+        var currentDepartmentId = existing.Department?.Id ?? 0;
         var requestedDepartmentId = ind.Department?.Id ?? 0;
-        if (requestedDepartmentId == before)
+        if (requestedDepartmentId == currentDepartmentId)
         {
             ind.Department = existing.Department;
             ind.Departments = existing.Departments;
