@@ -1,10 +1,11 @@
 /*
- * Loads one individual and the achievements linked to them with role mask 4, keeping those that
+ * Loads one individual and the achievements linked to them as Owner, keeping those that
  * overlap the current fiscal year and whose status reference is not "8". It then fills each
  * achievement with approval details from its history and with its linked indicators, and returns
  * everything in a print model.
  */
 using Attain.Contract;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Core.Contract;
 using Attain.Core.Contract.Utility;
@@ -27,7 +28,7 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 		
 		var agreedAchs = await Db.Set<CORAchToInd>()
 			.Where(x => x.IndId == indId
-				&& (int)x.Role.Mask == 4)
+				&& x.Role.Mask == Role.Owner)
 			.Where(x => (!x.Ach.EndDate.HasValue || x.Ach.EndDate.Value >= fy.StartDate)
 				&& (!x.Ach.StartDate.HasValue || x.Ach.StartDate.Value <= fy.EndDate)
 				&& x.Ach.Status.InternalRef != "8")
@@ -63,14 +64,14 @@ public partial class IndividualsUtilityService : UtilityService, IIndividualsUti
 				}
 
 				// Runs one query per achievement.
-				var inds = await Db.Set<CORAchToAchIndicator>()
+				var indicators = await Db.Set<CORAchToAchIndicator>()
 					.Where(x => x.AchId == ach.Id)
 					.Include(x => x.Indicator)
 					.Include(x => x.Indicator.Status)
 					.Select(x => x.Indicator)
 					.ToListAsync();
 
-				ach.Indicators = inds.Select(x => new IndicatorItemModel {
+				ach.Indicators = indicators.Select(x => new IndicatorItemModel {
 					Id = x.Id,
 					Title = x.Title
 				}).ToList();
