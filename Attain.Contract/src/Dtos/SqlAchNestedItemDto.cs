@@ -1,23 +1,18 @@
-/*
- * Extends an achievement row with tree placement: direct parent, level, a count of links above,
- * and secured, filtered and filtered-children flags.
- */
 namespace Attain.Contract.Dtos
 {
-    public class SqlAchNestedItemDto : SqlAchItemDto
-    {
-        public int? DirectParentId { get; set; }
-        /// <summary>
-        /// Level is required here, unlike the nullable level of the graphical variant.
-        /// </summary>
-        public int Level { get; set; }
-        public int LinkedAboveCount { get; set; }
-        public bool Secured { get; set; }
-        public bool Filtered { get; set; }
-        /// <summary>
-        /// True when the node is a parent that has at least one descendant that did not
-        /// pass the applied facet filter. Set by the app layer after row retrieval.
-        /// </summary>
-        public bool HasAnyFilteredChildren { get; set; }
-    }
+	public class SqlAchNestedItemDto : SqlAchItemDto
+	{
+		public int? DirectParentId { get; set; }
+
+		public int Level { get; set; }
+
+		public bool Secured { get; set; }
+
+		public bool Filtered { get; set; }
+
+		public bool HasAnyFilteredChildren { get; set; }
+
+		public int LinkedAboveCount { get; set; }
+
+	}
 }

@@ -1,18 +1,23 @@
+/*
+ * Holds counts by category: missing links above or below, missing end or start dates, overdue
+ * achievements and indicators, no future expected indicators, no deliverable, and pending
+ * approvals, confirmations and first-time approvals, alongside the inherited masks.
+ */
 namespace Attain.Contract.Dtos
 {
-	public class SqlAchSecondariesDto : SqlAchSecondaryTypesDto
-	{
-		public int? Id { get; set; }
-		public int NoAchLinkedBelow { get; set; }
-		public int NoAchLinkedAbove { get; set; }
-		public int NoEndDate { get; set; }
-		public int NoStartDate { get; set; }
-		public int OverdueAchievements { get; set; }
-		public int OverdueIndicators { get; set; }
-		public int NoFutureExpectedIndicators { get; set; }
-		public int NoDeliverable { get; set; }
-		public int PendingApproval { get; set; }
-		public int PendingConfirmation { get; set; }
-		public int PendingFirstTimeApproval { get; set; }
-	}
+    public class SqlAchSecondariesDto : SqlAchSecondaryTypesDto
+    {
+        public int? Id { get; set; }
+        public int NoAchLinkedBelow { get; set; }
+        public int NoAchLinkedAbove { get; set; }
+        public int NoEndDate { get; set; }
+        public int NoStartDate { get; set; }
+        public int OverdueAchievements { get; set; }
+        public int OverdueIndicators { get; set; }
+        public int NoFutureExpectedIndicators { get; set; }
+        public int NoDeliverable { get; set; }
+        public int PendingApproval { get; set; }
+        public int PendingConfirmation { get; set; }
+        public int PendingFirstTimeApproval { get; set; }
+    }
 }

@@ -1,10 +1,11 @@
-using Attain.Contract.Enums;
-
+/*
+ * Carries a type mask and a priority mask, both as enum values.
+ */
 namespace Attain.Contract.Dtos
 {
-	public class SqlAchSecondaryTypesDto
-	{
-		public TypeMask TypeMask { get; set; }
-		public PriorityMask PriorityMask { get; set; }
-	}
+    public class SqlAchSecondaryTypesDto
+    {
+        public Enums.TypeMask TypeMask { get; set; }
+        public Enums.PriorityMask PriorityMask { get; set; }
+    }
 }

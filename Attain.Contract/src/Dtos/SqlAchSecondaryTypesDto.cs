@@ -1,11 +1,10 @@
-/*
- * Carries a type mask and a priority mask, both as enum values.
- */
+using Attain.Contract.Enums;
+
 namespace Attain.Contract.Dtos
 {
-    public class SqlAchSecondaryTypesDto
-    {
-        public Enums.TypeMask TypeMask { get; set; }
-        public Enums.PriorityMask PriorityMask { get; set; }
-    }
+	public class SqlAchSecondaryTypesDto
+	{
+		public TypeMask TypeMask { get; set; }
+		public PriorityMask PriorityMask { get; set; }
+	}
 }

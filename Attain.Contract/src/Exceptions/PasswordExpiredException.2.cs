@@ -1,34 +1,18 @@
-using System;
+/*
+ * Defines the exception for an expired password, carrying an identity and a correlation identifier
+ * alongside the standard message constructors.
+ */
+namespace Attain.Contract.Exceptions;
 
-namespace Attain.Contract.Exceptions
+public class PasswordExpiredException : Exception
 {
-	/// <summary>
-	/// Exception raised when a user's password has expired and must be changed before proceeding.
-	/// </summary>
-	public class PasswordExpiredException : Exception
-	{
-		/// <summary>
-		/// The user identity associated with the exception.
-		/// </summary>
-		public string Identity { get; set; }
+    public string Identity { get; set; }
 
-		/// <summary>
-		/// Optional correlation identifier.
-		/// </summary>
-		public string CorrelationIdentifier { get; set; }
+    public string CorrelationIdentifier { get; set; }
 
-		public PasswordExpiredException()
-		{
-		}
+    public PasswordExpiredException() { }
 
-		public PasswordExpiredException(string message)
-			: base(message)
-		{
-		}
+    public PasswordExpiredException(string message) : base(message) { }
 
-		public PasswordExpiredException(string message, Exception inner)
-			: base(message, inner)
-		{
-		}
-	}
+    public PasswordExpiredException(string message, Exception inner) : base(message, inner) { }
 }

@@ -1,70 +1,59 @@
 /*
- * Describes the current account context, which may be a proxy: IsProxy is true whenever
- * NonProxyAccount is set. The IdentityName, license and admin properties are all derived from Id,
- * IndividualId, Name, RoleId and NonProxyAccount.
+ * Holds the signed-in account, which may act through a linked NonProxyAccount; computed properties
+ * derive identity, admin status and licence name from the stored fields each time they are read.
  */
 using System;
 
-namespace Attain.Contract.Models;
-
-public class AccountContextModel
+namespace Attain.Contract.Models
 {
-    public int Id { get; set; }
-    public string Role { get; set; } = "None";
-
-    public Guid UniqueId { get; set; }
-
-    public string Name { get; set; }
-    public string Title { get; set; }
-    public string ShortTitle { get; set; }
-
-    public string IdentityName {
-        get {
-            if(Id > 0) {
-                if(NonProxyAccount != null) {
-                    // Id 7 with a non-proxy account 3 gives "acc-7|nonproxy-3"; Id 7 alone gives
-                    // "acc-7".
-                    return $"{$"acc-{Id}"}|nonproxy-{NonProxyAccount.Id}";
-                } else {
-                    return $"acc-{Id}";
-                }
-            } else if(IndividualId > 0 && NonProxyAccount != null) {
-                // Id 0 with IndividualId 12 and a non-proxy account 3 gives "ind-12|nonproxy-3";
-                // any other combination throws, so read this only for those cases.
-                return $"ind-{IndividualId}|nonproxy-{NonProxyAccount.Id}";
-            } else {
-                throw new Exception("Invalid Identity Name");
-            }
-        }
-    }
-
-    public int RoleId { get; set; }
-    /// <summary>
-    /// Admin status comes only from RoleId 1, not from the Role text.
-    /// </summary>
-    public bool IsAdmin => RoleId == 1;
-    public string LicenseAccName {
-        get {
-            // A proxy with no own account (Id 0) reports the non-proxy account's name.
-            return (IsProxy && Id == 0) ? NonProxyAccount?.Name : Name;
-        }
-    }
-
-    public bool UsingNonProxyLicense
+    public class AccountContextModel
     {
-        get
-        {
-            // Decided by a null Name rather than by Id, so it can differ from the LicenseAccName
-            // choice.
-            return Name == null && NonProxyAccount != null;
-        }
+        public int Id { get; set; }
+
+        public Guid UniqueId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Title { get; set; }
+
+        public string ShortTitle { get; set; }
+
+        /// <summary>
+        /// Uses the account Id when it is positive, otherwise IndividualId, but only with a
+        /// NonProxyAccount; e.g. Id 0, IndividualId 7 and linked Id 3 give "ind-7|nonproxy-3", and
+        /// anything else throws.
+        /// </summary>
+        public string IdentityName =>
+            Id > 0 ? NonProxyAccount is not null
+                ? $"acc-{Id}|nonproxy-{NonProxyAccount.Id}"
+                : $"acc-{Id}"
+            : IndividualId > 0 && NonProxyAccount is not null ?
+                $"ind-{IndividualId}|nonproxy-{NonProxyAccount.Id}"
+            : throw new Exception("Invalid Identity Name");
+
+        public int RoleId { get; set; }
+
+        public bool IsAdmin => RoleId == 1;
+
+        /// <summary>
+        /// A proxy with no Id of its own takes its licence name from the linked account.
+        /// </summary>
+        public string LicenseAccName => IsProxy && Id == 0 ? NonProxyAccount?.Name : Name;
+
+        public bool UsingNonProxyLicense => Name is null && NonProxyAccount is not null;
+
+        public bool IsProxy => NonProxyAccount != null;
+
+        public AccountContextModel NonProxyAccount { get; set; }
+
+        public int IndividualId { get; set; }
+
+        public bool IndividualActive { get; set; }
+
+        public string IndividualFirstName { get; set; }
+
+        public string ThemeLink { get; set; }
+
+        public string Role { get; set; } = "None";
     }
-
-    public bool IsProxy => NonProxyAccount != null;
-    public AccountContextModel NonProxyAccount { get; set; }
-
-    public int IndividualId { get; set; }
-    public bool IndividualActive { get; set; }
-    public string IndividualFirstName { get; set; }
-    public string ThemeLink { get; set; }
 }
