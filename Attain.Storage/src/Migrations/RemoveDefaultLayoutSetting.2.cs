@@ -1,20 +1,15 @@
-using Attain.Storage;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Attain.Storage;
 
-namespace Attain.Storage.Migrations;
-
-[DbContext(typeof(AttainDbContext))]
-[Migration("20260722080847_RemoveDefaultLayoutSetting")]
-public partial class RemoveDefaultLayoutSetting : Migration
+namespace Attain.Storage.Migrations
 {
-    private static readonly string[] _refs =
+    /// <summary>
+    /// Removes the DefaultLayout setting from settings table.
+    /// </summary>
+    [DbContext(typeof(AttainDbContext))]
+    [Migration("20260722080847_RemoveDefaultLayoutSetting")]
+    public partial class RemoveDefaultLayoutSetting : Migration
     {
-        "general*default-mobile-layout",
-        "general*default-web-layout",
-        "general*default-new-ui-layout"
-    };
-
-    public RemoveDefaultLayoutSetting() { }
+    }
 }
