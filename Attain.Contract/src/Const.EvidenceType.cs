@@ -9,7 +9,7 @@ namespace Attain.Contract;
 /// </summary>
 public static class EvidenceTypeConst
 {
-    // Structural/content signals (missing-signals-refresh-plan.md v4 naming)
+    // Structural/content signals
     public const string AgeThreshold = "age-threshold";
     /// <summary>
     /// The value is "missing-dependency" although the member is MissingRelation, so matching must
@@ -40,7 +40,7 @@ public static class EvidenceTypeConst
     public const string ExcessiveFanIn = "excessive-fan-in";
     public const string FanInCount = "fan-in-count";
 
-    // Phase 4 — document-sourced AA candidate metadata (aim-deferred §6)
+    // Document-sourced AA candidate metadata
     public const string UnmappedCommitment = "unmapped-commitment";
     /// <summary>
     /// These keys name metadata items that go with a candidate rather than a structural problem,

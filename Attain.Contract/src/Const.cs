@@ -33,15 +33,15 @@ public static class Const
     public const string JobExecuteScheduledCommunicationActions = "job*communication-actions-scheduled-execute";
     public const string JobAutoDeviceTokenCleanup = "job*auto-device-token-cleanup";
 
-    // AI Copilot Phase 2 — daily per-user AIM Suggestions generation
+    // Daily per-user AIM Suggestions generation
     public const string JobAchSuggestions = "job*ach-suggestions";
 
-    // AI Copilot Phase 3 — daily missing-coverage detection + HotExecByUserId
+    // Daily missing-coverage detection + HotExecByUserId
     // sweep. Promoted into the per-org job set alongside JobAchSuggestions;
     // the handler dispatches both internally.
     public const string JobEvaluateMissingCoverageSignals = "job*evaluate-missing-coverage-signals";
 
-    // AG-07: Help center notification event keys
+    // Help center notification event keys
     public const string SupportTicketCreated = "support-ticket-created";
     /// <summary>
     /// Event keys carry no "job*" prefix, so AchSummaryReport differs from JobAchSummaryReport only

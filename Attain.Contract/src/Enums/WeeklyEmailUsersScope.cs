@@ -1,7 +1,7 @@
 namespace Attain.Contract.Enums;
 
 /// <summary>
-/// Controls which users are eligible to receive the weekly progress email (AIM-ONBOARDING-002).
+/// Controls which users are eligible to receive the weekly progress email.
 /// Stored per account — no per-user opt-in/opt-out.
 /// The scope identifies the type of user; the email content is identical for all recipients.
 /// </summary>
