@@ -5,7 +5,7 @@ namespace Attain.Contract.Models
 {
     public class UpdateChangeModel
     {
-        private string _filedTitle;
+        private string _fieldTitle;
 
         public string FieldName { get; set; }
 
@@ -14,20 +14,20 @@ namespace Attain.Contract.Models
         {
             get
             {
-                if (_filedTitle == null)
+                if (_fieldTitle == null)
                 {
                     // @see http://stackoverflow.com/a/13388953
                     return Regex.Replace(FieldName, @"(\B[A-Z]+?(?=[A-Z][^A-Z])|\B[A-Z]+?(?=[^A-Z]))", " $1");
                 }
                 else
                 {
-                    return _filedTitle;
+                    return _fieldTitle;
                 }
             }
 
             set
             {
-                _filedTitle = value;
+                _fieldTitle = value;
             }
         }
 

@@ -50,12 +50,12 @@ public static class AccountSettingSetExtensions
     // 42, while "abc" gives null as int? and 0 as int.
     if (type.IsAssignableFrom(typeof(int?)))
     {
-      return (TType)(object)(int.TryParse(setting, out var defSet) ? defSet : null);
+      return (TType)(object)(int.TryParse(setting, out var number) ? number : null);
     }
     else if (type.IsAssignableFrom(typeof(int)))
     {
-      int.TryParse(setting, out var defSet);
-      return (TType)(object)defSet;
+      int.TryParse(setting, out var number);
+      return (TType)(object)number;
     }
     else if (type.IsAssignableFrom(typeof(double)))
     {

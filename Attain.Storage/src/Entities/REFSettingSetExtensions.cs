@@ -27,12 +27,12 @@ public static class REFSettingSetExtensions
 
     if (type.IsAssignableFrom(typeof(int?)))
     {
-      return (TType)(object)(int.TryParse(setting, out var defSet) ? defSet : null);
+      return (TType)(object)(int.TryParse(setting, out var number) ? number : null);
     }
     else if (type.IsAssignableFrom(typeof(int)))
     {
-      int.TryParse(setting, out var defSet);
-      return (TType)(object)defSet;
+      int.TryParse(setting, out var number);
+      return (TType)(object)number;
     }
     else if (type.IsAssignableFrom(typeof(double)))
     {

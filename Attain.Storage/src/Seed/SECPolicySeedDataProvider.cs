@@ -47,14 +47,14 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 		var list = new List<SeedItem<SECRoleToItemTypeToPermissionLevel>>();
 
 		// The follow entries are for all linked datatypes except for policy.
-		foreach (var subject in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
+		foreach (var itemType in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
 		{
 			list.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleOwner.Id,
 				InheritanceRoleId = roleOwner.Id,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlFull.Id,
 				PermissionMask = perLvlFullMask,
 				Direction = LinkDirection.UpAndDown
@@ -65,7 +65,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlApprove.Id,
 				PermissionMask = perLvlApproveMask,
 				Direction = LinkDirection.UpAndDown
@@ -76,7 +76,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceRoleId = roleReport.Id,
 				InheritanceLevel = 1,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
 				Direction = LinkDirection.UpAndDown
@@ -87,7 +87,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceRoleId = rolePeer.Id,
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
 				Direction = LinkDirection.UpAndDown
@@ -99,7 +99,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Down,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask
 			})
@@ -110,7 +110,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceLevel = 1,
 				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Up,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask
 			});
@@ -141,18 +141,18 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 		});
 
 		// The follow entries are for all linked datatypes except for policy.
-		foreach (var subject in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
+		foreach (var itemType in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
 		{
 			list.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleContributor.Id,
 				InheritanceRoleId = roleContributor.Id,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
 				Direction = LinkDirection.UpAndDown
-			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleContributor.Id, InheritanceType = InheritanceType.Individual, TypeId = subject.Id, InheritanceLevel = (int?)null, Direction = LinkDirection.UpAndDown }, p =>
+			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleContributor.Id, InheritanceType = InheritanceType.Individual, TypeId = itemType.Id, InheritanceLevel = (int?)null, Direction = LinkDirection.UpAndDown }, p =>
 			{
 				p.PermissionLevelId = perLvlContrib.Id;
 				p.PermissionMask = perLvlContribMask;
@@ -163,11 +163,11 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlLink.Id,
 				PermissionMask = perLvlLinkMask,
 				Direction = LinkDirection.UpAndDown
-			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleManager.Id, InheritanceType = InheritanceType.Individual, TypeId = subject.Id, InheritanceLevel = int.MaxValue, Direction = LinkDirection.UpAndDown }, p =>
+			}).Update(new { RoleId = roleContributor.Id, InheritanceRoleId = roleManager.Id, InheritanceType = InheritanceType.Individual, TypeId = itemType.Id, InheritanceLevel = int.MaxValue, Direction = LinkDirection.UpAndDown }, p =>
 			{
 				p.PermissionLevelId = perLvlContrib.Id;
 				p.PermissionMask = perLvlContribMask;
@@ -179,7 +179,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Down,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask
 			})
@@ -190,21 +190,21 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceLevel = 1,
 				InheritanceType = InheritanceType.Achievement,
 				Direction = LinkDirection.Up,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask
 			});
 		}
 
 		// The follow entries are for all linked datatypes except for policy.
-		foreach (var subject in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
+		foreach (var itemType in db.Set<REFType>().Where(x => x.Subject.InternalRef == nameof(AttainType.ach) && x.InternalRef != nameof(AttainType.pdv)))
 		{
 			list.New(new SECRoleToItemTypeToPermissionLevel
 			{
 				RoleId = roleViewer.Id,
 				InheritanceRoleId = roleViewer.Id,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
 				Direction = LinkDirection.UpAndDown
@@ -215,7 +215,7 @@ public class SECPolicySeedDataProvider : SeedDataProviderWithContextBase<SECRole
 				InheritanceRoleId = roleManager.Id,
 				InheritanceLevel = int.MaxValue,
 				InheritanceType = InheritanceType.Individual,
-				TypeId = subject.Id,
+				TypeId = itemType.Id,
 				PermissionLevelId = perLvlView.Id,
 				PermissionMask = perLvlViewMask,
 				Direction = LinkDirection.UpAndDown
