@@ -56,15 +56,13 @@ public static class TokenFormatter
         // The string case must precede IEnumerable, because a string is itself enumerable and
         // would otherwise render "ab" as "a, b". Nested lists recurse: [1, [2, 3]] gives "1, 2,
         // 3", and a null element joins as empty text.
-        string? result = value switch
+        return value switch
         {
             null => null,
             string s => s,
             IEnumerable e => string.Join(", ", e.Cast<object>().Select(ValueToString)),
             _ => value.ToString()
         };
-
-        return result;
     }
 
     public static string Format(
