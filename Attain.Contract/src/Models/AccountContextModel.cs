@@ -33,7 +33,7 @@ namespace Attain.Contract.Models
 
         public int RoleId { get; set; }
 
-        public bool IsAdmin => RoleId == 1;
+        public bool IsAdmin => RoleId == (int)Enums.Role.Administrator;
 
         /// <summary>
         /// A proxy with no Id of its own takes its licence name from the linked account.

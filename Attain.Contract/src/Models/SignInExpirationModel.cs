@@ -22,7 +22,6 @@ namespace Attain.Contract.Models
 
         static string StringFromValue(string value, out int minutes, out bool disabled, out bool session, out bool sliding)
         {
-            var result = string.Empty;
             minutes = 0;
             disabled = false;
             session = false;
@@ -44,7 +43,7 @@ namespace Attain.Contract.Models
                     minutes = int.TryParse(value, out int temp) ? temp : 1440;
                     break;
             }
-            return result;
+            return string.Empty;
         }
 
         public static SignInExpirationModel FromString(string value)
