@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(210)] // Integer indicating seeding order (lower priority = earlier)
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Actions)] // Integer indicating seeding order (lower priority = earlier)
     public class REFActionSeedDataProvider : SeedDataProviderBase<REFAction>
     {
         public REFActionSeedDataProvider()

@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(220)] // Integer indicating seeding order (lower priority = earlier)
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.EventTypes)] // Integer indicating seeding order (lower priority = earlier)
     public class REFEventTypeSeedDataProvider : SeedDataProviderBase<REFEventType>
     {
         public REFEventTypeSeedDataProvider() : base(e => e.InternalRef)

@@ -8,7 +8,7 @@ using Attain.Storage.Entities;
 using Microsoft.Extensions.DependencyInjection;
 
 [Export(typeof(ISeedDataProvider))]
-[AttainDbSeederPriority(61)]
+[AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Features)]
 public class REFFeatureSeedDataProvider : SeedDataProviderBase<REFFeature>
 {
     public REFFeatureSeedDataProvider()

@@ -12,7 +12,7 @@ namespace Attain.Storage.Seed
      * This class seeds licenses (roles).
      */
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(60)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Licenses)]
     public class REFLicenseSeedDataProvider : SeedDataProviderBase<REFLicense>
     {
         public REFLicenseSeedDataProvider() : base(x => x.InternalRef) { }

@@ -13,7 +13,7 @@ namespace Attain.Storage.Seed
      * This seed class defines featuers (by id) by role (license) 
      */
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(62)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.LicenseFeatures)]
     public class REFLicenseToFeatureSeedDataProvider : SeedDataProviderWithContextBase<REFLicenseToFeature, AttainDbContext>
     {
         public REFLicenseToFeatureSeedDataProvider() : base(x => new { LicenseId = x.LicenseId, FeatureId = x.FeatureId }) { }
@@ -31,12 +31,12 @@ namespace Attain.Storage.Seed
             var licenses = db.Set<REFLicense>().ToList();
             var features = db.Set<REFFeature>().ToList();
 
-            var addFeatures = new Action<string, List<int>>((lref, sx) =>
+            var addFeatures = new Action<string, List<int>>((lref, featureRefs) =>
             {
                 var lic = licenses.FirstOrDefault(l => l.InternalRef == lref);
                 if (lic == null) { return; }
 
-                foreach (var f in features.Where(l => sx.Contains(l.InternalRef)))
+                foreach (var f in features.Where(l => featureRefs.Contains(l.InternalRef)))
                 {
                     links.Add(new REFLicenseToFeature
                     {

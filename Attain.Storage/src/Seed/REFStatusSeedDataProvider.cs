@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed;
 
 [Export(typeof(ISeedDataProvider))]
-[AttainDbSeederPriority(100)]
+[AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Statuses)]
 public class REFStatusSeedDataProvider(Lazy<RoleConfigurator> lazyRoleConfigurator) : SeedDataProviderBase<REFStatus>(e => e.InternalRef)
 {
     private RoleConfigurator RC => lazyRoleConfigurator.Value;

@@ -11,7 +11,7 @@ namespace Attain.Storage.Seed
     /// Seeds the REFTemplate entities
     /// </summary>
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(190)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Templates)]
     public class REFTemplateSeedDataProvider : SeedDataProviderBase<REFTemplate>
     {
         /// <summary>

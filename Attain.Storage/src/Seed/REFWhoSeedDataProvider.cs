@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(200)] // Integer indicating seeding order (lower priority = earlier)
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Who)] // Integer indicating seeding order (lower priority = earlier)
     public class REFWhoSeedDataProvider : SeedDataProviderBase<REFWho>
     {
         public REFWhoSeedDataProvider()

@@ -10,7 +10,7 @@ namespace Attain.Storage.Seed
 	/// Seeds the SECPermissionLevel entities
 	/// </summary>
 	[Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(50)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.PermissionLevels)]
     public class SECPermissionLevelSeedDataProvider : SeedDataProviderBase<SECPermissionLevel>
 	{
 

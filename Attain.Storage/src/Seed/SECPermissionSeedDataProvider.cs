@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed;
 
 [Export(typeof(ISeedDataProvider))]
-[AttainDbSeederPriority(40)]
+[AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Permissions)]
 public class SECPermissionSeedDataProvider : SeedDataProviderBase<SECPermission>
 {
 	public SECPermissionSeedDataProvider()

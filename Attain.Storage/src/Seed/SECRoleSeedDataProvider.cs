@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed;
 
 [Export(typeof(ISeedDataProvider))]
-[AttainDbSeederPriority(35)]
+[AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Roles)]
 public class SECRoleSeedDataProvider : SeedDataProviderBase<SECRole>
 {
 	public SECRoleSeedDataProvider()

@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(30)] // Integer indicating seeding order (lower priority = earlier)
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Subjects)] // Integer indicating seeding order (lower priority = earlier)
     public class SECSubjectSeedDataProvider : SeedDataProviderBase<SECSubject>
     {
         public SECSubjectSeedDataProvider()

@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed;
 
 [Export(typeof(ISeedDataProvider))]
-[AttainDbSeederPriority(230)]
+[AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Rules)]
 public class SYSRuleSeedDataProvider : SeedDataProviderWithContextBase<SYSRule, AttainDbContext>
 {
     public const int UsersProvisionedRuleId = 6;

@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Attain.Storage.Seed.Types
 {
     [Export(typeof(ISeedDataProvider))]
-    [AttainDbSeederPriority(110)]
+    [AttainDbSeederPriority(AttainDbSeeder.AttainDbSeederPriority.Types)]
     public class REFTypeSeedDataProvider : SeedDataProviderBase<REFType>
     {
         public REFTypeSeedDataProvider(Lazy<RoleConfigurator> lazyRoleConfigurator)
