@@ -36,47 +36,47 @@ namespace Attain.Storage.Seed
             SECPermissionLevel view      = db.Set<SECPermissionLevel>().FirstOrDefault(x => x.Mask == PermissionLevel.View);
             SECPermissionLevel contribute = db.Set<SECPermissionLevel>().FirstOrDefault(x => x.Mask == PermissionLevel.Contribute);
 
-            SECPermission achievementView       = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Read);
-            SECPermission achievementAdd        = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Update);
-            SECPermission achievementAutoNumber = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkUp);
-            SECPermission achievementAssign     = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkDown);
-            SECPermission achievementPublish    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Approve);
-            SECPermission achievementConfidential    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Contribute);
+            SECPermission readPermission        = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Read);
+            SECPermission updatePermission      = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Update);
+            SECPermission linkUpPermission      = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkUp);
+            SECPermission linkDownPermission    = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.LinkDown);
+            SECPermission approvePermission     = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Approve);
+            SECPermission contributePermission  = db.Set<SECPermission>().FirstOrDefault(x => x.Mask == Permission.Contribute);
 
             return new List<SeedItem<SECPermissionLevelToPermission>>().New(new SECPermissionLevelToPermission()
-                {PermissionLevelId = full.Id,    PermissionId = achievementView.Id      })
+                {PermissionLevelId = full.Id,    PermissionId = readPermission.Id      })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = full.Id,    PermissionId = achievementAdd.Id     })
+                { PermissionLevelId = full.Id,    PermissionId = updatePermission.Id     })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = full.Id,    PermissionId = achievementAutoNumber.Id})
+                { PermissionLevelId = full.Id,    PermissionId = linkUpPermission.Id})
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = full.Id,    PermissionId = achievementAssign.Id })
+                { PermissionLevelId = full.Id,    PermissionId = linkDownPermission.Id })
 
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = approve.Id, PermissionId = achievementView.Id })
+                { PermissionLevelId = approve.Id, PermissionId = readPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = approve.Id, PermissionId = achievementAdd.Id })
+                { PermissionLevelId = approve.Id, PermissionId = updatePermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = approve.Id, PermissionId = achievementAutoNumber.Id })
+                { PermissionLevelId = approve.Id, PermissionId = linkUpPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = approve.Id, PermissionId = achievementAssign.Id })
+                { PermissionLevelId = approve.Id, PermissionId = linkDownPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = approve.Id, PermissionId = achievementPublish.Id })
+                { PermissionLevelId = approve.Id, PermissionId = approvePermission.Id })
 
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = link.Id,    PermissionId = achievementView.Id })
+                { PermissionLevelId = link.Id,    PermissionId = readPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = link.Id,    PermissionId = achievementAutoNumber.Id })
+                { PermissionLevelId = link.Id,    PermissionId = linkUpPermission.Id })
 
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = view.Id,    PermissionId = achievementView.Id })
+                { PermissionLevelId = view.Id,    PermissionId = readPermission.Id })
 
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = contribute.Id, PermissionId = achievementView.Id })
+                { PermissionLevelId = contribute.Id, PermissionId = readPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = contribute.Id, PermissionId = achievementAutoNumber.Id })
+                { PermissionLevelId = contribute.Id, PermissionId = linkUpPermission.Id })
               .New(new SECPermissionLevelToPermission()
-                { PermissionLevelId = contribute.Id, PermissionId = achievementConfidential.Id });
+                { PermissionLevelId = contribute.Id, PermissionId = contributePermission.Id });
         }
     }
 }
