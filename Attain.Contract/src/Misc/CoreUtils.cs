@@ -19,12 +19,12 @@ namespace Attain.Contract.Misc
             // Enum.GetValues throws ArgumentException when enumType is not an enum type, and it
             // returns the members ordered by the unsigned magnitude of their values.
             Array values = Enum.GetValues(enumType);
-            foreach (var model in values)
+            foreach (var value in values)
             {
                 // The numeric value becomes InternalName and the member name becomes Title, so a
                 // member Weekly = 2 gives "2" and "Weekly". Convert.ToInt32 throws
                 // OverflowException for values outside the int range.
-                models.Add(new AccountSettingsOptionModel() { InternalName = Convert.ToInt32(model).ToString(), Title = model.ToString() });
+                models.Add(new AccountSettingsOptionModel() { InternalName = Convert.ToInt32(value).ToString(), Title = value.ToString() });
             }
             return models;
         }
