@@ -594,7 +594,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
       }
    }
 
-#if false // repeats StreamingToolCallBuilder of ChatUtilityService.5.cs
+#if false // repeats StreamingToolCallBuilder of ChatUtilityService.AttachmentContent.cs
    /// <summary>
    /// Gathers one tool call's streamed id, name and argument fragments until the stream ends.
    /// </summary>

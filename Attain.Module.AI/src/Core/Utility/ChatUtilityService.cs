@@ -188,7 +188,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
         return session.ToModelWithMessages(acc.Id, db);
     }
 
-#if false // another version of SubmitFeedbackAsync (GAIChatMessage.Feedback, ChatFeedbackRequest.Value and the feedback Id/Date exist nowhere); SubmitFeedbackAsync is built from ChatUtilityService.10.cs
+#if false // another version of SubmitFeedbackAsync (GAIChatMessage.Feedback, ChatFeedbackRequest.Value and the feedback Id/Date exist nowhere); SubmitFeedbackAsync is built from ChatUtilityService.Feedback.cs
     /// <summary>
     /// Submit feedback on chat message.
     /// </summary>
