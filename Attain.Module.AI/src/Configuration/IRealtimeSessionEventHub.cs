@@ -1,25 +1,29 @@
-using System;
-using System.Collections.Generic;
-using System.Threading;
+/*
+ * Declares the attachment phases and a per-session publish and subscribe hub for realtime events.
+ */
+namespace Attain.Module.AI.Configuration;
 
-namespace Attain.Module.AI.Configuration
+public enum AttachmentAnnouncementPhase
+{
+    Uploaded,
+    Ready,
+    Failed
+}
+
+/// <summary>
+///   Process-local fan-out for realtime voice/session events. Published by
+///   <see cref="IRealtimeSessionMonitor"/> and consumed by long-lived UI
+///   subscribers.
+/// </summary>
+public interface IRealtimeSessionEventHub
 {
     /// <summary>
-    /// Per-session fan-out of realtime events. Buffers a replay window so a client that has a
-    /// sequence number can reconnect with <c>afterSeq</c> and catch up without losing events.
+    /// Routes events by integer session id; type names the event and data carries its payload.
     /// </summary>
-    public interface IRealtimeSessionEventHub
-    {
-        /// <summary>Publishes an event to all current subscribers (no-op if none).</summary>
-        void Publish(int sessionId, string type, object data);
+    void Publish(int sessionId, string type, object data);
 
-        /// <summary>Subscribes from "now" until cancelled (events since the last one returned).</summary>
-        IAsyncEnumerable<RealtimeSessionEvent> Subscribe(int sessionId, CancellationToken cancellationToken);
-
-        /// <summary>
-        /// Subscribes with replay: begins at the given sequence number (events strictly after it,
-        /// falling back to "now" if older than the replay window) and emits heartbeats while idle.
-        /// </summary>
-        IAsyncEnumerable<RealtimeSessionEvent> Subscribe(int sessionId, long afterSeq, TimeSpan heartbeat, CancellationToken cancellationToken);
-    }
+    /// <summary>
+    /// Streams one session's events as an async sequence; the token ends the subscription.
+    /// </summary>
+    IAsyncEnumerable<RealtimeSessionEvent> Subscribe(int sessionId, CancellationToken cancellationToken);
 }

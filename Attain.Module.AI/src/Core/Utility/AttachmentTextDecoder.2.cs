@@ -1,48 +1,36 @@
+/*
+ * Accepts bytes as text only when they are non-empty and decode as UTF-8 with no NUL character and
+ * at most one in twenty characters replaced.
+ */
+using System.Text;
+
 namespace Attain.Module.AI.Core.Utility;
 
 /// <summary>
-/// Pure helper deciding whether a blob's bytes should be fed to the model as
-/// inline text.
+/// Decodes attachment file bytes as text. UTF-8 bytes are accepted unless they look binary — NULs,
+/// or more than 5% replacement characters — so a misidentified data blob never lands as mojibake
+/// in the model's context.
 /// </summary>
 public static class AttachmentTextDecoder
 {
-    /// <summary>
-    /// True when the data is plausibly a text file: valid UTF-8, no NUL bytes
-    /// (a universal binary tell), and not dominated by replacement characters.
-    /// </summary>
-    public static bool TryDecodeText(byte[] data, out string text)
-    {
-        text = string.Empty;
-        if (data == null || data.Length == 0)
-        {
-            return false;
-        }
+	public static bool TryDecodeText(byte[] data, out string text)
+	{
+		text = string.Empty;
+		if (data == null || data.Length == 0) return false;
 
-        // UTF-8 without throw-on-invalid substitutes U+FFFD for bad sequences.
-        var decoded = System.Text.Encoding.UTF8.GetString(data);
+		var decoded = Encoding.UTF8.GetString(data);
+		if (decoded.Contains('\0'))
+			return false;
 
-        // NUL bytes never appear in text; PDFs, images, and office zips do.
-        if (decoded.Contains('\0'))
-        {
-            return false;
-        }
+		int replacements = 0;
+		foreach (char c in decoded)
+			if (c == '\uFFFD') replacements++;
+		// This uses integer division, so 100 characters allow 5 replacements, and under 20
+		// characters any replacement fails.
+		if (replacements > decoded.Length / 20)
+			return false;
 
-        // A handful of replacement chars can be legitimate text (a stray emoji,
-        // a BOM); a flood of them means the file wasn't UTF-8.
-        var replacements = 0;
-        foreach (var c in decoded)
-        {
-            if (c == '\uFFFD')
-            {
-                replacements++;
-            }
-        }
-        if (replacements > decoded.Length / 20)
-        {
-            return false;
-        }
-
-        text = decoded;
-        return true;
-    }
+		text = decoded;
+		return true;
+	}
 }
