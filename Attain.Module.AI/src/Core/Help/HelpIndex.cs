@@ -13,17 +13,17 @@ using Attain.Module.Help.Contract.Reading;
 namespace Attain.Module.AI.Core.Help;
 
 /// <summary>
-/// One deterministic, in-memory index over a published §2.2 corpus — the unit both MCP and the
-/// in-app Help tray search (§4.7). Every index is scoped to one tenant's corpus version.
+/// One deterministic, in-memory index over a published corpus — the unit both MCP and the
+/// in-app Help tray search. Every index is scoped to one tenant's corpus version.
 /// <para>
-/// Deliberately minimal per the plan (§4.7 / §5.5): no embedding or remote search infra, no
+/// Deliberately minimal: no embedding or remote search infra, no
 /// persisted index, no agentic retrieval. Search is BM25F-lite over headed sections of
 /// documentation-class articles (<see cref="HelpKind.Editorial"/> articles are hidden from
 /// non-editors; inline help is a lower-weighted documentation candidate and its hits carry the
 /// <see cref="HelpKind.Inline"/> marker). Scoring and snippets reuse
-/// <see cref="TextRanking"/>, the §5.2 shared primitive.
+/// <see cref="TextRanking"/>, the shared primitive.
 /// </para>
-/// Construction is the snapshot → view transform the plan calls out: it resolves redirect chains,
+/// Construction is the snapshot → view transform: it resolves redirect chains,
 /// derives each article's <see cref="HelpKind"/>, builds the category breadcrumb, and splits the
 /// markdown into its headed sections — all a pure function of the already-read DTOs, so the
 /// index understands ready and not-loaded snapshots alike and never touches the database.
@@ -32,12 +32,12 @@ public sealed class HelpIndex
 {
     /// <summary>
     /// The shared-index discount for <i>inline</i> (contextually targeted) help — "softer
-    /// relevance to the user's present screen, but still shared" (plan §3.2, Composition). It
+    /// relevance to the user's present screen, but still shared". It
     /// scales an inline section's final score.
     /// </summary>
     public const double InlineWeight = 0.6;
 
-    // Weighted logical fields (plan §5.2).
+    // Weighted logical fields.
     private const double ArticleTitleWeight = 3.0; // the article's own title
     private const double SectionTitleWeight = 2.0; // this heading section
     private const double AliasWeight = 2.0;        // the root's redirect aliases
@@ -176,8 +176,8 @@ public sealed class HelpIndex
     }
 
     /// <summary>
-    /// Classifies an article for the surfaces (plan §3.2 / §5.5). Only the three user-facing
-    /// special categories have §3.2 semantics — inline-help and compact-inline-help carry
+    /// Classifies an article for the surfaces. Only the three user-facing
+    /// special categories have these semantics — inline-help and compact-inline-help carry
     /// contextual help, screen-help is screen entry help. Every other special category is
     /// editorial; articles outside a special category are documentation-class.
     /// </summary>
@@ -229,7 +229,7 @@ public sealed class HelpIndex
         return IsVisible(article.Kind, isEditor) ? (article, through, anchor) : null;
     }
 
-    /// <summary>The visible child articles of <paramref name="article"/>, curated order (§3.2).</summary>
+    /// <summary>The visible child articles of <paramref name="article"/>, curated order.</summary>
     public IReadOnlyList<HelpIndexArticle> ChildrenOf(HelpIndexArticle article, bool isEditor) =>
         _bySlug.Values
                .Where(a => a.RedirectTarget is null
@@ -249,7 +249,7 @@ public sealed class HelpIndex
             : null;
 
     /// <summary>
-    /// Searches the shared index (plan §3.2 steps 2–3). <paramref name="request"/>.IsEditor
+    /// Searches the shared index. <paramref name="request"/>.IsEditor
     /// controls visibility filtering. With no query terms (pure facet browsing) the matching
     /// sections are returned top-per-article, curated order.
     /// </summary>
@@ -296,7 +296,7 @@ public sealed class HelpIndex
                 continue;
             // For example, an inline section scoring 5.0 ends at 3.0.
             if (section.Article.Kind == HelpKind.Inline)
-                score *= InlineWeight; // shared index with softer relevance (plan §3.2)
+                score *= InlineWeight; // shared index with softer relevance
             scored.Add((section, score));
         }
 
@@ -349,7 +349,7 @@ public sealed class HelpIndex
 
     /// <summary>
     /// The single tokenizer build and search share — the shared <see cref="TextRanking"/>
-    /// primitive (plan §5.2).
+    /// primitive.
     /// </summary>
     public static IEnumerable<string> Terms(string? text) => TextRanking.Terms(text);
 
@@ -395,7 +395,7 @@ public sealed class HelpIndex
             if (HelpMarkdown.ParseRedirect(next.Content) is not (var deeper, var nextText))
                 return (target, text); // the destination is a real page
             target = deeper;
-            text = nextText ?? text; // innermost fragment wins on chains (bubbling, plan §3.2)
+            text = nextText ?? text; // innermost fragment wins on chains (bubbling)
         }
 
         // The fallback can name a slug that does not exist; Find then returns null for it.
@@ -521,7 +521,7 @@ public sealed class HelpIndex
     private static string? Snippet(HelpIndexSection section, IReadOnlyList<string> terms) =>
         TextRanking.Snippet(section.Text, terms);
 
-    /// <summary>The special categories with user-facing semantics (plan §3.2).</summary>
+    /// <summary>The special categories with user-facing semantics.</summary>
     public static readonly IReadOnlyDictionary<string, HelpKind> UserFacingSpecialCategories =
         new Dictionary<string, HelpKind>(StringComparer.OrdinalIgnoreCase)
         {

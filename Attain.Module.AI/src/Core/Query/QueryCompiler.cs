@@ -18,18 +18,18 @@ namespace Attain.Module.AI.Core.Query;
 
 /// <summary>
 /// Compiles a validated <see cref="QueryRecordsRequest"/> into one parameterized SQL batch per join path and workspace.
-/// Contract §§4, 7, 8. The compiler assumes the request was validated
+/// The compiler assumes the request was validated
 /// (<see cref="QueryRequestValidator"/>); it adds only what depends on the registry and context:
 /// dimension columns, text tokens, status keywords and the time window.
 /// </summary>
 public static class QueryCompiler
 {
-    /// <summary>The default and maximum result row count for a listing or grouped compile (contract §5.1).</summary>
+    /// <summary>The default and maximum result row count for a listing or grouped compile.</summary>
     public const int DefaultTop = 50;
 
     /// <summary>
     /// Compiles the request into one batch per (path, workspace). With more than one batch, each compiles at id level
-    /// so the plan can union them by id. Contract §6.5.
+    /// so the plan can union them by id.
     /// </summary>
     public static QueryPlan Compile(QueryRecordsRequest request, QueryEntityEntry entry, QueryCompileContext context)
     {
@@ -88,7 +88,7 @@ public static class QueryCompiler
                 $"Measure '{fn}' is not supported on '{entry.Entity}' across several join paths or workspaces; use count, or narrow to one workspace.");
         }
 
-        // Step 2 — aggregate basis and notes (contract §§8, 10).
+        // Step 2 — aggregate basis and notes.
         var notes = new List<string>();
         if (context.Window is not null)
         {
@@ -228,7 +228,7 @@ public static class QueryCompiler
                         : " AND NOT (" + dimension.ColumnSql + ")");
                     break;
                 case QueryDimensionKind.Org when op is "exists" or "notexists":
-                    // A membership-existence filter, not an id = ... comparison (contract §5.4).
+                    // A membership-existence filter, not an id = ... comparison.
                     sb.Append(op == "exists" ? " AND " + dimension.ColumnSql + " IS NOT NULL" : " AND " + dimension.ColumnSql + " IS NULL");
                     break;
                 // An equality on a time dimension matches the whole calendar day: for day D it
@@ -268,7 +268,7 @@ public static class QueryCompiler
                     break;
                 case QueryDimensionKind.Workspace:
                 case QueryDimensionKind.Range:
-                    break; // The workspace and the ownership range narrow the security scope, not the rows (contract §6.3).
+                    break; // The workspace and the ownership range narrow the security scope, not the rows.
                 default:
                     // Any other kind compares integer ids; in and notin expect a JSON array, every
                     // other operator is an equality on one integer, and ne and notin are negated.
@@ -307,7 +307,7 @@ public static class QueryCompiler
     private static string Negate(string op, string predicate) =>
         op is "ne" or "notin" ? "NOT (" + predicate + ")" : predicate;
 
-    // Two different multi-select semantics (contract §5.4): a list is an any-of set; only notin absents the rows.
+    // Two different multi-select semantics: a list is an any-of set; only notin absents the rows.
     private static string AuthorPredicate(QueryDimension dimension, JToken value, int currentAccountId, int currentIndividualId, ParameterBag bag)
     {
         // A value may be "me" (the current account) or an individual id (matched through that person's accounts).
@@ -351,7 +351,7 @@ public static class QueryCompiler
         return $"(({dimension.ProxyColumnSql} IS NULL AND {between}) OR ({dimension.ProxyColumnSql} IS NOT NULL AND {onProxy}))";
     }
 
-    // "me" plus ids in a list is union semantics, consistent with author (contract §5.4).
+    // "me" plus ids in a list is union semantics, consistent with author.
     private static string IndividualPredicate(QueryDimension dimension, JToken value, int currentIndividualId, ParameterBag bag)
     {
         // "me" is replaced by the current individual id before de-duplication, so ["me", 9] when
@@ -365,7 +365,7 @@ public static class QueryCompiler
             : dimension.ColumnSql + " IN (" + string.Join(", ", values.Select(i => bag.Add(i))) + ")";
     }
 
-    // A status keyword expands to the open or closed status ids of the dimension's subject, or of the root when it has none (contract §5.4).
+    // A status keyword expands to the open or closed status ids of the dimension's subject, or of the root when it has none.
     private static string StatusPredicate(QueryDimension dimension, string op, JToken value, SecurityScopeRoot root, QueryCompileContext context, ParameterBag bag)
     {
         // Expand maps a keyword to status ids. It uses the subject's keyword table when the
@@ -485,7 +485,7 @@ public static class QueryCompiler
         }
     }
 
-    // Exactly one row per entity id, even across several non-unique join paths and owned references (contract §5).
+    // Exactly one row per entity id, even across several non-unique join paths and owned references.
     // The paging applies after dedup: only the first row per entity id (rn = 1) is kept.
     private static string ListingSelect(QueryEntityEntry entry, QueryJoinPath path, string where, ParameterBag bag, int skip, int take, bool includeTotal)
     {
@@ -537,7 +537,7 @@ public static class QueryCompiler
 
     /// <summary>
     /// Binds the registry's text tokens — the same literal may occur several times in one arm's SQL,
-    /// so each distinct literal binds exactly once. Contract §5.3.
+    /// so each distinct literal binds exactly once.
     /// </summary>
     private static string BindTextTokens(string sql, ParameterBag bag, Dictionary<string, string> bound)
     {
@@ -581,7 +581,7 @@ public static class QueryCompiler
     /// </summary>
     private static string Page(ParameterBag bag, int skip, int take) => $"OFFSET {bag.Add(skip)} ROWS FETCH NEXT {bag.Add(take)} ROWS ONLY";
 
-    /// <summary>The entity's primary time dimension — the filter, sort and window column. Contract §§5.2, 7.</summary>
+    /// <summary>The entity's primary time dimension — the filter, sort and window column.</summary>
     public static QueryDimension? PrimaryTime(QueryEntityEntry entry) =>
         entry.Dimensions.FirstOrDefault(d => d.Kind == QueryDimensionKind.Time);
 

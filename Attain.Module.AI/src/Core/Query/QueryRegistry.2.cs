@@ -5,10 +5,10 @@ using System.Linq;
 namespace Attain.Module.AI.Core.Query
 {
     /// <summary>
-    /// The closed v1 vocabulary of the general analytical query (Query SPEC §4.1).
+    /// The closed v1 vocabulary of the general analytical query.
     /// Each entity entry maps onto the widened <c>ListQuery</c> security CTE already
     /// produced by the Attain.Storage <c>SecurityContext</c> decoration — one entity,
-    /// one security root (§4.4). The coordinator composes the security-wrapped SQL from
+    /// one security root. The coordinator composes the security-wrapped SQL from
     /// these fragments, so authorization is structural, not a prompt instruction.
     /// </summary>
     public static class QueryRegistry
@@ -90,7 +90,7 @@ namespace Attain.Module.AI.Core.Query
         }
 
         /// <summary>
-        /// The only thing that differs between the two security roots (Query SPEC §4.4):
+        /// The only thing that differs between the two security roots:
         /// the shape of the authorized subquery.
         /// </summary>
         public static string RootBindingSql(QuerySecurityRoot root)

@@ -6,15 +6,15 @@
 namespace Attain.Module.AI.Core.Utility;
 
 /// <summary>
-/// The fidelity ladder for message attachments (producer spec §5). When the token budget can no
+/// The fidelity ladder for message attachments. When the token budget can no
 /// longer hold everything, an attachment falls down the ladder — Full → Summary → ReferenceOnly —
 /// one rung at a time, back to front.
 /// </summary>
 public static class AttachmentFidelityPolicy
 {
-    /// <summary>An attachment under this many tokens counts as "small" (producer spec §5.4).</summary>
+    /// <summary>An attachment under this many tokens counts as "small".</summary>
     public const int SmallAttachmentTokens = 1000;
-    /// <summary>The "most recent" prompt positions that try the fidelity chain (producer spec §5.4).</summary>
+    /// <summary>The "most recent" prompt positions that try the fidelity chain.</summary>
     public const int RecentMessages = 5;
 
     /// <summary>
