@@ -21,7 +21,7 @@ namespace Attain.Module.AI.Converters.M2E
             
             // Null FileName or ContentType are stored as empty strings, while Data is passed
             // through as it is.
-            var entity = new GAIChatAttachment
+            return new GAIChatAttachment
             {
                 Id = model.Id,
                 MessageId = model.MessageId,
@@ -30,8 +30,6 @@ namespace Attain.Module.AI.Converters.M2E
                 Data = model.Data,
                 Size = model.Size
             };
-            
-            return entity;
         }
         
         /// <summary>

@@ -23,7 +23,7 @@ namespace Attain.Module.AI.Converters.M2E
             
             // Role and Timestamp are taken from the model as given. A null Content becomes an
             // empty string.
-            var entity = new GAIChatMessage
+            return new GAIChatMessage
             {
                 Id = model.Id,
                 SessionId = model.SessionId,
@@ -31,8 +31,6 @@ namespace Attain.Module.AI.Converters.M2E
                 Content = model.Content ?? string.Empty,
                 Timestamp = model.Timestamp
             };
-            
-            return entity;
         }
         
         /// <summary>

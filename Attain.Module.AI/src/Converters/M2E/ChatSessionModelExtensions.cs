@@ -20,15 +20,13 @@ namespace Attain.Module.AI.Converters.M2E
             
             // Only Id, Title, ParticipantId and Hidden are set. IndLinks and other related data
             // are not populated here.
-            var entity = new GAIChatSession
+            return new GAIChatSession
             {
                 Id = model.Id,
                 Title = model.Title ?? string.Empty,
                 ParticipantId = model.ParticipantId,
                 Hidden = model.Hidden
             };
-            
-            return entity;
         }
         
         /// <summary>

@@ -40,7 +40,7 @@ namespace Attain.Module.AI.Converters.M2E
 
             // Numeric parameters such as Temperature, TopP and Seed are copied unchecked, so any
             // range limits must be enforced elsewhere.
-            var entity = new GAIChatSetting
+            return new GAIChatSetting
             {
                 Id = model.Id,
                 Title = model.Title,
@@ -59,8 +59,6 @@ namespace Attain.Module.AI.Converters.M2E
                 Tools = toolsJson,
                 Converters = convertersJson
             };
-            
-            return entity;
         }
         
         /// <summary>

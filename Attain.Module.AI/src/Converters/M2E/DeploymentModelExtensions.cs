@@ -18,7 +18,7 @@ namespace Attain.Module.AI.Converters.M2E
             
             // Unlike UpdateEntity, APIKey is copied as given, so a new deployment created without
             // a key stores null or empty.
-            var entity = new GAIChatDeployment
+            return new GAIChatDeployment
             {
                 Id = model.Id,
                 Host = model.Host,
@@ -28,8 +28,6 @@ namespace Attain.Module.AI.Converters.M2E
                 Preview = model.Preview,
                 Type = model.Type
             };
-            
-            return entity;
         }
         
         /// <summary>
