@@ -153,8 +153,8 @@ namespace Attain.Module.AI.Web
                         contentType = attachment.ContentType,
                         size = attachment.Size,
                         parsed = parsed,
-                        tokenCount = parsed ? attachment.TokenCount : (int?)null,
-                        extractedImageCount = parsed ? attachment.ExtractedImageCount : (int?)null
+                        tokenCount = parsed ? attachment.TokenCount : null,
+                        extractedImageCount = parsed ? attachment.ExtractedImageCount : null
                     }
                 }
             };

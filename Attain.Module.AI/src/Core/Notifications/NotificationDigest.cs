@@ -97,14 +97,14 @@ namespace Attain.Module.AI.Core.Notifications
                     // SpecifyKind only relabels the timestamp as UTC. It does not shift the clock
                     // value.
                     entries.Add(new NotificationEntry(
-                        computed ? (int?)null : member.Id,
+                        computed ? null : member.Id,
                         memberType,
                         computed,
                         DateTime.SpecifyKind(member.OccurredAt, DateTimeKind.Utc),
                         achId,
                         data,
-                        computed ? (bool?)null : member.Read,
-                        computed ? (bool?)null : member.Flagged));
+                        computed ? null : member.Read,
+                        computed ? null : member.Flagged));
                 }
             }
 

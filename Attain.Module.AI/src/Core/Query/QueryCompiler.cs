@@ -279,7 +279,7 @@ public static class QueryCompiler
                     }
                     else
                     {
-                        sb.Append(" AND ").Append(Negate(op, $"{dimension.ColumnSql} = {bag.Add(((JToken)filter.Value!).Value<int>())}"));
+                        sb.Append(" AND ").Append(Negate(op, $"{dimension.ColumnSql} = {bag.Add(filter.Value!.Value<int>())}"));
                     }
 
                     break;

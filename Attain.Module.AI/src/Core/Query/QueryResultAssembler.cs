@@ -64,7 +64,7 @@ public static class QueryResultAssembler
 
             default: // Listing
                 var (listed, l_more) = Sentinel(rows, plan.Top);
-                var items = listed.Select(r => (object?)Project(r, plan.JsonFields)).ToList();
+                var items = listed.Select(r => Project(r, plan.JsonFields)).ToList();
                 return new QueryOutcome(items, ExactTotal(rows), l_more);
         }
     }
@@ -114,7 +114,7 @@ public static class QueryResultAssembler
                 // Buckets sort by that count, largest first, and ties sort by key text. For
                 // example, counts 4, 9 and 4 with keys b, x and a give x(9), a(4), b(4).
                 var buckets = groups.Values
-                    .Select(g => new QueryBucket(g.key, g.label, (object?)g.ids.Count, g.ids.Count))
+                    .Select(g => new QueryBucket(g.key, g.label, g.ids.Count, g.ids.Count))
                     .OrderByDescending(b => b.rows).ThenBy(b => b.groupKey?.ToString())
                     .ToList();
                 var groupPage = buckets.Skip(plan.Skip).Take(plan.Top).Cast<object?>().ToList();
@@ -135,7 +135,7 @@ public static class QueryResultAssembler
                 // Sorting on id as a tiebreak keeps the order stable when sort keys are equal, so
                 // page boundaries stay the same between requests.
                 var page = ordered.ThenBy(r => Convert.ToInt64(r["id"])).ToList();
-                var window = page.Skip(plan.Skip).Take(plan.Top).Select(r => (object?)Project(r, plan.JsonFields)).ToList();
+                var window = page.Skip(plan.Skip).Take(plan.Top).Select(r => Project(r, plan.JsonFields)).ToList();
                 // page.Count is the number of distinct ids merged. It is exact only when
                 // TotalNeedsCount is false.
                 return new QueryOutcome(window, page.Count, plan.Skip + window.Count < page.Count);

@@ -121,7 +121,7 @@ public static class QueryUnitResolver
 				int? id = ResolveOne(entry, dimension, filter.Value.ToString(), units, errors);
 				resolved.Add(
 					id is not null
-						? filter with { Value = new JValue((long)id.Value) }
+						? filter with { Value = new JValue(id.Value) }
 						: filter
 				);
 

@@ -156,7 +156,7 @@ namespace Attain.Module.AI.Core.Tools
                 // a title.
                 object? achievement = groupBy switch
                 {
-                    "achievement" => first.AchId is { } achId && titles.TryGetValue(achId, out var t) ? new { id = achId, title = t, link = $"./ach/{achId}" } : (object)"other",
+                    "achievement" => first.AchId is { } achId && titles.TryGetValue(achId, out var t) ? new { id = achId, title = t, link = $"./ach/{achId}" } : "other",
                     "none" => "all",
                     _ => first.Type
                 };

@@ -339,7 +339,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
 
         // Db must be an AttainDbContext, or the cast throws InvalidCastException after everything
         // is already saved.
-        return assistantMessage.ToModel(acc.Id, (AttainDbContext)Db);
+        return assistantMessage.ToModel(acc.Id, Db);
     }
 
     /// <summary>

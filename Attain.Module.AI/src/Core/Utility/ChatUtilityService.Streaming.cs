@@ -213,7 +213,7 @@ public partial class ChatUtilityService : AiCoreUtilityService, IChatUtilityServ
       // workspace id of 0 give null.
       tool.GroundingWorkspaceId = request.WorkspacesGrounding?.WorkspaceId > 0
          ? request.WorkspacesGrounding.WorkspaceId
-         : (int?)null;
+         : null;
       // With no UI context, general knowledge stays allowed.
       tool.GeneralKnowledgeAllowed = request.UiContext?.GeneralAi ?? true;
    }
