@@ -18,11 +18,11 @@ namespace Attain.Module.AI.Web;
 [ApiVersion("7")]
 public class RatingController : AttainModuleController
 {
-	private readonly IQualityAdvisorService _aiUtilityService;
+	private readonly IQualityAdvisorService _qualityAdvisorService;
 
-	public RatingController(IQualityAdvisorService aiUtilityService, CoreModuleDependencies coreDependencies) : base(coreDependencies)
+	public RatingController(IQualityAdvisorService qualityAdvisorService, CoreModuleDependencies coreDependencies) : base(coreDependencies)
 	{
-		_aiUtilityService = aiUtilityService;
+		_qualityAdvisorService = qualityAdvisorService;
 	}
 
 	[HttpGet("get/{id}")]
@@ -32,7 +32,7 @@ public class RatingController : AttainModuleController
 		AchievementQualityFactor factor,
 		CancellationToken cancellationToken)
 	{
-		return await _aiUtilityService.GetAsync(id, factor, cancellationToken);
+		return await _qualityAdvisorService.GetAsync(id, factor, cancellationToken);
 	}
 
 	[HttpPost("advise/{id}")]
@@ -42,13 +42,13 @@ public class RatingController : AttainModuleController
 		AchievementQualityFactor factor,
 		CancellationToken cancellationToken)
 	{
-		return await _aiUtilityService.AdviseAsync(id, factor, cancellationToken);
+		return await _qualityAdvisorService.AdviseAsync(id, factor, cancellationToken);
 	}
 
 	[HttpPost("apply")]
 	[LogException("apply quality recommendation")]
 	public async Task<bool> Apply([FromBody] AchQualityModel achQuality, CancellationToken cancellationToken)
 	{
-		return await _aiUtilityService.ApplyAsync(achQuality, cancellationToken);
+		return await _qualityAdvisorService.ApplyAsync(achQuality, cancellationToken);
 	}
 }
