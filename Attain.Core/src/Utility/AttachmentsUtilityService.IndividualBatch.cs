@@ -1,6 +1,6 @@
 /*
  * The individual attachments batch of the attachments service, as the other copy of the service
- * (AttachmentsUtilityService.cs, left out of the build as a repeat) has it: for each person id, one
+ * (AttachmentsUtilityService.2.cs, left out of the build as a repeat) has it: for each person id, one
  * page of the files, SharePoint files and hyperlinks on that person, newest upload first, with the
  * total and whether the account has individual attachments at all. The caller has already checked
  * that the user may see each person's attachments.
