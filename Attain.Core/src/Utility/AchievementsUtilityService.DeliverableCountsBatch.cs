@@ -23,7 +23,7 @@ namespace Attain.Core.Utility;
 public partial class AchievementsUtilityService :
     UtilityService, IAchievementsUtilityService
 {
-#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.DeliverablesBatch.cs
     public async Task<ICollection<CoreItemHistoryModel>> GetAchHistory(int achId)
     {
         var history = await this.AttainService<IHistoryService>()
@@ -33,7 +33,7 @@ public partial class AchievementsUtilityService :
     }
 #endif
 
-#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.DeliverablesBatch.cs
     public async Task<IEnumerable<NodesModel>> GetNodes(int achId, bool active = true)
     {
         var items = await Db.Set<CORAchToNode>().Where(x => x.AchievementId == achId)
@@ -48,7 +48,7 @@ public partial class AchievementsUtilityService :
     }
 #endif
 
-#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.DeliverablesBatch.cs
     public async Task<IList<NoteItemModel>> GetNotes(int achId)
     {
         if (!AccountContext.Service.HasFeature(FeatureType.Notes))
@@ -99,7 +99,7 @@ public partial class AchievementsUtilityService :
         return results;
     }
 
-#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.20.cs
+#if false // another version (IHistoryService, NodesModel, CORAchToNode exist nowhere; NoteItemModel has none of these fields); the deliverables batch is built from AchievementsUtilityService.DeliverablesBatch.cs
     public async Task<IReadOnlyDictionary<int, IList<AchDeliverableItemModel>>> GetAchDeliverables(
         int[] achIds,
         int skipPerAchievement,

@@ -167,7 +167,7 @@ namespace Attain.Core.Utility
         private Task<string> TryGetAchievementIndicatorsAsync(AchModel achModel) =>
             Task.Run(() => { var sw = Stopwatch.StartNew(); return TryGetAchievementIndicators(achModel, ref sw); });
 
-#if false // another version (AchievementEnrichmentData has no ExternalObjects, Deliverables): GetAchievementEnrichmentDataAsync is built from AchievementsUtilityService.21.cs
+#if false // another version (AchievementEnrichmentData has no ExternalObjects, Deliverables): GetAchievementEnrichmentDataAsync is built from AchievementsUtilityService.EnrichmentData.cs
         /// <summary>
         /// Returns detail-only enrichment data for achievements: Description (when requested),
         /// ExternalObjects, and Deliverables.

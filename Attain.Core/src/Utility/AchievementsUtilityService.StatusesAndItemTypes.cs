@@ -146,7 +146,7 @@ namespace Attain.Core.Utility
             return count;
         }
 
-#if false // another version (AuditLog, SECUser exist nowhere): GetAchHistoryAsync is built from AchievementsUtilityService.18.cs
+#if false // another version (AuditLog, SECUser exist nowhere): GetAchHistoryAsync is built from AchievementsUtilityService.HistoryAsync.cs
         public async Task<ICollection<CoreItemHistoryModel>> GetAchHistoryAsync(int achId, ICollection<string>? fields = null)
         {
             var list = await Db.Set<AuditLog>()
@@ -236,7 +236,7 @@ namespace Attain.Core.Utility
             return E2M.GetIndNameByAccId(Db, id);
         }
 
-#if false // another version (AIT* tables exist nowhere): the batch members are built from AchievementsUtilityService.19.cs (deliverable counts), .20.cs, .21.cs to .25.cs
+#if false // another version (AIT* tables exist nowhere): the batch members are built from AchievementsUtilityService.DeliverableCountsBatch.cs, .DeliverablesBatch.cs, .EnrichmentData.cs (indicator counts), .IndicatorsBatch.cs, .NoteCountsBatch.cs, .NotesBatch.cs and .DeliverableTargetsBatch.cs
         [LogBefore("get achievement notes batch")]
         public async Task<IReadOnlyDictionary<int, IList<AchNoteItemModel>>> GetAchievementNotesBatchAsync(
             int[] achIds,
