@@ -27,11 +27,11 @@ namespace Attain.Core.Utility
 
 			//Load Dynamic Settings
 			var workspace = ach.WorkspaceId > 0 ? Db.Set<CORWorkspace>().FirstOrDefault(w => w.Active && w.Id == ach.WorkspaceId) : null;
-			if (workspace?.Production ?? false) // #19887
+			if (workspace?.Production ?? false)
 				throw new AttainException("Cannot create achievement in a production workspace, because it is read-only.");
 
 			int? workspaceId = workspace?.Id;
-			if (ach.WorkspaceId > 0 && workspaceId == null) // #19518
+			if (ach.WorkspaceId > 0 && workspaceId == null)
 				throw new AttainException($"Workspace #{ach.WorkspaceId} not found.");
 
             int? priorityMax =  Db.Set<REFSetting>().GetSetting<bool>(x => x.ShowPriorityField) == true 
@@ -39,7 +39,7 @@ namespace Attain.Core.Utility
 				: null;
 
 			//Parameter fixing and validation
-			ach.Validate(priorityMax); // #17191
+			ach.Validate(priorityMax);
 
 			//Data retrieval
 			var corAch = Db.Set<CORAch>()
@@ -73,7 +73,7 @@ namespace Attain.Core.Utility
 				|| (corAch.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && (ach.EndDate ?? new DateTime(9999, 12, 31)) >= DateTime.Now
 				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && !corAch.Status.Open && ach.Status?.Active == true
 				|| (ach.EndDate ?? new DateTime(9999, 12, 31)) < DateTime.Now && corAch.Status.Open && ach.Status?.Active == false)
-				resetAgree = true; // #9950
+				resetAgree = true;
 			
 			corAch.EndDate = ach.EndDate;
 			if (ach.EndDate != null)
@@ -84,7 +84,7 @@ namespace Attain.Core.Utility
 				corAch.NextDate = new DateTime(ach.NextDate.Value.Year, ach.NextDate.Value.Month, ach.NextDate.Value.Day, 0, 0, 0, DateTimeKind.Utc);
 			
 			if (ach.Status != null)
-				corAch.Status = Db.Set<REFStatus>() // #20693
+				corAch.Status = Db.Set<REFStatus>()
 					.Include(t => t.ItemType)
 					.Include(t => t.Subject)
 					.SingleOrDefault(s => s.Id == ach.Status.Id);
@@ -94,7 +94,7 @@ namespace Attain.Core.Utility
 			REFType type = null;
 			if (ach.ItemType != null)
 			{
-				type = Db.Set<REFType>() // #20693
+				type = Db.Set<REFType>()
 					.Include(t => t.Subject)
 					.SingleOrDefault(t => t.Id == ach.ItemType.Id);
 
@@ -108,9 +108,9 @@ namespace Attain.Core.Utility
 
 			if (ach.Deliverables != null)
 			{
-				if (ach.Deliverables.Count == 1 && // #20212
-				    ach.Deliverables[0].Targets.Count == 0 && // #20212
-				    string.IsNullOrWhiteSpace(ach.Deliverables[0].Description)) // #20212
+				if (ach.Deliverables.Count == 1 &&
+				    ach.Deliverables[0].Targets.Count == 0 &&
+				    string.IsNullOrWhiteSpace(ach.Deliverables[0].Description))
 					ach.Deliverables.Clear();
 
 				var deliverables = Db.Set<CORAchToAchDeliverable>()
@@ -258,7 +258,7 @@ namespace Attain.Core.Utility
 
 			if (ach.StickyNotes != null && AccountContext.Service.HasFeature((int)FeatureType.StickyNotesEnabled))
 			{
-				foreach (var n in ach.StickyNotes.Where(x => x.Type.InternalId != "nct" && x.Type.InternalId != "nml")) // #17247
+				foreach (var n in ach.StickyNotes.Where(x => x.Type.InternalId != "nct" && x.Type.InternalId != "nml"))
 				{
 					if (n.Id > 0)
 						Utility.Notes.UpdateNoteItem(n);
@@ -320,12 +320,11 @@ namespace Attain.Core.Utility
 			ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSubordinate, isOwner);
 
 			ach.SuggestionCount = 0;
-			GenerateSuggestionsForAch(corAch.Id, false); //#17118
+			GenerateSuggestionsForAch(corAch.Id, false);
 
 			bool isNewSecurity = Db.Set<REFSetting>().GetSetting<bool>(x => x.NewSecurity);
 			UpdateNotificationsInAchModel(ach, corAch.Id, acc, isNewSecurity);
 
-			//#20226 → #20359
 			try
 			{
 				if (ach.Deliverables == null || ach.Deliverables?.Count == 0)
