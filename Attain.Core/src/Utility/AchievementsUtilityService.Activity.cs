@@ -22,12 +22,12 @@ namespace Attain.Core.Utility
 		{
 			var result = new List<CoreItemActivityItemModel>();
 
-			var tempAch = Db.Set<CORAchHistory>().Where(h => h.Hidden == false && h.Id == achId).ToList();
+			var achHistories = Db.Set<CORAchHistory>().Where(h => h.Hidden == false && h.Id == achId).ToList();
 
-			var createAchAndMinorUpdate = ConvertAchHistoryToActivity(result, tempAch, null, hist => ActivityAction.Updated, list => list.Where(x => x.AgreeCount > 0).GroupBy(x => x.AgreeCount).Select(g => g.OrderBy(e => e.ModifiedAt).Take(1)).SelectMany(x => x), false);
+			var createAchAndMinorUpdate = ConvertAchHistoryToActivity(result, achHistories, null, hist => ActivityAction.Updated, list => list.Where(x => x.AgreeCount > 0).GroupBy(x => x.AgreeCount).Select(g => g.OrderBy(e => e.ModifiedAt).Take(1)).SelectMany(x => x), false);
 
-			var confirmation = ConvertAchHistoryToActivity(result, tempAch, (prev, hist) => prev.Confirm.GetValueOrDefault() != hist.Confirm.GetValueOrDefault(), hist => (hist.Confirm == true) ? ActivityAction.Confirmed : ActivityAction.RequiresConfirmation, null, false);
-			var review = ConvertAchHistoryToActivity(result, tempAch, (prev, hist) => prev.Review != hist.Review || prev.ReviewStatusId != hist.ReviewStatusId || prev.InReview.GetValueOrDefault() != hist.InReview.GetValueOrDefault(), hist => ActivityAction.Reviewed, list => list.GroupBy(x => x.ModifiedAt).Select(g => g.OrderBy(e => e.ModifiedAt).Take(1)).SelectMany(x => x), !AccountContext.Service.HasFeature(21));
+			var confirmation = ConvertAchHistoryToActivity(result, achHistories, (prev, hist) => prev.Confirm.GetValueOrDefault() != hist.Confirm.GetValueOrDefault(), hist => (hist.Confirm == true) ? ActivityAction.Confirmed : ActivityAction.RequiresConfirmation, null, false);
+			var review = ConvertAchHistoryToActivity(result, achHistories, (prev, hist) => prev.Review != hist.Review || prev.ReviewStatusId != hist.ReviewStatusId || prev.InReview.GetValueOrDefault() != hist.InReview.GetValueOrDefault(), hist => ActivityAction.Reviewed, list => list.GroupBy(x => x.ModifiedAt).Select(g => g.OrderBy(e => e.ModifiedAt).Take(1)).SelectMany(x => x), !AccountContext.Service.HasFeature(21));
 
 			var excluded = createAchAndMinorUpdate.Union(confirmation).Union(review).AsEnumerable<int>();
 			foreach (var achhist in Db.Set<CORAchHistory>().Where(a => a.Hidden == false && a.Id == achId && !excluded.Contains(a.HistoryId)).ToList())
@@ -48,15 +48,15 @@ namespace Attain.Core.Utility
 			}
 
 			var hyperlinksIds = Db.Set<CORAchToAttachment>().Where(x => x.AchId == achId && x.Attachment.TypeRef == AttachmentType.Uri).Select(x => x.AttachmentId).ToList();
-			foreach (var alhist in Db.Set<CORAttachmentHistory>().Where(x => hyperlinksIds.Contains(x.Id)).ToList())
+			foreach (var attachmentHistory in Db.Set<CORAttachmentHistory>().Where(x => hyperlinksIds.Contains(x.Id)).ToList())
 			{
-				result.Add(new CoreItemActivityItemModel { Subject = ActivitySubject.Hyperlink, Action = alhist.ChangeType == ChangeType.I ? ActivityAction.Created : alhist.ChangeType == ChangeType.U ? ActivityAction.Updated : ActivityAction.Removed, PrimaryData = alhist.Title, SecondaryData = Db.GetIndNameByAccId(alhist.ModifiedBy), ModifiedAt = alhist.ModifiedAt });
+				result.Add(new CoreItemActivityItemModel { Subject = ActivitySubject.Hyperlink, Action = attachmentHistory.ChangeType == ChangeType.I ? ActivityAction.Created : attachmentHistory.ChangeType == ChangeType.U ? ActivityAction.Updated : ActivityAction.Removed, PrimaryData = attachmentHistory.Title, SecondaryData = Db.GetIndNameByAccId(attachmentHistory.ModifiedBy), ModifiedAt = attachmentHistory.ModifiedAt });
 			}
 
 			var attachmentsIds = Db.Set<CORAchToAttachment>().Where(x => x.AchId == achId && x.Attachment.TypeRef == AttachmentType.File).Select(x => x.AttachmentId).ToList();
-			foreach (var alhist in Db.Set<CORAttachmentHistory>().Where(x => attachmentsIds.Contains(x.Id)).ToList())
+			foreach (var attachmentHistory in Db.Set<CORAttachmentHistory>().Where(x => attachmentsIds.Contains(x.Id)).ToList())
 			{
-				result.Add(new CoreItemActivityItemModel { Subject = ActivitySubject.Attachment, Action = alhist.ChangeType == ChangeType.I ? ActivityAction.Created : alhist.ChangeType == ChangeType.U ? ActivityAction.Updated : ActivityAction.Removed, PrimaryData = alhist.Title, SecondaryData = Db.GetIndNameByAccId(alhist.ModifiedBy), ModifiedAt = alhist.ModifiedAt });
+				result.Add(new CoreItemActivityItemModel { Subject = ActivitySubject.Attachment, Action = attachmentHistory.ChangeType == ChangeType.I ? ActivityAction.Created : attachmentHistory.ChangeType == ChangeType.U ? ActivityAction.Updated : ActivityAction.Removed, PrimaryData = attachmentHistory.Title, SecondaryData = Db.GetIndNameByAccId(attachmentHistory.ModifiedBy), ModifiedAt = attachmentHistory.ModifiedAt });
 			}
 
 			foreach (var a2a in Db.Set<CORAchToAchHistory>().Where(x => x.ChildId == achId)

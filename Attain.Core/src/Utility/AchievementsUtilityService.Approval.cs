@@ -209,11 +209,11 @@ namespace Attain.Core.Utility
             var acc = AccountContext.Current;
             AccountContext.Service.ValidateFeature((int)Attain.Contract.Enums.FeatureType.AgreementEnabled);
 
-            var doc = LoadAchWithNavigations(id);
+            var corAch = LoadAchWithNavigations(id);
 
-            if (doc.Status?.ReqAgreeNote == true && doc.ItemType?.ReqAgreeNote == true)
+            if (corAch.Status?.ReqAgreeNote == true && corAch.ItemType?.ReqAgreeNote == true)
             {
-                var reqAgreeNote = IsAgreementNoteRequired(id, doc.StatusId, doc.TypeId);
+                var reqAgreeNote = IsAgreementNoteRequired(id, corAch.StatusId, corAch.TypeId);
                 if (reqAgreeNote && string.IsNullOrWhiteSpace(note))
                 {
                     throw new ValidationException("Approving changes requires a note.")
@@ -226,18 +226,18 @@ namespace Attain.Core.Utility
                 }
             }
 
-            doc.Approve = ApproveStatus.Approved;
-            doc.Agree = true;
-            doc.Confirm = false;
-            doc.AgreeCount += 1;
-            doc.PendingAgreeCount = 0;
+            corAch.Approve = ApproveStatus.Approved;
+            corAch.Agree = true;
+            corAch.Confirm = false;
+            corAch.AgreeCount += 1;
+            corAch.PendingAgreeCount = 0;
 
-            Db.Set<CORAch>().Update(doc);
+            Db.Set<CORAch>().Update(corAch);
 
-            foreach (var ach in Db.Set<AchApprove>().Where(x => x.AchId == id && x.ApproveStatus != ApproveStatus.Approved && x.ApproveStatus != ApproveStatus.Reverted)) // Archived has no ApproveStatus here
+            foreach (var approve in Db.Set<AchApprove>().Where(x => x.AchId == id && x.ApproveStatus != ApproveStatus.Approved && x.ApproveStatus != ApproveStatus.Reverted)) // Archived has no ApproveStatus here
             {
-                ach.ApproveStatus = ApproveStatus.Approved;
-                Db.Set<AchApprove>().Update(ach);
+                approve.ApproveStatus = ApproveStatus.Approved;
+                Db.Set<AchApprove>().Update(approve);
             }
 
             Db.SaveChanges();
@@ -255,9 +255,9 @@ namespace Attain.Core.Utility
                 Utility.Notes.CreateNoteItem(null, id, noteModel, noteModel.IndicatorId, true);
             }
 
-            Utility.Achievements.GenerateSuggestionsForAch(doc.Id, false);
+            Utility.Achievements.GenerateSuggestionsForAch(corAch.Id, false);
 
-            var model = doc.ToModel(Db, acc);
+            var model = corAch.ToModel(Db, acc);
 
             watchMain.Stop();
             Log.TraceApi(Utils.GetMethodName(), Utils.GetMethodName(), watchMain.Elapsed);

@@ -246,13 +246,13 @@ namespace Attain.Core.Utility
                 {
                     publishTasks[0] = Task.Run(async () =>
                     {
-                        var achdbContext = Provider.GetService<AttainDbContext>();
-                        var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
+                        var publishDbContext = Provider.GetService<AttainDbContext>();
+                        var achievement = await achievementEngine.GetAchievement(item.Id, publishDbContext);
                         if (achievement?.PublishedToAchieveAt != null && achievement?.PublishedToAchieveAt != new DateTime(0))
                         {
                             var achEventType = (isNew ? LogConstants.EVENT_PUBLISH_OP : LogConstants.EVENT_UPDATE_PUBLISH_OP);
 
-                            await GenerateNotificationEventProcess(achievement, achEventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, achEventType, publishDbContext);
                         }
                     });
                 }
@@ -262,13 +262,13 @@ namespace Attain.Core.Utility
                 {
                     publishTasks[1] = Task.Run(async () =>
                     {
-                        var achdbContext = Provider.GetService<AttainDbContext>();
-                        var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
+                        var publishDbContext = Provider.GetService<AttainDbContext>();
+                        var achievement = await achievementEngine.GetAchievement(item.Id, publishDbContext);
                         if (achievement?.PublishedToOpsAt != null && achievement?.PublishedToOpsAt != new DateTime(0))
                         {
                             var opsEventType = (isNew ? LogConstants.EVENT_PUBLISH_OPS : LogConstants.EVENT_UPDATE_PUBLISH_OPS);
 
-                            await GenerateNotificationEventProcess(achievement, opsEventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, opsEventType, publishDbContext);
                         }
                     });
                 }
@@ -278,14 +278,14 @@ namespace Attain.Core.Utility
                 {
                     publishTasks[2] = Task.Run(async () =>
                     {
-                        var achdbContext = Provider.GetService<AttainDbContext>();
-                        var achievement = await achievementEngine.GetAchievement(item.Id, achdbContext);
+                        var publishDbContext = Provider.GetService<AttainDbContext>();
+                        var achievement = await achievementEngine.GetAchievement(item.Id, publishDbContext);
                         if (achievement?.PublishedToMISAt != null && achievement?.PublishedToMISAt != new DateTime(0))
                         {
                             var misEventType = (isNew ? LogConstants.EVENT_PUBLISH_MIS : LogConstants.EVENT_UPDATE_PUBLISH_MIS);
 
                             var timer2 = new Stopwatch("Publish to mis ::::::: " + item.Id + " ???? " + item.IsMissionMandatory);
-                            await GenerateNotificationEventProcess(achievement, misEventType, achdbContext);
+                            await GenerateNotificationEventProcess(achievement, misEventType, publishDbContext);
                             timer2.Stop();
                         }
                     });

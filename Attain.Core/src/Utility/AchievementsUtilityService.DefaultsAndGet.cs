@@ -199,11 +199,11 @@ namespace Attain.Core.Utility {
             internalLogs += string.Join("", results);
             Log.Info(internalLogs);
             bool isSelfService = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndividualId) > 0;
-            var massuredIndTo = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above).Select(x => x.Ind2Id).ToList();
+            var subordinates = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above).Select(x => x.Ind2Id).ToList();
             foreach(var c in ach.AchLinks.Where(x => x.Agreement.Pending)) {
-                ProcessPendingAgreementBasic(c, massuredIndTo, acc.IndividualId, isSelfService, isAdmin);
+                ProcessPendingAgreementBasic(c, subordinates, acc.IndividualId, isSelfService, isAdmin);
             }
-            ProcessPendingAgreementFull(ach, massuredIndTo, acc.IndividualId, isSelfService, isAdmin);
+            ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSelfService, isAdmin);
             internalLogs += $"GetAch[PendingAgreement]: {swInternal.ElapsedMilliseconds} ms; ";
             swInternal.Restart();
 

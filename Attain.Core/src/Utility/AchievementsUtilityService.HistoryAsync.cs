@@ -45,15 +45,15 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
         #region CORAchToHistoryInd
         int ownerRoleId = (await Db.Set<SECRole>().FirstOrDefaultAsync(r => r.Mask == Role.Owner))?.Id ?? 0;
-        var indIds = await Db.Set<CORAchToIndHistory>().Where(h => h.Hidden == false && h.AchId == achId && h.RoleId == ownerRoleId).OrderBy(h => h.Id).ThenBy(h => h.Version).ToListAsync();
-        var inds = await Db.Set<CORInd>().Where(i => indIds.Select(h => h.IndId).Contains(i.Id)).ToDictionaryAsync(i => i.Id, i => i.GetIndTitle());
-        var modifiedByAccIds = indIds.Select(h => h.ModifiedBy).Distinct().ToList();
+        var indHistories = await Db.Set<CORAchToIndHistory>().Where(h => h.Hidden == false && h.AchId == achId && h.RoleId == ownerRoleId).OrderBy(h => h.Id).ThenBy(h => h.Version).ToListAsync();
+        var inds = await Db.Set<CORInd>().Where(i => indHistories.Select(h => h.IndId).Contains(i.Id)).ToDictionaryAsync(i => i.Id, i => i.GetIndTitle());
+        var modifiedByAccIds = indHistories.Select(h => h.ModifiedBy).Distinct().ToList();
         var accs = await Db.Set<CORAccount>().Include(x => x.Ind).Where(a => modifiedByAccIds.Contains(a.Id)).ToDictionaryAsync(a => a.Id, a => a.IndId.HasValue switch { true => a.Ind.GetIndTitle(), _ => a.Login });
         var accIdsNotFound = modifiedByAccIds.Except(accs.Select(x => x.Key)).ToList();
         accs = accs.Concat(accIdsNotFound.Select(x => new KeyValuePair<int, string>(x, "Unknown"))).ToDictionary(x => x.Key, y => y.Value);
 
         CORAchToIndHistory? prevItem = null;
-        foreach (var item in indIds)
+        foreach (var item in indHistories)
         {
             var ih = item.ToModel(prevItem, inds, accs);
             if (ih != null) history.AddRange(ih);
@@ -73,7 +73,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
                     .Where(x => x.Id == achId && x.AgreeCount > 0)
                     .ToListAsync();
 
-        var itemsBeforeMinGA = agreements
+        var approvedAchs = agreements
                 .GroupBy(x => x.AgreeCount)
                 .Select(g => g.OrderBy(e => e.ModifiedAt).First())
                 .Select(x => new CORAchHistory
@@ -98,31 +98,31 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             .Select(x => x.IndId)
             .ToListAsync();
 
-        var isGP = await Db.Set<CORIndToInd>().CountAsync(x => owners.Contains(x.ChildId)) > 0;
+        var ownersHaveParent = await Db.Set<CORIndToInd>().CountAsync(x => owners.Contains(x.ChildId)) > 0;
 
-        var acIdsWithLDs = await Db.Set<CORAccount>()
+        var ownerLiveDates = await Db.Set<CORAccount>()
             .Include(x => x.Ind)
             .Where(x => x.IndId.HasValue && owners.Contains(x.IndId!.Value))
             .Where(x => x.Active)
             .Select(x => new { x.LiveDate, x.LiveDateRequiresApproval })
             .ToListAsync();
 
-        var approveLevels = acIdsWithLDs?.OrderBy(x => x.LiveDate).Select(x => x.LiveDate).ToList();
+        var liveDates = ownerLiveDates?.OrderBy(x => x.LiveDate).Select(x => x.LiveDate).ToList();
 
-        var withLD = await Db.Set<CORAccount>().AnyAsync(x => x.IndId.HasValue && owners.Contains(x.IndId!.Value));
+        var ownersHaveAccount = await Db.Set<CORAccount>().AnyAsync(x => x.IndId.HasValue && owners.Contains(x.IndId!.Value));
 
-        var minLD = withLD switch { true => approveLevels?.FirstOrDefault(x => x.HasValue) ?? new DateTime(9999, 12, 31), _ => DateTime.MinValue };
-        var requiresMLD = acIdsWithLDs?.Any(x => x.LiveDateRequiresApproval) ?? false;
+        var liveDateLimit = ownersHaveAccount switch { true => liveDates?.FirstOrDefault(x => x.HasValue) ?? new DateTime(9999, 12, 31), _ => DateTime.MinValue };
+        var liveDateRequiresApproval = ownerLiveDates?.Any(x => x.LiveDateRequiresApproval) ?? false;
         #endregion
 
-        if (isGP)
+        if (ownersHaveParent)
         {
             foreach (var historyItem in history)
             {
                 E2M.ProcessHistoryItemApproval(
                     db: Db,
                     ciModel: historyItem,
-                    explicitApproveHistory: itemsBeforeMinGA,
+                    explicitApproveHistory: approvedAchs,
                     allApprovedHistory: agreeTimes,
                     approvals: approves,
                     approveTriggers: historyTriggers,
@@ -163,13 +163,13 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
                 {
                     if (history[i].RequiresApproval == true)
                     {
-                        if (minLD > DateTime.UtcNow)
+                        if (liveDateLimit > DateTime.UtcNow)
                         {
                             history[i].RequiresApproval = false;
                         }
                         else
                         {
-                            if (requiresMLD == false && history[i].ApprovedBy == 0 && history[i].ChangedAt < minLD)
+                            if (liveDateRequiresApproval == false && history[i].ApprovedBy == 0 && history[i].ChangedAt < liveDateLimit)
                             {
                                 history[i].RequiresApproval = false;
                             }

@@ -122,15 +122,15 @@ namespace Attain.Core.Utility
             if (loggedInIndId < 1)
                 return -1;
 
-            var indByUserRole5 = await Db
+            var managerLinks = await Db
                 .Set<CORIndToInd>()
                 .Where(x => x.ChildId == loggedInIndId && x.RoleId == 5)
                 .ToListAsync();
 
-            if (indByUserRole5.Count == 0)
+            if (managerLinks.Count == 0)
                 return -1;
 
-            foreach (var item in indByUserRole5)
+            foreach (var item in managerLinks)
             {
                 int currentUserMngrAchs = await Db.Set<CORAchToInd>()
                     .CountAsync(
@@ -473,26 +473,26 @@ namespace Attain.Core.Utility
             var uniqueAchIds = achIds.Distinct().ToArray();
 
             var rows = await (
-                from athkinds in Db.Set<AITAchievementDeliverable>()
-                join aind in Db.Set<AITAchievementIndicator>() on athkinds.AchievementIndicatorId equals aind.Id
-                join inProgStat in Db.Set<REFStatus>() on athkinds.InProgressStatusId equals inProgStat.Id into inProgGroup
+                from deliverable in Db.Set<AITAchievementDeliverable>()
+                join aind in Db.Set<AITAchievementIndicator>() on deliverable.AchievementIndicatorId equals aind.Id
+                join inProgStat in Db.Set<REFStatus>() on deliverable.InProgressStatusId equals inProgStat.Id into inProgGroup
                 from inProgStat in inProgGroup.DefaultIfEmpty()
                 join achiev in Db.Set<AITAchievement>() on aind.AchievementId equals achiev.Id
                 where uniqueAchIds.Contains(aind.AchievementId)
                 select new
                 {
-                    athkinds.Id,
+                    deliverable.Id,
                     aind.AchievementId,
-                    athkinds.AchievementIndicatorId,
-                    athkinds.Value,
-                    athkinds.Description,
-                    athkinds.OriginalId,
-                    athkinds.OriginalSubjectId,
-                    athkinds.CarryOver,
-                    athkinds.DueDate,
-                    athkinds.ProgressStatus,
+                    deliverable.AchievementIndicatorId,
+                    deliverable.Value,
+                    deliverable.Description,
+                    deliverable.OriginalId,
+                    deliverable.OriginalSubjectId,
+                    deliverable.CarryOver,
+                    deliverable.DueDate,
+                    deliverable.ProgressStatus,
                     InProgressStatusColor = inProgStat != null ? inProgStat.Color : null,
-                    athkinds.AgencyUnit
+                    deliverable.AgencyUnit
                 }
             ).ToListAsync();
 
@@ -571,13 +571,13 @@ namespace Attain.Core.Utility
             var uniqueAchIds = achIds.Distinct().ToArray();
 
             var rows = await (
-                from athkinds in Db.Set<AITAchievementDeliverable>()
-                join aind in Db.Set<AITAchievementIndicator>() on athkinds.AchievementIndicatorId equals aind.Id
+                from deliverable in Db.Set<AITAchievementDeliverable>()
+                join aind in Db.Set<AITAchievementIndicator>() on deliverable.AchievementIndicatorId equals aind.Id
                 where uniqueAchIds.Contains(aind.AchievementId)
                 select new
                 {
                     aind.AchievementId,
-                    athkinds.Id
+                    deliverable.Id
                 }
             ).ToListAsync();
 

@@ -58,7 +58,7 @@ namespace Attain.Core.Utility
 
 			var acc = AccountContext.Current;
 			var isSubordinate = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndividualId) > 0;
-			var isOwner = acc.RoleId == 1;
+			var isAdmin = acc.RoleId == 1;
 
 			//Update model and invalidate agreement if something changed except title, deliverables and description
 			bool resetAgree = false;
@@ -317,7 +317,7 @@ namespace Attain.Core.Utility
 				.Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Attain.Contract.Enums.Direction.Above)
 				.Select(x => x.Ind2Id).ToList();
 
-			ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSubordinate, isOwner);
+			ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSubordinate, isAdmin);
 
 			ach.SuggestionCount = 0;
 			GenerateSuggestionsForAch(corAch.Id, false);
