@@ -23,7 +23,7 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
             ?.Org ?? Db.Set<COROrg>().FirstOrDefault();
 
         var (fyStart, fyEnd) = GetFiscalYearRange();
-        var votedAchQuery = Db
+        var thisFyAch = Db
             .Set<CORAch>()
             .Where(x => ( ! x.EndDate.HasValue || x.EndDate.Value >= fyStart)
                 && (!x.StartDate.HasValue || x.StartDate.Value <= fyEnd));
@@ -35,11 +35,11 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
             .Select(x => x.AchId)
             .ToList();
 
-        var achAttentionRequired = Db
+        var achCritical = Db
             .Set<CORAch>()
             .Count(x => achIds.Contains(x.Id) && x.Status.InternalRef == "3");
 
-        var achAttentionRequired2 = Db
+        var achWarning = Db
             .Set<CORAch>()
             .Count(x => achIds.Contains(x.Id) && x.Status.InternalRef == "2");
 
@@ -69,14 +69,14 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
             .Select(x => x.AchId)
             .ToList();
 
-        var dirRepAchAgree = votedAchQuery
+        var dirRepAchAgree = thisFyAch
             .Count(x => dirRepAchIds.Contains(x.Id) && ! x.Agree);
 
-        var dirRepAchAttentionRequired = Db
+        var dirRepAchCritical = Db
             .Set<CORAch>()
             .Count(x => dirRepAchIds.Contains(x.Id) && x.Status.InternalRef == "3");
 
-        var dirRepAchAttentionRequired2 = Db
+        var dirRepAchWarning = Db
             .Set<CORAch>()
             .Count(x => dirRepAchIds.Contains(x.Id) && x.Status.InternalRef == "2");
 
@@ -87,7 +87,7 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
                 && x.EndDate.HasValue
                 && x.EndDate.Value.Date < DateTime.UtcNow.Date);
 
-        var dirRepAchIdsWithoutLinks = new List<string>();
+        var dirRepsWithoutOpenAch = new List<string>();
         foreach(var dirRepId in dirRepIds) {
             var hasOpenLinks = Db
                 .Set<CORAchToInd>()
@@ -101,7 +101,7 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
             if (hasOpenLinks == 0)
             {
                 var thisInd = Db.Set<CORInd>().Include(x => x.Status).FirstOrDefault(x => x.Id == dirRepId);
-                if (thisInd != null) dirRepAchIdsWithoutLinks.Add(thisInd.GetIndTitle());
+                if (thisInd != null) dirRepsWithoutOpenAch.Add(thisInd.GetIndTitle());
             }
         }
 
@@ -304,8 +304,8 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
         var summary = new List<KeyValuePair<string, string>>();
         if (achOpenCount > 0) summary.Add(new(achOpenCount.ToString(), "Achievements Open"));
         if (achClosed7Count > 0) summary.Add(new(achClosed7Count.ToString(), "Achievements Closed in last 7 days"));
-        if (achAttentionRequired > 0) summary.Add(new(achAttentionRequired.ToString(), "Achievements Critical"));
-        if (achAttentionRequired2 > 0) summary.Add(new(achAttentionRequired2.ToString(), "Achievements Warning"));
+        if (achCritical > 0) summary.Add(new(achCritical.ToString(), "Achievements Critical"));
+        if (achWarning > 0) summary.Add(new(achWarning.ToString(), "Achievements Warning"));
         if (achOverdue > 0) summary.Add(new(achOverdue.ToString(), "Achievements Overdue"));
         if (achOpen == 0) summary.Add(new(default, (string?)"You have no open achievements"));
         
@@ -313,11 +313,11 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
         var actionsForDirRep = new List<KeyValuePair<string, string>>();
         if (dirRepAchOpenCount > 0) actionsForDirRep.Add(new(dirRepAchOpenCount.ToString(), "Achievements Open"));
         if (dirRepAchClosedCount > 0) actionsForDirRep.Add(new(dirRepAchClosedCount.ToString(), "Achievements Closed in last 7 days"));
-        if (dirRepAchAttentionRequired > 0) actionsForDirRep.Add(new(dirRepAchAttentionRequired.ToString(), "Achievements Critical"));
-        if (dirRepAchAttentionRequired2 > 0) actionsForDirRep.Add(new(dirRepAchAttentionRequired2.ToString(), "Achievements Warning"));
+        if (dirRepAchCritical > 0) actionsForDirRep.Add(new(dirRepAchCritical.ToString(), "Achievements Critical"));
+        if (dirRepAchWarning > 0) actionsForDirRep.Add(new(dirRepAchWarning.ToString(), "Achievements Warning"));
         if (dirRepAchOverdue > 0) actionsForDirRep.Add(new(dirRepAchOverdue.ToString(), "Achievements Overdue"));
         if (dirRepAchAgree > 0) actionsForDirRep.Add(new(dirRepAchAgree.ToString(), "Achievements require your Approval"));
-        dirRepAchIdsWithoutLinks.ForEach(x => actionsForDirRep.Add(new(default, $"{x} has no open achievements")));
+        dirRepsWithoutOpenAch.ForEach(x => actionsForDirRep.Add(new(default, $"{x} has no open achievements")));
         
         // people supporting you summary
         var actionsForSupporting = new List<KeyValuePair<string, string>>();

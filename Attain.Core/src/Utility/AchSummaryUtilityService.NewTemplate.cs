@@ -19,7 +19,7 @@ namespace Attain.Core.Utility
             var recipient = Db.Set<CORInd>().Include(x => x.Status).FirstOrDefault(x => x.Id == indId);
             var org = Db.Set<CORIndToOrg>().Include(x => x.Org).FirstOrDefault(x => x.IndId == indId)?.Org ?? Db.Set<COROrg>().FirstOrDefault();
             var recipDirRepIds = Db.Set<CORIndToInd>().Where(x => x.ParentId == recipient.Id).Select(x => x.ChildId).ToList();
-            var recipManager = Db.Set<CORIndToInd>().Count(x => x.ChildId == indId) > 0;
+            var recipHasManager = Db.Set<CORIndToInd>().Count(x => x.ChildId == indId) > 0;
 
             var openIndStatuses = Db.Set<REFStatus>().Where(x => x.Subject.InternalRef == "ind" && x.Open).Select(x => x.Id).ToList();
             var closedIndStatusColor = Db.Set<REFStatus>().FirstOrDefault(x => x.InternalRef == "13")?.Color ?? "#999";
@@ -54,9 +54,9 @@ namespace Attain.Core.Utility
                 var fromMyAchToTheseAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId) && sectionStatuses.Contains(x.Parent.Status.InternalRef)).Select(x => x.ParentId);
                 var linkedAchIds = fromTheseAchToMyAch.Union(fromMyAchToTheseAch).ToList();
 
-                var dr = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
-                var dt = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
-                var oneDegreePeopleIds = dr.Concat(dt);
+                var directReportIds = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
+                var managerIds = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
+                var oneDegreePeopleIds = directReportIds.Concat(managerIds);
 
                 var fromOneDegreeToDirectToOpenAch = Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && sectionStatuses.Contains(x.Ach.Status.InternalRef) && x.Role.Primary == true).Select(x => x.AchId).ToList();
                 var combinedIdList = linkedAchIds.Concat(fromOneDegreeToDirectToOpenAch).Distinct().ToList();
@@ -74,9 +74,9 @@ namespace Attain.Core.Utility
                 var fromMyAchToTheseAch = Db.Set<CORAchToAch>().Where(x => yourAchIds.Contains(x.ChildId)).Select(x => x.ParentId);
                 var linkedAchIds = fromTheseAchToMyAch.Union(fromMyAchToTheseAch).ToList();
                 // (b) Get additional achievements from 1 degree indivs
-                var dr = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
-                var dt = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
-                var oneDegreePeopleIds = dr.Concat(dt);
+                var directReportIds = Db.Set<CORIndToInd>().Include(x => x.Child).ThenInclude(x => x.Status).Where(x => x.ParentId == indId && x.RoleId == 5 && (showInactive ? true : x.Child.Status.Open == true)).Select(x => x.ChildId).ToList();
+                var managerIds = Db.Set<CORIndToInd>().Include(x => x.Parent).ThenInclude(x => x.Status).Where(x => x.ChildId == indId && x.RoleId == 5 && (showInactive ? true : x.Parent.Status.Open == true)).Select(x => x.ParentId).ToList();
+                var oneDegreePeopleIds = directReportIds.Concat(managerIds);
                 var fromOneDegreeToDirect = Db.Set<CORAchToInd>().Include(x => x.Role).Where(x => oneDegreePeopleIds.Contains(x.IndId) && x.Role.Primary == true).Select(x => x.AchId).ToList();
                 // (c) Combine with your direct ach and some direct ind ach links
                 var securedAchIds = linkedAchIds.Concat(fromOneDegreeToDirect).Distinct().ToList();
@@ -145,7 +145,7 @@ namespace Attain.Core.Utility
                     if (itemIsNobody && item.ForcedLevel != 1) alerts.Add("This Supports Nobody");
 
                     var isLast = item == yourAch.Last();
-                    yourAchLines += AchLine2(item.Title, item.OwnersHtml, item.EndDate?.ToString("MMM dd, yyyy", System.Globalization.CultureInfo.GetCultureInfo("en-US")) ?? "", item.Status.Color, item.Status.Title, item.Complete.ToString(), item.Agreement.Pending && recipManager, item.EndDate < DateTime.UtcNow.Date, item.LinkType, alerts, isLast);
+                    yourAchLines += AchLine2(item.Title, item.OwnersHtml, item.EndDate?.ToString("MMM dd, yyyy", System.Globalization.CultureInfo.GetCultureInfo("en-US")) ?? "", item.Status.Color, item.Status.Title, item.Complete.ToString(), item.Agreement.Pending && recipHasManager, item.EndDate < DateTime.UtcNow.Date, item.LinkType, alerts, isLast);
                 }
                 foreach (var counterStatus in openAchStatuses) relevantCounters[counterStatus.Value] += yourAch.Count(x => x.Status.Id == counterStatus.Key);
             }
@@ -181,11 +181,11 @@ namespace Attain.Core.Utility
 
             // Closed 1 degree achievements
             var oneDegreeClosedAchLines = "";
-            var linkedTwo = oneDegreeClosedAch.GroupBy(p => new { p.Id, p.Title, p.Owners, p.OwnersHtml, EndDate = p.EndDate?.ToString("MMM dd, yyyy", System.Globalization.CultureInfo.GetCultureInfo("en-US")) ?? "", Overdue = p.EndDate < DateTime.UtcNow.Date, StatusId = p.Status.Id, StatusColor = p.Status.Color, StatusTitle = p.Status.Title, StatusOrder = p.Status.Order, Complete = p.Complete.Value, PendingAgreement = p.Agreement.Pending }, p => p.LinkType, (key, g) => new { Ach = key, LinkTypes = g.Where(x => !String.IsNullOrWhiteSpace(x)).ToList() }).OrderBy(x => x.Ach.StatusOrder).ToList();
-            foreach (var ach in linkedTwo)
+            var linkedClosed = oneDegreeClosedAch.GroupBy(p => new { p.Id, p.Title, p.Owners, p.OwnersHtml, EndDate = p.EndDate?.ToString("MMM dd, yyyy", System.Globalization.CultureInfo.GetCultureInfo("en-US")) ?? "", Overdue = p.EndDate < DateTime.UtcNow.Date, StatusId = p.Status.Id, StatusColor = p.Status.Color, StatusTitle = p.Status.Title, StatusOrder = p.Status.Order, Complete = p.Complete.Value, PendingAgreement = p.Agreement.Pending }, p => p.LinkType, (key, g) => new { Ach = key, LinkTypes = g.Where(x => !String.IsNullOrWhiteSpace(x)).ToList() }).OrderBy(x => x.Ach.StatusOrder).ToList();
+            foreach (var ach in linkedClosed)
             {
                 var linkTypes = ach.LinkTypes.Count > 0 ? string.Join(", ", ach.LinkTypes.Distinct()) : "";
-                var isLast = ach == linkedTwo.Last();
+                var isLast = ach == linkedClosed.Last();
                 oneDegreeClosedAchLines += AchLine2(ach.Ach.Title, ach.Ach.OwnersHtml, ach.Ach.EndDate, ach.Ach.StatusColor, ach.Ach.StatusTitle, ach.Ach.Complete.ToString(), ach.Ach.PendingAgreement, false, linkTypes, new List<string>(), isLast);
             }
 
@@ -222,7 +222,7 @@ namespace Attain.Core.Utility
             }
 
             // Summary
-            if (linkedTwo.Count > 0) relevantCounters.Add("Recently Closed", linkedTwo.Count);
+            if (linkedClosed.Count > 0) relevantCounters.Add("Recently Closed", linkedClosed.Count);
             if (overdueIndicators > 0) relevantCounters.Add("with Overdue Indicators", overdueIndicators);
             if (directReportDirects.Count(x => x.Item3 == null) > 0) relevantCounters.Add("Direct Reports have no open achievements", directReportDirects.Count(x => x.Item3 == null));
             if (directReportDirects.Count(x => x.Item3 != null) > 0) relevantCounters.Add("Direct Reports deactivated in last 14 days", directReportDirects.Count(x => x.Item3 != null));
@@ -237,14 +237,14 @@ namespace Attain.Core.Utility
             }
             else
             {
-                var someString = "";
+                var countersText = "";
                 foreach (var kvp in relevantCounters)
                 {
-                    someString += $"<b>{kvp.Value}</b> {kvp.Key}";
-                    if (relevantCounters.ElementAtOrDefault(relevantCounters.Count - 2).Key == kvp.Key) someString += " and ";
-                    else if (kvp.Key != relevantCounters.Last().Key) someString += ", ";
+                    countersText += $"<b>{kvp.Value}</b> {kvp.Key}";
+                    if (relevantCounters.ElementAtOrDefault(relevantCounters.Count - 2).Key == kvp.Key) countersText += " and ";
+                    else if (kvp.Key != relevantCounters.Last().Key) countersText += ", ";
                 }
-                summary = $"Summary: {someString}.";
+                summary = $"Summary: {countersText}.";
             }
 
             var link = GetSiteLink();
