@@ -1156,25 +1156,25 @@ namespace Attain.Core.Utility
             if (tplRef == null)
                 throw new AttainException($"Email template '{tplInternalId}' not found.");
 
-            var stplAuthCode = tplRef.Header.Replace(txtCodePlaceholder, authCode);
-            var mtplAuthCode = tplRef.Content.Replace(txtCodePlaceholder, authCode)
+            var subject = tplRef.Header.Replace(txtCodePlaceholder, authCode);
+            var body = tplRef.Content.Replace(txtCodePlaceholder, authCode)
                                              .Replace("{RequestorIP}", requestorIp ?? "0.0.0.0")
                                              .Replace("{ValidTimeSpan}", validTimeSpan);
-            mtplAuthCode = mtplAuthCode.Replace("{Year}", $"{DateTime.UtcNow.Year}");
+            body = body.Replace("{Year}", $"{DateTime.UtcNow.Year}");
 
             var to = (acc.Ind != null) ? $"{acc.Ind.GetIndTitle()} <{acc.Login}>" : acc.Login;
-            Utility.Notifications.SendMail(to,null,stplAuthCode,mtplAuthCode,true,false);
+            Utility.Notifications.SendMail(to,null,subject,body,true,false);
         }
 
         private TokenSignInModel DecodeTokenData(string tokenSignIn)
         {
-            var k1Crypt = _attainSettings.CryptoSharedKey ?? "<crypto-shared-key>";
-            return JsonConvert.DeserializeObject<TokenSignInModel>(Crypto.DecryptStringAES(tokenSignIn, k1Crypt));
+            var cryptoKey = _attainSettings.CryptoSharedKey ?? "<crypto-shared-key>";
+            return JsonConvert.DeserializeObject<TokenSignInModel>(Crypto.DecryptStringAES(tokenSignIn, cryptoKey));
         }
         private string EncodeTokenData(TokenSignInModel tokenSignIn)
         {
-            var k1Crypt = _attainSettings.CryptoSharedKey ?? "<crypto-shared-key>";
-            return Crypto.EncryptStringAES(JsonConvert.SerializeObject(tokenSignIn), k1Crypt);
+            var cryptoKey = _attainSettings.CryptoSharedKey ?? "<crypto-shared-key>";
+            return Crypto.EncryptStringAES(JsonConvert.SerializeObject(tokenSignIn), cryptoKey);
         }
         private TokenSignInModel PrepareTokenData(CORAccount acc, DeviceSignInModel deviceSignIn)
         {

@@ -231,23 +231,23 @@ namespace Attain.Core.Utility
 
                 if (achievement.ImageId is not null)
                 {
-                    var img2 = achievement.Image ?? throw new AttainException($"No achievement image #{achievement.ImageId} for achievement #{achId}.");
-                    img2.Filename = Path.ChangeExtension(attachment.Link, "jpg");
-                    img2.Size = img.Length;
-                    img2.Image = img;
-                    img2.MimeType = "data:image/jpeg";
+                    var achImage = achievement.Image ?? throw new AttainException($"No achievement image #{achievement.ImageId} for achievement #{achId}.");
+                    achImage.Filename = Path.ChangeExtension(attachment.Link, "jpg");
+                    achImage.Size = img.Length;
+                    achImage.Image = img;
+                    achImage.MimeType = "data:image/jpeg";
                 }
                 else
                 {
-                    var img2 = new AchImage
+                    var achImage = new AchImage
                     {
                         Filename = Path.ChangeExtension(attachment.Link, "jpg"),
                         Size = img.Length,
                         Image = img,
                         MimeType = "data:image/jpeg"
                     };
-                    achievement.Image = img2;
-                    Db.Set<AchImage>().Add(img2);
+                    achievement.Image = achImage;
+                    Db.Set<AchImage>().Add(achImage);
                 }
                 Db.SaveChanges();
             }

@@ -25,7 +25,7 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
 
     public bool CreateDeliverableItem(CORAch parentAch, int? parentAchId, DeliverableItemModel deliverable, AttainDbContext db)
     {
-        var ach = new AchDeliverable
+        var deliverableEntity = new AchDeliverable
         {
             Description = deliverable.Description?.Trim(),
             Conjunction = deliverable.Conjunction,
@@ -34,12 +34,12 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
             CreatedBy = AccountContext.Current.Id
         };
 
-        db.Set<AchDeliverable>().Add(ach);
+        db.Set<AchDeliverable>().Add(deliverableEntity);
         db.Set<CORAchToAchDeliverable>().Add(new CORAchToAchDeliverable
         {
             AchId = parentAchId ?? 0,
             Ach = parentAch,
-            Deliverable = ach
+            Deliverable = deliverableEntity
         });
 
         if (AccountContext.Service.HasFeature((int)FeatureType.DeliverableTargetsEnabled))
@@ -58,13 +58,13 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
                 db.Set<AchTarget>().Add(achTarget);
                 db.Set<AchDeliverableToAchTarget>().Add(new AchDeliverableToAchTarget
                 {
-                    Deliverable = ach,
+                    Deliverable = deliverableEntity,
                     Target = achTarget
                 });
             }
         }
 
-        deliverable.Id = ach.Id;
+        deliverable.Id = deliverableEntity.Id;
 
         return true;
     }
