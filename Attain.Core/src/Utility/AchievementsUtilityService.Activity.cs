@@ -29,7 +29,7 @@ namespace Attain.Core.Utility
 			var confirmation = ConvertAchHistoryToActivity(result, achHistories, (prev, hist) => prev.Confirm.GetValueOrDefault() != hist.Confirm.GetValueOrDefault(), hist => (hist.Confirm == true) ? ActivityAction.Confirmed : ActivityAction.RequiresConfirmation, null, false);
 			var review = ConvertAchHistoryToActivity(result, achHistories, (prev, hist) => prev.Review != hist.Review || prev.ReviewStatusId != hist.ReviewStatusId || prev.InReview.GetValueOrDefault() != hist.InReview.GetValueOrDefault(), hist => ActivityAction.Reviewed, list => list.GroupBy(x => x.ModifiedAt).Select(g => g.OrderBy(e => e.ModifiedAt).Take(1)).SelectMany(x => x), !AccountContext.Service.HasFeature(21));
 
-			var excluded = createAchAndMinorUpdate.Union(confirmation).Union(review).AsEnumerable<int>();
+			var excluded = createAchAndMinorUpdate.Union(confirmation).Union(review);
 			foreach (var achhist in Db.Set<CORAchHistory>().Where(a => a.Hidden == false && a.Id == achId && !excluded.Contains(a.HistoryId)).ToList())
 			{
 				result.Add(new CoreItemActivityItemModel { Subject = ActivitySubject.Achievement, Action = achhist.ChangeType == ChangeType.I ? ActivityAction.Created : ActivityAction.Updated, PrimaryData = Db.GetIndNameByAccId(achhist.ModifiedBy), ModifiedAt = achhist.ModifiedAt });

@@ -159,8 +159,7 @@ namespace Attain.Core.Utility
             else
             {
                 // If Rejected show it as such, otherwise as Pending.
-                var approval = isPending ? ApproveStatus.PendingApproval : ApproveStatus.NotApproved;
-                ach.Approve = approval;
+                ach.Approve = isPending ? ApproveStatus.PendingApproval : ApproveStatus.NotApproved;
                 Db.Set<CORAch>().Update(ach);
 
                 Db.SaveChanges();
@@ -253,7 +252,7 @@ namespace Attain.Core.Utility
 
                 // Get all IndId related ACHs Ids.
                 var achIds = await Db.Set<CORAchToInd>()
-                    .Where(x => x.IndId == indId && (int)x.Role.Mask == 4)
+                    .Where(x => x.IndId == indId && x.Role.Mask == Role.Owner)
                     .Select(x => x.AchId).ToListAsync();
 
                 // Build temp approval tables.

@@ -126,7 +126,6 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             internalLogs += $"GetAch[indLinksIds]: {swInternal.ElapsedMilliseconds} ms; ";
             swInternal.Restart();
 
-            var statuses = Utility.Filters.GetCachedStatuses();
             var filterModel = new FilterModel
             {
                 Statuses = [.. Utility.Filters.GetCachedStatuses().Where(x => x.SubjectTitle == "Individual")],

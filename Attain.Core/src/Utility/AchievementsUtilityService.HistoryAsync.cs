@@ -34,9 +34,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
         var achs = await Db.Set<CORAchHistory>().Where(a => a.Hidden == false && a.Id == achId).OrderBy(a => a.ModifiedAt).ToListAsync();
         foreach (var ach in achs)
         {
-            var current = ach;
-            var prev = previous;
-            var items = current.ToModel(prev, statuses, types, id => E2M.GetIndNameByAccId(Db, id), fields);
+            var items = ach.ToModel(previous, statuses, types, id => E2M.GetIndNameByAccId(Db, id), fields);
             if (items != null) history.AddRange(items);
             previous = ach;
         }
@@ -136,7 +134,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             {
                 if (history[i].RequiresApproval == true && history[i].ApprovedBy == 0)
                 {
-                    if (history.Where(x => new int[] { 0 }.Contains(x.ApprovedBy) == false && x.FieldName == history[i].FieldName && x.ChangedAt < history[i].ChangedAt && x.NewValue == history[i].NewValue).Count() > 0)
+                    if (history.Where(x => x.ApprovedBy != 0 && x.FieldName == history[i].FieldName && x.ChangedAt < history[i].ChangedAt && x.NewValue == history[i].NewValue).Count() > 0)
                     {
                         history[i].RequiresApproval = false;
                         continue;

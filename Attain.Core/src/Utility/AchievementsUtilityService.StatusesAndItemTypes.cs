@@ -117,7 +117,6 @@ namespace Attain.Core.Utility
 
             int count = 0;
             // what are the staff managers for the current user
-            var managerFor = AccountContext.Current;
             var loggedInIndId = AccountContext.Current.IndividualId;
             if (loggedInIndId < 1)
                 return -1;

@@ -90,7 +90,6 @@ namespace Attain.Core.Utility
 					.SingleOrDefault(s => s.Id == ach.Status.Id);
 			
             bool typeChanged = false;
-			var oldTypeId = corAch.ItemType;
 			REFType type = null;
 			if (ach.ItemType != null)
 			{
