@@ -307,7 +307,7 @@ public partial class AchSummaryUtilityService : UtilityService, IAchSummaryUtili
         if (achCritical > 0) summary.Add(new(achCritical.ToString(), "Achievements Critical"));
         if (achWarning > 0) summary.Add(new(achWarning.ToString(), "Achievements Warning"));
         if (achOverdue > 0) summary.Add(new(achOverdue.ToString(), "Achievements Overdue"));
-        if (achOpen == 0) summary.Add(new(default, (string?)"You have no open achievements"));
+        if (achOpen == 0) summary.Add(new(default, "You have no open achievements"));
         
         // dir summary
         var actionsForDirRep = new List<KeyValuePair<string, string>>();

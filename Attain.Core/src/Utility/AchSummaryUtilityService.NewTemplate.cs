@@ -295,8 +295,7 @@ namespace Attain.Core.Utility
 <tr><td class=""line"" style=""font-size: 12px; color: #6D6D72; text-align: center; padding: 16px 0 5px 0; border-top: solid 1px #E5E6EB;""></td></tr>
 </table>";
 
-            var html2 = html;
-            html2 += $@"
+            html += $@"
 <table class=""spCopyright"" style=""width:100%; border:0px; padding:0px; border-collapse:collapse;"">
 <tr>
 	<td style=""text-align: center; color: #ccc; padding-top: 20px; font-size: 11px;"">
@@ -314,7 +313,7 @@ namespace Attain.Core.Utility
 </body>
 </html>";
 
-            return html2;
+            return html;
         }
     }
 }

@@ -387,7 +387,6 @@ namespace Attain.Core.Utility
         [LogBefore("get the attachment extension data #{id}, select: '{select}'")]
         public AttachmentExtensionModel? GetExtension(string id, string select)
         {
-            AttachmentExtensionModel? output = null;
 
             if (id.ToLower() == "SharePointAttachments".ToLower())
             {
@@ -403,7 +402,7 @@ namespace Attain.Core.Utility
                 }
             }
 
-            return output;
+            return null;
         }
 
         /// <summary>
