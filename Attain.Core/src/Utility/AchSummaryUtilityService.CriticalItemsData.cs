@@ -56,11 +56,11 @@ namespace Attain.Core.Utility
 
             #region goals
             var criticalGoals = Db.Set<CORAch>().Include(x => x.Status).Where(x => achIds.Contains(x.Id) && x.Status.InternalRef == "3").ToList().Select(x => x.ToItemModel(Db)).ToList();
-            var furtherGoalInfoCriticalsCN = Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ind).ThenInclude(x => x.Status)
+            var furtherGoalInfoCriticals = Db.Set<CORAchToInd>().Include(x => x.Role).Include(x => x.Ind).ThenInclude(x => x.Status)
                 .ThenInclude(x => x.Subject).Where(x => achIds.Contains(x.AchId) && x.Role.Primary).ToList();
             foreach (var item in criticalGoals)
             {
-                var indInfo = furtherGoalInfoCriticalsCN.Where(x => x.AchId == item.Id);
+                var indInfo = furtherGoalInfoCriticals.Where(x => x.AchId == item.Id);
                 item.PrimaryInds = indInfo.Select(x => x.Ind.ToItemWithColor()).ToList();
             }
             var criticalAchGoalsDirRep = Db.Set<CORAch>().Include(x => x.Status).Where(x => dirRepAchIds.Contains(x.Id) && x.Status.InternalRef == "3").ToList().Select(x => x.ToItemModel(Db)).ToList();

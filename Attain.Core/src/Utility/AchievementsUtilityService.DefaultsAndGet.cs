@@ -54,8 +54,8 @@ namespace Attain.Core.Utility {
             if (linkedIndsTask.Result.Count == 0)
                 return -1;
             foreach (var linkedInd in linkedIndsTask.Result) {
-                var linkedInds = linkedInd.ParentId;
-                var c = Db.Set<CORAchToInd>().Where(x => x.IndId == linkedInds && x.RoleId == 3 && ((x.Ach.StartDate == null || x.Ach.StartDate.Value <= fyRange[1]) && (x.Ach.EndDate == null || x.Ach.EndDate.Value >= fyRange[0]))).CountAsync();
+                var managerId = linkedInd.ParentId;
+                var c = Db.Set<CORAchToInd>().Where(x => x.IndId == managerId && x.RoleId == 3 && ((x.Ach.StartDate == null || x.Ach.StartDate.Value <= fyRange[1]) && (x.Ach.EndDate == null || x.Ach.EndDate.Value >= fyRange[0]))).CountAsync();
                 c.Wait();
                 achievementCount += c.Result;
             }

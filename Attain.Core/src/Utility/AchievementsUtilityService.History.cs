@@ -94,8 +94,8 @@ namespace Attain.Core.Utility
 
             var ownersIds = Db.Set<CORAchToInd>().Where(h => h.AchId == achId && h.RoleId == ownerRoleId).Select(x => x.IndId).ToList();
             var isSection = Db.Set<CORIndToInd>().Count(x => ownersIds.Contains(x.ChildId)) > 0;
-            var ldw = Db.Set<CORAccount>().Where(x => x.IndId.HasValue && ownersIds.Contains(x.IndId.Value)).Where(x => x.Active);
-            var liveDateWork = ldw.Select(x => new { x.LiveDate, x.LiveDateRequiresApproval }).ToList();
+            var activeOwnerAccounts = Db.Set<CORAccount>().Where(x => x.IndId.HasValue && ownersIds.Contains(x.IndId.Value)).Where(x => x.Active);
+            var liveDateWork = activeOwnerAccounts.Select(x => new { x.LiveDate, x.LiveDateRequiresApproval }).ToList();
             var liveDate = liveDateWork != null ? liveDateWork.OrderBy(x => x.LiveDate).Select(x => x.LiveDate).ToList() : null;
             var liveDateLimit =
                 Db.Set<CORAccount>().Any(x => x.IndId.HasValue && ownersIds.Contains(x.IndId.Value)) ? (liveDate?.FirstOrDefault(x => x.HasValue) ?? new DateTime(9999, 12, 31)) :

@@ -93,11 +93,11 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 
         if (achModel.Overdue)
         {
-            var overdueNofi = Attain.Contract.NotificationConst.AchEndDatesOverdue;
+            var overdueNotification = Attain.Contract.NotificationConst.AchEndDatesOverdue;
             var msg = $"{itemTypeName} overdue - {achModel.EndDate?.ToString("MMM d, yyyy") ?? "(no date)"}";
             string msgJson = JsonConvert.SerializeObject(new { Message = msg });
             // Fake account to notification join.
-            tiles.Add(E2M.NotificationToTileModel(overdueNofi, achModel.EndDate, newSecurity, msgJson));
+            tiles.Add(E2M.NotificationToTileModel(overdueNotification, achModel.EndDate, newSecurity, msgJson));
         }
 
         if (achModel.Status?.Active ?? false)
@@ -108,13 +108,13 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
                 // Process all overdue indicators
                 foreach (var indicator in achModel.Indicators.Where(x => x.Date < today).ToList())
                 {
-                    var overdueNofi = Attain.Contract.NotificationConst.AchIndicatorsOverdue;
+                    var overdueNotification = Attain.Contract.NotificationConst.AchIndicatorsOverdue;
                     int link = indicator.Id;
                     DateTime? linkDate = indicator.Date;
                     string linkTitle = indicator.Date?.ToString("MMM d") ?? "An";
                     string overdueMsgJson = JsonConvert.SerializeObject(new { Link = link, LinkDate = linkDate, Message = $"{linkTitle} Indicator is overdue" });
                     // Fake account to notification join.
-                    tiles.Add(E2M.NotificationToTileModel(overdueNofi, indicator.Date, newSecurity, overdueMsgJson));
+                    tiles.Add(E2M.NotificationToTileModel(overdueNotification, indicator.Date, newSecurity, overdueMsgJson));
                 }
             }
         }
@@ -124,10 +124,10 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
             // Pending agreement notification
             if (achModel.Agreement.Pending && achModel.Agreement.CanAgree)
             {
-                var pendingNofi = Attain.Contract.NotificationConst.PendingApprovals;
+                var pendingNotification = Attain.Contract.NotificationConst.PendingApprovals;
                 var msg = $"Approve {(achModel.Agreement.FirstTime ? $"this new {itemTypeName}" : "{n} change{s} to this " + itemTypeName)}";
                 string msgJson = JsonConvert.SerializeObject(new { Count = achModel.Agreement.ChangesCount, Message = msg });
-                tiles.Add(E2M.NotificationToTileModel(pendingNofi, DateTime.UtcNow, newSecurity, msgJson));
+                tiles.Add(E2M.NotificationToTileModel(pendingNotification, DateTime.UtcNow, newSecurity, msgJson));
             }
         }
 
@@ -161,7 +161,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
         // Could be long but 2-4 weeks in the future is a good value.
         var today = DateTime.UtcNow;
         var overdueIncDateSoon = DateTime.UtcNow.AddDays(14);
-        var overdueIncDateSoon2 = DateTime.UtcNow.AddDays(7);
+        var indicatorOverdueDateSoon = DateTime.UtcNow.AddDays(7);
         // Number of days as a pending agreement before it shows as an issue to the opposite editor.
         int longPendingDays = 21;
 
@@ -187,7 +187,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
         // Due date is overdue in less than date soon
         CreateOrRemoveSuggestion(achId, Attain.Contract.SuggestionConst.OverdueSoon, ach.Status.Open && overdueIncDateSoon > ach.EndDate && ach.EndDate > today);
         // Indicator(s) due overdue in less than date soon - only valid if the feature is on
-        CreateOrRemoveSuggestion(achId, Attain.Contract.SuggestionConst.IndicatorOverdueSoon, Db.Set<CORAchToAchIndicator>().Where(x => x.AchId == achId && ach.Status.Open && x.Indicator.Status.Open && overdueIncDateSoon2 > x.Indicator.DueDate && x.Indicator.DueDate > today).Count() > 0);
+        CreateOrRemoveSuggestion(achId, Attain.Contract.SuggestionConst.IndicatorOverdueSoon, Db.Set<CORAchToAchIndicator>().Where(x => x.AchId == achId && ach.Status.Open && x.Indicator.Status.Open && indicatorOverdueDateSoon > x.Indicator.DueDate && x.Indicator.DueDate > today).Count() > 0);
         // Long pending approval (should be ach not in a valid pending state currently)
         CreateOrRemoveSuggestion(achId, Attain.Contract.SuggestionConst.LongPendingApproval, lastHistory != null && DateTime.UtcNow.Subtract(lastHistory.ModifiedAt).Days > longPendingDays);
 
