@@ -117,20 +117,19 @@ namespace Attain.Core.Utility
 
             int count = 0;
             // what are the staff managers for the current user
-            var managerFor = AccountContext.Current;
             var loggedInIndId = AccountContext.Current.IndividualId;
             if (loggedInIndId < 1)
                 return -1;
 
-            var indByUserRole5 = await Db
+            var managerLinks = await Db
                 .Set<CORIndToInd>()
                 .Where(x => x.ChildId == loggedInIndId && x.RoleId == 5)
                 .ToListAsync();
 
-            if (indByUserRole5.Count == 0)
+            if (managerLinks.Count == 0)
                 return -1;
 
-            foreach (var item in indByUserRole5)
+            foreach (var item in managerLinks)
             {
                 int currentUserMngrAchs = await Db.Set<CORAchToInd>()
                     .CountAsync(
@@ -146,7 +145,7 @@ namespace Attain.Core.Utility
             return count;
         }
 
-#if false // another version (AuditLog, SECUser exist nowhere): GetAchHistoryAsync is built from AchievementsUtilityService.18.cs
+#if false // another version (AuditLog, SECUser exist nowhere): GetAchHistoryAsync is built from AchievementsUtilityService.HistoryAsync.cs
         public async Task<ICollection<CoreItemHistoryModel>> GetAchHistoryAsync(int achId, ICollection<string>? fields = null)
         {
             var list = await Db.Set<AuditLog>()
@@ -236,7 +235,7 @@ namespace Attain.Core.Utility
             return E2M.GetIndNameByAccId(Db, id);
         }
 
-#if false // another version (AIT* tables exist nowhere): the batch members are built from AchievementsUtilityService.19.cs (deliverable counts), .20.cs, .21.cs to .25.cs
+#if false // another version (AIT* tables exist nowhere): the batch members are built from AchievementsUtilityService.DeliverableCountsBatch.cs, .DeliverablesBatch.cs, .EnrichmentData.cs (indicator counts), .IndicatorsBatch.cs, .NoteCountsBatch.cs, .NotesBatch.cs and .DeliverableTargetsBatch.cs
         [LogBefore("get achievement notes batch")]
         public async Task<IReadOnlyDictionary<int, IList<AchNoteItemModel>>> GetAchievementNotesBatchAsync(
             int[] achIds,
@@ -473,26 +472,26 @@ namespace Attain.Core.Utility
             var uniqueAchIds = achIds.Distinct().ToArray();
 
             var rows = await (
-                from athkinds in Db.Set<AITAchievementDeliverable>()
-                join aind in Db.Set<AITAchievementIndicator>() on athkinds.AchievementIndicatorId equals aind.Id
-                join inProgStat in Db.Set<REFStatus>() on athkinds.InProgressStatusId equals inProgStat.Id into inProgGroup
+                from deliverable in Db.Set<AITAchievementDeliverable>()
+                join aind in Db.Set<AITAchievementIndicator>() on deliverable.AchievementIndicatorId equals aind.Id
+                join inProgStat in Db.Set<REFStatus>() on deliverable.InProgressStatusId equals inProgStat.Id into inProgGroup
                 from inProgStat in inProgGroup.DefaultIfEmpty()
                 join achiev in Db.Set<AITAchievement>() on aind.AchievementId equals achiev.Id
                 where uniqueAchIds.Contains(aind.AchievementId)
                 select new
                 {
-                    athkinds.Id,
+                    deliverable.Id,
                     aind.AchievementId,
-                    athkinds.AchievementIndicatorId,
-                    athkinds.Value,
-                    athkinds.Description,
-                    athkinds.OriginalId,
-                    athkinds.OriginalSubjectId,
-                    athkinds.CarryOver,
-                    athkinds.DueDate,
-                    athkinds.ProgressStatus,
+                    deliverable.AchievementIndicatorId,
+                    deliverable.Value,
+                    deliverable.Description,
+                    deliverable.OriginalId,
+                    deliverable.OriginalSubjectId,
+                    deliverable.CarryOver,
+                    deliverable.DueDate,
+                    deliverable.ProgressStatus,
                     InProgressStatusColor = inProgStat != null ? inProgStat.Color : null,
-                    athkinds.AgencyUnit
+                    deliverable.AgencyUnit
                 }
             ).ToListAsync();
 
@@ -571,13 +570,13 @@ namespace Attain.Core.Utility
             var uniqueAchIds = achIds.Distinct().ToArray();
 
             var rows = await (
-                from athkinds in Db.Set<AITAchievementDeliverable>()
-                join aind in Db.Set<AITAchievementIndicator>() on athkinds.AchievementIndicatorId equals aind.Id
+                from deliverable in Db.Set<AITAchievementDeliverable>()
+                join aind in Db.Set<AITAchievementIndicator>() on deliverable.AchievementIndicatorId equals aind.Id
                 where uniqueAchIds.Contains(aind.AchievementId)
                 select new
                 {
                     aind.AchievementId,
-                    athkinds.Id
+                    deliverable.Id
                 }
             ).ToListAsync();
 

@@ -54,8 +54,8 @@ namespace Attain.Core.Utility {
             if (linkedIndsTask.Result.Count == 0)
                 return -1;
             foreach (var linkedInd in linkedIndsTask.Result) {
-                var linkedInds = linkedInd.ParentId;
-                var c = Db.Set<CORAchToInd>().Where(x => x.IndId == linkedInds && x.RoleId == 3 && ((x.Ach.StartDate == null || x.Ach.StartDate.Value <= fyRange[1]) && (x.Ach.EndDate == null || x.Ach.EndDate.Value >= fyRange[0]))).CountAsync();
+                var managerId = linkedInd.ParentId;
+                var c = Db.Set<CORAchToInd>().Where(x => x.IndId == managerId && x.RoleId == 3 && ((x.Ach.StartDate == null || x.Ach.StartDate.Value <= fyRange[1]) && (x.Ach.EndDate == null || x.Ach.EndDate.Value >= fyRange[0]))).CountAsync();
                 c.Wait();
                 achievementCount += c.Result;
             }
@@ -199,11 +199,11 @@ namespace Attain.Core.Utility {
             internalLogs += string.Join("", results);
             Log.Info(internalLogs);
             bool isSelfService = Db.Set<CORIndToInd>().Count(x => x.ChildId == acc.IndividualId) > 0;
-            var massuredIndTo = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above).Select(x => x.Ind2Id).ToList();
+            var subordinates = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind1Id == acc.IndividualId && x.Direction == Direction.Above).Select(x => x.Ind2Id).ToList();
             foreach(var c in ach.AchLinks.Where(x => x.Agreement.Pending)) {
-                ProcessPendingAgreementBasic(c, massuredIndTo, acc.IndividualId, isSelfService, isAdmin);
+                ProcessPendingAgreementBasic(c, subordinates, acc.IndividualId, isSelfService, isAdmin);
             }
-            ProcessPendingAgreementFull(ach, massuredIndTo, acc.IndividualId, isSelfService, isAdmin);
+            ProcessPendingAgreementFull(ach, subordinates, acc.IndividualId, isSelfService, isAdmin);
             internalLogs += $"GetAch[PendingAgreement]: {swInternal.ElapsedMilliseconds} ms; ";
             swInternal.Restart();
 
