@@ -40,8 +40,8 @@ namespace Microsoft.Extensions.DependencyInjection
 
             public static T Resolve<T>()
             {
-                var serializeDisplayNameodeProvider = Current;
-                if (serializeDisplayNameodeProvider == null)
+                var serviceProvider = Current;
+                if (serviceProvider == null)
                 {
                     throw new DependencyException("The dependency resolver is not set.");
                 }
@@ -49,7 +49,7 @@ namespace Microsoft.Extensions.DependencyInjection
                 Type dependencyType = typeof(T);
                 // GetService returns null for an unregistered type, which the next check turns
                 // into a DependencyException.
-                var implementation = (T)serializeDisplayNameodeProvider.GetService(dependencyType);
+                var implementation = (T)serviceProvider.GetService(dependencyType);
                 if (implementation == null)
                 {
                     throw new DependencyException($"Unable to resolve an instance for the 'T' type.");
