@@ -221,7 +221,7 @@ namespace Attain.Storage.Entities
 			return new SuggestionItemModel
 			{
 				InternalRef = internalRef,
-				Action = (object)GetNotificationTileAction(internalRef, newSecurity) as SuggestionNavigationActionTileModel,
+				Action = GetNotificationTileAction(internalRef, newSecurity) as SuggestionNavigationActionTileModel,
 				AchId = dynamicData?.AchId,
 				Data = data,
 				Title = "",
