@@ -18,9 +18,9 @@ namespace Attain.Storage.Contract
         {
             THistory history = new THistory();
             history.SetRecordId(GetRecordId());
-            history.CreatedAt = (DateTime)this.CreatedAt!;
+            history.CreatedAt = this.CreatedAt;
             history.CreatedBy = this.CreatedBy;
-            history.ModifiedAt = (DateTime)this.ModifiedAt!;
+            history.ModifiedAt = this.ModifiedAt;
             history.ModifiedBy = this.ModifiedBy;
             history.ProxyId = this.ProxyId;
             history.Version = this.Version;
