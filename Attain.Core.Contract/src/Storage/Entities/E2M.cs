@@ -281,7 +281,7 @@ namespace Attain.Storage.Entities
 
 		public static string GetNoteAuthorName(AttainDbContext db, int modifiedBy, int? proxyId)
 		{
-			var nameSlashIndIdSlashPrefSlashFirstSlashLast = db.Set<CORAccount>()
+			var saver = db.Set<CORAccount>()
 				.AsNoTracking()
 				.Where(x => x.Id == modifiedBy)
 				.Select(x => new {
@@ -293,24 +293,24 @@ namespace Attain.Storage.Entities
 				})
 				.FirstOrDefault();
 
-			var saverName = nameSlashIndIdSlashPrefSlashFirstSlashLast == null
+			var saverName = saver == null
 			 ? null
 			 : FormatNotePersonName(
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.PreferredName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.FirstName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.LastName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.Login
+				saver.PreferredName,
+				saver.FirstName,
+				saver.LastName,
+				saver.Login
 			 );
 
-			if (!proxyId.HasValue || proxyId == nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId)
+			if (!proxyId.HasValue || proxyId == saver?.IndId)
 				return ComposeNoteAuthorName(
-					saverName, nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId, proxyId, null
+					saverName, saver?.IndId, proxyId, null
 				);
 
 			var proxiedName = GetNoteProxiedName(db, proxyId.Value);
 
 			return ComposeNoteAuthorName(
-				saverName, nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId, proxyId, proxiedName
+				saverName, saver?.IndId, proxyId, proxiedName
 			);
 		}
 
