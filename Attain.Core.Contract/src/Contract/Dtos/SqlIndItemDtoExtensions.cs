@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Attain.Contract.Enums;
 using Attain.Contract.Models;
 using Attain.Storage;
 using Attain.Storage.Entities;
@@ -27,7 +28,7 @@ namespace Attain.Contract.Dtos
             }
             if (dtoInd.ManagerCount > 1)
             {
-                var inds = db.Set<CORIndToInd>().Where(x => x.ChildId == dtoInd.Id && x.ParentId != dtoInd.ManagerId && (int)x.Role.Mask == 16)
+                var inds = db.Set<CORIndToInd>().Where(x => x.ChildId == dtoInd.Id && x.ParentId != dtoInd.ManagerId && x.Role.Mask == Role.Manager)
                     .Include(x => x.Parent).Include(x => x.Parent.Status).Include(x => x.Parent.Accounts)
                     .OrderBy(x => x.Parent.Status.Id).ThenBy(x => x.Parent.LastName).ThenBy(x => x.Parent.PreferredName).ThenBy(x => x.Parent.FirstName)
                     .Select(i2i => i2i.Parent)
@@ -122,7 +123,7 @@ namespace Attain.Contract.Dtos
             }
             if (dtoInd.ManagerCount > 1)
             {
-                var inds = db.Set<CORIndToInd>().Where(x => x.ChildId == dtoInd.Id && x.ParentId != dtoInd.ManagerId && (int)x.Role.Mask == 16)
+                var inds = db.Set<CORIndToInd>().Where(x => x.ChildId == dtoInd.Id && x.ParentId != dtoInd.ManagerId && x.Role.Mask == Role.Manager)
                     .Include(x => x.Parent).Include(x => x.Parent.Status).Include(x => x.Parent.Accounts)
                     .OrderBy(x => x.Parent.Status.Id).ThenBy(x => x.Parent.LastName).ThenBy(x => x.Parent.PreferredName).ThenBy(x => x.Parent.FirstName)
                     .Select(i2i => i2i.Parent)
