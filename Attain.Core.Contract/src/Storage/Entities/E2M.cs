@@ -33,9 +33,9 @@ namespace Attain.Storage.Entities
 		{
 			switch (linkTypeId)
 			{
-				case 14: return 8;
-				case 7: return 7;
-				default: return 3;
+				case ApiConst.LinkType.Viewer: return 8;
+				case ApiConst.LinkType.Contributor: return 7;
+				default: return Const.OwnerRoleId;
 			}
 		}
 		public static string SizeToLabelWithUnits(long size)
