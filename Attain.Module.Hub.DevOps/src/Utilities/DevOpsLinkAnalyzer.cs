@@ -27,9 +27,8 @@ public partial class DevOpsLinkAnalyzer
     {
         get
         {
-            DevOpsIntegrationSettings settings = Sfx.Resolve<IAttainSettingsProvider>().GetIntegrations().DevOps
+            return Sfx.Resolve<IAttainSettingsProvider>().GetIntegrations().DevOps
                 ?? throw new InvalidOperationException("Error getting DevOps settings.");
-            return settings;
         }
     }
 
