@@ -250,8 +250,8 @@ public class ScimProvisioningService : IScimProvisioningService
 
     try
     {
-      EXTScimUser? user = await Db.Set<EXTScimUser>().FirstOrDefaultAsync(x => x.Identifier == identifier);
-      EXTScimUser scimUser = user ?? throw new ScimException(HttpStatusCode.NotFound, $"Requested account with identifier {identifier} not found.");
+      EXTScimUser scimUser = await Db.Set<EXTScimUser>().FirstOrDefaultAsync(x => x.Identifier == identifier)
+        ?? throw new ScimException(HttpStatusCode.NotFound, $"Requested account with identifier {identifier} not found.");
 
       if (ScimUserMapper.ApplyPatch(scimUser, patchRequest))
       {
