@@ -64,7 +64,7 @@ namespace Attain.Module.Scim.Web
                 int start = Math.Max(startIndex ?? 1, 1);
                 int max = Math.Clamp(count ?? DefaultCount, 0, MaxCount);
                 var (users, totalResults) = await _provisioning.QueryAsync(filter, start, max, CorrelationIdentifier);
-                var resources = new JArray(users.Select(ToResource)) as JToken;
+                var resources = new JArray(users.Select(ToResource));
                 var body = new JObject
                 {
                     ["schemas"] = new JArray("urn:ietf:params:scim:api:messages:2.0:ListResponse"),
