@@ -26,7 +26,6 @@ namespace Attain.Storage.Logging
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            _ = typeof(LogsDbContext).Assembly.FullName;
             optionsBuilder.UseSqlServer(Connection?.GetConnectionString("LogsDbContext"), options =>
             {
                 // Null extra error numbers keep only the provider's default transient errors, and
