@@ -165,9 +165,7 @@ namespace Attain.Storage.Contract
             if (member.Member is not PropertyInfo prop)
                 return null;
 
-            var owner = entity;
-
-            return prop.GetValue(owner);
+            return prop.GetValue(entity);
         }
 
         private static object? ConvertKey(object? key, Type targetType)
