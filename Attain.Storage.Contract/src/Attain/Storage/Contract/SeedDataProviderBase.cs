@@ -136,12 +136,10 @@ namespace Attain.Storage.Contract
         {
             get
             {
-                var context = _db;
-
-                if (context == null)
+                if (_db == null)
                     throw new Exception($"Database context '{typeof(TContext).FullName}' is not set in '{GetType().FullName}'.");
 
-                return context;
+                return _db;
             }
         }
 
