@@ -48,9 +48,7 @@ namespace Microsoft.EntityFrameworkCore
 
             var filterEx = Expression.Lambda<Func<TEntity, bool>>(neq, x);
 
-            var filtered = set.Where(filterEx);
-
-            return filtered;
+            return set.Where(filterEx);
         }
 
         public static void RemoveIfExists<TEntity>(this DbSet<TEntity> set, Expression<Func<TEntity, object>> identifierExpression, params TEntity[] entities) where TEntity : class
