@@ -31,7 +31,7 @@ namespace Attain.Core.Contract.Misc
                 client.BaseAddress = new Uri(integrations.SharePoint?.LoginBaseUrl ?? "https://login.microsoftonline.com/");
 
                 // Add headers to the client not much is really needed
-                client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", "7.0.5.126"));
+                client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", AssemblyInfo.AssemblyFileVersion));
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/x-www-form-urlencoded"));
 
                 // Now we need to add all the parameters we need else it won't return an authentication token
@@ -77,7 +77,7 @@ namespace Attain.Core.Contract.Misc
                 client.BaseAddress = new Uri(GraphBaseUrl);
 
                 // Add headers to the client not much is really needed
-                client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", "7.0.5.126"));
+                client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("attain-core", AssemblyInfo.AssemblyFileVersion));
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
