@@ -129,9 +129,7 @@ namespace Attain.Core.Contract.Misc
                     }
                     else
                     {
-                        var failResponse = new HttpResponseMessage(response.StatusCode);
-
-                        return failResponse;
+                        return new HttpResponseMessage(response.StatusCode);
                     }
                 }
             }
