@@ -101,8 +101,7 @@ namespace Attain.Module.Hub.Core
         private string GetActionDataForIntegratedSystemsUpdate(string eventJsonData, string eventType)
         {
             var eventData = Newtonsoft.Json.JsonConvert.DeserializeObject<Contract.Models.UpdateModel<Attain.Contract.Models.IdModel>>(eventJsonData);
-            var url = Db.Set<Attain.Storage.Entities.CORAttachment>().FirstOrDefault(x => x.Id == eventData.Item.Id && x.TypeRef == Contract.Enums.AttachmentType.Uri).MimeType;
-            return url;
+            return Db.Set<Attain.Storage.Entities.CORAttachment>().FirstOrDefault(x => x.Id == eventData.Item.Id && x.TypeRef == Contract.Enums.AttachmentType.Uri).MimeType;
         }
     }
 }
