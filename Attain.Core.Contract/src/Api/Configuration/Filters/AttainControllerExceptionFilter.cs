@@ -35,9 +35,7 @@ namespace Attain.Api.Configuration.Filters
             if (exception is ValidationException validationError)
             {
                 var message = $"Validation error trying to {errorLocation}.";
-                var exWrapper = new Exception(message, exception);
-
-                Log.Warning(exception, exWrapper.Message);
+                Log.Warning(exception, message);
 
                 context.Result = new ObjectResult(new
                 {
@@ -51,9 +49,7 @@ namespace Attain.Api.Configuration.Filters
             else if (exception is AttainException attainException)
             {
                 var message = attainException.Message;
-                var exWrapper = new Exception(message, exception);
-
-                Log.Error(exception, exWrapper.Message);
+                Log.Error(exception, message);
 
                 context.Result = new ObjectResult(new
                 {
@@ -66,9 +62,7 @@ namespace Attain.Api.Configuration.Filters
             } else
             {
                 var message = $"Error trying to {errorLocation}.";
-                var exWrapper = new Exception(message, exception);
-
-                Log.Error(exception, exWrapper.Message);
+                Log.Error(exception, message);
 
                 context.Result = new ObjectResult(new
                 {
