@@ -43,7 +43,7 @@ namespace Attain.Api.Configuration.Filters
                     validationError.Errors,
                 })
                 {
-                    StatusCode = 400,
+                    StatusCode = StatusCodes.Status400BadRequest,
                 };
             }
             else if (exception is AttainException attainException)
@@ -56,7 +56,7 @@ namespace Attain.Api.Configuration.Filters
                     message,
                 })
                 {
-                    StatusCode = 500
+                    StatusCode = StatusCodes.Status500InternalServerError
                 };
 
             } else
@@ -69,7 +69,7 @@ namespace Attain.Api.Configuration.Filters
                     message,
                 })
                 {
-                    StatusCode = 500
+                    StatusCode = StatusCodes.Status500InternalServerError
                 };
             }
 
