@@ -54,8 +54,7 @@ public static class CORAchExtensions
                 .Where(x => x.AchId == corAch.Id)
                 .Include(x => x.Deliverable);
 
-            var mod = adList.ToList();
-            model.Deliverables = mod.OrderByDescending(x => x.CreatedAt).Select(x => x.Deliverable.ToItemModel(false)).ToList();
+            model.Deliverables = adList.ToList().OrderByDescending(x => x.CreatedAt).Select(x => x.Deliverable.ToItemModel(false)).ToList();
         }
 
         return model;
