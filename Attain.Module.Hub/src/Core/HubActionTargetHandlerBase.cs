@@ -28,9 +28,9 @@ namespace Attain.Module.Hub.Core
         {
             switch (action)
             {
-                case 1: //create
+                case Contract.Enums.ActionOperand.Defined: //create
                     return Create(id, targetValues, field, value, out output);
-                case 2: //update
+                case Contract.Enums.ActionOperand.Simple: //update
                     return Update(id, targetValues, field, value, out output);
                 default:
                     output = string.Empty;
