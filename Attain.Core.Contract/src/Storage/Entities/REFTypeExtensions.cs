@@ -65,7 +65,7 @@ namespace Attain.Storage.Entities
         {
             return typ.AutoLinkTypeId > 0
                 ? typ.AutoLinkTypeId
-                : (autoLinkSignedIn.HasValue && autoLinkSignedIn.Value > 0 ? autoLinkSignedIn.Value : 8);
+                : (autoLinkSignedIn.HasValue && autoLinkSignedIn.Value > 0 ? autoLinkSignedIn.Value : ApiConst.LinkType.Owner);
         }
     }
 }
