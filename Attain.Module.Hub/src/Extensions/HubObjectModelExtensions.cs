@@ -143,15 +143,15 @@ namespace Attain.Module.Hub.Extensions
                 {
                     foreach (var field in source.SynchronizedFields)
                     {
-                        var oldValue = "";
+                        var newValue = "";
 
-                        if (oldValue != field.Value)
+                        if (newValue != field.Value)
                         {
                             changes.Add(new UpdateChangeModel
                             {
                                 FieldName = field.Name,
                                 OldValue = field.Value,
-                                NewValue = oldValue
+                                NewValue = newValue
                             });
                         }
                     }
