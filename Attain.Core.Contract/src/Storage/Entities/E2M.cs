@@ -33,9 +33,9 @@ namespace Attain.Storage.Entities
 		{
 			switch (linkTypeId)
 			{
-				case 14: return 8;
-				case 7: return 7;
-				default: return 3;
+				case ApiConst.LinkType.Viewer: return 8;
+				case ApiConst.LinkType.Contributor: return 7;
+				default: return Const.OwnerRoleId;
 			}
 		}
 		public static string SizeToLabelWithUnits(long size)
@@ -221,7 +221,7 @@ namespace Attain.Storage.Entities
 			return new SuggestionItemModel
 			{
 				InternalRef = internalRef,
-				Action = (object)GetNotificationTileAction(internalRef, newSecurity) as SuggestionNavigationActionTileModel,
+				Action = GetNotificationTileAction(internalRef, newSecurity) as SuggestionNavigationActionTileModel,
 				AchId = dynamicData?.AchId,
 				Data = data,
 				Title = "",
@@ -281,7 +281,7 @@ namespace Attain.Storage.Entities
 
 		public static string GetNoteAuthorName(AttainDbContext db, int modifiedBy, int? proxyId)
 		{
-			var nameSlashIndIdSlashPrefSlashFirstSlashLast = db.Set<CORAccount>()
+			var saver = db.Set<CORAccount>()
 				.AsNoTracking()
 				.Where(x => x.Id == modifiedBy)
 				.Select(x => new {
@@ -293,24 +293,24 @@ namespace Attain.Storage.Entities
 				})
 				.FirstOrDefault();
 
-			var saverName = nameSlashIndIdSlashPrefSlashFirstSlashLast == null
+			var saverName = saver == null
 			 ? null
 			 : FormatNotePersonName(
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.PreferredName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.FirstName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.LastName,
-				nameSlashIndIdSlashPrefSlashFirstSlashLast.Login
+				saver.PreferredName,
+				saver.FirstName,
+				saver.LastName,
+				saver.Login
 			 );
 
-			if (!proxyId.HasValue || proxyId == nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId)
+			if (!proxyId.HasValue || proxyId == saver?.IndId)
 				return ComposeNoteAuthorName(
-					saverName, nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId, proxyId, null
+					saverName, saver?.IndId, proxyId, null
 				);
 
 			var proxiedName = GetNoteProxiedName(db, proxyId.Value);
 
 			return ComposeNoteAuthorName(
-				saverName, nameSlashIndIdSlashPrefSlashFirstSlashLast?.IndId, proxyId, proxiedName
+				saverName, saver?.IndId, proxyId, proxiedName
 			);
 		}
 
