@@ -1,26 +1,29 @@
 /*
- * Declares the alert admin contract on top of the admin and cache service contracts. It has async,
- * cancellable reads for status and recent entries, synchronous test triggers and a keyed reset.
+ * Declares the admin contract for operational alerts: reading gate status and recent log entries,
+ * firing test alerts, and clearing gate state by key.
  */
-using Attain.Contract.Models.Logging;
-using Attain.Core.Contract;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Attain.Contract.Models.Logging;
+using Attain.Core.Contract;
 
-namespace Attain.Core.Admin;
-
-/// <summary>
-/// Observes the alerting machinery: the gate's evaluation status and the
-/// most-recent alert-log entries, with test alerts and a Reset.
-/// </summary>
-public interface IAlertsAdminService : IAdminService, IServiceWithCache
+namespace Attain.Core.Admin
 {
-    Task<AlertsStatusModel> GetStatusAsync(CancellationToken cancellationToken);
-    Task<System.Collections.Generic.IList<AlertLogEntryModel>> GetRecentAsync(int take, CancellationToken cancellationToken);
-    /// <summary>
-    /// Both test methods return their result model synchronously and take no cancellation token.
-    /// </summary>
-    AlertTestResultModel TestPerformance(bool bypassThrottle);
-    AlertTestResultModel TestError(bool bypassThrottle);
-    void Reset(string key);
+    public interface IAlertsAdminService : IAdminService, IServiceWithCache
+    {
+        Task<AlertsStatusModel> GetStatusAsync(CancellationToken cancellationToken);
+
+        Task<IList<AlertLogEntryModel>> GetRecentAsync(int take, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// The test calls are synchronous and return a result model, unlike the task-returning
+        /// reads above.
+        /// </summary>
+        AlertTestResultModel TestPerformance(bool bypassThrottle);
+
+        AlertTestResultModel TestError(bool bypassThrottle);
+
+        void Reset(string key);
+    }
 }

@@ -1,25 +1,26 @@
 /*
- * Declares the background-job admin contract: list jobs, change a job's schedule or active flag,
- * or trigger a run. Jobs are addressed by integer ID, and both edits return the updated job model.
+ * Declares the admin contract for background jobs: listing them, changing a schedule or active
+ * flag, and starting one at once.
  */
-using Attain.Contract.Models.Admin;
-using Attain.Core.Contract;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Attain.Contract.Models.Admin;
+using Attain.Core.Contract;
 
-namespace Attain.Core.Admin;
-
-/// <summary>
-/// Manages the background jobs: the list, editing a job's schedule and active flag,
-/// and running one on demand.
-/// </summary>
-public interface IJobsAdminService : IAdminService, IServiceWithCache
+namespace Attain.Core.Admin
 {
-    Task<System.Collections.Generic.IList<JobModel>> GetJobsAsync(CancellationToken cancellationToken);
-    Task<JobModel> UpdateScheduleAsync(int id, JobScheduleUpdateModel model, CancellationToken cancellationToken);
-    Task<JobModel> SetActiveAsync(int id, bool active, CancellationToken cancellationToken);
-    /// <summary>
-    /// A manual run returns a run-result model, not a job model.
-    /// </summary>
-    Task<JobRunResultModel> RunNowAsync(int id, CancellationToken cancellationToken);
+    public interface IJobsAdminService : IAdminService, IServiceWithCache
+    {
+        Task<IList<JobModel>> GetJobsAsync(CancellationToken cancellationToken);
+
+        Task<JobModel> UpdateScheduleAsync(int id, JobScheduleUpdateModel model, CancellationToken cancellationToken);
+
+        Task<JobModel> SetActiveAsync(int id, bool active, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Returns a run result model rather than the job model that the update calls return.
+        /// </summary>
+        Task<JobRunResultModel> RunNowAsync(int id, CancellationToken cancellationToken);
+    }
 }

@@ -1,17 +1,19 @@
 /*
- * Declares one paged, filtered query over SCIM log items, taking a pageable request that wraps a
- * filter model.
+ * Declares one read-only, cancellable query over the SCIM provisioning log: a pageable request
+ * wrapping a log filter goes in, and one page of log items comes back.
  */
-using System.Threading;
-using System.Threading.Tasks;
 using Attain.Contract.Models;
 using Attain.Contract.Models.Logging;
 using Attain.Core.Contract;
+using System.Threading;
+using System.Threading.Tasks;
 
-namespace Attain.Core.Admin
+namespace Attain.Core.Admin;
+
+/// <summary>
+/// Filterable, paginated, read-only inspection of the SCIM provisioning log.
+/// </summary>
+public interface IScimLogAdminService : IAdminService, IServiceWithCache
 {
-    public interface IScimLogAdminService : IAdminService, IServiceWithCache
-    {
-        Task<PageableListModel<ScimLogItemModel>> GetScimLogAsync(PageableRequestModel<ScimLogFilterModel> request, CancellationToken cancellationToken);
-    }
+    Task<PageableListModel<ScimLogItemModel>> GetScimLogAsync(PageableRequestModel<ScimLogFilterModel> request, CancellationToken cancellationToken);
 }

@@ -1,78 +1,110 @@
+/*
+ * Types for one queued log or usage entry. LogPayload carries a LogComponentModel, optional
+ * security and version contexts, session and correlation ids, and a creation time. All three
+ * structs are set through init properties, and each offers Deconstruct so that callers can unpack
+ * it by position.
+ */
 using System;
-using Attain.Storage.Logging.Entities;
-using Attain.Storage.Logging;
+using Attain.Contract.Enums;
+using Attain.Contract.Models.Logging;
 
-namespace Attain.Core.Logging;
-
-/// <summary>
-/// One queued log row, carrying the AccountId/ProxyId (stamped host-side at enqueue, while the
-/// request context is still alive) into the flush task, which runs in a scope with no request
-/// attached. Carrying them here preserves per-account attribution after the request is gone.
-/// </summary>
-public class LogPayload
+namespace Attain.Core.Logging
 {
-    public LogPayloadKind Kind { get; set; }
-
-    public string Level { get; set; }
-
-    public string Message { get; set; }
-    public int Layer { get; set; }
-    public string Component { get; set; }
-    public string Method { get; set; }
-    public string Params { get; set; }
-    public string Performance { get; set; }
-    public string Frontend { get; set; }
-
-    // Per-request context, captured on the request thread and carried here because the flush
-    // task runs with no request attached.
-    public string RemoteAddress { get; set; }
-    public string UserAgent { get; set; }
-
-    public DateTime Time { get; set; }
-    public int? AccountId { get; set; }
-    public int? ProxyId { get; set; }
-
-    public Guid? CorrelationId { get; set; }
-
-    /// <summary>
-    /// Dispatches to one of the two LogsDbContext row shapes (usage traces vs level-tagged log
-    /// rows) and adds it. The caller is responsible for SaveChanges; that's how the live flush
-    /// does it and what keeps an isolated-retry consistent with it.
-    /// </summary>
-    public void AddTo(LogsDbContext db)
+    public enum LogPayloadKind
     {
-        if (Kind == LogPayloadKind.Usage)
+        Log,
+        Usage
+    }
+
+    public readonly struct SecurityContext
+    {
+        /// <summary>
+        /// In a default SecurityContext, OrgId is 0, PersonId, UserId and AuthUserId are null, and
+        /// SuperUser is false.
+        /// </summary>
+        public int    OrgId      { get; init; }
+        public int?   PersonId   { get; init; }
+        public int?   UserId     { get; init; }
+        public string AuthUserId { get; init; }
+        public bool   SuperUser  { get; init; }
+
+        public void Deconstruct(
+            out int    orgId,
+            out int?   personId,
+            out int?   userId,
+            out string authUserId,
+            out bool   superUser)
         {
-            db.Set<SYSApiUsage>().Add(new SYSApiUsage
-            {
-                RemoteAddress = RemoteAddress,
-                UserAgent = UserAgent,
-                Layer = Layer,
-                Component = Component,
-                Method = Method,
-                Params = Params,
-                Performance = Performance,
-                Frontend = Frontend,
-                Time = Time,
-                AccountId = AccountId,
-                ProxyId = ProxyId,
-                CorrelationId = CorrelationId
-            });
-        }
-        else
-        {
-            db.Set<SYSApiLog>().Add(new SYSApiLog
-            {
-                RemoteAddress = RemoteAddress,
-                UserAgent = UserAgent,
-                Level = Level,
-                Message = Message,
-                Frontend = Frontend,
-                Time = Time,
-                AccountId = AccountId,
-                ProxyId = ProxyId,
-                CorrelationId = CorrelationId
-            });
+            orgId      = OrgId;
+            personId   = PersonId;
+            userId     = UserId;
+            authUserId = AuthUserId;
+            superUser  = SuperUser;
         }
     }
+
+    public readonly struct VersionContext
+    {
+        public string Commit  { get; init; }
+        public string Release { get; init; }
+        public string Env     { get; init; }
+        public string Version { get; init; }
+        public string GitSha  { get; init; }
+
+        /// <summary>
+        /// Deconstruct binds by position, and all five outputs are strings, so reordering these
+        /// parameters would swap values at call sites instead of failing to compile.
+        /// </summary>
+        public void Deconstruct(
+            out string commit,
+            out string release,
+            out string env,
+            out string version,
+            out string gitSha)
+        {
+            commit  = Commit;
+            release = Release;
+            env     = Env;
+            version = Version;
+            gitSha  = GitSha;
+        }
+    }
+
+    public interface ILogPayload { }       // marker only
+
+    public readonly struct LogPayload
+    {
+        public LogComponentModel    Log   { get; init; }
+        /// <summary>
+        /// Security and Version are nullable, so a payload can be written without either context,
+        /// and readers must check HasValue before using them.
+        /// </summary>
+        public SecurityContext? Security    { get; init; }
+        public VersionContext?  Version     { get; init; }
+        public string?          SessionId   { get; init; }
+        public string?          CorrelationId { get; init; }
+
+        /// <summary>
+        /// If CreatedUtc is never set, it stays at default(DateTime), which is DateTime.MinValue.
+        /// </summary>
+        public DateTime CreatedUtc { get; init; }
+
+        public void Deconstruct(
+            out LogComponentModel       log,
+            out SecurityContext?        security,
+            out VersionContext?         version,
+            out string?                 sessionId,
+            out string?                 correlationId,
+            out DateTime                createdUtc)
+        {
+            log          = Log;
+            security     = Security;
+            version      = Version;
+            sessionId    = SessionId;
+            correlationId= CorrelationId;
+            createdUtc   = CreatedUtc;
+        }
+    }
+
+
 }
