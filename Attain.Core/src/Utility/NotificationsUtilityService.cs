@@ -890,8 +890,8 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 					throw new SendErrorAlertException("email sender not configured in site settings");
 
 				// account settings
-				var username = Db.Set<REFSetting>().GetSetting<string>(x => x.EmailServerUsername);  // no mandatory (eg, TSD-263)
-				var password = Db.Set<REFSetting>().GetSetting<string>(x => x.EmailServerPassword); // no mandatory (eg, TSD-263)
+				var username = Db.Set<REFSetting>().GetSetting<string>(x => x.EmailServerUsername);  // no mandatory
+				var password = Db.Set<REFSetting>().GetSetting<string>(x => x.EmailServerPassword); // no mandatory
 
 				// decrypt
 				var sharedKey = AttainSettings.CryptoSharedKey;
@@ -902,7 +902,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 				}
 				catch
 				{
-					decryptedPassword = password; //v2 password not encrypted (DEV env, ticket #2260), (TSD-429)
+					decryptedPassword = password; //v2 password not encrypted (DEV env)
 				}
 
 				var mail = new MailMessage(from2, to2);
@@ -1185,7 +1185,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 
 		var count = 0;
 
-		// NOTE: the manner in which "pending approval notifications" are generated depend on the feature New Security (see #4328)
+		// NOTE: the manner in which "pending approval notifications" are generated depend on the feature New Security
 		var newSecurity = Db.Set<REFSetting>().GetSetting<bool>(x => x.NewSecurity);
 		if (!indEnabled)
 			count = 0;
