@@ -86,8 +86,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
         #region Project Priorities
         {
-            var mootiStopwatch = new Stopwatch();
-            mootiStopwatch.Start();
+            var prioritiesStopwatch = new Stopwatch();
+            prioritiesStopwatch.Start();
 
             // STEP 1 of 3: Creating a filtered list of filter priorities and their relevant achievement (ach2ind) project ids.
             // initializing lists to preserve object reference
@@ -96,8 +96,8 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             {
                 filteredPrioritiesAndProjects.AddRange(secondaries.PrioritiesAndProjects.FilterAchievementsByPriorities(filter));
             }
-            Tick(mootiStopwatch, "[1.0] " + $"filteredPrioritiesAndProjects={filteredPrioritiesAndProjects.Count}", watchFull);
-            mootiStopwatch.Start();
+            Tick(prioritiesStopwatch, "[1.0] " + $"filteredPrioritiesAndProjects={filteredPrioritiesAndProjects.Count}", watchFull);
+            prioritiesStopwatch.Start();
             
             // STEP 2 of 3: Populating achievement priorities.
             List<SecurityFilterPriorityDto>? stepTwoPriorities = filteredPrioritiesAndProjects;
@@ -107,7 +107,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             // STEP 3 of 3: Creating a filtered list of filter priorities and their satisfying projects at defined peer levels.
             List<SecurityFilterPriorityDto>? achievementPriorities = stepTwoPriorities.FilterAchievementsBySatisfyingPeerLevels(filter, new List<int>() { -1, 0, 1 });
             Tick(descendantStopwatch, "[2.0] " + $"FilterAchievementsBySatisfyingPeerLevels={achievementPriorities.Count}", watchFull);
-            Tick(mootiStopwatch, "[2.1] " + $"FilterDescendants={achievementPriorities.Count}");
+            Tick(prioritiesStopwatch, "[2.1] " + $"FilterDescendants={achievementPriorities.Count}");
             #endregion
         }
         fullTime.Stop();
@@ -139,29 +139,29 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
             settings.IndId = id;
             var relatedAchCandidateIds = (await GetRelatedAchCandidateAsync(id)).ach1Ids.ToList();
             var relatedAchCandidates = await Db.CORAch
-                .Where(mbox => relatedAchCandidateIds.Contains(mbox.Id) && mbox.Active).ToListAsync();
+                .Where(x => relatedAchCandidateIds.Contains(x.Id) && x.Active).ToListAsync();
 
             // 1A. achievements linked to the individual
             var relatedAchTrios = await Db
                 .CORAch
-                .Where(mbox => relatedAchCandidateIds.Contains(mbox.Id) && mbox.Active)
+                .Where(x => relatedAchCandidateIds.Contains(x.Id) && x.Active)
                 .Join(Db.CORAchToInd, ach => ach.Id, ach2ind => ach2ind.AchId, (ach, ach2ind) => new { ach, ach2ind })
-                .Where(mbox => mbox.ach2ind.IndId == id && contributorLinkTypes.Contains(mbox.ach2ind.LinkTypeId))
-                .GroupJoin(Db.CORIndToIndInheritance, mbox => mbox.ach.ParentId, i2i => i2i.Ind1Id, (mbox1, i2is) => new { mbox1, i2is })
-                .SelectMany(mbox => mbox.i2is.DefaultIfEmpty(), (mbox1, i2i) => new { mbox1, i2i })
+                .Where(x => x.ach2ind.IndId == id && contributorLinkTypes.Contains(x.ach2ind.LinkTypeId))
+                .GroupJoin(Db.CORIndToIndInheritance, x => x.ach.ParentId, i2i => i2i.Ind1Id, (outer, i2is) => new { outer, i2is })
+                .SelectMany(x => x.i2is.DefaultIfEmpty(), (outer, i2i) => new { outer, i2i })
                 .ToListAsync();
 
             var relatedAchGroup1 = relatedAchTrios
-                .Join(Db.CORIndToInd.Where(mbox3 => mbox3.Direction == Direction.Decendant || mbox3.Direction == Direction.Both), mbox1 => mbox1.mbox1.mbox1.ach2ind.IndId, i2i => i2i.Ind1Id, (mbox1, i2i) => new { mbox1, i2i })
-                .GroupJoin(Db.CORIndToIndInheritance, mbox => mbox.i2i!.PeerId, i2i => i2i.Ind1Id, (mbox1, i2is) => new { mbox1, i2is })
-                .SelectMany(mbox => mbox.i2is.DefaultIfEmpty(), (mbox1, i2i) => new { mbox1, i2i })
-                .Where(mbox => mbox.mbox1.mbox1.mbox1.i2i != null || mbox.i2i != null && mbox.mbox1.mbox1.mbox1.mbox1.mbox1.ach.AccruedRights == Rights.Read || mbox.mbox1.mbox1.mbox1.mbox1.mbox1.ach.AccruedRights == Rights.Write)
-                .Select(mbox => (mbox.mbox1.mbox1.mbox1.mbox1.mbox1.ach, (CORIndToInd?)mbox.mbox1.mbox1.i2i))
+                .Join(Db.CORIndToInd.Where(x => x.Direction == Direction.Decendant || x.Direction == Direction.Both), x => x.outer.outer.ach2ind.IndId, i2i => i2i.Ind1Id, (outer, i2i) => new { outer, i2i })
+                .GroupJoin(Db.CORIndToIndInheritance, x => x.i2i!.PeerId, i2i => i2i.Ind1Id, (outer, i2is) => new { outer, i2is })
+                .SelectMany(x => x.i2is.DefaultIfEmpty(), (outer, i2i) => new { outer, i2i })
+                .Where(x => x.outer.outer.outer.i2i != null || x.i2i != null && x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Read || x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Write)
+                .Select(x => (x.outer.outer.outer.outer.outer.ach, (CORIndToInd?)x.outer.outer.i2i))
                 .Distinct().ToList();
 
             // 1B. achievements related to the individual via an achievement-to-achievement link
             var relatedAchGroup2 = relatedAchCandidates
-                .Join(Db.CORAchToAch.Where(mbox => mbox.Ach2Id == id || mbox.Ach1Id == id), ach => ach.Id, ach2ind => ach2ind.Ach2Id, (ach, ach2ind) => ach)
+                .Join(Db.CORAchToAch.Where(x => x.Ach2Id == id || x.Ach1Id == id), ach => ach.Id, ach2ind => ach2ind.Ach2Id, (ach, ach2ind) => ach)
                 .ToList();
 
 
@@ -204,12 +204,12 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
             settings.IndIds = _achPeers;
             settings.PrimaryAssistants = await Db.CORUser
-                .Where(mbox => _achPeers.Contains(mbox.IndId) && mbox.AssignableType == AssignableType.Primary)
-                .Select(mbox => new IndBasicModel { Id = mbox.IndId, Title = mbox.Ind.FirstName + " " + mbox.Ind.LastName })
+                .Where(x => _achPeers.Contains(x.IndId) && x.AssignableType == AssignableType.Primary)
+                .Select(x => new IndBasicModel { Id = x.IndId, Title = x.Ind.FirstName + " " + x.Ind.LastName })
                 .ToListAsync();
             settings.SecondaryAssistants = await Db.CORUser
-                .Where(mbox => _achPeers.Contains(mbox.IndId) && mbox.AssignableType == AssignableType.Secondary)
-                .Select(mbox => new IndBasicModel { Id = mbox.IndId, Title = mbox.Ind.FirstName + " " + mbox.Ind.LastName })
+                .Where(x => _achPeers.Contains(x.IndId) && x.AssignableType == AssignableType.Secondary)
+                .Select(x => new IndBasicModel { Id = x.IndId, Title = x.Ind.FirstName + " " + x.Ind.LastName })
                 .ToListAsync();
         }
         else
@@ -227,22 +227,22 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
         IList<CORAchToAch>? achievementLinks = new List<CORAchToAch>();
         if (string.IsNullOrEmpty(searchFilter))
         {
-            var mooti2 = instance.Db.CORAchToAch
-                .Include(mbox => mbox.Ach2)
-                .Where(mbox => (mbox.Ach1Id == achievementId || mbox.Ach2Id == achievementId));
+            var linksQuery = instance.Db.CORAchToAch
+                .Include(x => x.Ach2)
+                .Where(x => (x.Ach1Id == achievementId || x.Ach2Id == achievementId));
             if (currentAchievement != null)
             {
-                mooti2 = mooti2.Where(mbox => (mbox.Ach1Id == currentAchievement || mbox.Ach2Id == currentAchievement));
+                linksQuery = linksQuery.Where(x => (x.Ach1Id == currentAchievement || x.Ach2Id == currentAchievement));
             }
-            achievementLinks = await mooti2.ToListAsync();
+            achievementLinks = await linksQuery.ToListAsync();
         }
         else
         {
             achievementLinks = await instance.Db.CORAchToAch
-                        .Include(mbox => mbox.Ach2)
-                        .Where(mbox => (mbox.Ach1Id == achievementId || mbox.Ach2Id == achievementId) &&
-                            (mbox.Ach2.Title.Contains(searchFilter) ||
-                            mbox.LinkType.Title.Contains(searchFilter))
+                        .Include(x => x.Ach2)
+                        .Where(x => (x.Ach1Id == achievementId || x.Ach2Id == achievementId) &&
+                            (x.Ach2.Title.Contains(searchFilter) ||
+                            x.LinkType.Title.Contains(searchFilter))
                                  )
                         .ToListAsync();
 
@@ -272,13 +272,13 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 return await Db.CORUser
                 .Where(x => x.IndId == indId || x.PrimaryId == indId)
                 .OrderBy(x => x.Ind.FirstName + " " + x.Ind.LastName).ThenBy(x => x.PrimaryId == indId ? 0 : 1).ThenBy(x => x.IndId)
-                .Select(mbox =>
+                .Select(x =>
                     new IndBasicModel
                     {
-                        Id = mbox.IndId,
-                        Title = mbox.Ind.PreferredName,
-                        FirstName = mbox.Ind.FirstName,
-                        LastName = mbox.Ind.LastName
+                        Id = x.IndId,
+                        Title = x.Ind.PreferredName,
+                        FirstName = x.Ind.FirstName,
+                        LastName = x.Ind.LastName
                     })
                 .ToListAsync();
             }
@@ -287,13 +287,13 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 return await Db.CORUser
                 .Where(x => x.SecondariesIds.Contains(indId) && x.Id == indId)
                 .OrderBy(x => x.Ind.FirstName + " " + x.Ind.LastName).ThenBy(x => x.PrimaryId == indId ? 0 : 1).ThenBy(x => x.IndId)
-                .Select(mbox =>
+                .Select(x =>
                     new IndBasicModel
                     {
-                        Id = mbox.Id,
-                        Title = mbox.Ind.PreferredName,
-                        FirstName = mbox.Ind.FirstName,
-                        LastName = mbox.Ind.LastName
+                        Id = x.Id,
+                        Title = x.Ind.PreferredName,
+                        FirstName = x.Ind.FirstName,
+                        LastName = x.Ind.LastName
                     })
                 .ToListAsync();
             }
@@ -336,12 +336,12 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
         List<SecurityFilterAchievementModel> indBasicModelGroup3 =
             indBasicModelGroup1
-                .Select(mbox1 =>
+                .Select(x =>
                         new SecurityFilterAchievementModel
                         {
-                            AchievementId = mbox1.AchievementId,
-                            Status = mbox1.Status,
-                            Ind = new IndBasicModel { Id = mbox1.Ind.Id, Title = mbox1.Ind.Title, AssistantId = mbox1.Ind.AssistantId, FirstName = mbox1.Ind.FirstName, LastName = mbox1.Ind.LastName }
+                            AchievementId = x.AchievementId,
+                            Status = x.Status,
+                            Ind = new IndBasicModel { Id = x.Ind.Id, Title = x.Ind.Title, AssistantId = x.Ind.AssistantId, FirstName = x.Ind.FirstName, LastName = x.Ind.LastName }
                         })
                 .ToList();
         foreach (var thing in archs2)
@@ -390,10 +390,10 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
 
         var result = await dbContext.CORAchToInd
             .Include(x => x.ConsultIndicatorLevel)
-            .Where(mbox => mbox.AchId == ach.Id
-                && (mbox.LinkTypeId == (int)Link.Contribute
-                        || mbox.LinkTypeId == (int)Link.Own
-                        || mbox.LinkTypeId == (int)Link.Organization
+            .Where(x => x.AchId == ach.Id
+                && (x.LinkTypeId == (int)Link.Contribute
+                        || x.LinkTypeId == (int)Link.Own
+                        || x.LinkTypeId == (int)Link.Organization
                    )
             ).FirstOrDefaultAsync();
 
