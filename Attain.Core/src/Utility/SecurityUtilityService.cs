@@ -137,8 +137,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlAchItemDto> AchListQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true, bool withDescription = false)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlAchItemDto> result = null;
             var indId = AccountContext.Current.IndividualId;
@@ -176,8 +176,8 @@ WHERE IndRank = 1";
             counter = count;
             #endregion
 
-            domStopwatch.Stop();
-            internalLogs += $"AchListQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"AchListQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -187,8 +187,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlIndItemDto> IndListQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlIndItemDto> result = null;
             var baseQuery = PrepareIndListBaseQuery(filter, withSecondary);
@@ -226,8 +226,8 @@ WHERE IndRank = 1";
             #endregion
 
 
-            domStopwatch.Stop();
-            internalLogs += $"IndListQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"IndListQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -237,8 +237,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlAchNestedItemDto> AchNestedRootsQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true, bool forcedL1 = false)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlAchNestedItemDto> result = null;
             var indId = AccountContext.Current.IndividualId;
@@ -280,8 +280,8 @@ WHERE IndRank = 1";
             #endregion
 
 
-            domStopwatch.Stop();
-            internalLogs += $"AchNestedQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"AchNestedQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -390,8 +390,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlIndNestedItemDto> IndNestedRootsQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             var indId = AccountContext.Current.IndividualId;
             IQueryable<SqlIndNestedItemDto> result = null;
@@ -431,8 +431,8 @@ WHERE IndRank = 1";
             counter = count;
             #endregion
 
-            domStopwatch.Stop();
-            internalLogs += $"IndNestedQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"IndNestedQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
