@@ -434,7 +434,7 @@ namespace Attain.Core.Services
             {
                 var favorites = ((JArray)parsed.rp).Select(i => ((JArray)i).Select(j => (int)j).ToArray());
                 var rx = favorites.Where(i => i[2] == 1).ToArray();
-                var at = (((JArray)parsed?.at) ?? new JArray() as JArray).Select(i => (int)i).ToArray();
+                var at = (((JArray)parsed?.at) ?? new JArray()).Select(i => (int)i).ToArray();
                 var st = ((JArray)parsed.st).Select(i => (int)i).ToArray();
                 var pr = ((JArray)parsed.pr).Select(i => (int)i).ToArray();
                 var ow = ((JArray)parsed.ow).Select(i => (int)i).ToArray();
