@@ -19,8 +19,7 @@ namespace Attain.Core.Services
 		[LogBefore("set the status #{id} field '{field}' to '{value}'")]
 		public async Task<bool> SetFieldAsync(int id, string field, string value)
 		{
-			bool result = await Utility.Statuses.SetFieldAsync(id, field, value);
-			return result;
+			return await Utility.Statuses.SetFieldAsync(id, field, value);
 		}
 
 		[LogBefore("get a list of review fields.")]

@@ -120,8 +120,7 @@ namespace Attain.Core.Utility
             return Cache.Get("coreitem-itemtypes", () =>
             {
                 var allTypes = Db.Set<REFType>().Include(t => t.Subject).ToList();
-                var list = allTypes.Select(t => t.ToItemModel()).OrderBy(t => t.Order).ThenBy(t => t.Title).ToList();
-                return list;
+                return allTypes.Select(t => t.ToItemModel()).OrderBy(t => t.Order).ThenBy(t => t.Title).ToList();
             });
         }
 
@@ -130,8 +129,7 @@ namespace Attain.Core.Utility
             return Cache.Get("coreitem-statuses", () =>
             {
                 var allStatuses = Db.Set<REFStatus>().Include(s => s.Subject).Include(s => s.ItemType).ToList();
-                var list = allStatuses.Select(s => s.ToItemModel()).OrderBy(s => s.Order).ThenBy(s => s.Title).ToList();
-                return list;
+                return allStatuses.Select(s => s.ToItemModel()).OrderBy(s => s.Order).ThenBy(s => s.Title).ToList();
             });
         }
 

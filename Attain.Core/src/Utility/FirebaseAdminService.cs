@@ -40,8 +40,7 @@ namespace Attain.Core.Utility
                     {
                         Credential = GoogleCredential.FromJson(fcmServerKey)
                     }, $"Attain7-{Guid.NewGuid():D}");
-                    var messaging = FirebaseMessaging.GetMessaging(app);
-                    return messaging;
+                    return FirebaseMessaging.GetMessaging(app);
                 }
                 catch (Exception e)
                 {
@@ -107,8 +106,7 @@ namespace Attain.Core.Utility
                     Android = androidDefault,
                     Apns = apnsDefault
                 };
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -138,8 +136,7 @@ namespace Attain.Core.Utility
                     Android = androidDefault,
                     Apns = apnsDefault
                 };
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -177,8 +174,7 @@ namespace Attain.Core.Utility
                     };
                 }
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -225,8 +221,7 @@ namespace Attain.Core.Utility
                     };
                 }
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -300,8 +295,7 @@ namespace Attain.Core.Utility
                 }
                 
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -326,8 +320,7 @@ namespace Attain.Core.Utility
                     Apns = apnsSilent
                 };
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -352,8 +345,7 @@ namespace Attain.Core.Utility
                     Apns = apnsSilent
                 };
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -380,8 +372,7 @@ namespace Attain.Core.Utility
                 };
 
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -407,8 +398,7 @@ namespace Attain.Core.Utility
                     Apns = apnsSilent
                 };
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {
@@ -435,8 +425,7 @@ namespace Attain.Core.Utility
                     Apns = apnsSilent
                 };
 
-                var result = await Messaging.SendAsync(message);
-                return result;
+                return await Messaging.SendAsync(message);
             }
             catch (Exception e)
             {

@@ -30,8 +30,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
     {
         var query = PrepareAchListBaseQuery(filter, true);
         query += " " + SelectAchListCountQuery;
-        var result = Db.Database.SqlQueryRaw<int>(query).AsEnumerable().First();
-        return result;
+        return Db.Database.SqlQueryRaw<int>(query).AsEnumerable().First();
     }
 
     // ── AchList SQL helpers ─────────────────────────────────────────────────
@@ -350,8 +349,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
     private string PrepareLinkedAchievementsFilter(FilterModel filter)
     {
         var achIds = string.Join(',', filter.LinkedAchievementsIds);
-        var query = $" AND a.Id IN ({achIds}) ";
-        return query;
+        return $" AND a.Id IN ({achIds}) ";
     }
 
     /// <summary>

@@ -36,8 +36,7 @@ WHERE ManagerRank = 1 AND @condition";
 
         public int SecondaryFilterCount(string query)
         {
-            var result = Db.Database.SqlQueryRaw<int>(query).AsEnumerable().First();
-            return result;
+            return Db.Database.SqlQueryRaw<int>(query).AsEnumerable().First();
         }
 
         #region MEC Security Settings 

@@ -119,8 +119,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
     WHERE noaA2i.IndId = i2i.IndId AND noaA2i.RoleId = 3) = 0");
         }
 
-        string s = sb.ToString();
-        return s;
+        return sb.ToString();
     }
 
     private string PrepareIndListRangeFilter(FilterModel filter)

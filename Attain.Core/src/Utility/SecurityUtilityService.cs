@@ -108,8 +108,7 @@ SELECT DISTINCT a.[{columnName?.Replace("]", "]]")}] FROM FilteredList
 JOIN CORAch AS a ON AchId = a.Id
 WHERE IndRank = 1";
 
-            var items = Db.Database.SqlQueryRaw<int?>(listQuery).ToList();
-            return items;
+            return Db.Database.SqlQueryRaw<int?>(listQuery).ToList();
         }
 
         /// <summary>
@@ -126,8 +125,7 @@ JOIN CORAch AS a ON FilteredList.AchId = a.Id
 JOIN CORAchToSignal AS a2s ON a2s.AchId = a.Id
 WHERE IndRank = 1";
 
-            var items = Db.Database.SqlQueryRaw<int>(listQuery).ToList();
-            return items;
+            return Db.Database.SqlQueryRaw<int>(listQuery).ToList();
         }
         #endregion
 

@@ -249,8 +249,7 @@ namespace Attain.Core.Utility
         private static decimal CalculateOutcomeRiskConfidence(List<(string Type, string Detail)> evidenceItems)
         {
             var primaryViolations = evidenceItems.Count(e => e.Type != "age-threshold");
-            var confidence = Math.Min(1.0m, primaryViolations * 0.33m);
-            return confidence;
+            return Math.Min(1.0m, primaryViolations * 0.33m);
         }
 
         private async Task ResolveExistingOutcomeRiskSignalIfAnyAsync(
