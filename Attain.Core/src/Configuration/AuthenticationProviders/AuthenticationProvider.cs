@@ -80,7 +80,7 @@ namespace Attain.Core.Configuration.AuthenticationProviders
         }
 
 
-        AttainDbContext btd()
+        AttainDbContext CreateDbContext()
         {
             return _asyncDbFactory.CreateDbContext();
         }
