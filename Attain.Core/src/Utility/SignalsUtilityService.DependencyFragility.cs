@@ -169,7 +169,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
         var (maxDepth, deepestPath) = await CalculateMaxDependencyDepthAsync(achId, cancellationToken);
 
         // DF-B: excessive-depth (deep dependency chain)
-        if (maxDepth > 5)
+        if (maxDepth > MaxSafeDependencyDepth)
         {
             violations.Add(("excessive-dependency-depth", $"Dependency chain depth exceeds safe threshold ({maxDepth} levels)."));
             violations.Add(("max-dependency-depth", $"Deepest dependency path: {deepestPath}"));
@@ -208,7 +208,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
         int fanInCount = dependentIds.Count;
 
         // DF-C: high-fan-in (too many direct dependents)
-        if (fanInCount >= 5)
+        if (fanInCount >= FanInThreshold)
         {
             violations.Add(("excessive-fan-in", $"Achievement has {fanInCount} direct dependents, exceeding safe threshold."));
             violations.Add(("fan-in-count", $"Direct dependent achievement IDs: {string.Join(",", dependentIds)}"));
@@ -368,7 +368,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
                     {
                         affectedNodes = chokeMatch.Groups[1].Value;
                     }
-                    violations.Add($"hidden choke point affecting {5}+ outcomes");
+                    violations.Add($"hidden choke point affecting {UpstreamChokePointThreshold}+ outcomes");
                     break;
 
                 case "no-parallel-paths":
@@ -459,7 +459,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
 
         if (excessiveDepth)
         {
-            explanation += $" The deep dependency chain ({maxDepth ?? 5} levels) increases coordination overhead and risk of cascading delays.";
+            explanation += $" The deep dependency chain ({maxDepth ?? MaxSafeDependencyDepth} levels) increases coordination overhead and risk of cascading delays.";
             if (!string.IsNullOrWhiteSpace(maxPath))
             {
                 explanation += $" Deepest path: {maxPath}.";
@@ -468,7 +468,7 @@ public partial class SignalsUtilityService : UtilityService, ISignalsUtilityServ
 
         if (highFanIn)
         {
-            explanation += $" Too many achievements ({fanInCount ?? 5}) depend on this single point, creating an execution bottleneck.";
+            explanation += $" Too many achievements ({fanInCount ?? FanInThreshold}) depend on this single point, creating an execution bottleneck.";
             if (!string.IsNullOrWhiteSpace(fanInIds))
             {
                 int affectedCount = fanInIds.Split(',', StringSplitOptions.RemoveEmptyEntries).Length;

@@ -128,9 +128,9 @@ namespace Attain.Core.Utility
             // 3. Stale Activity Flag (>= 30 days)
             var mod = ach.ModifiedAt;
             var daysSinceUpdate = (now - mod).TotalDays;
-            if (daysSinceUpdate >= 30)
+            if (daysSinceUpdate >= StaleUpdateDays)
             {
-                result.Add(("stale-activity", $"Achievement has not been updated in {Math.Floor(daysSinceUpdate)} days (threshold: {30})."));
+                result.Add(("stale-activity", $"Achievement has not been updated in {Math.Floor(daysSinceUpdate)} days (threshold: {StaleUpdateDays})."));
                 logBuffer.Add($"OR-3: StaleActivity ({Math.Floor(daysSinceUpdate)} days)");
             }
 

@@ -204,7 +204,7 @@ namespace Attain.Core.Utility
                                 break;
                             }
                         }
-                        parts.Add($"no updates for {staleDays ?? 30}+ days");
+                        parts.Add($"no updates for {staleDays ?? StaleUpdateDays}+ days");
                         break;
                 }
             }

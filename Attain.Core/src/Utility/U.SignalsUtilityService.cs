@@ -35,12 +35,12 @@ namespace Attain.Core.Utility
             }
 
             // OA-2: Owner churn
-            var churnCutoff = now.AddDays(-30);
+            var churnCutoff = now.AddDays(-OwnerChurnWindowDays);
             var ownerChangeCount = await Db.Set<CORAchToIndHistory>().AsNoTracking()
                 .Where(h => h.AchId == achId && Db.Set<SECRole>().Any(r => r.Id == h.RoleId && r.Mask == Attain.Contract.Enums.Role.Owner) && h.ModifiedAt >= churnCutoff)
                 .CountAsync(cancellationToken);
 
-            if (ownerChangeCount >= 3)
+            if (ownerChangeCount >= OwnerChurnThreshold)
             {
                 var reason = $"Owner changed {ownerChangeCount} times in the last 30 days (threshold: 3).";
                 violations.Add(("owner-churn", reason));
