@@ -107,10 +107,10 @@ namespace Attain.Core.Utility
 
             // 2. Status Inconsistency Flag
             string rag = ach.Status?.InternalRef ?? "";
-            bool isAchOnTrack = rag == "1";
-            bool isAchRisky = rag == "2" || rag == "3";
+            bool isAchOnTrack = rag == StatusRefOnTarget;
+            bool isAchRisky = rag == StatusRefWarning || rag == StatusRefCritical;
 
-            int riskyDepCount = related.Count(a => { string r = a.Status?.InternalRef ?? ""; return r == "2" || r == "3"; });
+            int riskyDepCount = related.Count(a => { string r = a.Status?.InternalRef ?? ""; return r == StatusRefWarning || r == StatusRefCritical; });
 
             // Flag 1. If Ach is OnTarget but upstream/downstream links are risky
             if (isAchOnTrack && riskyDepCount > 0)
