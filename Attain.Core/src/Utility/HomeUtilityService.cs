@@ -727,7 +727,7 @@ public class HomeUtilityService : UtilityService, IHomeUtilityService
             EndDate = DateTime.MaxValue,
             RangePoints = [],
             InactiveIndividuals = true,
-        }).ToList().ToList().Select(a => new HomeCategoryTileModel()
+        }).ToList().Select(a => new HomeCategoryTileModel()
         {
             Id = a.Id,
             Title = a.Title,
@@ -757,7 +757,7 @@ public class HomeUtilityService : UtilityService, IHomeUtilityService
             EndDate = DateTime.MaxValue,
             RangePoints = [],
             InactiveIndividuals = true,
-        }).ToList().ToList();
+        }).ToList();
 
         var authors = notes
             .Select(a => (a.NoteModifiedBy, a.NoteProxyId))
