@@ -16,7 +16,7 @@ namespace Attain.Core.Utility
 	/// </summary>
 	public partial class SignalsUtilityService: UtilityService, ISignalsUtilityService
 	{
-#if false // repeats AIExtractionResponse of U.SignalsUtilityService.cs
+#if false // repeats AIExtractionResponse of SignalsUtilityService.OwnershipAndExplanations.cs
 		/// <summary>
 		/// AI extraction response model for deserialization
 		/// </summary>
