@@ -108,8 +108,7 @@ SELECT DISTINCT a.[{columnName?.Replace("]", "]]")}] FROM FilteredList
 JOIN CORAch AS a ON AchId = a.Id
 WHERE IndRank = 1";
 
-            var items = Db.Database.SqlQueryRaw<int?>(listQuery).ToList();
-            return items;
+            return Db.Database.SqlQueryRaw<int?>(listQuery).ToList();
         }
 
         /// <summary>
@@ -126,8 +125,7 @@ JOIN CORAch AS a ON FilteredList.AchId = a.Id
 JOIN CORAchToSignal AS a2s ON a2s.AchId = a.Id
 WHERE IndRank = 1";
 
-            var items = Db.Database.SqlQueryRaw<int>(listQuery).ToList();
-            return items;
+            return Db.Database.SqlQueryRaw<int>(listQuery).ToList();
         }
         #endregion
 
@@ -137,8 +135,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlAchItemDto> AchListQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true, bool withDescription = false)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlAchItemDto> result = null;
             var indId = AccountContext.Current.IndividualId;
@@ -176,8 +174,8 @@ WHERE IndRank = 1";
             counter = count;
             #endregion
 
-            domStopwatch.Stop();
-            internalLogs += $"AchListQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"AchListQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -187,8 +185,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlIndItemDto> IndListQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlIndItemDto> result = null;
             var baseQuery = PrepareIndListBaseQuery(filter, withSecondary);
@@ -226,8 +224,8 @@ WHERE IndRank = 1";
             #endregion
 
 
-            domStopwatch.Stop();
-            internalLogs += $"IndListQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"IndListQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -237,8 +235,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlAchNestedItemDto> AchNestedRootsQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true, bool forcedL1 = false)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             IQueryable<SqlAchNestedItemDto> result = null;
             var indId = AccountContext.Current.IndividualId;
@@ -280,8 +278,8 @@ WHERE IndRank = 1";
             #endregion
 
 
-            domStopwatch.Stop();
-            internalLogs += $"AchNestedQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"AchNestedQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
@@ -390,8 +388,8 @@ WHERE IndRank = 1";
         /// </summary>
         public IQueryable<SqlIndNestedItemDto> IndNestedRootsQuery(out int counter, FilterModel filter, int skip = 0, int take = int.MaxValue, bool withSecondary = true)
         {
-            var domStopwatch = new Stopwatch();
-            domStopwatch.Start();
+            var totalStopwatch = new Stopwatch();
+            totalStopwatch.Start();
             var internalLogs = "";
             var indId = AccountContext.Current.IndividualId;
             IQueryable<SqlIndNestedItemDto> result = null;
@@ -431,8 +429,8 @@ WHERE IndRank = 1";
             counter = count;
             #endregion
 
-            domStopwatch.Stop();
-            internalLogs += $"IndNestedQuery[End]: {domStopwatch.ElapsedMilliseconds} ms; ";
+            totalStopwatch.Stop();
+            internalLogs += $"IndNestedQuery[End]: {totalStopwatch.ElapsedMilliseconds} ms; ";
             Log.Info(internalLogs);
             return result;
         }
