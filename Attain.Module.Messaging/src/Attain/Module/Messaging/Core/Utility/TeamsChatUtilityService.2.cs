@@ -1,129 +1,169 @@
-/*
- * Saves an incoming chat message and its sender through the Db context. It first reads the
- * optional JSON payload for the message id, body, preview and creation time, falling back to
- * values already on the model. It then reuses or inserts a participant row matched by chat id and
- * user id. Finally it inserts the message row linked to that participant. Payload errors are only
- * logged, so a malformed payload never stops the save.
- */
-using System;
-using System.Threading.Tasks;
-using Microsoft.EntityFrameworkCore;
+using Attain.Contract.Models;
+using Attain.Contract.Models.AccountSetting;
+using Attain.Contract.Models.Messaging;
+using Attain.Contract.Models.System;
+using Attain.Contract.Models.System.TypMirror;
 using Attain.Core.Contract.Aspects;
 using Attain.Core.Contract.Configuration;
-using Attain.Core.Contract;
-using Attain.Module.Messaging.Storage.Entities;
-using Newtonsoft.Json;
-using Attain.Contract.Models.Messaging;
+using Attain.Core.Contract.Utility;
+using Attain.Module.Messaging.Converters.E2M;
+using Attain.Storage.Entities;
+using Attain.Storage;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Attain.Module.Messaging.Converters.M2E;
+using Attain.Storage.Utility;
+using Attain.Module.Messaging.Storage.Entities;
 
 namespace Attain.Module.Messaging.Core.Utility;
 
 [ServiceExport(typeof(ITeamsChatUtilityService), typeof(IMessagingCoreUtilityService))]
 [ServiceFilter]
-public class TeamsChatUtilityService : MessagingCoreUtilityService, ITeamsChatUtilityService
+public partial class TeamsChatUtilityService(MessagingCoreDependencies coreDependencies,
+                                     TeamsChatApiHelper api,
+                                     ISecurityUtilityService securityUtilityService,
+                                     INotificationsUtilityService notificationsUtilityService,
+                                     Lazy<TeamsChatMessageProcessor> lazyProcessor) : MessagingCoreUtilityService(coreDependencies),
+                                                                                     ITeamsChatUtilityService
 {
-    [LogBefore("creates a new message in Teams chat")]
-    public async Task<TeamsChatMessageModel> CreateMessageAsync(TeamsChatMessageModel message)
+    private TeamsChatMessageProcessor MessageProcessor => lazyProcessor.Value;
+    private readonly TeamsChatApiHelper _teamsChatApiHelper = api;
+    private readonly ISecurityUtilityService _securityUtilityService = securityUtilityService;
+    private readonly INotificationsUtilityService _notificationsUtilityService = notificationsUtilityService;
+
+    [LogBefore("create a new Teams chat for achievement id: #'{teamsChat.AchievementId}'")]
+    public async Task<NoteWithChatModel> CreateChatAsync(TeamsChatModel teamsChat)
     {
-        // The participant's user id is needed both for the lookup and for any insert further down.
-        if (message.Participant == null)
+        // Validate achievement access and permissions
+        ValidateAchievementAndPermissions(teamsChat.AchievementId);            
+
+        // Ensure participants exist
+        teamsChat.Participants ??= [];
+
+        if (teamsChat.Participants.Count == 0)
         {
-            throw new ArgumentException("Message must have a valid participant.", nameof(message));
+            // No participants given, build the default ones
+            teamsChat.Participants = await BuildDefaultParticipantsAsync(teamsChat.AchievementId);
         }
 
-        dynamic? dataObj = null;
-        if (!string.IsNullOrEmpty(message.Data))
-        {
-            try
-            {
-                dataObj = JsonConvert.DeserializeObject<dynamic>(message.Data);
-            }
-            catch (Exception ex)
-            {
-                Log.Warning($"Failed to deserialize message.Data: {ex.Message}");
-            }
-        }
+        // Ensure title is no longer than 240 characters            
+        var trimmedTitle = teamsChat.Title?.Trim() ?? string.Empty;
+        teamsChat.Title = trimmedTitle.Length > 240 ? trimmedTitle[..240] : trimmedTitle;
 
-        if (dataObj != null)
-        {
-            try
-            {
-                // Both camelCase and PascalCase keys are accepted, with camelCase tried first.
-                string? id = dataObj?.id ?? dataObj?.Id;
-                var bodyObj = dataObj?.body ?? dataObj?.Body;
-                var contentType = bodyObj?.contentType ?? bodyObj?.ContentType;
-                // content may be differently named depending on JSON
-                string? body = bodyObj?.content ?? bodyObj?.Content;
-                message.TeamsMessageId = id ?? message.TeamsMessageId ?? string.Empty;
-                // Content gets the whole body object as text, while Preview gets only its inner
-                // content; for body {"contentType":"html","content":"<p>Hi</p>"} Content is that
-                // JSON text and Preview is "<p>Hi</p>".
-                message.Content = (string)(bodyObj?.ToString() ?? message.Content ?? string.Empty);
-                message.Preview = body ?? message.Preview ?? string.Empty;
+        // Create the Teams chat
+        var chatResult = await _teamsChatApiHelper.CreateTeamsChatAsync(teamsChat);            
 
-                // CreatedAt is overwritten only when the payload carries a timestamp. If
-                // DateTime.Parse throws on the value, the catch below runs, and fields set earlier
-                // keep their new values.
-                if (dataObj?.createdDateTime != null || dataObj?.CreatedDateTime != null)
+        // Extract chat data            
+        if (chatResult is JObject chatData && chatData["id"] != null)
+        {
+            teamsChat.ChatId = chatData.Value<string>("id");
+            teamsChat.Title = chatData.Value<string>("topic") ?? teamsChat.Title;
+            teamsChat.Data = chatData.ToString();                
+
+            // Update participant tenant IDs if available
+            var tenantId = chatData.Value<string>("tenantId");
+            if (!string.IsNullOrEmpty(tenantId))
+            {
+                foreach (var participant in teamsChat.Participants)
                 {
-                    var createdRaw = dataObj?.createdDateTime ?? dataObj?.CreatedDateTime;
-                    message.CreatedAt = DateTime.Parse(createdRaw?.ToString());
+                    participant.TenantId = tenantId;
                 }
-
-                // Normalize message.Data to an indented JSON representation
-                message.Data = JsonConvert.SerializeObject(dataObj, Formatting.Indented);
-            }
-            catch (Exception ex)
-            {
-                Log.Warning($"Failed to parse message payload: {ex.Message}");
             }
         }
-
-        // Find or create participant in DB
-        var participant = await Db.Set<MSGTeamsChatParticipant>().FirstOrDefaultAsync(p => p.TeamsChatId == message.TeamsChatId && p.UserId == message.Participant.UserId);
-        int participantDbId;
-        if (participant != null) {
-            participantDbId = participant.Id;
-        } else {
-            // Insert participant
-            var newParticipant = new MSGTeamsChatParticipant
-            {
-                TeamsChatId = message.TeamsChatId,
-                UserId = message.Participant.UserId,
-                DisplayName = message.Participant.DisplayName,
-                Data = message.Participant.Data ?? string.Empty,
-                TenantId = message.Participant.TenantId ?? string.Empty,
-                AccountId = message.Participant.AccountId,
-                External = !message.Participant.AccountId.HasValue, // set based on accountId
-                Deleted = false
-            };
-
-            Db.Add(newParticipant);
-            // This save comes before the message insert so the database assigns newParticipant.Id,
-            // which the message row then references.
-            await Db.SaveChangesAsync();
-            participantDbId = newParticipant.Id;
-            // Only a newly inserted participant has its id written back to the model.
-            message.Participant.Id = participantDbId;
-        }
-
-        var msgChatMessage = new MSGTeamsChatMessage
+        else
         {
-            TeamsChatId = message.TeamsChatId,
-            ParticipantId = participantDbId,
-            Content = message.Content ?? string.Empty,
-            Preview = message.Preview ?? string.Empty,
-            Data = message.Data ?? string.Empty,
-            Pinned = message.Pinned,
-            TeamsMessageId = message.TeamsMessageId ?? string.Empty,
-            CreatedAt = message.CreatedAt,
-            Deleted = message.Deleted
+            throw new InvalidOperationException($"Failed to create Teams chat: {chatResult}");
+        }
+
+        // Save to database
+        var msgChat = new MSGTeamsChat
+        {
+            AchId = teamsChat.AchievementId,
+            ChatId = teamsChat.ChatId,
+            Title = teamsChat.Title,
+            Data = teamsChat.Data
         };
-        Db.Add(msgChatMessage);
+        Db.Add(msgChat);
+        await Db.SaveChangesAsync();            
+        teamsChat.Id = msgChat.Id;
+
+        // Save participants             
+        if (teamsChat.Participants.Any())
+        {
+            var participants = teamsChat.Participants.ToEntity(msgChat.Id);
+            await Db.AddRangeAsync(participants);
+        }
+
+        var noteTypeItems = Cache.Get<List<TypItemModel>>("note-item-types", () => Db.Set<REFType>()
+                                                                                      .Include(t => t.Subject)
+                                                                                      .Where(t => t.Subject.InternalRef == "not")
+                                                                                      .ToList()
+                                                                                      .Select(e => e.ToItemModelLight(Db))
+                                                                                      .ToList());
+        var noteChatType = noteTypeItems.FirstOrDefault(t => t.InternalId == "nct")?.Id ?? noteTypeItems.First().Id;
+        var account = AccountContext.Current;
+
+        // Save entities
+        var corNote = new CORNote
+        {
+            Title = string.Empty,
+            Description = msgChat.Title,
+            CreatedBy = account.Id,
+            TypeId = noteChatType,
+        };
+
+        Db.Add(corNote);
         await Db.SaveChangesAsync();
-        // The id assigned by the database is copied onto the same model instance that the method
-        // returns.
-        message.Id = msgChatMessage.Id;
-        return message;
+
+        Db.Add(new CORAchToNote { AchId = teamsChat.AchievementId, NoteId = corNote.Id });
+        Db.Add(new CORNoteToTeamsChat { NoteId = corNote.Id, TeamsChatId = msgChat.Id });
+        await Db.SaveChangesAsync();
+
+        var mdllt = await msgChat.ToModelAsync(Db);
+        var result = corNote.ToModel(mdllt, Db);
+        SubscribeToChatAsync(mdllt.Id, mdllt.ChatId);
+        return result;
+    }
+
+    [LogBefore("generate a default Teams chat for achievement id: #' {achId}'")]
+    public async Task<TeamsChatModel> GetDefaultChatAsync(int achId)
+    {
+        ValidateAchievementAndPermissions(achId);
+
+        var result = new TeamsChatModel { AchievementId = achId };
+        var chatId = 1;
+        var chats = await Db.Set<MSGTeamsChat>().Where(x => x.AchId == achId).ToListAsync();
+        if (chats?.Count > 0)
+        {
+            chatId = chats.Count + 1;
+        }
+
+        result.ChatId = $"{chatId}";
+        result.Title = $"Achievement {achId} Chat {chatId}";
+        result.Participants = await BuildDefaultParticipantsAsync(achId);
+        result.Messages = [];
+        return result;
+    }
+
+    [LogBefore("retrieve Teams chat with external id: #'{chatId}'")]
+    public async Task<TeamsChatModel?> GetChatAsync(string chatId)
+    {
+        var entity = await Db.Set<MSGTeamsChat>()
+                             .FirstOrDefaultAsync(c => c.ChatId == chatId);
+        if (entity == null)
+        {
+            return null;
+        }
+
+        ValidateAchievementAndPermissions(entity.AchId);
+
+        if (!await CheckSubscriptionInternalAsync(entity.Id, descriptive: true))
+        {
+            SubscribeToChatAsync(entity.Id, entity.ChatId);
+            await SynchronizeAsync(entity.ChatId);
+        }
+
+        return await entity.ToModelAsync(Db);
     }
 }
