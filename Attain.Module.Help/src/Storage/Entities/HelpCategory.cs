@@ -1,19 +1,22 @@
-using Attain.Module.Help.Contract;
 using Attain.Storage.Contract;
 
 namespace Attain.Module.Help.Storage.Entities;
 
-public static class HelpCategoryExtensions
+public class HelpCategory : SharedVersionableWithHistory<HelpCategoryHistory>
 {
-    public static HelpCategoryModel ToModel(this HelpCategory entity)
+    public int Id { get; set; }
+    public string Title { get; set; }
+    public string Slug { get; set; }
+    public bool Special { get; set; }
+    public string Description { get; set; }
+
+    public override int GetRecordId() => Id;
+
+    protected override void OnCreateHistory(HelpCategoryHistory history)
     {
-        return new HelpCategoryModel
-        {
-            id = entity.Id,
-            title = entity.Title,
-            slug = entity.Slug,
-            description = entity.Description,
-            special = entity.Special
-        };
+        history.Title = Title;
+        history.Slug = Slug;
+        history.Special = Special;
+        history.Description = Description;
     }
 }

@@ -1,56 +1,44 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using Attain.Contract;
-using Attain.Module.Help.Contract;
 using Attain.Storage.Contract;
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Attain.Module.Help.Storage.Entities;
 
-public static class HelpResourceExtensions
+public class HelpResource : SharedVersionableWithHistory<HelpResourceHistory>
 {
-    public static HelpImageItemModel ToImageItemModel(this HelpResource entity)
-    {
-        return new HelpImageItemModel
-        {
-            id = entity.Id,
-            title = entity.Title,
-            link = entity.Link,
-            size = entity.Size,
-            mimeType = entity.MimeType,
-            type = entity.Type,
-            dataId = entity.DataId,
-            category = entity.CategoryId == null ? null : entity.Category?.ToModel()
-        };
-    }
+    public int Id { get; set; }
+    public string Title { get; set; }
+    public HelpResourceType Type { get; set; }
+    public long Size { get; set; }
+    public string MimeType { get; set; }
+    public string Link { get; set; }
+    public Guid DataId { get; set; }
     
-    public static HelpImageModel ToImageModel(this HelpResource entity)
-    {
-        return new HelpImageModel
-        {
-            id = entity.Id,
-            title = entity.Title,
-            link = entity.Link,
-            size = entity.Size,
-            mimeType = entity.MimeType,
-            type = entity.Type,
-            dataId = entity.DataId,
-            data = $"data:{entity.MimeType};base64,{Convert.ToBase64String(entity.ResourceData?.Data ?? Array.Empty<byte>())}",
-            category = entity.CategoryId == null ? null : entity.Category?.ToModel()
-        };
-    }
+    [ForeignKey(nameof(ResourceData))]
+    public int? ResourceDataId { get; set; }
+    public virtual HelpResourceData ResourceData { get; set; }
     
-    public static HelpResourceModel ToModel(this HelpResource entity)
+    [ForeignKey(nameof(Category))]
+    public int? CategoryId { get; set; }
+    public HelpCategory Category { get; set; }
+    
+    [ForeignKey(nameof(AttainVersion))]
+    public int? AttainVersionId { get; set; }
+    public HelpVersion AttainVersion { get; set; }
+    
+    public override int GetRecordId() => Id;
+
+    protected override void OnCreateHistory(HelpResourceHistory history)
     {
-        return new HelpResourceModel
-        {
-            id = entity.Id,
-            title = entity.Title,
-            type = entity.Type,
-            size = entity.Size,
-            mimeType = entity.MimeType,
-            link = entity.Link,
-            dataId = entity.DataId,
-            data = entity.ResourceData?.Data ?? Array.Empty<byte>(),
-            category = entity.CategoryId > 0 ? entity.Category?.ToModel() : null
-        };
+        history.Title = Title;
+        history.Type = Type;
+        history.Size = Size;
+        history.MimeType = MimeType;
+        history.Link = Link;
+        history.DataId = DataId;
+        history.ResourceDataId = ResourceDataId;
+        history.CategoryId = CategoryId;
+        history.AttainVersionId = AttainVersionId;
     }
 }

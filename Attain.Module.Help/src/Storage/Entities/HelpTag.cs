@@ -1,17 +1,18 @@
-using Attain.Module.Help.Contract;
 using Attain.Storage.Contract;
 
 namespace Attain.Module.Help.Storage.Entities;
 
-public static class HelpTagExtensions
+public class HelpTag : SharedVersionableWithHistory<HelpTagHistory>
 {
-    public static HelpTagModel ToModel(this HelpTag entity)
+    public int Id { get; set; }
+    public string Title { get; set; }
+    public string Slug { get; set; }
+
+    public override int GetRecordId() => Id;
+
+    protected override void OnCreateHistory(HelpTagHistory history)
     {
-        return new HelpTagModel
-        {
-            id = entity.Id,
-            title = entity.Title,
-            slug = entity.Slug
-        };
+        history.Title = Title;
+        history.Slug = Slug;
     }
 }
