@@ -36,7 +36,7 @@ public class IndItemController(ExportFactory<ICoreServices> coreServices, CoreDe
     [LogException("create a new individual")]
     public async Task<IndModel> CreateIndividual(IndModel model)
     {
-        return await Core.Individuals.CreateAsync(model, indActive: ((CoreItemModel)model).Status?.Active ?? true) as IndModel;
+        return await Core.Individuals.CreateAsync(model, indActive: model.Status?.Active ?? true) as IndModel;
     }
 
     [HttpPost("update")]

@@ -17,7 +17,7 @@ public static class CORAchExtensions
             .Include(x => x.Ind.ItemType)
             .Include(x => x.Ind.ItemType.Subject)
             .ToList()
-            .Select(x => x.Ind.ToItemModelLight((AttainDbContext)Db))
+            .Select(x => x.Ind.ToItemModelLight(Db))
             .ToList();
     }
 }

@@ -29,7 +29,7 @@ namespace Attain.Module.Communication.Core
             return new COMSettingOrganization
             {
                 Id = model.Id,
-                OrgId = (int)(model.OrgId ?? -1),
+                OrgId = model.OrgId ?? -1,
                 Customizable = model.Customizable,
                 ActionId = model.ActionId,
                 Mute = model.Mute,
@@ -45,7 +45,7 @@ namespace Attain.Module.Communication.Core
             return new COMSettingAccount
             {
                 Id = model.Id,
-                AccountId = (int)(model.AccId ?? -1),
+                AccountId = model.AccId ?? -1,
                 ActionId = model.ActionId,
                 Mute = model.Mute,
                 RuleId = model.RuleId,

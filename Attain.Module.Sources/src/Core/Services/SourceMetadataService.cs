@@ -23,8 +23,8 @@ public class SourceMetadataService : SourcesCoreService, ISourceMetadataService
     }
 
     public Task<SourceMetadataModel> GetSourceMetadataAsync(int sourceId, CancellationToken cancellationToken = default)
-          => ((ISourceMetadataService)_utility).GetSourceMetadataAsync(sourceId, cancellationToken);
+          => _utility.GetSourceMetadataAsync(sourceId, cancellationToken);
 
     public Task<SourceMetadataModel> GetSourceMetadataByTitleAsync(string sourceTitle, CancellationToken cancellationToken = default)
-        => ((ISourceMetadataService)_utility).GetSourceMetadataByTitleAsync(sourceTitle, cancellationToken);
+        => _utility.GetSourceMetadataByTitleAsync(sourceTitle, cancellationToken);
 }

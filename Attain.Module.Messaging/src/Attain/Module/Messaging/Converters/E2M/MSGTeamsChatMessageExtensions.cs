@@ -17,7 +17,7 @@ public static class MSGTeamsChatMessageExtensions
       Data = msgTeamsChatMessage.Data,
       Pinned = msgTeamsChatMessage.Pinned,
       TeamsMessageId = msgTeamsChatMessage.TeamsMessageId,
-      CreatedAt = ((SharedVersionable<int>)msgTeamsChatMessage).CreatedAt,
+      CreatedAt = msgTeamsChatMessage.CreatedAt,
       Deleted = msgTeamsChatMessage.Deleted
     };
 
