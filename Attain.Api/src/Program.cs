@@ -20,9 +20,9 @@ public class Program
             args.Any(a => a == "--exclude-hosted"),
             args.Any(a => a == "--exclude-workers"),
             args.Any(a => a == "--exclude-starters"),
-            args.FirstOrDefault(a => a.StartsWith("--environment=")) is { } positional ? positional.Split('=', 2)[1] : null,
-            args.FirstOrDefault(a => a.StartsWith("--pm2=")) is { } naked ? (bool?)Convert.ToBoolean(naked.Split('=')[1]) : null,
-            args.FirstOrDefault(a => a.StartsWith("--port=")) is { } portual ? Convert.ToInt32(portual.Split('=')[1]) : (int?)null
+            args.FirstOrDefault(a => a.StartsWith("--environment=")) is { } environmentArg ? environmentArg.Split('=', 2)[1] : null,
+            args.FirstOrDefault(a => a.StartsWith("--pm2=")) is { } pm2Arg ? (bool?)Convert.ToBoolean(pm2Arg.Split('=')[1]) : null,
+            args.FirstOrDefault(a => a.StartsWith("--port=")) is { } portArg ? Convert.ToInt32(portArg.Split('=')[1]) : (int?)null
         );
         
         if(environment is not null)    Environment.SetEnvironmentVariable(AttainEnvironment.CommandKey                 ?? "", environment);
