@@ -31,9 +31,9 @@ namespace Attain.Api.Controllers
 		[LogException("get help content #{id}")]
 		public async Task<HelpContentModel> GetContent(int id)
 		{
-			var crated = Request.Headers.UserAgent.ToString()
+			var mobile = Request.Headers.UserAgent.ToString()
 				.Contains("attain/", StringComparison.CurrentCultureIgnoreCase);
-			return await Core.Help.GetContentAsync(id, crated);
+			return await Core.Help.GetContentAsync(id, mobile);
 		}
 
 
