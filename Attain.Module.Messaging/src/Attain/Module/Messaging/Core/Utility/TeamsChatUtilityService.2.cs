@@ -120,9 +120,9 @@ public partial class TeamsChatUtilityService(MessagingCoreDependencies coreDepen
         Db.Add(new CORNoteToTeamsChat { NoteId = corNote.Id, TeamsChatId = msgChat.Id });
         await Db.SaveChangesAsync();
 
-        var mdllt = await msgChat.ToModelAsync(Db);
-        var result = corNote.ToModel(mdllt, Db);
-        SubscribeToChatAsync(mdllt.Id, mdllt.ChatId);
+        var teamsChatModel = await msgChat.ToModelAsync(Db);
+        var result = corNote.ToModel(teamsChatModel, Db);
+        SubscribeToChatAsync(teamsChatModel.Id, teamsChatModel.ChatId);
         return result;
     }
 
