@@ -31,15 +31,14 @@ namespace Attain.Module.Messaging.Core
                 TeamsMessageId = msg.id?.ToString() ?? string.Empty
 
             };
-            var ident = user;
-            if (ident != null)
+            if (user != null)
             {
                 var participant = new TeamsChatParticipantModel()
                 {
-                    DisplayName = ident?.displayName?.ToString() ?? string.Empty,
-                    UserId = ident?.id?.ToString() ?? string.Empty,
-                    Data = JsonConvert.SerializeObject(ident),
-                    TenantId = ident?.tenantId?.ToString() ?? string.Empty
+                    DisplayName = user?.displayName?.ToString() ?? string.Empty,
+                    UserId = user?.id?.ToString() ?? string.Empty,
+                    Data = JsonConvert.SerializeObject(user),
+                    TenantId = user?.tenantId?.ToString() ?? string.Empty
                 };
                 data.Participant = participant;
             }
