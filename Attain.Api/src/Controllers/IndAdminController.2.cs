@@ -118,30 +118,30 @@ namespace Attain.Api.Controllers {
         ArgumentException.ThrowIfNullOrEmpty(file.Data, nameof(file.Data));
 
         // Get base64 CSV
-        string base64Llm = file.Data.Contains(',') ? file.Data.Split(',').Last() : file.Data;
+        string base64Csv = file.Data.Contains(',') ? file.Data.Split(',').Last() : file.Data;
         // Data may come as a data URL, a prefix ending in a comma and then the payload, so only
         // the text after the last comma is decoded; otherwise the whole string is. Invalid base64
         // throws FormatException, which surfaces as the error event.
-        var llmBytes = Convert.FromBase64String(base64Llm);
+        var csvBytes = Convert.FromBase64String(base64Csv);
 
         // Convert an organization map JSON file to an individual load csv
-        var prefix = Encoding.UTF8.GetString(llmBytes, 0, Math.Min(30, llmBytes.Length)).TrimStart();
+        var prefix = Encoding.UTF8.GetString(csvBytes, 0, Math.Min(30, csvBytes.Length)).TrimStart();
         // Only the first 30 bytes are decoded and then trimmed, and leading whitespace counts
         // toward those 30. So the organizationMap key must appear early: a file starting with
         // {"organizationMap": [ takes the JSON path, while a CSV never starts with a brace.
         if (prefix.StartsWith("{") && prefix.Contains("organizationMap")) {
-          var root = JsonConvert.DeserializeObject<dynamic>(Encoding.UTF8.GetString(llmBytes));
+          var root = JsonConvert.DeserializeObject<dynamic>(Encoding.UTF8.GetString(csvBytes));
           // Only the organizationMap member is serialized back to text and deserialized into typed
           // items, so the rest of the document is ignored.
           List<OrganizationMapGeneratorTool.IndividualItem> items = JsonConvert.DeserializeObject<List<OrganizationMapGeneratorTool.IndividualItem>>(root.organizationMap.ToString());
           var internalCsv = OrganizationMapGeneratorTool.GenerateCsv(items);
           // The generated CSV replaces the uploaded bytes, so the loader below always receives CSV
           // whichever format was sent.
-          llmBytes = Encoding.UTF8.GetBytes(internalCsv);
+          csvBytes = Encoding.UTF8.GetBytes(internalCsv);
         }
 
         // Load Individuals
-        var result = await Admin.LoadIndividuals.LoadFromCsvAsync(llmBytes, file.Link, progress);
+        var result = await Admin.LoadIndividuals.LoadFromCsvAsync(csvBytes, file.Link, progress);
 
         // Saving consumes the successful load result; after a failed load the unsaved result is
         // still sent in the complete event.
