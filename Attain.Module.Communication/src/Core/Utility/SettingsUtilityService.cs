@@ -125,8 +125,7 @@ namespace Attain.Module.Communication.Core.Utility
                 }
             }
             Db.SaveChanges();
-            var tmp = setting.ToModel();
-            return ConvertSettingToNotificationRule(tmp, "Custom Rule");
+            return ConvertSettingToNotificationRule(setting.ToModel(), "Custom Rule");
         }
         /// <summary>
         /// Create a Communication Setting.
