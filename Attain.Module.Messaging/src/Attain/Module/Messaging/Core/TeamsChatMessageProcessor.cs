@@ -104,9 +104,8 @@ namespace Attain.Module.Messaging.Core
                                 var members = detail["members"];
                                 // Each member token holds the id directly, unlike the message
                                 // branch where it sits under from.user.
-                                foreach (var member in members)
+                                foreach (var user in members)
                                 {
-                                    var user = member;
                                     string userId = (string)user["id"];
                                     string displayName = await Db.Set<MSGTeamsChatParticipant>()
                                         .Where(p => p.UserId == userId)
