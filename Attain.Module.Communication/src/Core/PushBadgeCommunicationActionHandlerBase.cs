@@ -85,9 +85,8 @@ namespace Attain.Module.Communication.Core
                 ?? throw new ArgumentException("Unable to cast eventJsonData to CreateModel.", nameof(eventJsonData));
             var reportData = AchSummaryReportData.Build(eventData.Item, DateTime.UtcNow.Year);
 
-            var actionData = reportData;
-            actionData["Template"] = this.Utility.Templates.GetPushTemplateRef(eventType);
-            string actionDataJson = JsonConvert.SerializeObject(actionData);
+            reportData["Template"] = this.Utility.Templates.GetPushTemplateRef(eventType);
+            string actionDataJson = JsonConvert.SerializeObject(reportData);
             return actionDataJson;
         }
 
