@@ -7,7 +7,7 @@ namespace Attain.Module.Communication.Storage.Migrations
 {
     /// <summary>
     /// Creates the tables of the Communication module (<see cref="CommunicationMigrationsDbContext"/>);
-    /// the Down that drops them is in InitializeCommunicationStorage.2.cs.
+    /// the Down that drops them is in InitializeCommunicationStorage.cs.
     /// </summary>
     public partial class InitializeCommunicationStorage : Migration
     {
