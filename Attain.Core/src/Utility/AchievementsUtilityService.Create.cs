@@ -44,6 +44,7 @@ public partial class AchievementsUtilityService : UtilityService, IAchievementsU
 		}
 
 		//start collecting additional required items
+		var individual = usr.IndividualId;
 
 		//fetch REFSetting (named "ApproveTriggers")
 		var secSetting = db.Set<REFSetting>().GetSetting<string>(x => x.ApproveTriggers);
