@@ -116,6 +116,17 @@ public class TeamsTests
     }
 
     [Fact]
+    public async Task A_multicast_to_a_chat_is_refused_without_a_sign_in()
+    {
+        using var anonymous = _factory.CreateClient();
+
+        var (status, _) = await anonymous.CallAsync(HttpMethod.Post, "/api/messaging/v7/teams/multicastchat",
+            new { chatId = "chat-1", data = new { text = "Hello" } });
+
+        Assert.Equal(401, status);
+    }
+
+    [Fact]
     public async Task The_SharePoint_extension_lists_the_sites_page_by_page_and_the_subsites_of_a_site()
     {
         await using var graph = await GraphAsync();

@@ -217,7 +217,6 @@ public class TeamsController(
     }
 
     [HttpPost("multicastchat")]
-    [AllowAnonymous]
     [LogException("handle multicast chat message")]
     public async Task<IActionResult> MulticastChat([FromBody] JObject payload)
     {
