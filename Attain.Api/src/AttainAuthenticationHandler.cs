@@ -29,7 +29,8 @@ namespace Attain.Api
             var principal = new ClaimsPrincipal(identity);
             var ticket = new AuthenticationTicket(principal, Scheme.Name);
 
-            return Task.FromResult(AuthenticateResult.Success(ticket));
+            // No credential is checked here, so the ticket is not issued and no request is authenticated.
+            return Task.FromResult(AuthenticateResult.NoResult());
         }
     }
 }
