@@ -116,14 +116,22 @@ public class TeamsTests
     }
 
     [Fact]
-    public async Task A_multicast_to_a_chat_is_refused_without_a_sign_in()
+    public async Task A_multicast_reaches_the_chat_sockets_with_its_source_and_is_refused_without_a_sign_in()
     {
+        await using var graph = await GraphAsync();
+        var (client, chat, _, _) = await ChatAsync(graph);
+        using var socket = await _factory.Server.CreateWebSocketClient().ConnectAsync(new Uri("ws://localhost/ws/messaging/teams"), CancellationToken.None);
+        await SendAsync(socket, new { messageType = "join", chatId = (string)chat["chatId"] });
+        await ReceiveAsync(socket);
         using var anonymous = _factory.CreateClient();
 
         var (status, _) = await anonymous.CallAsync(HttpMethod.Post, "/api/messaging/v7/teams/multicastchat",
             new { chatId = "chat-1", data = new { text = "Hello" } });
+        await client.CallAsync(HttpMethod.Post, "/api/messaging/v7/teams/multicastchat",
+            new { source = "front-1", chatId = (string)chat["chatId"], data = new { text = "Hello" } });
 
         Assert.Equal(401, status);
+        Assert.Equal("front-1", (string)(await ReceiveAsync(socket))["@attain.meta"]?["source"]);
     }
 
     [Fact]

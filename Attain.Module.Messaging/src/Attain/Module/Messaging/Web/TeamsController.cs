@@ -225,7 +225,7 @@ public class TeamsController(
             var source = payload?["source"];
 
             var fronts = payload?["fronts"];
-            var data = payload?["data"]?.ToObject<JObject>();
+            var data = payload?["data"] as JObject;
             if (data != null)
             {
                 // set meta data into data instance delivered to client
