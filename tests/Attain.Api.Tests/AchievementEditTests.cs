@@ -45,6 +45,20 @@ public class AchievementEditTests
     }
 
     [Fact]
+    public async Task A_new_deliverable_answers_with_the_id_it_is_stored_under()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var achievement = await client.GetResultAsync("/api/v7/achitem/default");
+        achievement["title"] = JobApi.Unique("Delivered outcome");
+        achievement["deliverables"][0]["description"] = "First step";
+
+        var created = await client.PostResultAsync("/api/v7/achitem/create", achievement);
+
+        var stored = await client.GetResultAsync($"/api/v7/achitem/get/{(int)created["id"]}");
+        Assert.Equal((int)Assert.Single(stored["deliverables"].AsArray())["id"], (int)Assert.Single(created["deliverables"].AsArray())["id"]);
+    }
+
+    [Fact]
     public async Task Confirming_and_setting_a_review_status_show_on_the_achievement_and_an_unknown_review_status_is_refused()
     {
         using var client = await _factory.CreateAdministratorClientAsync();

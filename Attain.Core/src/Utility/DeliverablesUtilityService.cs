@@ -64,7 +64,8 @@ public class DeliverablesUtilityService(CoreDependencies coreDependencies) : Uti
             }
         }
 
-        deliverable.Id = deliverableEntity.Id;
+        // The store gives the key only on the caller's save, so it is read back then.
+        db.SavedChanges += (_, _) => deliverable.Id = deliverableEntity.Id;
 
         return true;
     }
