@@ -175,6 +175,7 @@ namespace Attain.Core.Utility
                     };
 
             var history = q.ToList();
+            var perField = new List<CoreItemHistoryModel>();
             foreach (var item in history)
             {
                 #nullable disable
@@ -199,17 +200,23 @@ namespace Attain.Core.Utility
                 }
 
                 var fieldsFull = JsonConvert.DeserializeObject<Dictionary<string, object>>(item.FieldsJson);
+                // One entry per changed field, so no field of the change set is lost and the field filter sees each one.
                 foreach (var jToken in fieldsFull)
                 {
-                    item.Field = jToken.Key;
+                    var entry = new CoreItemHistoryModel { ItemId = item.ItemId, Item = item.Item, AccountName = item.AccountName, SubjectName = item.SubjectName, SubjectCode = item.SubjectCode, Operation = item.Operation, FieldsJson = string.Empty, LogDate = item.LogDate, IsApi = item.IsApi, IsMigration = item.IsMigration };
+                    entry.Field = jToken.Key;
                     if (jToken.Value != null && jToken.Value != System.DBNull.Value)
-                        item.Value = $"{jToken.Value}";
+                        entry.Value = $"{jToken.Value}";
                     else
-                        item.Value = null;
+                        entry.Value = null;
+                    perField.Add(entry);
                 }
                 item.FieldsJson = string.Empty;
+                if (fieldsFull.Count == 0)
+                    perField.Add(item);
                 #nullable restore
             }
+            history = perField;
 
             if (fields != null)
                 history = history.Where(x => fields.Contains(x.Field)).ToList();
