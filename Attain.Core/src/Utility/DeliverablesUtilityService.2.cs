@@ -65,7 +65,8 @@ namespace Attain.Core.Utility
                     });
                 }
             }
-            deliverable.Id = en.Id;
+            // The store gives the key only on the caller's save, so it is read back then.
+            db.SavedChanges += (_, _) => deliverable.Id = en.Id;
             return true;
         }
         public int UpdateDeliverableItem(DeliverableItemModel deliverable, AttainDbContext db)
