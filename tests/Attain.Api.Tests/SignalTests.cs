@@ -28,4 +28,17 @@ public class SignalTests
         Assert.StartsWith("You said: ", (string)explained["explanation"]);
         Assert.Contains($"Signal type: {(string)signal["type"]["title"]}\n", (string)explained["explanation"]);
     }
+
+    [Fact]
+    public async Task A_signal_moved_to_the_resolved_status_is_no_longer_active()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique("Unowned outcome")))["id"];
+        var signal = await client.PostResultAsync($"/api/v7/signal/evaluate/{achId}", null);
+
+        var resolved = await client.PostResultAsync($"/api/v7/signal/status/{(int)signal["id"]}?statusRef=38", null);
+
+        Assert.Equal("Resolved", (string)resolved["status"]["title"]);
+        Assert.False((bool)resolved["status"]["active"]);
+    }
 }

@@ -71,6 +71,7 @@ public class REFStatusSeedDataProvider(Lazy<RoleConfigurator> lazyRoleConfigurat
         
         // REF_Signal
         .New(new() { InternalRef = "37", Title = "Active", Open = true, Order = 60, Color = "#D32F2F", Requires = StatusRequires.Nothing, SubjectId = RC.GetSubject("Signal").Id, Active = true, Default = true })
-        .New(new() { InternalRef = "38", Title = "Resolved", Open = true, Order = 70, Color = "#F9A825", Requires = StatusRequires.Nothing, SubjectId = RC.GetSubject("Signal").Id, Active = true })
+        .New(new() { InternalRef = "38", Title = "Resolved", Open = false, Order = 70, Color = "#F9A825", Requires = StatusRequires.Nothing, SubjectId = RC.GetSubject("Signal").Id, Active = true })
+        .Update("38", s => s.Open = false)
         .New(new() { InternalRef = "39", Title = "Acknowledged", Open = true, Order = 80, Color = "#2E7D32", Requires = StatusRequires.Nothing, SubjectId = RC.GetSubject("Signal").Id, Active = true });
 }
