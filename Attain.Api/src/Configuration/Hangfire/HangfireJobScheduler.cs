@@ -77,7 +77,7 @@ public class HangfireJobScheduler : IJobScheduler
     /// <inheritdoc />
     public void EnqueueImportant(Action job)
     {
-        BackgroundJob.Enqueue(() => job());
+        this.EnqueueFast(job);
     }
 
     /// <inheritdoc />
