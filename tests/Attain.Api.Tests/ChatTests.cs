@@ -46,6 +46,25 @@ public class ChatTests
     }
 
     [Fact]
+    public async Task A_legacy_binary_word_file_streamed_with_a_message_reaches_the_model_as_an_unsupported_document()
+    {
+        await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
+        var file = new ByteArrayContent([0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1, .. new byte[504]]);
+        file.Headers.ContentType = new("application/msword");
+        using var form = new MultipartFormDataContent
+        {
+            { new StringContent($"{{\"message\":\"Read the minutes {Guid.NewGuid():N}\"}}"), "request" },
+            { file, "file", "minutes.doc" }
+        };
+
+        var response = await client.PostAsync("/api/ai/v7/chat/stream", form);
+
+        Assert.Contains("[Unsupported document type]", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task An_updated_deployment_keeps_its_key_when_none_is_given_and_a_deleted_one_leaves_the_list()
     {
         using var client = await _factory.CreateAdministratorClientAsync();

@@ -45,15 +45,12 @@ namespace Attain.Module.AI.Core.Converters
 
             switch (ext)
             {
-                case ".doc":
                 case ".docx":
                     markdown = await ExtractWordMarkdownWithImages(attachment.Data, images).ConfigureAwait(false);
                     break;
-                case ".ppt":
                 case ".pptx":
                     markdown = await ExtractPowerPointMarkdownWithImages(attachment.Data, images).ConfigureAwait(false);
                     break;
-                case ".xls":
                 case ".xlsx":
                     markdown = await ExtractExcelMarkdown(attachment.Data).ConfigureAwait(false);
                     break;

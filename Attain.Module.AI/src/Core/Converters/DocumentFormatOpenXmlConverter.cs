@@ -67,18 +67,16 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
         var md = string.Empty;
 
         // The choice rests on the file extension alone, lowercased so ".DOCX" matches; a missing
-        // name or extension falls to the default branch.
+        // name or extension, or a legacy binary .doc, .ppt or .xls that the Open XML reader cannot
+        // open, falls to the default branch.
         switch (Path.GetExtension(attachment.FileName)?.ToLowerInvariant())
         {
-            case ".doc":
             case ".docx":
                 md = await ExtractWordMarkdownWithImages(attachment.Data, images).ConfigureAwait(false);
                 break;
-            case ".ppt":
             case ".pptx":
                 md = await ExtractPowerPointMarkdownWithImages(attachment.Data, images).ConfigureAwait(false);
                 break;
-            case ".xls":
             case ".xlsx":
                 md = await ExtractExcelMarkdown(attachment.Data).ConfigureAwait(false);
                 break;
@@ -124,7 +122,7 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
         return "image/png";
     }
     /// <summary>Extracts Markdown text and embedded raster images from Word document bytes.</summary>
-    /// <param name="docBytes">Raw <c>.doc</c> or <c>.docx</c> bytes.</param>
+    /// <param name="docBytes">Raw <c>.docx</c> bytes.</param>
     /// <param name="images">Filled with embedded image byte arrays in document order.</param>
     /// <returns>Markdown string for all paragraphs and image placeholders.</returns>
     /// <exception cref="ArgumentNullException"><paramref name="docBytes"/> or <paramref name="images"/> is null.</exception>
@@ -193,7 +191,7 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
     }
 
     /// <summary>Extracts slide text as Markdown headings and embedded images from PowerPoint bytes.</summary>
-    /// <param name="pptBytes">Raw <c>.ppt</c> or <c>.pptx</c> bytes.</param>
+    /// <param name="pptBytes">Raw <c>.pptx</c> bytes.</param>
     /// <param name="images">Filled with image byte arrays in slide order.</param>
     /// <exception cref="ArgumentNullException"><paramref name="pptBytes"/> or <paramref name="images"/> is null.</exception>
     /// <returns>string</returns>
@@ -253,7 +251,7 @@ public class DocumentFormatOpenXmlConverter(ILog log) : ChatMessageContentPartCo
     }
 
     /// <summary>Extracts worksheet cell values as a Markdown table from Excel workbook bytes.</summary>
-    /// <param name="xlsBytes">Raw <c>.xls</c> or <c>.xlsx</c> bytes.</param>
+    /// <param name="xlsBytes">Raw <c>.xlsx</c> bytes.</param>
     /// <exception cref="ArgumentNullException"><paramref name="xlsBytes"/> is null.</exception>
     /// <returns>string</returns>
     public static async Task<string> ExtractExcelMarkdown(byte[] xlsBytes)
