@@ -33,6 +33,28 @@ public class ChatTests
     }
 
     [Fact]
+    public async Task A_chat_message_gets_the_model_answer_when_the_chat_deployment_setting_is_a_custom_name()
+    {
+        await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
+        var deployment = await SystemSettings.GetAsync(client, "ref*ai-module-chat-deployment");
+        await SystemSettings.SetAsync(client, "ref*ai-module-chat-deployment", "contoso-chat-prod");
+        try
+        {
+            var text = $"Count the plan {Guid.NewGuid():N}";
+
+            var answer = await ResultAsync(client.PostAsJsonAsync("/api/ai/v7/chat/chat", new { message = text }));
+
+            Assert.Equal($"You said: {text}", (string)answer?["message"]?["content"]);
+        }
+        finally
+        {
+            await SystemSettings.SetAsync(client, "ref*ai-module-chat-deployment", deployment);
+        }
+    }
+
+    [Fact]
     public async Task A_streamed_chat_message_sent_as_camel_case_json_streams_the_model_answer()
     {
         await using var standIn = await AzureOpenAIStandIn.StartAsync(0);

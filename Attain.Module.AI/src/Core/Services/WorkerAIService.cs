@@ -98,6 +98,10 @@ public class WorkerAIService : AiCoreService, IWorkerAIService
         {
             return TiktokenTokenizer.CreateForModel(deploymentName);
         }
+        catch (NotSupportedException)
+        {
+            return CreateFallbackTokenizerOrNull();
+        }
         catch (FileNotFoundException)
         {
             return CreateFallbackTokenizerOrNull();
