@@ -28,6 +28,18 @@ public class NoteTests
     }
 
     [Fact]
+    public async Task The_default_note_with_data_carries_the_default_attachment()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var note = await client.GetResultAsync("/api/v7/note/defaultwithdata");
+        var attachment = await client.GetResultAsync("/api/v7/attachment/default");
+
+        Assert.Equal("", (string)note["title"]);
+        Assert.Equal(attachment.ToJsonString(), note["attachment"]?.ToJsonString());
+    }
+
+    [Fact]
     public async Task A_note_with_a_file_is_kept_and_one_without_its_file_answers_the_error_message()
     {
         using var client = await _factory.CreateAdministratorClientAsync();

@@ -27,9 +27,12 @@ public class NoteController(ExportFactory<ICoreServices> coreServices, CoreDepen
     [HttpGet("defaultwithdata")]
     [HttpGet("default/data")]
     [LogException("get a default note with default attachments values")]
-    public async Task<NoteModel> GetDefaultWithData()
+    public async Task<NoteWithAttachmentModel> GetDefaultWithData()
     {
-        return await Core.Notes.GetDefaultAsync();
+        var note = new NoteWithAttachmentModel();
+        note.CopyProperties(await Core.Notes.GetDefaultAsync(), overwriteAll: true);
+        note.Attachment = await Core.Attachments.GetDefaultAsync();
+        return note;
     }
 
     [HttpGet("get/{id}")]
