@@ -9,9 +9,10 @@ using Microsoft.Extensions.Hosting;
 namespace Attain.Api.Tests;
 
 /// <summary>
-/// Hub objects kept in step with ServiceNow (J69 update and sync, J70 actions, J92 the hub sync job). The ServiceNow
-/// instance is the stand-in of stubs/ServiceNowDevOps, hosted here, that Integrations:ServiceNow:BaseUrl points at for
-/// the test's duration; its projects are made and changed through its own Table API routes.
+/// Hub objects kept in step with ServiceNow (J69 update and sync, J70 actions, J92 the hub sync job) and Azure DevOps.
+/// The ServiceNow and DevOps instance is the stand-in of stubs/ServiceNowDevOps, hosted here, that
+/// Integrations:ServiceNow:BaseUrl and Integrations:DevOps:BaseUrl point at for the test's duration; its projects and
+/// iterations are made and changed through its own routes.
 /// </summary>
 [Collection(ProgramCollection.Name)]
 public class HubSyncTests : IAsyncLifetime
@@ -29,11 +30,15 @@ public class HubSyncTests : IAsyncLifetime
         _serviceNow = await ServiceNowDevOpsStandIn.StartAsync(0);
         _serviceNowClient = new HttpClient { BaseAddress = new Uri(ServiceNowDevOpsStandIn.Address(_serviceNow)) };
         Configuration["Integrations:ServiceNow:BaseUrl"] = ServiceNowDevOpsStandIn.Address(_serviceNow);
+        Configuration["Integrations:DevOps:BaseUrl"] = ServiceNowDevOpsStandIn.Address(_serviceNow);
+        Configuration["Integrations:DevOps:Organization"] = "acme";
     }
 
     public async Task DisposeAsync()
     {
         Configuration["Integrations:ServiceNow:BaseUrl"] = null;
+        Configuration["Integrations:DevOps:BaseUrl"] = null;
+        Configuration["Integrations:DevOps:Organization"] = null;
         _serviceNowClient.Dispose();
         await _serviceNow.DisposeAsync();
     }
@@ -77,6 +82,21 @@ public class HubSyncTests : IAsyncLifetime
         Assert.Equal(("Status", "Green", "Red"), ((string)change["fieldName"], (string)change["oldValue"], (string)change["newValue"]));
         var history = await client.GetResultAsync($"/api/hub/v7/object/history/{id}?sourceRef=ServiceNowProjects");
         Assert.Contains(history.AsArray(), h => (string)h["fieldName"] == "Status" && (string)h["oldValue"] == "Green" && (string)h["newValue"] == "Red");
+    }
+
+    [Fact]
+    public async Task A_sprint_linked_from_the_board_of_a_team_other_than_the_default_team_is_found()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique("Ship the release")))["id"];
+        var iteration = JsonNode.Parse(await (await _serviceNowClient.PostAsJsonAsync("acme/Ops/_apis/wit/classificationnodes/iterations",
+            new { name = "Sprint 7", attributes = new { startDate = "2026-01-05", finishDate = "2026-01-16" } })).Content.ReadAsStringAsync());
+        (await _serviceNowClient.PostAsJsonAsync("acme/Ops/Platform%20Team/_apis/work/teamsettings/iterations", new { id = (string)iteration["identifier"] })).EnsureSuccessStatusCode();
+
+        var created = await client.PostResultAsync("/api/hub/v7/object/Create",
+            new { sourceRef = "DevOpsSprints", achId, url = "https://dev.azure.com/acme/Ops/_sprints/taskboard/Platform%20Team/Ops/Sprint%207" });
+
+        Assert.Equal("Sprint 7", (string)created["title"]);
     }
 
     [Fact]

@@ -144,11 +144,13 @@ public partial class DevOpsLinkAnalyzer
         //https://{organization}.visualstudio.com/{segment1:project}...
         int segmentIndx = url.Contains("dev.azure.com", StringComparison.OrdinalIgnoreCase) ? 2 : 1;
         string project = uri.Segments[segmentIndx].Replace("/", "");
+        //.../{project}/_sprints/{view}/{team}/...
+        string team = uri.Segments[segmentIndx + 3].Replace("/", "");
 
         string encodedCreds = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{Username}:{Pat}"));
 
         using var client = new HttpClient();
-        using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, $"{AzureDevOpsOrganizationUrl}{Organization}/{project}/_apis/work/teamsettings/iterations?api-version=6.0");
+        using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, $"{AzureDevOpsOrganizationUrl}{Organization}/{project}/{team}/_apis/work/teamsettings/iterations?api-version=6.0");
         request.Headers.UserAgent.Add(new ProductInfoHeaderValue("attain-hub", "1.0.0"));
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         request.Headers.Authorization = new AuthenticationHeaderValue(scheme: "Basic", parameter: encodedCreds);

@@ -6,9 +6,11 @@
 // - Azure DevOps: POST {org}/{project}/_apis/wit/workitems/${type} creates a work item from a JSON Patch document,
 //   PATCH {org}/_apis/wit/workitems/{id} applies one to it, GET {org}/_apis/wit/workitems/{id} reads it;
 //   POST {org}/{project}/_apis/wit/classificationnodes/iterations creates an iteration ({name, attributes{startDate,
-//   finishDate}}), PATCH .../classificationnodes/iterations/{name} changes it; GET {org}/{project}/_apis/work/teamsettings/
-//   iterations lists the team's iterations (every iteration of the project is taken as one of its default team's) and
-//   GET .../teamsettings/iterations/{id} reads one, its timeFrame (past, current, future) worked out from its dates.
+//   finishDate}}), PATCH .../classificationnodes/iterations/{name} changes it; POST {org}/{project}/{team}/_apis/work/
+//   teamsettings/iterations ({id}) gives an iteration to that team; GET {org}/{project}[/{team}]/_apis/work/teamsettings/
+//   iterations lists the team's iterations (those given to it and those given to no team; the default team, without
+//   {team}, has only the latter) and GET {org}/{project}/_apis/work/teamsettings/iterations/{id} reads one, its timeFrame
+//   (past, current, future) worked out from its dates.
 // The creator of a record is the user name of the Basic credentials ("user:password" in base 64) when they hold one.
 using System.Collections.Concurrent;
 using System.Text;
@@ -57,11 +59,10 @@ public static class ServiceNowDevOpsStandIn
         app.MapPost("/{org}/{project}/_apis/wit/classificationnodes/iterations", CreateIterationAsync);
         app.MapMethods("/{org}/{project}/_apis/wit/classificationnodes/iterations/{name}", ["PATCH"], UpdateIterationAsync);
         app.MapGet("/{org}/{project}/_apis/work/teamsettings/iterations", (HttpContext context, string org, string project, Records records) =>
-        {
-            var value = new JsonArray(records.Iterations.Values.Where(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase))
-                .Select(n => (JsonNode)TeamIteration(context, org, project, n)).ToArray());
-            return Results.Json(new JsonObject { ["count"] = value.Count, ["value"] = value });
-        });
+            TeamIterations(context, org, project, null, records));
+        app.MapGet("/{org}/{project}/{team}/_apis/work/teamsettings/iterations", (HttpContext context, string org, string project, string team, Records records) =>
+            TeamIterations(context, org, project, team, records));
+        app.MapPost("/{org}/{project}/{team}/_apis/work/teamsettings/iterations", AddTeamIterationAsync);
         app.MapGet("/{org}/{project}/_apis/work/teamsettings/iterations/{id}", (HttpContext context, string org, string project, string id, Records records) =>
         {
             var node = records.Iterations.Values.FirstOrDefault(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase) && (string)n["identifier"] == id);
@@ -250,10 +251,32 @@ public static class ServiceNowDevOpsStandIn
         }
     }
 
+    /// <summary>The iterations of a team: those given to it and those given to no team (only these for the default team, null).</summary>
+    private static IResult TeamIterations(HttpContext context, string org, string project, string team, Records records)
+    {
+        var value = new JsonArray(records.Iterations.Values.Where(n => string.Equals((string)n["project"], project, StringComparison.OrdinalIgnoreCase)
+                && (n["team"] is null || team is not null && string.Equals((string)n["team"], team, StringComparison.OrdinalIgnoreCase)))
+            .Select(n => (JsonNode)TeamIteration(context, org, project, n)).ToArray());
+        return Results.Json(new JsonObject { ["count"] = value.Count, ["value"] = value });
+    }
+
+    private static async Task<IResult> AddTeamIterationAsync(HttpContext context, string org, string project, string team, Records records)
+    {
+        var id = (string)(await JsonNode.ParseAsync(context.Request.Body))?["id"] ?? "";
+        if (!records.Iterations.TryGetValue(id, out var node) || !string.Equals((string)node["project"], project, StringComparison.OrdinalIgnoreCase))
+            return Results.NotFound(Message($"The iteration {id} does not exist."));
+        lock (node)
+        {
+            node["team"] = team;
+            return Results.Json(TeamIteration(context, org, project, node));
+        }
+    }
+
     private static JsonObject ClassificationNode(HttpContext context, string org, string project, JsonObject node)
     {
         var answer = node.DeepClone().AsObject();
         answer.Remove("project");
+        answer.Remove("team");
         answer["path"] = $"\\{project}\\Iteration\\{node["name"]}";
         answer["url"] = $"{Base(context)}{org}/{project}/_apis/wit/classificationNodes/Iterations/{Uri.EscapeDataString((string)node["name"])}";
         return answer;
