@@ -33,6 +33,28 @@ public class ChatTests
     }
 
     [Fact]
+    public async Task A_chat_message_gets_the_model_answer_when_the_chat_deployment_setting_is_a_custom_name()
+    {
+        await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
+        var deployment = await SystemSettings.GetAsync(client, "ref*ai-module-chat-deployment");
+        await SystemSettings.SetAsync(client, "ref*ai-module-chat-deployment", "contoso-chat-prod");
+        try
+        {
+            var text = $"Count the plan {Guid.NewGuid():N}";
+
+            var answer = await ResultAsync(client.PostAsJsonAsync("/api/ai/v7/chat/chat", new { message = text }));
+
+            Assert.Equal($"You said: {text}", (string)answer?["message"]?["content"]);
+        }
+        finally
+        {
+            await SystemSettings.SetAsync(client, "ref*ai-module-chat-deployment", deployment);
+        }
+    }
+
+    [Fact]
     public async Task A_streamed_chat_message_sent_as_camel_case_json_streams_the_model_answer()
     {
         await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
@@ -43,6 +65,25 @@ public class ChatTests
         var response = await client.PostAsJsonAsync("/api/ai/v7/chat/stream", new { message = text });
 
         Assert.Contains(text, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task A_legacy_binary_word_file_streamed_with_a_message_reaches_the_model_as_an_unsupported_document()
+    {
+        await using var standIn = await AzureOpenAIStandIn.StartAsync(0);
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await PointTheChatAtAsync(client, AzureOpenAIStandIn.Address(standIn));
+        var file = new ByteArrayContent([0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1, .. new byte[504]]);
+        file.Headers.ContentType = new("application/msword");
+        using var form = new MultipartFormDataContent
+        {
+            { new StringContent($"{{\"message\":\"Read the minutes {Guid.NewGuid():N}\"}}"), "request" },
+            { file, "file", "minutes.doc" }
+        };
+
+        var response = await client.PostAsync("/api/ai/v7/chat/stream", form);
+
+        Assert.Contains("[Unsupported document type]", await response.Content.ReadAsStringAsync());
     }
 
     [Fact]
