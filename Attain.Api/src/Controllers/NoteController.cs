@@ -30,7 +30,7 @@ public class NoteController(ExportFactory<ICoreServices> coreServices, CoreDepen
     public async Task<NoteWithAttachmentModel> GetDefaultWithData()
     {
         var note = new NoteWithAttachmentModel();
-        note.CopyProperties(await Core.Notes.GetDefaultAsync(), overwriteAll: true);
+        note.CopyProperties(await Core.Notes.GetDefaultAsync());
         note.Attachment = await Core.Attachments.GetDefaultAsync();
         return note;
     }

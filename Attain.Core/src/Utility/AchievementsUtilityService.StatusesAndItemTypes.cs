@@ -203,7 +203,9 @@ namespace Attain.Core.Utility
                 // One entry per changed field, so no field of the change set is lost and the field filter sees each one.
                 foreach (var jToken in fieldsFull)
                 {
-                    var entry = new CoreItemHistoryModel { ItemId = item.ItemId, Item = item.Item, AccountName = item.AccountName, SubjectName = item.SubjectName, SubjectCode = item.SubjectCode, Operation = item.Operation, FieldsJson = string.Empty, LogDate = item.LogDate, IsApi = item.IsApi, IsMigration = item.IsMigration };
+                    var entry = new CoreItemHistoryModel();
+                    entry.CopyProperties(item);
+                    entry.FieldsJson = string.Empty;
                     entry.Field = jToken.Key;
                     if (jToken.Value != null && jToken.Value != System.DBNull.Value)
                         entry.Value = $"{jToken.Value}";
