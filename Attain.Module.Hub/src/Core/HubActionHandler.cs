@@ -60,7 +60,7 @@ namespace Attain.Module.Hub.Core
                             var change = eventData.Changes.FirstOrDefault(x => x.FieldName.ToLower() == itgAction.Field?.ToLower());
                             if (change != null)
                             {
-                                if (change.NewValue.ToLower() == itgAction.Value?.ToLower())
+                                if (change.NewValue?.ToLower() == itgAction.Value?.ToLower())
                                 {
                                     var actionTargetHandler = this.ActionTargetHandlers.Get(itgAction.Target);
                                     if (actionTargetHandler != null)
