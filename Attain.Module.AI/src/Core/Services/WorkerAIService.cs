@@ -23,7 +23,7 @@ public class WorkerAIService : AiCoreService, IWorkerAIService
 
         ChatCompletion completion = await client.CompleteChatAsync([
             ChatMessage.CreateUserMessage(prompt)
-        ], cancellationToken: cancellationToken);
+        ], new ChatCompletionOptions { MaxOutputTokenCount = maxTokens }, cancellationToken);
 
         return (completion.Content.FirstOrDefault()?.Text) ?? "(worker agent did not return any text response)";
     }
