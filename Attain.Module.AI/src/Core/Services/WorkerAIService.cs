@@ -37,7 +37,7 @@ public class WorkerAIService : AiCoreService, IWorkerAIService
                 ChatMessageContentPart.CreateTextPart(prompt),
                 ChatMessageContentPart.CreateImagePart(BinaryData.FromBytes(imageBytes), "image/png")
             )
-        ], cancellationToken: cancellationToken);
+        ], new ChatCompletionOptions { MaxOutputTokenCount = maxTokens }, cancellationToken);
 
         return (response.Content.FirstOrDefault()?.Text) ?? "(worker agent did not return any image description)";
     }
