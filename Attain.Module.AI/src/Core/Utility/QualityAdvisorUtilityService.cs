@@ -129,6 +129,7 @@ public class QualityAdvisorUtilityService(AiCoreDependencies coreDependencies, I
         AchDeliverable? achDeliverable = await Db.Set<CORAchToAchDeliverable>()
                                                         .Include(link => link.Deliverable)
                                                         .Where(link => link.AchId == achQuality.AchId)
+                                                        .OrderBy(link => link.DeliverableId)
                                                         .Select(link => link.Deliverable)
                                                         .FirstOrDefaultAsync(cancellationToken);
 
