@@ -155,7 +155,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 .Join(Db.CORIndToInd.Where(x => x.Direction == Direction.Decendant || x.Direction == Direction.Both), x => x.outer.outer.ach2ind.IndId, i2i => i2i.Ind1Id, (outer, i2i) => new { outer, i2i })
                 .GroupJoin(Db.CORIndToIndInheritance, x => x.i2i!.PeerId, i2i => i2i.Ind1Id, (outer, i2is) => new { outer, i2is })
                 .SelectMany(x => x.i2is.DefaultIfEmpty(), (outer, i2i) => new { outer, i2i })
-                .Where(x => x.outer.outer.outer.i2i != null || x.i2i != null && x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Read || x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Write)
+                .Where(x => (x.outer.outer.outer.i2i != null || x.i2i != null) && (x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Read || x.outer.outer.outer.outer.outer.ach.AccruedRights == Rights.Write))
                 .Select(x => (x.outer.outer.outer.outer.outer.ach, (CORIndToInd?)x.outer.outer.i2i))
                 .Distinct().ToList();
 
