@@ -42,4 +42,18 @@ public class AchievementListTests
 
         Assert.Empty(list["items"].AsArray());
     }
+
+    [Fact]
+    public async Task A_custom_filter_that_names_no_end_date_lists_the_achievement()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var title = JobApi.Unique("Custom listed outcome");
+        var created = await client.CreateAchievementAsync(title);
+        var custom = new { v = 7, rp = Array.Empty<int[]>(), st = new[] { (int)created["status"]["id"] }, pr = Array.Empty<int>(), ow = Array.Empty<int>(), so = 1, ks = title.Split(' ').Last() };
+        var encoded = Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(custom))));
+
+        var list = await client.PostResultAsync($"/api/v7/ach/list?skip=0&take=20&custom={encoded}", null);
+
+        Assert.Equal((int)created["id"], (int)Assert.Single(list["items"].AsArray())["id"]);
+    }
 }

@@ -442,7 +442,7 @@ namespace Attain.Core.Services
                 var fav = new FilterModel()
                 {
                     StartDate = parsed.sd != null ? (DateTime?)parsed.sd : default(DateTime),
-                    EndDate = parsed.ed != null ? (DateTime?)parsed.ed : default(DateTime),
+                    EndDate = parsed.ed != null ? (DateTime?)parsed.ed : DateTime.MaxValue,
                     KeywordSearch = (string)(parsed?.ks ?? ""),
                     Types = filterOptions.Types?.Where(t => at.Contains(t.Id)).ToList(),
                     RangePoints = filterOptions.RangePoints.Select(rp => {
