@@ -160,7 +160,7 @@ public partial class SecurityUtilityService : UtilityService, ISecurityUtilitySe
                 .Distinct().ToList();
 
             // 1B. achievements related to the individual via an achievement-to-achievement link
-            var linkedAchIds = relatedAchTrios.Select(x => x.outer.outer.ach.Id).Distinct().ToList();
+            var linkedAchIds = relatedAchTrios.Select(x => x.outer.ach.Id).Distinct().ToList();
             var relatedAchGroup2 = relatedAchCandidates
                 .Join(Db.CORAchToAch.Where(x => linkedAchIds.Contains(x.Ach2Id) || linkedAchIds.Contains(x.Ach1Id)), ach => ach.Id, ach2ind => ach2ind.Ach2Id, (ach, ach2ind) => ach)
                 .ToList();
