@@ -3,7 +3,7 @@ namespace Attain.Storage.Contract;
 public class SeedItem<TEntity, TKey>
 {
     public TEntity? Entity { get; set; }
-    public Action<TEntity>? UpdateAction { get; protected set; }
+    public Action<TEntity>? UpdateAction { get; protected internal set; }
     public TKey? Key { get; set; }
     public SeedMode SeedEntityMode { get; set; }
 }
@@ -42,6 +42,7 @@ public class SeedItem
     public static SeedItem<TEntity> Upd<TEntity>(TEntity entity, int key) => new SeedItem<TEntity>
     {
         Entity = entity,
+        UpdateAction = e => e.CopyProperties(entity),
         Key = key,
         SeedEntityMode = SeedMode.Update
     };
@@ -49,6 +50,7 @@ public class SeedItem
     public static SeedItem<TEntity> Def<TEntity>(TEntity entity, int key) => new SeedItem<TEntity>
     {
         Entity = entity,
+        UpdateAction = e => e.CopyProperties(entity),
         Key = key,
         SeedEntityMode = SeedMode.UpdateDefaults
     };
