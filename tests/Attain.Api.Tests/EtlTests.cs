@@ -1,6 +1,10 @@
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json.Nodes;
+using Attain.Storage;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Attain.Api.Tests;
 
@@ -33,5 +37,34 @@ public class EtlTests
         Assert.Contains(log, l => (string)l["kind"] == "create-info" && ((string)l["message"]).StartsWith("Created user Sam Holt"));
         Assert.Contains(log, l => (string)l["kind"] == "create-info" && ((string)l["message"]).StartsWith("Created user Rita Moss"));
         Assert.DoesNotContain(log, l => (string)l["kind"] == "create-error");
+    }
+
+    [Fact]
+    public async Task An_account_without_an_individual_outside_the_hierarchy_filter_is_deactivated()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        await SystemSettings.SetAsync(client, "etl*enable", "true");
+        var id = Guid.NewGuid().ToString("N")[..8];
+        var csv = $"""
+            EMAIL_ADDRESS,LOGIN,FIRST_NAME,LAST_NAME,DISPLAY_NAME,ASSOCIATE_ID,MANAGER_ID,Visible
+            boss.{id}@etl.example,boss.{id}@etl.example,Bo,Boss,Bo Boss,ETL-B{id},,1
+            nina.{id}@etl.example,nina.{id}@etl.example,Nina,Loose,Nina Loose,ETL-N{id},,1
+            """;
+        async Task LoadAsync() => Assert.Equal(200, (int)(await client.PostAsJsonAsync("/api/v7/etl/create",
+            new { link = "feed.csv", data = "data:text/csv;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(csv)) })).StatusCode);
+        await LoadAsync();
+        using var scope = _factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDbContextFactory<AttainDbContext>>().CreateDbContext();
+        var account = db.Set<CORAccount>().Single(x => x.Login == $"nina.{id}@etl.example");
+        account.IndId = null;
+        account.Active = true;
+        db.SaveChanges();
+
+        await SystemSettings.SetAsync(client, "etl*hierarchy-email-filter", $"boss.{id}@etl.example");
+        try { await LoadAsync(); }
+        finally { await SystemSettings.SetAsync(client, "etl*hierarchy-email-filter", ""); }
+
+        db.Entry(account).Reload();
+        Assert.False(account.Active);
     }
 }

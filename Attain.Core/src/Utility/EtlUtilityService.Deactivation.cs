@@ -92,7 +92,7 @@ namespace Attain.Core.Utility
         private bool AttainHierarchyAuthorized(CORAccount acc)
         {
             var filters = GetHierarchyFilters();
-            var allManagersIndIds = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind2Id == acc.Ind.Id && x.Direction == Direction.Above).Select(x => x.Ind1Id).ToList().Distinct();
+            var allManagersIndIds = Db.Set<CORIndToIndInheritance>().Where(x => x.Ind2Id == acc.IndId && x.Direction == Direction.Above).Select(x => x.Ind1Id).ToList().Distinct();
             int count = Db.Set<CORAccount>().Include(x => x.Ind).Where(x => x.Ind != null && allManagersIndIds.Contains((int)x.IndId)).Select(x => x.Login.ToLower()).ToList().Intersect(filters).Count();
             return count > 0;
         }
