@@ -135,4 +135,21 @@ public class BulkLoadTests
         Assert.Equal(-1, (int)items[1]["ParentIndRowIndex"]);
         Assert.DoesNotContain("Parent has issues", items[1]["Issues"].ToJsonString());
     }
+
+    [Fact]
+    public async Task Notes_of_several_continuation_rows_are_all_kept_on_the_item()
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+
+        var last = await PostCsvAsync(client, "/api/a7/achadmin/load", """
+            L1,L2,L3,L4,L5,Description,EndDate,FirstName,LastName,Notes
+            Noted goal,,,,,Goal,2027-06-30,Vera,Knox,Scope
+            ,,,,,,,,,Phase 1
+            ,,,,,,,,,Phase 2
+            """);
+
+        var note = Assert.Single(Assert.Single(last["data"]["model"]["Items"].AsArray())["Notes"].AsArray());
+        Assert.Equal("Scope", (string)note["Title"]);
+        Assert.Equal("Phase 1\nPhase 2", (string)note["Content"]);
+    }
 }

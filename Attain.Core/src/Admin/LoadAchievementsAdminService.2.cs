@@ -263,8 +263,14 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
                         continue;
                     }
 
-                    lastNote.Title = lastNote.Content;
-                    lastNote.Content = line.Notes;
+                    if (lastNote.Title == null)
+                    {
+                        lastNote.Title = lastNote.Content;
+                        lastNote.Content = line.Notes;
+                        continue;
+                    }
+
+                    lastNote.Content += "\n" + line.Notes;
                     continue;
                 }
             }

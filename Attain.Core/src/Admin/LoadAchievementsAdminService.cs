@@ -320,16 +320,21 @@ public class LoadAchievementsAdminService : AdminService, ILoadAchievementsAdmin
                         continue;
 
                     // Successive note cells chain. Item note "Scope" followed by continuation note
-                    // "Phase 1" leaves one note titled Scope with content Phase 1.
+                    // "Phase 1" leaves one note titled Scope with content Phase 1; a further
+                    // continuation note "Phase 2" is appended on a new line of that content.
                     var note = prevAchItem.Notes.LastOrDefault();
                     if (note == null)
                     {
                         prevAchItem.Notes.Add(new EtlNoteModel { Content = line.Notes });
                     }
-                    else
+                    else if (note.Title == null)
                     {
                         note.Title = note.Content;
                         note.Content = line.Notes;
+                    }
+                    else
+                    {
+                        note.Content += "\n" + line.Notes;
                     }
 
                     continue;
