@@ -68,8 +68,13 @@ namespace Attain.Storage.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            migrationBuilder.DropTable(name: "__EFMigrationsHistory");
-            migrationBuilder.DropTable(name: "__EFMigrationsHistory");
+            migrationBuilder.Sql(
+@"DROP PROCEDURE IF EXISTS [dbo].[P_IndToInd_InheritanceUpdateOnUnlink];
+DROP PROCEDURE IF EXISTS [dbo].[P_IndToInd_InheritanceUpdateOnLink];
+DROP PROCEDURE IF EXISTS [dbo].[P_IndToInd_InheritanceRebuild];
+DROP PROCEDURE IF EXISTS [dbo].[P_AchToAch_InheritanceUpdateOnUnlink];
+DROP PROCEDURE IF EXISTS [dbo].[P_AchToAch_InheritanceUpdateOnLink];
+DROP PROCEDURE IF EXISTS [dbo].[P_AchToAch_InheritanceRebuild];");
         }
     }
 }
