@@ -1,3 +1,8 @@
+using Attain.Storage;
+using Attain.Storage.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
 namespace Attain.Api.Tests;
 
 /// <summary>
@@ -31,5 +36,20 @@ public class NotificationTests
             id++;
         Assert.True(id < 100, "no stored notification could be marked read");
         Assert.True((bool)await client.PostResultAsync("/api/v7/notify/flag", new { id }));
+    }
+
+    [Theory]
+    [InlineData("ach-end-dates-overdue", "id")]
+    [InlineData("ach-indicators-overdue", "achid")]
+    public async Task A_dismissed_alert_is_stored_for_the_achievement_its_list_data_names(string internalRef, string key)
+    {
+        using var client = await _factory.CreateAdministratorClientAsync();
+        var achId = (int)(await client.CreateAchievementAsync(JobApi.Unique("Alerted outcome")))["id"];
+
+        await client.PostResultAsync("/api/v7/notify/dismiss", new { internalRef, data = $"{{\"{key}\":{achId}}}", occurredAt = DateTime.UtcNow });
+
+        using var scope = _factory.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<IDbContextFactory<AttainDbContext>>().CreateDbContext();
+        Assert.Single(db.Set<SYSNotify>().Where(x => x.InternalRef == internalRef && x.AchId == achId));
     }
 }

@@ -499,7 +499,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 			// find record and remove the specified individual from notification items list
 
 			var data = (JObject)JsonConvert.DeserializeObject(notification.Data);
-			var achId = data.ContainsKey("AchId") ? (int?)data.GetValue("AchId") : null;
+			var achId = (int?)(data.GetValue("AchId", StringComparison.OrdinalIgnoreCase) ?? data.GetValue("id"));
 
 			// match and upsert by ach id and internal ref
 			var alert2 = Db.Set<SYSNotify>().FirstOrDefault(x => x.AchId == achId && x.InternalRef == notification.InternalRef);
