@@ -1138,6 +1138,7 @@ public class NotificationsUtilityService : UtilityService, INotificationsUtility
 				if (concurrencyTryCount > 20)
 				{
 					Log.Error($"Concurrency handling failed in {Utils.GetClassName()}.{Utils.GetMethodName()} after attempt {concurrencyTryCount}. Exception: {cex.Message}. StackTrace: {cex.StackTrace}");
+					throw;
 				}
 
 				var entry = cex.Entries.Single();
