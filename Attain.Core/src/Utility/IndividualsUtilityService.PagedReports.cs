@@ -27,14 +27,14 @@ namespace Attain.Core.Utility
             // is added as a new row.
             var ind = mapper.Map<CORInd>(individual);
             var existing = await Db.CORInds
-                .Include(x => x.ChangedBy).SingleOrDefaultAsync(x => x.IndKey == individual.IndKey);
+                .Include(x => x.ChangedBy).Include(x => x.Comments).SingleOrDefaultAsync(x => x.IndKey == individual.IndKey);
             // For an existing row, the model's values are mapped onto the tracked entity so change
             // tracking records the updates; gp is whichever entity will be saved.
             var gp = existing is not null ? mapper.Map(individual, existing) : Db.Add(ind).Entity;
             // The acting user is matched by logon, ignoring case, and SingleOrDefaultAsync throws
-            // if two rows match. Comments are included so the new comment joins the loaded
-            // collection.
-            var user = await Db.CORInds.Include(ci => ci.Comments).SingleOrDefaultAsync(ci => ci.UsrName.ToLower() == WebUser.ToLower());
+            // if two rows match. The edited row's comments are included above so the new comment
+            // joins the loaded collection.
+            var user = await Db.CORInds.SingleOrDefaultAsync(ci => ci.UsrName.ToLower() == WebUser.ToLower());
             // With no matching user, InvalidOperationException is thrown before saving, so neither
             // the record change nor the comment is persisted.
             if (user is not null)
@@ -46,7 +46,7 @@ namespace Attain.Core.Utility
                     // Now is read once so the stamp and the create date agree; the stamp is the
                     // Ticks of CreateDate written as a string.
                     var lastUpdated = Now;
-                    user.Comments.Add(new AUListComment
+                    gp.Comments.Add(new AUListComment
                     {
                         CommentText = individual.Comment,
                         ConcurrencyStamp = lastUpdated.Ticks.ToString(),
